@@ -1,0 +1,3 @@
+namespace Briremex.Api.Features;
+
+public sealed record CompanyLogoResult(bool HasLogo, string ContentType, int Size);

@@ -1,0 +1,3 @@
+namespace Briremex.Api.Features;
+
+public sealed record PurgedCompany(Guid Id, string Name, string Ico, DateTime DeletedAt, string DeletedBy);

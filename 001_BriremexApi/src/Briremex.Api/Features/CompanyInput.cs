@@ -1,0 +1,58 @@
+using Briremex.Api.Domain;
+
+namespace Briremex.Api.Features;
+
+/// <summary>
+/// Vstupní data pro založení či úpravu firmy (záladní údaje + nastavení
+/// kontace účtovací jednotky).
+/// </summary>
+public record CompanyInput(
+    string Name,
+    string Ico,
+    string Dic,
+    string IcDph,
+    string Street,
+    string City,
+    string Zip,
+    string Country,
+    string Iban,
+    bool IsVatPayer,
+    int FiscalYearStartMonth = 1,
+    AccountingUnitType AccountingUnitType = AccountingUnitType.Entrepreneur,
+    string? LegalForm = null,
+    VatPeriod VatPeriod = VatPeriod.Quarterly,
+    bool VatOnPayment = false,
+    decimal VatCoefficient = 1m,
+    string? Currency = null,
+    int AnalyticDigits = 3,
+    int ReceivedInvoiceDueDays = 14,
+    bool FxDiffInTaxBase = true,
+    string? TaxOfficeCode = null,
+    string? RegisterEntry = null,
+    string? EInvoiceInfo = null,
+    string? Phone = null,
+    string? Email = null,
+    string? Web = null,
+    string? Signature = null,
+    string? VatRegistration = null,
+    string? SkNace = null,
+    Guid? CopyFromCompanyId = null,
+    List<string>? CopyParts = null,
+    int AssetDepreciationMonths = 12,
+    int IssuedInvoiceDueDays = 14,
+    string? InvoiceTextAbove = null,
+    string? InvoiceTextBelow = null,
+    bool AutoStockIssueOnIssue = false,
+    int AutoPostOnIssue = 0,
+    bool ManualDocumentNumbers = true,
+    decimal? IncomeTaxRatePercent = null,
+    bool? ImportEnabled = null,
+    Guid? DefaultPriceLevelId = null,
+    TaxAdvancePeriod? IncomeTaxAdvancePeriod = null,
+    TaxAdvancePeriod? VehicleTaxAdvancePeriod = null,
+    bool? IntrastatEnabled = null,
+    decimal? IntrastatArrivalThreshold = null,
+    decimal? IntrastatDispatchThreshold = null,
+    AccountingSystem? AccountingSystem = null,
+    bool? PayrollEnabled = null,
+    string? PeppolId = null);

@@ -1,0 +1,148 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Briremex.Api.Domain;
+using Briremex.Api.Features.Fakturacia;
+using Briremex.Api.Features.Sklad;
+using Briremex.Api.Features.Vat;
+using Briremex.Api.Infrastructure;
+
+namespace Briremex.Api.Features.Control;
+
+public static partial class ControlChecks
+{
+    public static readonly IReadOnlyList<ControlCheckInfo> Catalog =
+    [
+        new("JE_UNBALANCED", "Nevyvážené účtovné zápisy (Σ MD ≠ Σ D)", "EUD", false, new[] { "JE_UNBALANCED" }, UnbalancedEntries),
+        new("JE_ACCOUNT_MISSING", "Zápisy na účet mimo účtového rozvrhu", "EUD", false, new[] { "JE_ACCOUNT_MISSING" }, EntriesWithUnknownAccounts),
+        new("JE_OUTSIDE_FISCAL_YEAR", "Zápisy mimo založeného účtovného roka", "EUD", false, new[] { "JE_OUTSIDE_FISCAL_YEAR" }, EntriesOutsideFiscalYear),
+        new("ACC_701_NOT_ZERO", "Začiatočný účet súvahový 701 nie je nulový", "EUD", false, new[] { "ACC_701_NOT_ZERO" }, OpeningAccountNotZero),
+        new("SALDO_MISMATCH", "Saldokonto 311/321 oproti otvoreným dokladom", "EUD", false, new[] { "SALDO_RECEIVABLES_MISMATCH", "SALDO_PAYABLES_MISMATCH" }, SaldoReconciliation),
+        new("DOC_UNPOSTED", "Nezaúčtované vystavené doklady a staré rozpracované doklady", "EUD", true, new[] { "DOC_UNPOSTED", "DOC_DRAFT_OLD" }, UnpostedDocuments),
+        new("DOC_ENTRY_TOTAL_MISMATCH", "Suma zaúčtovania sa líši od dokladu", "EUD", true, new[] { "DOC_ENTRY_TOTAL_MISMATCH" }, PostedTotalMismatch),
+        new("DOC_VAT_LINE_MISSING", "Zaúčtovaná faktúra s DPH bez riadku 343", "EUD", false, new[] { "DOC_VAT_LINE_MISSING" }, PostedInvoicesWithoutVatLine),
+        new("CASH_NEGATIVE_BALANCE", "Záporný zostatok pokladnice", "EUD", false, new[] { "CASH_NEGATIVE_BALANCE" }, NegativeCashBalance),
+        new("DOC_NUMBER_GAP", "Medzery v číslovaní dokladov", "Fakturácia", false, new[] { "DOC_NUMBER_GAP" }, NumberingGaps),
+        new("DOC_DUPLICATE_VS", "Rovnaký variabilný symbol na viacerých otvorených faktúrach", "Fakturácia", false, new[] { "DOC_DUPLICATE_VS" }, DuplicateVariableSymbols),
+        new("DOC_PARTNER_NO_ICO", "Faktúra pre firmu bez IČO", "Fakturácia", false, new[] { "DOC_PARTNER_NO_ICO" }, InvoicesWithPartnerWithoutIco),
+        new("DOC_DUE_BEFORE_ISSUE", "Splatnosť pred dátumom vystavenia", "Fakturácia", true, new[] { "DOC_DUE_BEFORE_ISSUE" }, DueBeforeIssue),
+        new("DOC_NO_EXTERNAL_NUMBER", "Došlá faktúra bez čísla dodávateľa", "Fakturácia", false, new[] { "DOC_NO_EXTERNAL_NUMBER" }, ReceivedWithoutExternalNumber),
+        new("DOC_OVERDUE_NO_REMINDER", "Faktúra dlho po splatnosti bez upomienky", "Fakturácia", false, new[] { "DOC_OVERDUE_NO_REMINDER" }, OverdueWithoutReminder),
+        new("DOC_ITEM_VAT_MISMATCH", "DPH položky nesedí so základom a sadzbou", "Fakturácia", false, new[] { "DOC_ITEM_VAT_MISMATCH" }, ItemVatMismatch),
+        new("DOC_LINKED_QTY_MISMATCH", "Množstvá prepojených dokladov a výdajok", "Fakturácia", false, new[] { "DOC_LINKED_QTY_MISMATCH", "STOCK_ISSUE_QTY_MISMATCH" }, LinkedQuantities),
+        new("STOCK_NEGATIVE_QTY", "Záporný stav skladovej karty", "Sklad", false, new[] { "STOCK_NEGATIVE_QTY" }, NegativeStock),
+        new("STOCK_ZERO_AVG_PRICE", "Zásoba bez ocenenia", "Sklad", true, new[] { "STOCK_ZERO_AVG_PRICE" }, StockWithoutAvgPrice),
+        new("STOCK_MOVEMENT_EMPTY", "Skladový pohyb bez položiek", "Sklad", false, new[] { "STOCK_MOVEMENT_EMPTY" }, MovementsWithoutLines),
+        new("ASSET_DEPRECIATION_MISSING", "Majetok v užívaní bez zaúčtovaných odpisov", "Majetok", false, new[] { "ASSET_DEPRECIATION_MISSING" }, AssetsWithoutDepreciation),
+        new("ASSET_PRICE_INVALID", "Majetok s nekladnou obstarávacou cenou", "Majetok", false, new[] { "ASSET_PRICE_INVALID" }, AssetsWithInvalidPrice),
+        new("PARTNER_DUPLICATE_ICO", "Viac aktívnych partnerov s rovnakým IČO", "Číselníky", false, new[] { "PARTNER_DUPLICATE_ICO" }, PartnersWithDuplicateIco),
+        new("PARTNER_INVALID_IBAN", "Partner s neplatným IBAN", "Číselníky", false, new[] { "PARTNER_INVALID_IBAN" }, PartnersWithInvalidIban),
+        new("ACCOUNT_INACTIVE_USED", "Neaktívny účet so zápismi", "Číselníky", true, new[] { "ACCOUNT_INACTIVE_USED" }, InactiveAccountsInUse),
+        new("VAT_DOC_IN_CLOSED_PERIOD", "Doklad v uzavretom období DPH", "DPH", false, new[] { "VAT_DOC_IN_CLOSED_PERIOD" }, DocumentsInClosedVatPeriod),
+        new("ACC_431_NOT_DISTRIBUTED", "Nerozdelený výsledok hospodárenia (431)", "EUD", false, new[] { "ACC_431_NOT_DISTRIBUTED" }, ResultNotDistributed),
+        new("FX_DIFF_ACCOUNT_TAX_FLAG", "Kurzové rozdiely na účte s nesprávnym daňovým príznakom", "EUD", false, new[] { "FX_DIFF_ACCOUNT_TAX_FLAG" }, FxDifferenceAccounts),
+        new("VAT_343_MISMATCH", "Zostatok účtov 343 oproti priznaniu DPH", "DPH", false, new[] { "VAT_343_MISMATCH" }, VatAccountVsReturn),
+        new("VAT_69_12_LIMIT", "Prenos daňovej povinnosti pri mobilných telefónoch a integrovaných obvodoch – limit 5 000 €", "DPH", false, new[] { "VAT_69_12_LIMIT" }, ReverseChargeLimit),
+        new("VAT_EU_REGIME", "Plnenie do EÚ bez IČ DPH odberateľa", "DPH", false, new[] { "VAT_EU_NO_VATID", "VAT_EU_CODE_NOT_EU" }, EuSupplyWithoutVatId),
+        new("VAT_THIRD_SERVICE_SK_VAT", "Služba firme z tretieho štátu so slovenskou DPH", "DPH", false, new[] { "VAT_THIRD_SERVICE_SK_VAT" }, ThirdCountryServiceWithSkVat),
+        new("VAT_OSS_THRESHOLD", "Predaj zákazníkom bez IČ DPH v iných štátoch EÚ nad 10 000 € (OSS)", "DPH", false, new[] { "VAT_OSS_THRESHOLD" }, OssThreshold),
+    ];
+
+    public const decimal OssLimit = 10000m;
+
+    private static readonly CultureInfo Sk = CultureInfo.GetCultureInfo("sk-SK");
+    private static readonly Regex TrailingDigits = new(@"^(?<stem>.*?)(?<num>\d+)$", RegexOptions.Compiled);
+
+    public static IEnumerable<ControlFinding> DocumentsInClosedVatPeriod(ControlData d)
+    {
+        var closings = d.VatClosings.Where(c => !c.IsCancelled).ToList();
+        if (closings.Count == 0) yield break;
+        var singleEntry = d.Vat?.SingleEntry == true;
+        foreach (var doc in d.Documents.Where(x => VatClosingEndpoints.EntersReturnByVatDate(x)
+                                                   && VatClosingEndpoints.IsInReturn(x, singleEntry)
+                                                   && !x.VatLocked))
+        {
+            var vatDate = doc.VatApplyDate ?? doc.TaxDate;
+            var closing = closings.FirstOrDefault(c => vatDate >= c.PeriodFrom && vatDate <= c.PeriodTo);
+            if (closing is null) continue;
+            yield return F("VAT_DOC_IN_CLOSED_PERIOD", ControlSeverity.Warning, "DPH",
+                "Document", doc.Id, doc.Number,
+                "Doklad v uzavretom období DPH",
+                $"{TypeName(doc.Type)} {doc.Number} má dátum DPH {D(doc.TaxDate)} v období uzávierky DPH " +
+                $"č. {closing.SequenceNo} ({D(closing.PeriodFrom)} – {D(closing.PeriodTo)}), ale nie je v nej zahrnutý.",
+                "Podané priznanie DPH za toto obdobie nesúhlasí s evidenciou – doklad v ňom chýba.",
+                "Podajte dodatočné priznanie DPH za dané obdobie, alebo presuňte dátum DPH dokladu do otvoreného obdobia.",
+                DocRoute(doc));
+        }
+    }
+
+    public static IEnumerable<ControlFinding> ResultNotDistributed(ControlData d)
+    {
+        var today = DateOnly.FromDateTime(DateTime.Today);
+        foreach (var fy in d.FiscalYears)
+        {
+            var entries = d.Entries.Where(e => e.FiscalYear == fy.Year && e.Period != JournalPeriod.ClosingAdjustment).ToList();
+            if (!entries.Any(e => e.Period == JournalPeriod.Opening)) continue;
+            var balance = Money.R2(entries.SelectMany(e => e.Lines)
+                .Where(l => l.AccountNumber.StartsWith("431"))
+                .Sum(l => l.Credit - l.Debit));
+            if (balance == 0) continue;
+            var overdue = today > fy.To;
+            yield return F("ACC_431_NOT_DISTRIBUTED",
+                overdue ? ControlSeverity.Error : ControlSeverity.Warning,
+                "EUD", "FiscalYear", fy.Id, fy.Year.ToString(),
+                "Výsledok hospodárenia v schvaľovaní nie je rozúčtovaný",
+                $"Účet 431 má v roku {fy.Year} zostatok {M(Math.Abs(balance))} ({(balance > 0 ? "zisk" : "strata")} minulého roka prevedený otvorením účtovných kníh).",
+                overdue
+                    ? "Rok skončil, ale o rozdelení výsledku minulého roka sa neúčtovalo – súvaha vykazuje nerozdelený výsledok na účte 431."
+                    : "Do konca roka treba zaúčtovať rozdelenie zisku alebo vysporiadanie straty podľa rozhodnutia valného zhromaždenia.",
+                "Zaúčtujte interný doklad: 431 → 428 (nerozdelený zisk), 421 (zákonný rezervný fond), 364 (podiely na zisku) alebo 429 (neuhradená strata).",
+                "/journal");
+        }
+    }
+
+    public static IEnumerable<ControlFinding> VatAccountVsReturn(ControlData d)
+    {
+        if (d.VatCoefficient < 1m) yield break;
+        var byPayment = d.Documents.Where(x => x.VatOnPayment || x.Type is DocumentType.CreditNote or DocumentType.DebitNote)
+            .Select(x => x.Id).ToHashSet();
+        foreach (var c in d.VatClosings.Where(c => !c.IsCancelled))
+        {
+            var docIds = d.Documents.Where(x => !byPayment.Contains(x.Id) && !x.VatNotApplied && !x.IsOpeningItem
+                    && x.Status != DocumentStatus.Drawn
+                    && (x.VatApplyDate ?? x.TaxDate) >= c.PeriodFrom && (x.VatApplyDate ?? x.TaxDate) <= c.PeriodTo)
+                .Select(x => x.Id).ToHashSet();
+            var instalments = d.Entries.Where(e => !e.DocumentId.HasValue && d.InstalmentEntryIds.Contains(e.Id)
+                    && e.Period != JournalPeriod.ClosingAdjustment
+                    && e.Date >= c.PeriodFrom && e.Date <= c.PeriodTo).ToList();
+            var manual = d.Entries.Where(e => !e.DocumentId.HasValue && !d.InstalmentEntryIds.Contains(e.Id)
+                    && e.Period == JournalPeriod.Regular
+                    && e.Date >= c.PeriodFrom && e.Date <= c.PeriodTo
+                    && e.Lines.Any(l => l.VatSumType is { } t && SumTypeCatalog.Find(t)?.IsVat == true)).ToList();
+            var bookedOnPayment = d.Entries.Where(e => e.DocumentId is { } id && byPayment.Contains(id)
+                    && e.Period != JournalPeriod.ClosingAdjustment
+                    && e.Date >= c.PeriodFrom && e.Date <= c.PeriodTo).ToList();
+            var diff = Money.R2(c.OutputVat - c.InputVat);
+            if (docIds.Count == 0 && instalments.Count == 0 && manual.Count == 0 && diff == 0) continue;
+            var journal = Money.R2(d.Entries
+                    .Where(e => e.DocumentId is { } id && docIds.Contains(id) && e.Period != JournalPeriod.ClosingAdjustment)
+                    .SelectMany(e => e.Lines).Where(l => l.AccountNumber.StartsWith("343"))
+                    .Sum(l => l.Credit - l.Debit)
+                + bookedOnPayment.SelectMany(e => e.Lines).Where(l => l.AccountNumber.StartsWith("343"))
+                    .Sum(l => l.Credit - l.Debit)
+                + instalments.SelectMany(e => e.Lines).Where(l => l.AccountNumber.StartsWith("343"))
+                    .Sum(l => l.Credit - l.Debit)
+                + manual.SelectMany(e => e.Lines).Where(l => l.AccountNumber.StartsWith("343"))
+                    .Sum(l => l.Credit - l.Debit));
+            var difference = Money.R2(journal - diff);
+            if (Math.Abs(difference) <= 0.05m) continue;
+            yield return F("VAT_343_MISMATCH", ControlSeverity.Warning, "DPH",
+                "VatClosing", c.Id, c.SequenceNo.ToString(),
+                "Zostatok účtu 343 nesúhlasí s priznaním DPH",
+                $"Uzávierka DPH č. {c.SequenceNo} ({D(c.PeriodFrom)} – {D(c.PeriodTo)}): priznanie vykazuje daň {M(diff)}, " +
+                $"z dokladov obdobia je na účtoch 343 zaúčtovaných {M(journal)} (rozdiel {M(difference)}).",
+                "Daňová povinnosť v priznaní a v účtovníctve sa líšia – obratová predvaha účtu 343 nesedí s podaným priznaním.",
+                "Skontrolujte doklady obdobia bez zaúčtovanej DPH, ručne opravené zápisy na 343 (interný doklad s DPH nesie na riadkoch typ sumy) a doklady zaúčtované na iný účet DPH; po oprave podajte dodatočné priznanie.",
+                "/vat/closings");
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Briremex.Api.Features.Demo;
+
+public class DemoSeeder
+{
+}

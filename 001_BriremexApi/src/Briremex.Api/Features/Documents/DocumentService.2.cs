@@ -1,0 +1,154 @@
+using Microsoft.EntityFrameworkCore;
+using Briremex.Api.Domain;
+using Briremex.Api.Features.Vat;
+using Briremex.Api.Infrastructure;
+using DocType = Briremex.Api.Domain.DocumentType;
+
+namespace Briremex.Api.Features.Documents;
+
+public partial class DocumentService
+{
+    /// <summary>Vytvorí účtovný návrh – pravidlo podľa typu dokladu + DPH rozpisom.</summary>
+    private async Task<PostingPlan> DraftAsync(Document d)
+    {
+        var date = d.AccountingDate ?? d.TaxDate;
+        var rule = await lod.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type)
+                   ?? throw ApiException.BadRequest("Chýba účtovný predpis pre tento typ dokladu.");
+        var accounts = await lod.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToHashSetAsync();
+        var vatStatus = await VatPolicy.OfAsync(lod, d.CompanyId);
+        var booksVat = vatStatus.BooksVat;
+        var allRates = await VatRates.AllAsync(lod);
+        var ratesByCode = VatRates.At(allRates, d.TaxDate);
+
+        var lines = new List<JournalLine>();
+        var sign = d.Type is DocType.CreditNote or DocType.DebitNote ? -1m : 1m;
+
+        var issued = IsIssued(d.Type);
+
+        // suma v mene dokladu prepočítaná na EUR a zaokrúhlená
+        decimal Round(decimal amount) => Money.R2(VatAmounts.ToEur(amount, d.Currency, d.ExchangeRate));
+
+        // pokladničná kniha v cudzej mene: výdajka sa oceňuje kurzom podľa nastavenia pokladne
+        CashRegister? register = d.CashRegisterId is null ? null : await lod.CashRegisters.FindAsync(d.CashRegisterId);
+        if (register is not null && d.Type == DocType.CashExpense && d.Currency != "EUR" && register.Valuation != CashValuation.CnbDaily)
+            d.ExchangeRate = await CashValuations.RateForExpenseAsync(lod, register, d);
+
+        // protiúčet: z dokladu, inak účet pravidla podľa typu dokladu
+        var f = d.CounterAccount ?? d.Type switch
+        {
+            DocType.IssuedInvoice or DocType.CreditNote => rule.ReceivableAccount,
+            DocType.ReceivedInvoice or DocType.DebitNote => rule.PayableAccount,
+            DocType.CashExpense or DocType.CashReceipt => register?.AccountNumber ?? rule.CashAccount,
+            DocType.BankStatement => rule.BankAccount,
+            _ => rule.ReceivableAccount
+        };
+        var total = Round(d.TotalGross) * sign;
+        lines.Add(Line(f, issued ? total : 0, issued ? 0 : total, d.PartnerId, $"{d.Number} {d.PartnerName}".Trim()));
+
+        var items = d.Items.Where(i => !i.IsAdvancePayment).ToList();
+
+        // výnos/náklad podľa účtu položky; neplátca účtuje v brutto
+        foreach (var g in items.GroupBy(i => i.AccountNumber ?? rule.DefaultItemAccount))
+        {
+            var openSide = Round(g.Sum(i => booksVat ? i.LineTotal : i.LineTotalWithVat)) * sign;
+            lines.Add(Line(g.Key, issued ? 0 : openSide, issued ? openSide : 0, d.PartnerId, g.First().Description));
+        }
+
+        if (booksVat)
+        {
+            foreach (var vat in DocumentMapping.VatSummary(items).Where(v => v.Vat != 0))
+            {
+                var vatSigned = Round(vat.Vat) * sign;
+                lines.Add(Line(VatRates.VatAccount(ratesByCode.GetValueOrDefault(vat.VatRateCode), rule, issued, d.VatNotApplied), issued ? 0 : vatSigned, issued ? vatSigned : 0, d.PartnerId, $"DPH {vat.Rate:0.##} %", vat.VatRateCode));
+            }
+        }
+
+        var defaultCardIds = VatSumTypes.StockIdsForDefault([d]);
+        var defaultCards = defaultCardIds.Count == 0
+            ? new Dictionary<Guid, StockItem>()
+            : await lod.StockItems.Where(x => defaultCardIds.Contains(x.Id)).ToDictionaryAsync(i => i.Id);
+
+        var bar = items.Select(i => (i, s: VatSumTypes.For(i, d, defaultCards)));
+
+        // samozdanenie: odpočítanie aj daňová povinnosť podľa typu sumy
+        foreach (var g in bar.Where(x => SelfAssessment.Applies(x.s)).GroupBy(x => x.s.Code, x => x.i))
+        {
+            var st = SumTypeCatalog.Find(g.Key);
+            var pct = st.RatePercent ?? 0m;
+            if (pct <= 0) continue;
+            var (road, ravd) = SelfAssessment.TaxCodes(st);
+            var rate = ratesByCode.Values.FirstOrDefault(r => r.RatePercent == pct)
+                       ?? allRates.Where(r => r.RatePercent == pct).OrderByDescending(r => r.ValidFrom).FirstOrDefault();
+            var rc = rate?.Code ?? pct.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            var label = $"{SelfAssessment.RegimeLabel(st)} {SelfAssessment.Pct(pct)}";
+
+            decimal DefaultRowValue(IEnumerable<DocumentItem> rows) => Round(rows.Sum(i => i.LineTotal) * pct / 100m) * sign;
+
+            decimal v;
+            if (booksVat)
+            {
+                v = DefaultRowValue(g);
+                if (v == 0) continue;
+                lines.Add(Line(VatRates.VatAccount(rate, rule, false, false), v, 0m, d.PartnerId, $"DPH – odpočítanie, {label}", rc, ravd.Code, ravd.KvSection));
+            }
+            else
+            {
+                // č. 49 ods. 1: bez nároku na odpočítanie sa DPH prirátava k nákladu položky
+                var ownTax = g.GroupBy(i => i.AccountNumber ?? rule.DefaultItemAccount)
+                    .Select(x => (Acc: x.Key, V: DefaultRowValue(x))).Where(r => r.V != 0).ToList();
+                v = ownTax.Sum(r => r.V);
+                if (v == 0) continue;
+                foreach (var (acc, av) in ownTax)
+                    lines.Add(Line(acc, av, 0, d.PartnerId, $"DPH bez nároku na odpočítanie (§ 49 ods. 1), {label}", rc));
+            }
+            lines.Add(Line(VatRates.VatAccount(rate, rule, true, false), 0, v, d.PartnerId, $"DPH – daňová povinnosť, {label}", rc, road.Code, road.KvSection));
+        }
+
+        // preddavky – účet preddavku a DPH z preddavku
+        foreach (var g in d.Items.Where(i => i.IsAdvancePayment).GroupBy(i => i.AdvanceDocumentId))
+        {
+            var firstAcc = g.First().AccountNumber;
+            var advAcc = firstAcc != null && firstAcc.StartsWith(AdvanceAccount(d.Type)[..3]) ? firstAcc : AdvanceAccount(d.Type);
+
+            var gross = Round(g.Sum(i => booksVat ? i.LineTotal : i.LineTotalWithVat)) * sign;
+            lines.Add(Line(advAcc, issued ? 0 : gross, issued ? gross : 0, d.PartnerId, g.First().Description));
+
+            if (!booksVat) continue;
+
+            foreach (var vat in DocumentMapping.VatSummary(g).Where(v => v.Vat != 0))
+            {
+                var taxSigned = Round(vat.Vat) * sign;
+                lines.Add(Line(VatRates.VatAccount(ratesByCode.GetValueOrDefault(vat.VatRateCode), rule, issued, false), issued ? 0 : taxSigned, issued ? taxSigned : 0, d.PartnerId, $"DPH z preddavku {vat.Rate:0.##} %", vat.VatRateCode));
+            }
+        }
+
+        if (d.Rounding != 0)
+        {
+            var rounding = Round(d.Rounding) * sign;
+            lines.Add(Line(rounding > 0 ? "648.000" : "548.000", issued ? 0 : rounding, issued ? rounding : 0, d.PartnerId, "Zaokrúhlenie"));
+        }
+
+        // rozdiel medzi hlavičkou a súčtom ostatných riadkov
+        var diff = Money.R2(total - (lines.Skip(1).Sum(l => l.Credit) - lines.Skip(1).Sum(l => l.Debit)) * (issued ? 1 : -1));
+        if (diff != 0)
+            lines.Add(Line(diff > 0 ? "648.000" : "548.000", issued ? 0 : diff, issued ? diff : 0, d.PartnerId, "Rozdiel súčtu položiek a hlavičky dokladu"));
+
+        // záporné sumy sa presúvajú na opačnú stranu
+        foreach (var l in lines)
+        {
+            if (l.Debit < 0)
+            {
+                l.Credit = -l.Debit;
+                l.Debit = 0;
+            }
+            if (l.Credit < 0)
+            {
+                l.Debit = -l.Credit;
+                l.Credit = 0;
+            }
+        }
+
+        var unknown = lines.Select(l => l.AccountNumber).Where(a => !accounts.Contains(a)).Distinct().ToList();
+        return new PostingPlan(date, lines, unknown);
+    }
+}

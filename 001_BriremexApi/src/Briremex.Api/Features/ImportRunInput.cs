@@ -1,0 +1,9 @@
+namespace Briremex.Api.Features;
+
+public record ImportRunInput(
+    string Path,
+    bool ImportPartners = true,
+    bool ImportAccounts = true,
+    bool ImportInvoices = true,
+    bool ImportStock = true,
+    bool ImportAssets = true);

@@ -1,0 +1,3 @@
+namespace Briremex.Api.Features.Support;
+
+public record TicketDraftDto(string Body, string? Author, DateTime? UpdatedAt);

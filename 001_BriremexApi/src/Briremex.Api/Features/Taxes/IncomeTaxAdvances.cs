@@ -1,0 +1,3 @@
+namespace Briremex.Api.Features;
+
+public record IncomeTaxAdvances(string Kind, decimal Amount, List<DateOnly> DueDates);

@@ -1,0 +1,3 @@
+namespace Briremex.Api.Features.Superadmin;
+
+public record LoginLinkDto(bool Sent, string Link);

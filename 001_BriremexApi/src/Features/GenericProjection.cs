@@ -1,0 +1,10 @@
+using System.Linq.Expressions;
+using Microsoft.EntityFrameworkCore;
+using Briremex.Data;
+
+namespace Briremex.Api.Features;
+
+public record SzKey(string Account, Guid? Cc, Guid? Proj, Guid? Act);
+
+public record EntryBrief(Guid Id, int Number, DateOnly Date, string Description, int Lines, decimal Total,
+    bool IsLocked);

@@ -1,0 +1,239 @@
+using System.Globalization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Serialization;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Briremex.Api.Data;
+using Briremex.Api.Domain;
+using Briremex.Api.Infrastructure;
+
+namespace Briremex.Api.Features.Sync;
+
+public static class OfflineReplay
+{
+    public const string Header = "X-Briremex-Offline";
+    public const int MaxBytes = 4 * 1024 * 1024;
+
+    internal sealed record Request(DocumentCommand Command, string Hash, string Body, string Path);
+
+    public static async Task Guard(HttpContext http, Func<Task> next)
+    {
+        var req = http.Request;
+        if (!req.Headers.ContainsKey(Header))
+        {
+            if (DocumentCommand.Current is null && req.Method is not "GET" and not "HEAD" and not "OPTIONS" &&
+                (http.User.Identity?.IsAuthenticated ?? false) &&
+                http.RequestServices.GetRequiredService<IConfiguration>().GetValue<bool>("Replica:WriteEnabled"))
+                await CheckOnlineWriter(http);
+            await next(); return;
+        }
+        if (!DocumentCommand.Supports(req) ||
+            http.GetEndpoint()?.Metadata.GetMetadata<OfflineDocumentEndpoint>() is null)
+            throw DocumentCommand.Unavailable();
+        var db = http.RequestServices.GetRequiredService<AppDbContext>();
+        var device = (await OfflineLeases.Access(http, db, http.RequestAborted)).Item3;
+        var command = ReadHeaders(http, device);
+        if (req.ContentLength > MaxBytes) throw TooLarge();
+        var original = req.Body;
+        await using var bytes = new MemoryStream();
+        var chunk = new byte[16 * 1024];
+        int read;
+        while ((read = await original.ReadAsync(chunk, http.RequestAborted)) > 0)
+        {
+            if (bytes.Length + read > MaxBytes) throw TooLarge();
+            bytes.Write(chunk, 0, read);
+        }
+        var operation = $"{req.Method} {req.Path}{req.QueryString}";
+        using var sha = IncrementalHash.CreateHash(HashAlgorithmName.SHA256);
+        sha.AppendData(Encoding.UTF8.GetBytes(operation + "\n" + command.BaseVersion + "\n"));
+        sha.AppendData(bytes.GetBuffer(), 0, (int)bytes.Length);
+        http.Items[typeof(Request)] = new Request(command, Convert.ToHexString(sha.GetHashAndReset()),
+            Encoding.UTF8.GetString(bytes.GetBuffer(), 0, (int)bytes.Length), operation);
+        bytes.Position = 0;
+        req.Body = bytes;
+        try { await next(); } finally { req.Body = original; }
+    }
+
+    /// <summary>
+    /// Kým má firma aktívny offline prenájom, online zápisy do denníka, uzávierok, číselných radov a
+    /// účtovanie dokladov sú zamietnuté. Rovnako sú zamietnuté úpravy dokladov, ktoré drží offline prenájom.
+    /// Ostatné online zápisy prechádzajú.
+    /// </summary>
+    private static async Task CheckOnlineWriter(HttpContext http)
+    {
+        var segments = http.Request.Path.Value?.Trim('/').ToLowerInvariant().Split('/') ?? [];
+        if (segments.Length < 2 || segments[0] != "api") return;
+        var document = segments[1] == "documents";
+        var protectedOp = segments[1] is "journal" or "closings" or "year-end" or "vat-closings"
+                or "vat-summary-closings" or "number-series" || segments.Contains("post") || segments.Contains("unpost")
+                || segments.Contains("bulk-post") || segments.Contains("post-due") ||
+            (document && (segments.Contains("issue") || segments.Contains("renumber") || segments.Contains("payments") ||
+                new[] { "post", "issue" }.Any(k => bool.TryParse(http.Request.Query[k], out var v) && v)));
+        Guid id = Guid.Empty;
+        var documentMutate = document && segments.Length >= 3 && Guid.TryParse(segments[2], out id);
+        if (!protectedOp && !documentMutate) return;
+        var db = http.RequestServices.GetRequiredService<AppDbContext>();
+        if (db.CurrentCompanyId == Guid.Empty) return;
+        var now = http.RequestServices.GetRequiredService<TimeProvider>().GetUtcNow().UtcDateTime;
+        if (await OfflineLeases.Active(db, db.CurrentCompanyId, now)
+                .AsNoTracking().FirstOrDefaultAsync(http.RequestAborted) is not { } lease) return;
+        if (protectedOp || await db.Documents.AnyAsync(
+                d => d.Id == id && d.OfflineLeaseId == lease.LeaseId, http.RequestAborted))
+            throw OfflineLeases.Locked(http, lease.ExpiresAt, now);
+    }
+
+    private static ApiException TooLarge() => new(StatusCodes.Status413PayloadTooLarge,
+        "Doklad je príliš veľký", null, null, "offline_body_too_large");
+
+    private static DocumentCommand ReadHeaders(HttpContext http, Guid device)
+    {
+        var req = http.Request;
+        var values = new Dictionary<string, string>(StringComparer.Ordinal);
+        if (req.Headers[Header].Count != 1) throw InvalidHeader();
+        foreach (var item in req.Headers[Header].ToString().Split(';'))
+        {
+            var pair = item.Trim().Split('=', 2);
+            if (pair.Length != 2 || !values.TryAdd(pair[0], pair[1])) throw InvalidHeader();
+        }
+        if (values.GetValueOrDefault("schema") != "documents-v1")
+            throw ApiException.Conflict("Verzia offline schémy sa nezhoduje so serverom.", "sync_epoch_changed");
+        if (values.Count != 4 || req.Headers["Idempotency-Key"].Count != 1
+            || !Guid.TryParseExact(req.Headers["Idempotency-Key"].ToString(), "D", out var operation) || operation == Guid.Empty
+            || !Guid.TryParseExact(values.GetValueOrDefault("lease"), "D", out var lease) || lease == Guid.Empty
+            || !long.TryParse(values.GetValueOrDefault("seq"), NumberStyles.None, CultureInfo.InvariantCulture, out var sequence) || sequence <= 0
+            || !DateTimeOffset.TryParse(values.GetValueOrDefault("at"), CultureInfo.InvariantCulture,
+                DateTimeStyles.AssumeUniversal, out var stamped))
+            throw InvalidHeader();
+        var baseValues = req.Headers["X-Briremex-Base"];
+        if (baseValues.Count > 1 || (baseValues.Count == 1 &&
+            (baseValues[0] is not { Length: 64 } b || !b.All(Uri.IsHexDigit))))
+            throw InvalidHeader();
+        return new DocumentCommand(operation, lease, device, sequence, stamped.UtcDateTime, false,
+            baseValues.FirstOrDefault()?.ToUpperInvariant());
+    }
+    private static ApiException InvalidHeader() =>
+        ApiException.BadRequest("Neplatná hlavička offline príkazu.", "offline_header_invalid");
+}
+
+public sealed class OfflineDocumentEndpoint;
+
+public static class OfflineDocumentExtensions
+{
+    public static RouteHandlerBuilder OfflineDocument(this RouteHandlerBuilder builder) =>
+        builder.WithMetadata(new OfflineDocumentEndpoint()).AddEndpointFilter<OfflineDocumentFilter>();
+}
+
+public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<Microsoft.AspNetCore.Http.Json.JsonOptions> json,
+    TimeProvider clock) : IEndpointFilter
+{
+    [System.Diagnostics.CodeAnalysis.SuppressMessage("Usage", "EF1002:Risk of vulnerability to SQL injection.",
+        Justification = "All values are interpolated as SQL parameters; no user-provided SQL text is executed raw.")]
+    public async ValueTask<object?> InvokeAsync(EndpointFilterInvocationContext context, EndpointFilterDelegate next)
+    {
+        var http = context.HttpContext;
+        var req = http.Request;
+        if (!http.Items.TryGetValue(typeof(OfflineReplay.Request), out var prior))
+        {
+            if (DocumentCommand.Current is null) return await next(context);
+            if (req.Headers.ContainsKey(OfflineReplay.Header)) throw DocumentCommand.Unavailable();
+            return await next(context);
+        }
+        var info = (OfflineReplay.Request)prior!;
+        var command = info.Command;
+        var db = http.RequestServices.GetRequiredService<AppDbContext>();
+        var user = (await OfflineLeases.Access(http, db, http.RequestAborted)).Item2;
+        DateTime? previous;
+        var company = (await OfflineLeases.Access(http, db, http.RequestAborted)).Item1;
+        await using (var existing = await db.Database.BeginTransactionAsync(http.RequestAborted))
+        {
+            previous = await db.Database.SqlQuery<DateTime?>(
+                    $"SELECT LastSequenceAt AS Value FROM DeviceSessions WHERE Id = {command.Device} AND RevokedAt IS NULL AND ExpiresAt > {clock.GetUtcNow().UtcDateTime}")
+                         .FirstOrDefaultAsync(http.RequestAborted)
+                     ?? throw ApiException.Unauthorized();
+            var receipt = await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
+                              r => r.OperationId == command.Operation, http.RequestAborted)
+                          ?? await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
+                              r => r.Device == command.Device && r.Sequence == command.Sequence,
+                              http.RequestAborted);
+            if (receipt is not null)
+            {
+                if (receipt.OperationId != command.Operation || receipt.Device != command.Device ||
+                    receipt.Sequence != command.Sequence || receipt.User != user ||
+                    receipt.Company != company || receipt.Path != info.Path ||
+                    receipt.RequestHash != info.Hash)
+                    throw ApiException.Conflict("Offline príkaz rovnakého ID patrí inému zápisu.", "offline_replay_mismatch");
+                return Response(http, receipt);
+            }
+            if (command.ClientAt <= previous) throw ApiException.Conflict(
+                "Offline príkaz nie je v zariadeniach v poradí. Obnovte online zápis a skúste znovu.", "offline_order_conflict");
+        }
+        var result = await next(context);
+        if (result is IStatusCodeHttpResult { StatusCode: 409 }) return result;
+        await using var tx = await db.Database.BeginTransactionAsync(http.RequestAborted);
+        var stored = await OfflineLeases.Active(db, company, command.ClientAt)
+            .FirstOrDefaultAsync(l => l.LeaseId == command.Lease, http.RequestAborted)
+            ?? throw OfflineLeases.Locked(http, command.ClientAt, clock.GetUtcNow().UtcDateTime);
+        var done = await db.Set<OfflineReceipt>().FirstOrDefaultAsync(
+                       r => r.OperationId == command.Operation, http.RequestAborted)
+                   ?? await db.Set<OfflineReceipt>().FirstOrDefaultAsync(
+                       r => r.Device == command.Device && r.Sequence == command.Sequence,
+                       http.RequestAborted);
+        if (done is not null)
+        {
+            if (done.OperationId != command.Operation || done.Device != command.Device ||
+                done.Sequence != command.Sequence || done.User != user || done.Company != company ||
+                done.Path != info.Path || done.RequestHash != info.Hash)
+                throw ApiException.Conflict("Offline príkaz rovnakého ID patrí inému zápisu.", "offline_replay_mismatch");
+            return Response(http, done);
+        }
+        var session = await db.Set<DeviceSession>().FirstOrDefaultAsync(
+            d => d.Id == command.Device && d.RevokedAt == null && d.ExpiresAt > clock.GetUtcNow().UtcDateTime,
+            http.RequestAborted) ?? throw ApiException.Unauthorized();
+        var nowUtc = clock.GetUtcNow().UtcDateTime;
+        session.LastSequenceAt = command.ClientAt;
+        var target = (await OfflineLeases.AuthorizedDocument(http, db, command.Lease, http.RequestAborted))?.Id;
+        var effective = command.EffectiveDate?.Date;
+        var receiptEntry = db.Set<OfflineReceipt>().Add(new OfflineReceipt
+        {
+            OperationId = command.Operation, Lease = command.Lease, Device = command.Device, User = user,
+            Company = company, Sequence = command.Sequence, ClientAt = command.ClientAt, ReceivedAt = nowUtc,
+            EffectiveDate = effective,
+            Path = info.Path, RequestHash = info.Hash,
+            Status = (result as IStatusCodeHttpResult)?.StatusCode ?? http.Response.StatusCode,
+            Response = (result as IValueHttpResult)?.Value is null ? null :
+                System.Text.Json.JsonSerializer.Serialize((result as IValueHttpResult)!.Value,
+                    json.Value.SerializerOptions),
+            Location = result?.GetType().GetProperty("Location")?.GetValue(result) as string,
+        });
+        db.ChangeTracker.DetectChanges();
+        var changed = db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged && e.State != EntityState.Detached && e.Entity is not OfflineReceipt && e.Entity is not DeviceSession && e.Entity is not OfflineLease).Select(e => e.Entity.GetType().Name).ToList();
+        target ??= db.ChangeTracker.Entries<Document>().FirstOrDefault(
+            e => e.State != EntityState.Unchanged)?.Entity.Id;
+        await db.SaveChangesAsync(http.RequestAborted);
+        db.Audit("OfflineSequence", "OfflineReceipt", command.Operation.ToString(),
+            additional: new Dictionary<string, string>
+            {
+                ["device"] = command.Device.ToString(),
+                ["sequence"] = command.Sequence.ToString(CultureInfo.InvariantCulture),
+                ["lease"] = command.Lease.ToString(),
+                ["offlineAt"] = command.ClientAt.ToString("O", CultureInfo.InvariantCulture),
+                ["status"] = receiptEntry.Entity.Status.ToString(CultureInfo.InvariantCulture),
+                ["method"] = http.Request.Method,
+                ["path"] = info.Path,
+                ["changed"] = string.Join(",", changed.Distinct()),
+                ["target"] = target?.ToString() ?? "",
+            }, company: company);
+        await db.SaveChangesAsync(http.RequestAborted);
+        await tx.CommitAsync(http.RequestAborted);
+        return Response(http, receiptEntry.Entity);
+    }
+
+    private static IResult Response(HttpContext http, OfflineReceipt receipt)
+    {
+        if (receipt.Location is not null) http.Response.Headers.Location = receipt.Location;
+        return Results.Content(receipt.Response,
+            receipt.Status < StatusCodes.Status400BadRequest ? "application/json; charset=utf-8" : "application/problem+json; charset=utf-8",
+            statusCode: receipt.Status);
+    }
+}

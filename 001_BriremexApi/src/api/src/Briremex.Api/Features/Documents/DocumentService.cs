@@ -1,0 +1,62 @@
+using Microsoft.EntityFrameworkCore;
+using Briremex.Api.Data;
+using Briremex.Api.Domain;
+using Briremex.Api.Infrastructure;
+
+namespace Briremex.Api.Features.Documents;
+
+public partial class DocumentService
+{
+    public async Task<Dictionary<Guid, decimal>> AlreadySettledAmounts(
+        IReadOnlyCollection<Guid> proformaIds, AppDbContext db)
+    {
+        var invoiceIds = await db.Documents
+            .Where(x => proformaIds.Contains(x.Id) && x.ConvertedToId != null)
+            .Select(x => x.Id).ToListAsync();
+        if (invoiceIds.Count == 0) return new Dictionary<Guid, decimal>();
+
+        var origins = invoiceIds.Select(AdvanceSettlementOrigin).ToList();
+        var rows = await db.DocumentPayments
+            .Where(p => p.Method == PaymentMethod.SetOff && p.JournalEntryId != null)
+            .Join(db.JournalEntries.Where(e => e.Origin != null && origins.Contains(e.Origin!)),
+                  p => p.JournalEntryId,
+                  e => e.Id,
+                  (p, e) => new { e.Origin, p.Amount })
+            .ToListAsync();
+        return rows
+            .GroupBy(r => Guid.Parse(r.Origin!.Substring(AdvanceSettlementOriginPrefix.Length)))
+            .ToDictionary(g => g.Key, g => Money.R2(g.Sum(r => r.Amount)));
+    }
+
+    public async Task<List<AdvanceVatRow>> AdvanceVat(DateOnly from, DateOnly to, AppDbContext db, bool singleEntry)
+    {
+        var docs = await db.Documents
+            .Include(d => d.Items)
+            .Include(d => d.Payments)
+            .Where(d => d.VatOnPayment && (int)d.Type == (int)DocumentType.Invoice
+                        && !d.IsOpeningItem && !d.VatNotApplied
+                        && d.TotalGross != 0
+                        && d.Payments.Any(p => p.Date >= from && p.Date <= to))
+            .InReturn(singleEntry)
+            .ToListAsync();
+
+        var rows = new List<AdvanceVatRow>();
+        foreach (var d in docs)
+        {
+            var vat = DocumentMapping.VatSummary(d).Where(v => v.Rate > 0).ToList();
+            foreach (var p in d.Payments.Where(p => p.Date >= from && p.Date <= to).OrderBy(p => p.Date))
+            {
+                var share = p.Amount / d.TotalGross;
+                foreach (var v in vat)
+                {
+                    var vatEur = Money.R2(Money.ToEur(v.Vat, d.Currency, d.ExchangeRate) * share);
+                    var netEur = Money.R2(Money.ToEur(v.Net, d.Currency, d.ExchangeRate) * share);
+                    if (vatEur == 0 && netEur == 0) continue;
+                    rows.Add(new AdvanceVatRow(d.Id, d.Number, d.Type, true, d.PartnerName, d.PartnerIcDph,
+                        p.Date, v.VatRateCode, v.Rate, netEur, vatEur));
+                }
+            }
+        }
+        return rows.OrderBy(r => r.Date).ThenBy(r => r.DocumentNumber).ToList();
+    }
+}

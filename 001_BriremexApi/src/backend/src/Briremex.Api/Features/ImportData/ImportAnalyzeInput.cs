@@ -1,0 +1,3 @@
+namespace Briremex.Api.Features;
+
+public record ImportAnalyzeInput(string Path);

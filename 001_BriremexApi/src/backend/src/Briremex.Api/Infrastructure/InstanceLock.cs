@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace Briremex.Api.Infrastructure;
+
+public static class InstanceLock
+{
+    private sealed class NoCompany : ICompanyContext
+    {
+        public Guid CompanyId => Guid.Empty;
+        public Guid RequireCompany() => throw new InvalidOperationException("Zámok úlohy nepracuje s firmou.");
+    }
+}

@@ -1,0 +1,16 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Briremex.Api.Data;
+
+
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace Briremex.Migrations.SqlServer.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261019211721_DocumentIsSimplifiedInvoice")]
+    public partial class DocumentIsSimplifiedInvoice : Migration
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations
+{
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261020115016_DocumentIsEkasaSummary")]
+    public partial class DocumentIsEkasaSummary : Migration
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations
+{
+    [DbContext(typeof(Briremex.Api.Data.AppDbContext))]
+    [Migration("20261101171701_FakturujIntegration")]
+    public partial class FakturujIntegration : Migration
+    {
+    }
+}

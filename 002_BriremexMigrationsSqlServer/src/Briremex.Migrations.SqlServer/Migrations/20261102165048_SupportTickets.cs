@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations;
+
+[DbContext(typeof(AppDbContext))]
+[Migration("20261102165048_SupportTickets")]
+public partial class SupportTickets : Migration
+{
+}

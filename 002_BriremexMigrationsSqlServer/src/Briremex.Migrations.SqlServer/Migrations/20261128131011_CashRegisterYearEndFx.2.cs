@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations;
+
+/// <inheritdoc />
+public partial class CashRegisterYearEndFx : Migration
+{
+}

@@ -1,0 +1,18 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations;
+
+public partial class RegistryRecords : Migration
+{
+    /// <inheritdoc />
+    protected override void Down(MigrationBuilder migrationBuilder)
+    {
+        migrationBuilder.DropTable(
+            name: "RegistryRecords");
+    }
+}

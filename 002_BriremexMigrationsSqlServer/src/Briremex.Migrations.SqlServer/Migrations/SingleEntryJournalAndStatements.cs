@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations;
+
+public partial class SingleEntryJournalAndStatements : Migration
+{
+}

@@ -1,0 +1,5 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+#nullable disable
+namespace Briremex.Migrations.SqlServer.Migrations {
+    public partial class GoodsLists : Migration { }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations
+{
+    [DbContext(typeof(Briremex.Api.Data.AppDbContext))]
+    [Migration("20261017082940_SecurityStampAndPostingConcurrency")]
+    public partial class SecurityStampAndPostingConcurrency : Migration
+    {
+    }
+}

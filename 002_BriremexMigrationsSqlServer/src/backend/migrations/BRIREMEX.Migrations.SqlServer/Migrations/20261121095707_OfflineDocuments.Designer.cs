@@ -1,0 +1,17 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Migrations.Operations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations
+{
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261121095707_OfflineDocuments")]
+    public partial class OfflineDocuments : Migration
+    {
+    }
+}

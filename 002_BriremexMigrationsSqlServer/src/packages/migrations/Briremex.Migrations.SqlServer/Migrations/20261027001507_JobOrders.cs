@@ -1,0 +1,17 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Briremex.Migrations.SqlServer.Migrations;
+
+/// <inheritdoc />
+public partial class JobOrders : Migration
+{
+    /// <inheritdoc />
+    protected override void Down(MigrationBuilder migrationBuilder)
+    {
+        migrationBuilder.DropTable(name: "JobOrderLines");
+
+        migrationBuilder.DropTable(name: "JobOrders");
+    }
+}

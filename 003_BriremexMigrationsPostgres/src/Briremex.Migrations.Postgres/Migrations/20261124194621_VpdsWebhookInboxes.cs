@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.Postgres.Migrations
+{
+    public partial class VpdsWebhookInboxes : Migration
+    {
+    }
+}

@@ -1,0 +1,15 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace Briremex.Migrations.Postgres.Migrations;
+
+/// <inheritdoc />
+[DbContext(typeof(AppDbContext))]
+[Migration("20261020115013_DocumentIsEkasaSummary")]
+public partial class DocumentIsEkasaSummary : Migration {
+}

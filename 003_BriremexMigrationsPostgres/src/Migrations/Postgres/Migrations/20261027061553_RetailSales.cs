@@ -1,0 +1,19 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.Postgres.Migrations
+{
+    public partial class RetailSales : Migration
+    {
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropTable(
+                name: "RetailSales");
+        }
+    }
+}

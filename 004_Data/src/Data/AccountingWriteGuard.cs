@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Storage;
+
+namespace Briremex.Api.Data;
+
+public interface IAccountingWriteGuard
+{
+    Task<IDbContextTransaction?> BeforeSetBasedWrite(AppDbContext db, Guid companyId, CancellationToken ct);
+
+    Task<IDbContextTransaction?> BeforeSave(AppDbContext db, CancellationToken ct);
+}
+
+public interface ICashJournalSourceGuard
+{
+    Task<IDbContextTransaction?> BeforeSave(AppDbContext db, CancellationToken ct);
+}

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.Sqlite.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261025131307_DeviceSessions")]
+    public partial class DeviceSessions : Migration
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Briremex.Migrations.Sqlite.Migrations;
+
+/// <inheritdoc />
+public partial class SecurityStampAndPostingConcurrency : Migration
+{
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.Sqlite.Migrations
+{
+    /// <inheritdoc />
+    public partial class GoodsLists : Migration
+    {
+    }
+}

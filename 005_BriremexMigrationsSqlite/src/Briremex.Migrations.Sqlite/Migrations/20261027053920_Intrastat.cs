@@ -1,0 +1,159 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.Sqlite.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261027053920_Intrastat")]
+    public partial class Intrastat : Migration
+    {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "CnCode",
+                table: "StockItems",
+                type: "TEXT",
+                maxLength: 8,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "NetWeightKg",
+                table: "StockItems",
+                type: "TEXT",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "OriginCountry",
+                table: "StockItems",
+                type: "TEXT",
+                maxLength: 2,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "SupplementaryUnit",
+                table: "StockItems",
+                type: "TEXT",
+                maxLength: 10,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "SupplementaryUnitFactor",
+                table: "StockItems",
+                type: "TEXT",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "IntrastatDeliveryTerms",
+                table: "Documents",
+                type: "TEXT",
+                maxLength: 3,
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "IntrastatExcluded",
+                table: "Documents",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "IntrastatTransactionKind",
+                table: "Documents",
+                type: "TEXT",
+                maxLength: 2,
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "IntrastatTransportMode",
+                table: "Documents",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "IntrastatArrivalThreshold",
+                table: "Companies",
+                type: "TEXT",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 1000000m);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "IntrastatDispatchThreshold",
+                table: "Companies",
+                type: "TEXT",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 1000000m);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "IntrastatEnabled",
+                table: "Companies",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: false);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "CnCode",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "NetWeightKg",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "OriginCountry",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "SupplementaryUnit",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "SupplementaryUnitFactor",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatDeliveryTerms",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatExcluded",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatTransactionKind",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatTransportMode",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatArrivalThreshold",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatDispatchThreshold",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatEnabled",
+                table: "Companies");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Briremex.Migrations.Sqlite.Migrations;
+
+public partial class SingleEntryJournalAndStatements : Migration
+{
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Briremex.Migrations.Sqlite.Migrations
+{
+    public partial class CalendarEventsAndTaxAdvances : Migration
+    {
+    }
+}

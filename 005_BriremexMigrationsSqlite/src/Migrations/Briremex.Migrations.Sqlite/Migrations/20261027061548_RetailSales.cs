@@ -1,0 +1,7 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Briremex.Migrations.Sqlite.Migrations;
+
+public partial class RetailSales : Migration
+{
+}

@@ -1,0 +1,18 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Briremex.Api.Data;
+
+#nullable disable
+
+namespace Briremex.Migrations.Sqlite.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261128130957_CashRegisterYearEndFx")]
+    public partial class CashRegisterYearEndFx : Migration
+    {
+        public CashRegisterYearEndFx()
+        {
+        }
+    }
+}
