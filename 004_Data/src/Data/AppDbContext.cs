@@ -8,6 +8,85 @@ namespace Briremex.Api.Data;
 
 public partial class AppDbContext : DbContext, IDataProtectionKeyContext
 {
+    protected override void ConfigureConventions(ModelConfigurationBuilder c)
+    {
+        c.Properties<decimal>().HavePrecision(18, 4);
+    }
+
+    protected override void OnModelCreating(ModelBuilder b)
+    {
+        b.ApplyConfigurationsFromAssembly(typeof(AppDbContext).Assembly);
+        b.Entity<UserCompany>().HasKey(x => new { x.UserId, x.CompanyId });
+        b.Entity<ControlFinding>().HasOne<ControlRun>().WithMany().HasForeignKey(x => x.RunId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<ControlFix>().HasOne<ControlRun>().WithMany().HasForeignKey(x => x.RunId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<InstalmentPlan>().HasMany(x => x.Instalments).WithOne().HasForeignKey(x => x.PlanId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<OffsetAgreement>().HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.AgreementId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<AccrualSchedule>().HasMany(x => x.Months).WithOne().HasForeignKey(x => x.ScheduleId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<InboundMail>().HasOne<SupportMessage>().WithMany().HasForeignKey(x => x.SupportMessageId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<TicketAttachment>().HasOne<SupportMessage>().WithMany().HasForeignKey(x => x.MessageId).OnDelete(DeleteBehavior.Cascade);
+        b.Entity<NumberSeries>().Property(x => x.Version).IsConcurrencyToken();
+        b.Entity<SingleEntryStatementInput>().Property(x => x.Revision).IsConcurrencyToken();
+        b.Entity<Account>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
+        b.Entity<Activity>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<Asset>().HasIndex(x => new { x.CompanyId, x.InventoryNumber }).IsUnique();
+        b.Entity<AuditEntry>().HasIndex(x => new { x.CompanyId, x.At });
+        b.Entity<BankLine>().HasIndex(x => new { x.BankStatementId, x.ExternalId }).IsUnique()
+            .HasFilter(Database.IsSqlServer() ? "[ExternalId] IS NOT NULL" : "\"ExternalId\" IS NOT NULL");
+        b.Entity<BankRule>().HasIndex(x => new { x.CompanyId, x.SequenceNo });
+        b.Entity<BankStatement>().HasIndex(x => new { x.CompanyId, x.BankAccountId, x.Number });
+        b.Entity<CashRegister>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<Complaint>().HasIndex(x => new { x.CompanyId, x.Year, x.Sequence }).IsUnique();
+        b.Entity<Complaint>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
+        b.Entity<ControlFinding>().HasIndex(x => new { x.RunId, x.SequenceNo });
+        b.Entity<ControlIgnore>().HasIndex(x => new { x.CompanyId, x.Code, x.EntityId });
+        b.Entity<CostCenter>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<Document>().HasIndex(x => x.SearchKey);
+        b.Entity<Document>().HasIndex(x => new { x.CompanyId, x.Type, x.Number });
+        b.Entity<Document>().HasIndex(x => new { x.CompanyId, x.ImportKey });
+        b.Entity<Document>().HasIndex(x => new { x.CompanyId, x.EkasaRegisterId });
+        b.Entity<DocumentEmailLog>().HasIndex(x => new { x.CompanyId, x.DocumentId });
+        b.Entity<EkasaRegister>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<Employee>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<ExchangeRate>().HasIndex(x => new { x.CompanyId, x.Date, x.Currency }).IsUnique();
+        b.Entity<GoodsList>().HasIndex(x => new { x.CompanyId, x.Year, x.Sequence }).IsUnique();
+        b.Entity<InboundMail>().HasIndex(x => x.DeliveryKey).IsUnique();
+        b.Entity<InstalmentPlan>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
+        b.Entity<Inventory>().HasIndex(x => new { x.CompanyId, x.AsOf });
+        b.Entity<JobOrder>().HasIndex(x => new { x.CompanyId, x.Year, x.Sequence }).IsUnique();
+        b.Entity<JournalEntry>().HasIndex(x => new { x.CompanyId, x.FiscalYear, x.Number }).IsUnique().HasDatabaseName(JournalNumbers.IndexName);
+        b.Entity<JournalLine>().HasIndex(x => x.AccountNumber);
+        b.Entity<NotesDocument>().HasIndex(x => new { x.CompanyId, x.Year }).IsUnique();
+        b.Entity<NumberSeries>().HasIndex(x => new { x.CompanyId, x.DocumentType, x.Year, x.Code }).IsUnique();
+        b.Entity<OffsetAgreement>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
+        b.Entity<Partner>().HasIndex(x => x.SearchKey);
+        b.Entity<Partner>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<PostingRule>().HasIndex(x => new { x.CompanyId, x.DocumentType }).IsUnique();
+        b.Entity<Project>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<PropertyAssignment>().HasIndex(x => new { x.CompanyId, x.Scope, x.TargetId });
+        b.Entity<PropertyDefinition>().HasIndex(x => new { x.CompanyId, x.Scope, x.Code }).IsUnique();
+        b.Entity<RegistryRecord>().HasIndex(x => new { x.CompanyId, x.Year, x.Sequence }).IsUnique();
+        b.Entity<ServiceItem>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<SmallAsset>().HasIndex(x => new { x.CompanyId, x.InventoryNumber }).IsUnique();
+        b.Entity<StockClosing>().HasIndex(x => new { x.CompanyId, x.ClosedThrough });
+        b.Entity<StockInventory>().HasIndex(x => new { x.CompanyId, x.AsOf });
+        b.Entity<StockItem>().HasIndex(x => x.SearchKey);
+        b.Entity<StockItem>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<StockMovement>().HasIndex(x => new { x.CompanyId, x.Number });
+        b.Entity<SzcpTemplate>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<TravelOrder>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
+        b.Entity<TripLog>().HasIndex(x => new { x.CompanyId, x.VehicleId, x.Date });
+        b.Entity<User>().HasIndex(x => x.Email).IsUnique();
+        b.Entity<ValuableMovement>().HasIndex(x => new { x.CompanyId, x.Date });
+        b.Entity<ValuableType>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<VatClosing>().HasIndex(x => new { x.CompanyId, x.SequenceNo }).IsUnique();
+        b.Entity<VatRate>().HasIndex(x => x.CompanyId);
+        b.Entity<VatSummaryClosing>().HasIndex(x => new { x.CompanyId, x.SequenceNo });
+        b.Entity<Vehicle>().HasIndex(x => new { x.CompanyId, x.Plate }).IsUnique();
+        b.Entity<Warehouse>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        ConfigureReferenceForeignKeys(b);
+        ApplyCompanyFilters(b);
+    }
+
     private void ApplyCompanyFilters(ModelBuilder b)
     {
         foreach (IMutableEntityType et in b.Model.GetEntityTypes()
@@ -94,6 +173,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
             (typeof(ControlIgnore), nameof(ControlIgnore.EntityId)),
             (typeof(ControlFinding), nameof(ControlFinding.FixId)),
             (typeof(ControlFix), nameof(ControlFix.EntityId)),
+            (typeof(ControlFix), nameof(ControlFix.FindingId)),
             (typeof(ControlFix), nameof(ControlFix.JournalEntryId)),
         };
         Dictionary<(Type, string), DeleteBehavior> deletes = new() {

@@ -1,0 +1,12 @@
+namespace Briremex.Api.Domain;
+
+public class NotesDocument : CompanyEntity
+{
+    public DateTime CreatedAt { get; set; }
+    public string? LastItemKey { get; set; }
+    public bool PrintEmptyItems { get; set; }
+    public AccountingUnitType UnitType { get; set; }
+    public DateTime UpdatedAt { get; set; }
+    public int Year { get; set; }
+    public List<NotesItem> Items { get; set; } = new();
+}
