@@ -25,11 +25,20 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         b.Entity<InboundMail>().HasOne<SupportMessage>().WithMany().HasForeignKey(x => x.SupportMessageId).OnDelete(DeleteBehavior.Cascade);
         b.Entity<TicketAttachment>().HasOne<SupportMessage>().WithMany().HasForeignKey(x => x.MessageId).OnDelete(DeleteBehavior.Cascade);
         b.Entity<NumberSeries>().Property(x => x.Version).IsConcurrencyToken();
+        b.Entity<StockItem>().Property(x => x.CnCode).HasMaxLength(8);
+        b.Entity<StockItem>().Property(x => x.OriginCountry).HasMaxLength(2);
+        b.Entity<StockItem>().Property(x => x.SupplementaryUnit).HasMaxLength(10);
+        b.Entity<Document>().Property(x => x.IntrastatDeliveryTerms).HasMaxLength(3);
+        b.Entity<Document>().Property(x => x.IntrastatTransactionKind).HasMaxLength(2);
+        b.Entity<BankLine>().Property(x => x.ExternalId).HasMaxLength(64);
+        b.Entity<BankLine>().Property(x => x.MatchedBy).HasMaxLength(32);
+        b.Entity<User>().Property(x => x.PreferencesJson).HasMaxLength(4000);
         b.Entity<SingleEntryStatementInput>().Property(x => x.Revision).IsConcurrencyToken();
         b.Entity<Account>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
         b.Entity<Activity>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
         b.Entity<Asset>().HasIndex(x => new { x.CompanyId, x.InventoryNumber }).IsUnique();
         b.Entity<AuditEntry>().HasIndex(x => new { x.CompanyId, x.At });
+        b.Entity<BankLine>().HasIndex(x => x.BankStatementId);
         b.Entity<BankLine>().HasIndex(x => new { x.BankStatementId, x.ExternalId }).IsUnique()
             .HasFilter(Database.IsSqlServer() ? "[ExternalId] IS NOT NULL" : "\"ExternalId\" IS NOT NULL");
         b.Entity<BankRule>().HasIndex(x => new { x.CompanyId, x.SequenceNo });
@@ -55,13 +64,17 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         b.Entity<JobOrder>().HasIndex(x => new { x.CompanyId, x.Year, x.Sequence }).IsUnique();
         b.Entity<JournalEntry>().HasIndex(x => new { x.CompanyId, x.FiscalYear, x.Number }).IsUnique().HasDatabaseName(JournalNumbers.IndexName);
         b.Entity<JournalLine>().HasIndex(x => x.AccountNumber);
+        b.Entity<JournalLine>().HasIndex(x => x.CostCenterId);
+        b.Entity<JournalLine>().HasIndex(x => x.ProjectId);
         b.Entity<NotesDocument>().HasIndex(x => new { x.CompanyId, x.Year }).IsUnique();
         b.Entity<NumberSeries>().HasIndex(x => new { x.CompanyId, x.DocumentType, x.Year, x.Code }).IsUnique();
         b.Entity<OffsetAgreement>().HasIndex(x => new { x.CompanyId, x.Number }).IsUnique();
         b.Entity<Partner>().HasIndex(x => x.SearchKey);
         b.Entity<Partner>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<Partner>().HasIndex(x => new { x.CompanyId, x.ExternalId });
         b.Entity<PostingRule>().HasIndex(x => new { x.CompanyId, x.DocumentType }).IsUnique();
         b.Entity<Project>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
+        b.Entity<PropertyAssignment>().HasIndex(x => x.PropertyId);
         b.Entity<PropertyAssignment>().HasIndex(x => new { x.CompanyId, x.Scope, x.TargetId });
         b.Entity<PropertyDefinition>().HasIndex(x => new { x.CompanyId, x.Scope, x.Code }).IsUnique();
         b.Entity<RegistryRecord>().HasIndex(x => new { x.CompanyId, x.Year, x.Sequence }).IsUnique();
@@ -79,7 +92,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         b.Entity<ValuableMovement>().HasIndex(x => new { x.CompanyId, x.Date });
         b.Entity<ValuableType>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
         b.Entity<VatClosing>().HasIndex(x => new { x.CompanyId, x.SequenceNo }).IsUnique();
-        b.Entity<VatRate>().HasIndex(x => x.CompanyId);
+        b.Entity<VatRate>().HasIndex(x => new { x.CompanyId, x.Code, x.ValidFrom });
         b.Entity<VatSummaryClosing>().HasIndex(x => new { x.CompanyId, x.SequenceNo });
         b.Entity<Vehicle>().HasIndex(x => new { x.CompanyId, x.Plate }).IsUnique();
         b.Entity<Warehouse>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();

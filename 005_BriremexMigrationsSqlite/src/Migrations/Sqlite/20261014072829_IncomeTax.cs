@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Migrations;
 #nullable disable
 
 namespace Briremex.Migrations.Sqlite.Migrations
@@ -7,45 +8,41 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Microsoft.EntityFrameworkCore.Migrations.Migration("20261014072829_IncomeTax")]
     public partial class IncomeTax : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
+
         /// <inheritdoc />
-        protected override void Up(Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder)
+        protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.AddColumn<bool>(
-                name: "Basic",
-                table: "PaySlip",
-                type: "INTEGER",
-                nullable: false,
-                defaultValue: false);
+            migrationBuilder.CreateTable(
+                name: "IncomeTaxReturns",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    AdjustmentsJson = table.Column<string>(type: "TEXT", nullable: false),
+                    LossDeduction = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                    NonDeductibleAccounts = table.Column<string>(type: "TEXT", nullable: false),
+                    Note = table.Column<string>(type: "TEXT", nullable: true),
+                    PaidAdvances = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                    UpdatedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Year = table.Column<int>(type: "INTEGER", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_IncomeTaxReturns", x => x.Id);
+                });
 
-            migrationBuilder.AddColumn<bool>(
-                name: "Long",
-                table: "PaySlip",
-                type: "INTEGER",
-                nullable: false,
-                defaultValue: false);
-
-            migrationBuilder.AddColumn<bool>(
-                name: "Short",
-                table: "PaySlip",
-                type: "INTEGER",
-                nullable: false,
-                defaultValue: false);
+            migrationBuilder.CreateIndex(
+                name: "IX_IncomeTaxReturns_CompanyId_Year",
+                table: "IncomeTaxReturns",
+                columns: new[] { "CompanyId", "Year" },
+                unique: true);
         }
 
         /// <inheritdoc />
-        protected override void Down(Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder)
+        protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(
-                name: "Basic",
-                table: "PaySlip");
-
-            migrationBuilder.DropColumn(
-                name: "Long",
-                table: "PaySlip");
-
-            migrationBuilder.DropColumn(
-                name: "Short",
-                table: "PaySlip");
+            migrationBuilder.DropTable(
+                name: "IncomeTaxReturns");
         }
     }
 }

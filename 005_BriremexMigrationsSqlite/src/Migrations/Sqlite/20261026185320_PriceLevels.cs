@@ -13,16 +13,96 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261026185320_PriceLevels")]
     public partial class PriceLevels : Migration
     {
+
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<Guid>(
+                name: "PriceLevelId",
+                table: "Partners",
+                type: "TEXT",
+                nullable: true);
 
+            migrationBuilder.AddColumn<Guid>(
+                name: "DefaultPriceLevelId",
+                table: "Companies",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.CreateTable(
+                name: "PriceLevels",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Code = table.Column<string>(type: "TEXT", nullable: false),
+                    IsActive = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsDefault = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Kind = table.Column<int>(type: "INTEGER", nullable: false),
+                    Name = table.Column<string>(type: "TEXT", nullable: false),
+                    Percent = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                    CompanyId = table.Column<Guid>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PriceLevels", x => x.Id);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Partners_PriceLevelId",
+                table: "Partners",
+                column: "PriceLevelId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Companies_DefaultPriceLevelId",
+                table: "Companies",
+                column: "DefaultPriceLevelId");
+
+            migrationBuilder.AddForeignKey(
+                name: "FK_Companies_PriceLevels_DefaultPriceLevelId",
+                table: "Companies",
+                column: "DefaultPriceLevelId",
+                principalTable: "PriceLevels",
+                principalColumn: "Id",
+                onDelete: ReferentialAction.SetNull);
+
+            migrationBuilder.AddForeignKey(
+                name: "FK_Partners_PriceLevels_PriceLevelId",
+                table: "Partners",
+                column: "PriceLevelId",
+                principalTable: "PriceLevels",
+                principalColumn: "Id",
+                onDelete: ReferentialAction.SetNull);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropForeignKey(
+                name: "FK_Companies_PriceLevels_DefaultPriceLevelId",
+                table: "Companies");
 
+            migrationBuilder.DropForeignKey(
+                name: "FK_Partners_PriceLevels_PriceLevelId",
+                table: "Partners");
+
+            migrationBuilder.DropTable(
+                name: "PriceLevels");
+
+            migrationBuilder.DropIndex(
+                name: "IX_Partners_PriceLevelId",
+                table: "Partners");
+
+            migrationBuilder.DropIndex(
+                name: "IX_Companies_DefaultPriceLevelId",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "PriceLevelId",
+                table: "Partners");
+
+            migrationBuilder.DropColumn(
+                name: "DefaultPriceLevelId",
+                table: "Companies");
         }
     }
 }

@@ -13,5 +13,35 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261031092221_CompanyModes")]
     public partial class CompanyModes : Migration
     {
+
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<int>(
+                name: "AccountingSystem",
+                table: "Companies",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: 0);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "PayrollEnabled",
+                table: "Companies",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: false);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "AccountingSystem",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "PayrollEnabled",
+                table: "Companies");
+        }
     }
 }

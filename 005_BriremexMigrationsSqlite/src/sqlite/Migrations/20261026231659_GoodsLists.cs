@@ -1,8 +1,11 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Briremex.Migrations.Sqlite.Migrations;
 
 /// <inheritdoc />
+[DbContext(typeof(Briremex.Api.Data.AppDbContext))]
+[Migration("20261026231659_GoodsLists")]
 public partial class GoodsLists : Migration
 {
     /// <inheritdoc />
@@ -12,5 +15,135 @@ public partial class GoodsLists : Migration
             name: "GoodsListLines");
         migrationBuilder.DropTable(
             name: "GoodsLists");
+    }
+
+    /// <inheritdoc />
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        migrationBuilder.CreateTable(
+            name: "GoodsLists",
+            columns: table => new
+            {
+                Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                CreatedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                Date = table.Column<DateOnly>(type: "TEXT", nullable: false),
+                InvoiceId = table.Column<Guid>(type: "TEXT", nullable: true),
+                InvoiceNumber = table.Column<string>(type: "TEXT", nullable: true),
+                Note = table.Column<string>(type: "TEXT", nullable: true),
+                Number = table.Column<string>(type: "TEXT", nullable: false),
+                PartnerId = table.Column<Guid>(type: "TEXT", nullable: false),
+                PartnerName = table.Column<string>(type: "TEXT", nullable: false),
+                PeriodFrom = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                PeriodTo = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                Sequence = table.Column<int>(type: "INTEGER", nullable: false),
+                Status = table.Column<int>(type: "INTEGER", nullable: false),
+                TotalGross = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                TotalNet = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                TotalVat = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                Transport = table.Column<string>(type: "TEXT", nullable: true),
+                UpdatedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                Year = table.Column<int>(type: "INTEGER", nullable: false),
+                CompanyId = table.Column<Guid>(type: "TEXT", nullable: false)
+            },
+            constraints: table =>
+            {
+                table.PrimaryKey("PK_GoodsLists", x => x.Id);
+                table.ForeignKey(
+                    name: "FK_GoodsLists_Documents_InvoiceId",
+                    column: x => x.InvoiceId,
+                    principalTable: "Documents",
+                    principalColumn: "Id",
+                    onDelete: ReferentialAction.SetNull);
+                table.ForeignKey(
+                    name: "FK_GoodsLists_Partners_PartnerId",
+                    column: x => x.PartnerId,
+                    principalTable: "Partners",
+                    principalColumn: "Id");
+            });
+
+        migrationBuilder.CreateTable(
+            name: "GoodsListLines",
+            columns: table => new
+            {
+                Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                DeliveryNoteId = table.Column<Guid>(type: "TEXT", nullable: true),
+                DeliveryNoteNumber = table.Column<string>(type: "TEXT", nullable: true),
+                Description = table.Column<string>(type: "TEXT", nullable: false),
+                GoodsListId = table.Column<Guid>(type: "TEXT", nullable: false),
+                Gross = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                LineNo = table.Column<int>(type: "INTEGER", nullable: false),
+                Net = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                Quantity = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                ServiceId = table.Column<Guid>(type: "TEXT", nullable: true),
+                StockItemId = table.Column<Guid>(type: "TEXT", nullable: true),
+                Unit = table.Column<string>(type: "TEXT", nullable: false),
+                UnitPrice = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                Vat = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                VatRate = table.Column<decimal>(type: "TEXT", precision: 18, scale: 4, nullable: false),
+                VatRateCode = table.Column<string>(type: "TEXT", nullable: false)
+            },
+            constraints: table =>
+            {
+                table.PrimaryKey("PK_GoodsListLines", x => x.Id);
+                table.ForeignKey(
+                    name: "FK_GoodsListLines_Documents_DeliveryNoteId",
+                    column: x => x.DeliveryNoteId,
+                    principalTable: "Documents",
+                    principalColumn: "Id",
+                    onDelete: ReferentialAction.SetNull);
+                table.ForeignKey(
+                    name: "FK_GoodsListLines_GoodsLists_GoodsListId",
+                    column: x => x.GoodsListId,
+                    principalTable: "GoodsLists",
+                    principalColumn: "Id",
+                    onDelete: ReferentialAction.Cascade);
+                table.ForeignKey(
+                    name: "FK_GoodsListLines_ServiceItems_ServiceId",
+                    column: x => x.ServiceId,
+                    principalTable: "ServiceItems",
+                    principalColumn: "Id",
+                    onDelete: ReferentialAction.SetNull);
+                table.ForeignKey(
+                    name: "FK_GoodsListLines_StockItems_StockItemId",
+                    column: x => x.StockItemId,
+                    principalTable: "StockItems",
+                    principalColumn: "Id");
+            });
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsListLines_DeliveryNoteId",
+            table: "GoodsListLines",
+            column: "DeliveryNoteId");
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsListLines_GoodsListId",
+            table: "GoodsListLines",
+            column: "GoodsListId");
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsListLines_ServiceId",
+            table: "GoodsListLines",
+            column: "ServiceId");
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsListLines_StockItemId",
+            table: "GoodsListLines",
+            column: "StockItemId");
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsLists_CompanyId_Year_Sequence",
+            table: "GoodsLists",
+            columns: new[] { "CompanyId", "Year", "Sequence" },
+            unique: true);
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsLists_InvoiceId",
+            table: "GoodsLists",
+            column: "InvoiceId");
+
+        migrationBuilder.CreateIndex(
+            name: "IX_GoodsLists_PartnerId",
+            table: "GoodsLists",
+            column: "PartnerId");
     }
 }

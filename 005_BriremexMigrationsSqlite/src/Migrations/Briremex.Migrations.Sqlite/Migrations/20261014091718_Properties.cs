@@ -13,43 +13,68 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261014091718_Properties")]
     public partial class Properties : Migration
     {
+
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.AddColumn<string>(
-                name: "planning_ul",
-                table: "courses",
-                type: "TEXT",
-                nullable: true);
+            migrationBuilder.CreateTable(
+                name: "PropertyAssignments",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    PropertyId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Scope = table.Column<int>(type: "INTEGER", nullable: false),
+                    TargetId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PropertyAssignments", x => x.Id);
+                });
 
-            migrationBuilder.AddColumn<string>(
-                name: "planning_cert",
-                table: "courses",
-                type: "TEXT",
-                nullable: true);
+            migrationBuilder.CreateTable(
+                name: "PropertyDefinitions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Code = table.Column<string>(type: "TEXT", nullable: false),
+                    IsActive = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Name = table.Column<string>(type: "TEXT", nullable: false),
+                    Note = table.Column<string>(type: "TEXT", nullable: true),
+                    Scope = table.Column<int>(type: "INTEGER", nullable: false),
+                    SortOrder = table.Column<int>(type: "INTEGER", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PropertyDefinitions", x => x.Id);
+                });
 
-            migrationBuilder.AddColumn<decimal>(
-                name: "price",
-                table: "courses",
-                type: "TEXT",
-                nullable: false,
-                defaultValue: 0m);
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyAssignments_CompanyId_Scope_TargetId",
+                table: "PropertyAssignments",
+                columns: new[] { "CompanyId", "Scope", "TargetId" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyAssignments_PropertyId",
+                table: "PropertyAssignments",
+                column: "PropertyId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyDefinitions_CompanyId_Scope_Code",
+                table: "PropertyDefinitions",
+                columns: new[] { "CompanyId", "Scope", "Code" },
+                unique: true);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(
-                name: "planning_ul",
-                table: "courses");
+            migrationBuilder.DropTable(
+                name: "PropertyAssignments");
 
-            migrationBuilder.DropColumn(
-                name: "planning_cert",
-                table: "courses");
-
-            migrationBuilder.DropColumn(
-                name: "price",
-                table: "courses");
+            migrationBuilder.DropTable(
+                name: "PropertyDefinitions");
         }
     }
 }

@@ -9,34 +9,23 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261019211709_DocumentIsSimplifiedInvoice")]
     public partial class DocumentIsSimplifiedInvoice : Migration
     {
+
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.RenameColumn(
-                "is_korekta",
-                "tbl_Document",
-                "is_simplified");
-
-            migrationBuilder.Sql("""
-                                 UPDATE tbl_Document
-                                 SET is_simplified = CASE
-                                     WHEN EXISTS(
-                                         SELECT 1 FROM tbl_DocumentAttachment AS da
-                                         WHERE da.document_id = tbl_Document.document_id
-                                         LIMIT 1
-                                     ) THEN 1
-                                     ELSE 0
-                                 END
-                                 """);
+            migrationBuilder.AddColumn<bool>(
+                name: "IsSimplifiedInvoice",
+                table: "Documents",
+                type: "INTEGER",
+                nullable: true);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.RenameColumn(
-                "is_simplified",
-                "tbl_Document",
-                "is_korekta");
+            migrationBuilder.DropColumn(
+                name: "IsSimplifiedInvoice",
+                table: "Documents");
         }
     }
 }

@@ -11,32 +11,22 @@ namespace Briremex.Migrations.Sqlite.Migrations;
 [Migration("20261014093222_AccountIncomeTaxLine")]
 public partial class AccountIncomeTaxLine : Migration
 {
+
+    /// <inheritdoc />
     protected override void Up(MigrationBuilder migrationBuilder)
     {
-        migrationBuilder.AddColumn<bool>(
-            name: "IsComputed",
-            table: "IncomeTaxLines",
-            type: "INTEGER",
-            nullable: false,
-            defaultValue: false);
-
-        migrationBuilder.AddColumn<int>(
-            name: "LedgerAccountId",
-            table: "IncomeTaxLines",
-            type: "INTEGER",
-            nullable: false,
-            defaultValue: 0);
+        migrationBuilder.AddColumn<string>(
+            name: "IncomeTaxLine",
+            table: "Accounts",
+            type: "TEXT",
+            nullable: true);
     }
 
     /// <inheritdoc />
     protected override void Down(MigrationBuilder migrationBuilder)
     {
         migrationBuilder.DropColumn(
-            name: "IsComputed",
-            table: "IncomeTaxLines");
-
-        migrationBuilder.DropColumn(
-            name: "LedgerAccountId",
-            table: "IncomeTaxLines");
+            name: "IncomeTaxLine",
+            table: "Accounts");
     }
 }

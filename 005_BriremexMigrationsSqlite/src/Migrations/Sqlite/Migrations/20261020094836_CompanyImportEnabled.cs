@@ -10,14 +10,24 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261020094836_CompanyImportEnabled")]
     public partial class CompanyImportEnabled : Migration
     {
+
+        /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.Sql(@"
-ALTER TABLE companies ADD COLUMN is_import_enabled INTEGER NOT NULL DEFAULT 0;
-");
-            migrationBuilder.Sql(@"
-UPDATE companies SET is_import_enabled = 1 WHERE id = 1;
-");
+            migrationBuilder.AddColumn<bool>(
+                name: "ImportEnabled",
+                table: "Companies",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: false);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "ImportEnabled",
+                table: "Companies");
         }
     }
 }

@@ -11,5 +11,23 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261014095355_AccountFinancialAnalysisGroup")]
     public partial class AccountFinancialAnalysisGroup : Migration
     {
+
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "FinancialAnalysisGroup",
+                table: "Accounts",
+                type: "TEXT",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "FinancialAnalysisGroup",
+                table: "Accounts");
+        }
     }
 }

@@ -7,8 +7,6 @@ using Briremex.Api.Data;
 namespace Briremex.Migrations.Sqlite.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20261128130957_CashRegisterYearEndFx")]
     public partial class CashRegisterYearEndFx : Migration
     {
         public CashRegisterYearEndFx()

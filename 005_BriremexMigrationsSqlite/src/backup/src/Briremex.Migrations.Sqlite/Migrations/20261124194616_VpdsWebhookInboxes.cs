@@ -15,116 +15,54 @@ namespace Briremex.Migrations.Sqlite.Migrations
     [Migration("20261124194616_VpdsWebhookInboxes")]
     public partial class VpdsWebhookInboxes : Migration
     {
+
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.AddColumn<string>(
-                name: "VpdsWebhookInboxId",
-                table: "DsBoxEditors",
-                type: "TEXT",
-                nullable: true);
-
-            migrationBuilder.AddColumn<string>(
-                name: "VpdsWebhookInboxId",
-                table: "DsBoxOwners",
-                type: "TEXT",
-                nullable: true);
-
             migrationBuilder.CreateTable(
-                name: "VpdsWebhookInbox",
+                name: "VpdsPartnerEvents",
                 columns: table => new
                 {
                     Id = table.Column<string>(type: "TEXT", nullable: false),
-                    ScopeType = table.Column<string>(type: "TEXT", nullable: false),
-                    ScopeId = table.Column<string>(type: "TEXT", nullable: false),
                     EventType = table.Column<string>(type: "TEXT", nullable: false),
-                    Status = table.Column<string>(type: "TEXT", nullable: false),
-                    CreatedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    UpdatedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    DeleteAfter = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    e_operation = table.Column<string>(type: "TEXT", nullable: true),
-                    e_status_iteration = table.Column<string>(type: "TEXT", nullable: true),
-                    e_message = table.Column<string>(type: "TEXT", nullable: true),
-                    e_timestamp_utc = table.Column<string>(type: "TEXT", nullable: true),
-                    e_id = table.Column<string>(type: "TEXT", nullable: true)
+                    IsTest = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ProviderCompany = table.Column<Guid>(type: "TEXT", nullable: true),
+                    RawBody = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    ReceivedAt = table.Column<DateTime>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
-                    table.PrimaryKey("PK_VpdsWebhookInbox", x => x.Id);
-                })
-                .Annotation("Sqlite:Autoincrement", true);
+                    table.PrimaryKey("PK_VpdsPartnerEvents", x => x.Id);
+                });
 
-            migrationBuilder.CreateIndex(
-                name: "IX_DsBoxEditors_VpdsWebhookInboxId",
-                table: "DsBoxEditors",
-                column: "VpdsWebhookInboxId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_DsBoxOwners_VpdsWebhookInboxId",
-                table: "DsBoxOwners",
-                column: "VpdsWebhookInboxId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_VpdsWebhookInbox_DeleteAfter",
-                table: "VpdsWebhookInbox",
-                column: "DeleteAfter");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_VpdsWebhookInbox_ScopeType_ScopeId_CreatedAt",
-                table: "VpdsWebhookInbox",
-                columns: new[] { "ScopeType", "ScopeId", "CreatedAt" });
-
-            migrationBuilder.CreateIndex(
-                name: "IX_VpdsWebhookInbox_Status_CreatedAt",
-                table: "VpdsWebhookInbox",
-                columns: new[] { "Status", "CreatedAt" });
-
-            migrationBuilder.AddForeignKey(
-                name: "FK_DsBoxEditors_VpdsWebhookInbox_VpdsWebhookInboxId",
-                table: "DsBoxEditors",
-                column: "VpdsWebhookInboxId",
-                principalTable: "VpdsWebhookInbox",
-                principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull);
-
-            migrationBuilder.AddForeignKey(
-                name: "FK_DsBoxOwners_VpdsWebhookInbox_VpdsWebhookInboxId",
-                table: "DsBoxOwners",
-                column: "VpdsWebhookInboxId",
-                principalTable: "VpdsWebhookInbox",
-                principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull);
+            migrationBuilder.CreateTable(
+                name: "VpdsSelections",
+                columns: table => new
+                {
+                    Id = table.Column<string>(type: "TEXT", nullable: false),
+                    Attempts = table.Column<int>(type: "INTEGER", nullable: false),
+                    ContentType = table.Column<string>(type: "TEXT", nullable: false),
+                    ForwardedAt = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    LastHttpStatus = table.Column<int>(type: "INTEGER", nullable: true),
+                    NextAttemptAt = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    RawBody = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    ReceivedAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Signature = table.Column<string>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_VpdsSelections", x => x.Id);
+                });
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropForeignKey(
-                name: "FK_DsBoxEditors_VpdsWebhookInbox_VpdsWebhookInboxId",
-                table: "DsBoxEditors");
-
-            migrationBuilder.DropForeignKey(
-                name: "FK_DsBoxOwners_VpdsWebhookInbox_VpdsWebhookInboxId",
-                table: "DsBoxOwners");
+            migrationBuilder.DropTable(
+                name: "VpdsPartnerEvents");
 
             migrationBuilder.DropTable(
-                name: "VpdsWebhookInbox");
-
-            migrationBuilder.DropIndex(
-                name: "IX_DsBoxEditors_VpdsWebhookInboxId",
-                table: "DsBoxEditors");
-
-            migrationBuilder.DropIndex(
-                name: "IX_DsBoxOwners_VpdsWebhookInboxId",
-                table: "DsBoxOwners");
-
-            migrationBuilder.DropColumn(
-                name: "VpdsWebhookInboxId",
-                table: "DsBoxEditors");
-
-            migrationBuilder.DropColumn(
-                name: "VpdsWebhookInboxId",
-                table: "DsBoxOwners");
+                name: "VpdsSelections");
         }
     }
 }

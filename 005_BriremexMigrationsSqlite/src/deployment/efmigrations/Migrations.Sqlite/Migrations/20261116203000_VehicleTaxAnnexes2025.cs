@@ -14,4 +14,45 @@ public partial class VehicleTaxAnnexes2025 : Migration
     public VehicleTaxAnnexes2025()
     {
     }
+
+    /// <inheritdoc />
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        migrationBuilder.AddColumn<bool>(
+            name: "AirSuspension",
+            table: "Vehicles",
+            type: "INTEGER",
+            nullable: false,
+            defaultValue: false);
+
+        migrationBuilder.AddColumn<string>(
+            name: "BodyCode",
+            table: "Vehicles",
+            type: "TEXT",
+            nullable: true);
+
+        migrationBuilder.AddColumn<decimal>(
+            name: "PowerKw",
+            table: "Vehicles",
+            type: "TEXT",
+            precision: 18,
+            scale: 4,
+            nullable: true);
+    }
+
+    /// <inheritdoc />
+    protected override void Down(MigrationBuilder migrationBuilder)
+    {
+        migrationBuilder.DropColumn(
+            name: "AirSuspension",
+            table: "Vehicles");
+
+        migrationBuilder.DropColumn(
+            name: "BodyCode",
+            table: "Vehicles");
+
+        migrationBuilder.DropColumn(
+            name: "PowerKw",
+            table: "Vehicles");
+    }
 }

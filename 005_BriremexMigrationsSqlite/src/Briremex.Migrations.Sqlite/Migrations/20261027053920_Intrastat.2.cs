@@ -1,9 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-#nullable disable
-
-namespace Briremex.Migrations.Sqlite.Migrations;
-
-public partial class Intrastat : Migration
-{
-}

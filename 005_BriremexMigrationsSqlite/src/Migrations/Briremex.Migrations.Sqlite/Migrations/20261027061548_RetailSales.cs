@@ -1,7 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace Briremex.Migrations.Sqlite.Migrations;
-
-public partial class RetailSales : Migration
-{
-}
