@@ -13,5 +13,22 @@ namespace Briremex.Migrations.Postgres.Migrations
     [Migration("20261022165745_DocumentItemCustomsCode")]
     public partial class DocumentItemCustomsCode : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "CustomsCode",
+                table: "DocumentItems",
+                type: "text",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "CustomsCode",
+                table: "DocumentItems");
+        }
     }
 }

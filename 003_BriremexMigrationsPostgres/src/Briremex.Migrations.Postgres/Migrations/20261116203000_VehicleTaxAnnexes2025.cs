@@ -12,5 +12,46 @@ namespace Briremex.Migrations.Postgres.Migrations
         public VehicleTaxAnnexes2025()
         {
         }
+
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<bool>(
+                name: "AirSuspension",
+                table: "Vehicles",
+                type: "boolean",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "BodyCode",
+                table: "Vehicles",
+                type: "text",
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "PowerKw",
+                table: "Vehicles",
+                type: "numeric(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "AirSuspension",
+                table: "Vehicles");
+
+            migrationBuilder.DropColumn(
+                name: "BodyCode",
+                table: "Vehicles");
+
+            migrationBuilder.DropColumn(
+                name: "PowerKw",
+                table: "Vehicles");
+        }
     }
 }

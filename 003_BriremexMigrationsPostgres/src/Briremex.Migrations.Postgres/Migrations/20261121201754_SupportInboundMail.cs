@@ -10,6 +10,8 @@ using Briremex.Api.Data;
 
 namespace Briremex.Migrations.Postgres.Migrations
 {
+    [DbContext(typeof(Briremex.Api.Data.AppDbContext))]
+    [Migration("20261121201754_SupportInboundMail")]
     public partial class SupportInboundMail : Migration
     {
         /// <inheritdoc />
@@ -28,6 +30,96 @@ namespace Briremex.Migrations.Postgres.Migrations
             migrationBuilder.DropColumn(
                 name: "EmailReplyToken",
                 table: "SupportTickets");
+        }
+
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "EmailReplyToken",
+                table: "SupportTickets",
+                type: "text",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "ScheduledDispatchToken",
+                table: "SupportTickets",
+                type: "uuid",
+                nullable: true);
+
+            migrationBuilder.CreateTable(
+                name: "InboundMails",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Automated = table.Column<bool>(type: "boolean", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    DeliveryKey = table.Column<string>(type: "text", nullable: false),
+                    MessageId = table.Column<string>(type: "text", nullable: true),
+                    Recipient = table.Column<string>(type: "text", nullable: false),
+                    Sender = table.Column<string>(type: "text", nullable: false),
+                    SenderVerified = table.Column<bool>(type: "boolean", nullable: false),
+                    SupportMessageId = table.Column<Guid>(type: "uuid", nullable: false),
+                    TicketId = table.Column<Guid>(type: "uuid", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_InboundMails", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_InboundMails_SupportMessages_SupportMessageId",
+                        column: x => x.SupportMessageId,
+                        principalTable: "SupportMessages",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_InboundMails_SupportTickets_TicketId",
+                        column: x => x.TicketId,
+                        principalTable: "SupportTickets",
+                        principalColumn: "Id");
+                });
+
+            migrationBuilder.CreateTable(
+                name: "TicketAttachments",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    ByteCount = table.Column<int>(type: "integer", nullable: false),
+                    Content = table.Column<byte[]>(type: "bytea", nullable: false),
+                    ContentType = table.Column<string>(type: "text", nullable: false),
+                    FileName = table.Column<string>(type: "text", nullable: false),
+                    MessageId = table.Column<Guid>(type: "uuid", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_TicketAttachments", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_TicketAttachments_SupportMessages_MessageId",
+                        column: x => x.MessageId,
+                        principalTable: "SupportMessages",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_InboundMails_DeliveryKey",
+                table: "InboundMails",
+                column: "DeliveryKey",
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_InboundMails_SupportMessageId",
+                table: "InboundMails",
+                column: "SupportMessageId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_InboundMails_TicketId",
+                table: "InboundMails",
+                column: "TicketId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_TicketAttachments_MessageId",
+                table: "TicketAttachments",
+                column: "MessageId");
         }
     }
 }

@@ -7,8 +7,6 @@ using Briremex.Api.Data;
 
 namespace Briremex.Migrations.Postgres.Migrations;
 
-[DbContext(typeof(AppDbContext))]
-[Migration("20261017005235_Integracia20261017")]
 public partial class Integracia20261017 : Migration
 {
     public Integracia20261017()

@@ -9,21 +9,17 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Briremex.Migrations.Postgres.Migrations
 {
     /// <summary>
-    /// Two additive columns:
+    /// One additive column:
     ///
     /// <list type="bullet">
     /// <item><description>
-    /// <c>asp_net_users.security_stamp</c> — ASP.NET Identity's standard "stamp token". Changes
-    /// on password / role / disable, and an already-issued auth cookie that no longer matches it
+    /// <c>Users.SecurityStamp</c> — the token's "ver" claim. Changes
+    /// on "sign out everywhere" and on a demo wipe, and an already-issued token that no longer matches it
     /// is treated as signed-out.
-    /// </description></item>
-    /// <item><description>
-    /// <c>news_articles.row_version</c> — optimistic concurrency on a post. Two admins editing the
-    /// same post no longer silently overwrite each other.
     /// </description></item>
     /// </list>
     ///
-    /// Both are NULLABLE with no default on purpose: existing rows stay valid without a backfill.
+    /// NOT NULL with the empty string as default: existing rows stay valid without a backfill.
     /// </summary>
     [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(Briremex.Api.Data.AppDbContext))]
     [Microsoft.EntityFrameworkCore.Migrations.Migration("20261017082937_SecurityStampAndPostingConcurrency")]
@@ -36,18 +32,11 @@ namespace Briremex.Migrations.Postgres.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.AddColumn<string>(
-                name: "security_stamp",
-                table: "asp_net_users",
-                type: "character varying",
-                maxLength: 256,
-                nullable: true);
-
-            migrationBuilder.AddColumn<byte[]>(
-                name: "row_version",
-                table: "news_articles",
-                type: "bytea",
-                rowVersion: true,
-                nullable: true);
+                name: "SecurityStamp",
+                table: "Users",
+                type: "text",
+                nullable: false,
+                defaultValue: "");
         }
 
         /// <summary>
@@ -56,8 +45,9 @@ namespace Briremex.Migrations.Postgres.Migrations
         /// <param name="migrationBuilder">The migration builder.</param>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(name: "security_stamp", table: "asp_net_users");
-            migrationBuilder.DropColumn(name: "row_version", table: "news_articles");
+            migrationBuilder.DropColumn(
+                name: "SecurityStamp",
+                table: "Users");
         }
     }
 }

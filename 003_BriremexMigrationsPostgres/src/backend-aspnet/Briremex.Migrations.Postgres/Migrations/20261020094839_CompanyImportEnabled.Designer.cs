@@ -13,5 +13,23 @@ namespace Briremex.Migrations.Postgres.Migrations
     [Migration("20261020094839_CompanyImportEnabled")]
     partial class CompanyImportEnabled
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<bool>(
+                name: "ImportEnabled",
+                table: "Companies",
+                type: "boolean",
+                nullable: false,
+                defaultValue: false);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "ImportEnabled",
+                table: "Companies");
+        }
     }
 }

@@ -14,14 +14,5 @@ namespace Briremex.Migrations.Postgres.Migrations
     [Migration("20261026195905_RegistryRecords")]
     public partial class RegistryRecords : Migration
     {
-        /// <inheritdoc />
-        protected override void Up(MigrationBuilder migrationBuilder)
-        {
-        }
-
-        /// <inheritdoc />
-        protected override void Down(MigrationBuilder migrationBuilder)
-        {
-        }
     }
 }

@@ -13,5 +13,23 @@ namespace Briremex.Migrations.Postgres.Migrations
     [Migration("20261115214940_UserPreferencesJson")]
     public partial class UserPreferencesJson : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "PreferencesJson",
+                table: "Users",
+                type: "character varying(4000)",
+                maxLength: 4000,
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "PreferencesJson",
+                table: "Users");
+        }
     }
 }

@@ -16,5 +16,67 @@ namespace Briremex.Migrations.Postgres.Migrations
             migrationBuilder.DropTable(
                 name: "RegistryRecords");
         }
+
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.CreateTable(
+                name: "RegistryRecords",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    AssignedTo = table.Column<string>(type: "text", nullable: true),
+                    CounterpartyName = table.Column<string>(type: "text", nullable: false),
+                    DeliveryMethod = table.Column<int>(type: "integer", nullable: false),
+                    Direction = table.Column<int>(type: "integer", nullable: false),
+                    DocumentId = table.Column<Guid>(type: "uuid", nullable: true),
+                    ForeignNumber = table.Column<string>(type: "text", nullable: true),
+                    Note = table.Column<string>(type: "text", nullable: true),
+                    Number = table.Column<string>(type: "text", nullable: false),
+                    PartnerId = table.Column<Guid>(type: "uuid", nullable: true),
+                    RegisteredAt = table.Column<DateOnly>(type: "date", nullable: false),
+                    RegistryMark = table.Column<string>(type: "text", nullable: true),
+                    ResolvedAt = table.Column<DateOnly>(type: "date", nullable: true),
+                    RetentionYears = table.Column<int>(type: "integer", nullable: true),
+                    Sequence = table.Column<int>(type: "integer", nullable: false),
+                    Status = table.Column<int>(type: "integer", nullable: false),
+                    Subject = table.Column<string>(type: "text", nullable: false),
+                    ValueMark = table.Column<string>(type: "text", nullable: true),
+                    Year = table.Column<int>(type: "integer", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "uuid", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_RegistryRecords", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_RegistryRecords_Documents_DocumentId",
+                        column: x => x.DocumentId,
+                        principalTable: "Documents",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.SetNull);
+                    table.ForeignKey(
+                        name: "FK_RegistryRecords_Partners_PartnerId",
+                        column: x => x.PartnerId,
+                        principalTable: "Partners",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.SetNull);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_RegistryRecords_CompanyId_Year_Sequence",
+                table: "RegistryRecords",
+                columns: new[] { "CompanyId", "Year", "Sequence" },
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_RegistryRecords_DocumentId",
+                table: "RegistryRecords",
+                column: "DocumentId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_RegistryRecords_PartnerId",
+                table: "RegistryRecords",
+                column: "PartnerId");
+        }
     }
 }
