@@ -11,5 +11,23 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261020094842_CompanyImportEnabled")]
     public partial class CompanyImportEnabled : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<bool>(
+                name: "ImportEnabled",
+                table: "Companies",
+                type: "bit",
+                nullable: false,
+                defaultValue: false);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "ImportEnabled",
+                table: "Companies");
+        }
     }
 }

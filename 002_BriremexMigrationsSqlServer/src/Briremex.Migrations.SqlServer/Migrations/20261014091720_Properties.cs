@@ -13,5 +13,67 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261014091720_Properties")]
     public partial class Properties : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.CreateTable(
+                name: "PropertyAssignments",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    PropertyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    Scope = table.Column<int>(type: "int", nullable: false),
+                    TargetId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PropertyAssignments", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "PropertyDefinitions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    Code = table.Column<string>(type: "nvarchar(450)", nullable: false),
+                    IsActive = table.Column<bool>(type: "bit", nullable: false),
+                    Name = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    Note = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    Scope = table.Column<int>(type: "int", nullable: false),
+                    SortOrder = table.Column<int>(type: "int", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PropertyDefinitions", x => x.Id);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyAssignments_CompanyId_Scope_TargetId",
+                table: "PropertyAssignments",
+                columns: new[] { "CompanyId", "Scope", "TargetId" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyAssignments_PropertyId",
+                table: "PropertyAssignments",
+                column: "PropertyId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyDefinitions_CompanyId_Scope_Code",
+                table: "PropertyDefinitions",
+                columns: new[] { "CompanyId", "Scope", "Code" },
+                unique: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropTable(
+                name: "PropertyAssignments");
+
+            migrationBuilder.DropTable(
+                name: "PropertyDefinitions");
+        }
     }
 }

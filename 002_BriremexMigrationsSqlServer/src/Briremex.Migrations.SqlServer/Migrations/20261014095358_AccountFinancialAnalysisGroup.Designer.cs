@@ -11,5 +11,22 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261014095358_AccountFinancialAnalysisGroup")]
     public partial class AccountFinancialAnalysisGroup : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "FinancialAnalysisGroup",
+                table: "Accounts",
+                type: "nvarchar(max)",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "FinancialAnalysisGroup",
+                table: "Accounts");
+        }
     }
 }

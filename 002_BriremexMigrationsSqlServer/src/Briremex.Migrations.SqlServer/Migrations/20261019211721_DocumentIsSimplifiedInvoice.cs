@@ -12,5 +12,22 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261019211721_DocumentIsSimplifiedInvoice")]
     public partial class DocumentIsSimplifiedInvoice : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<bool>(
+                name: "IsSimplifiedInvoice",
+                table: "Documents",
+                type: "bit",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "IsSimplifiedInvoice",
+                table: "Documents");
+        }
     }
 }

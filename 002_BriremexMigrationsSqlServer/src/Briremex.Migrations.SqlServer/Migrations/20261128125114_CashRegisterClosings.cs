@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Migrations;
 namespace Briremex.Migrations.SqlServer.Migrations
 {
     [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(global::Briremex.Api.Data.AppDbContext))]

@@ -15,11 +15,117 @@ namespace Briremex.Migrations.SqlServer.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<int>(
+                name: "EkasaPaidBy",
+                table: "Documents",
+                type: "int",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "EkasaReceiptId",
+                table: "Documents",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "EkasaRegisterId",
+                table: "Documents",
+                type: "uniqueidentifier",
+                nullable: true);
+
+            migrationBuilder.AddColumn<DateTime>(
+                name: "EkasaSentAt",
+                table: "Documents",
+                type: "datetime2",
+                nullable: true);
+
+            migrationBuilder.CreateTable(
+                name: "EkasaRegisters",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    CashRegisterId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
+                    Code = table.Column<string>(type: "nvarchar(450)", nullable: false),
+                    IsActive = table.Column<bool>(type: "bit", nullable: false),
+                    Kind = table.Column<int>(type: "int", nullable: false),
+                    Location = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    Name = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    Note = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_EkasaRegisters", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_EkasaRegisters_CashRegisters_CashRegisterId",
+                        column: x => x.CashRegisterId,
+                        principalTable: "CashRegisters",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.SetNull);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Documents_CompanyId_EkasaRegisterId",
+                table: "Documents",
+                columns: new[] { "CompanyId", "EkasaRegisterId" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Documents_EkasaRegisterId",
+                table: "Documents",
+                column: "EkasaRegisterId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_EkasaRegisters_CashRegisterId",
+                table: "EkasaRegisters",
+                column: "CashRegisterId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_EkasaRegisters_CompanyId_Code",
+                table: "EkasaRegisters",
+                columns: new[] { "CompanyId", "Code" },
+                unique: true);
+
+            migrationBuilder.AddForeignKey(
+                name: "FK_Documents_EkasaRegisters_EkasaRegisterId",
+                table: "Documents",
+                column: "EkasaRegisterId",
+                principalTable: "EkasaRegisters",
+                principalColumn: "Id");
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropForeignKey(
+                name: "FK_Documents_EkasaRegisters_EkasaRegisterId",
+                table: "Documents");
+
+            migrationBuilder.DropTable(
+                name: "EkasaRegisters");
+
+            migrationBuilder.DropIndex(
+                name: "IX_Documents_CompanyId_EkasaRegisterId",
+                table: "Documents");
+
+            migrationBuilder.DropIndex(
+                name: "IX_Documents_EkasaRegisterId",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "EkasaPaidBy",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "EkasaReceiptId",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "EkasaRegisterId",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "EkasaSentAt",
+                table: "Documents");
         }
     }
 }

@@ -15,40 +15,49 @@ namespace Briremex.Migrations.SqlServer.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.AddColumn<int>(
-                name: "AccountDeactivationReason",
-                table: "users",
-                type: "int",
-                nullable: true);
-
             migrationBuilder.AddColumn<DateTime>(
-                name: "AccountDeactivationRequestedAt",
-                table: "users",
+                name: "DeactivatedAt",
+                table: "Users",
                 type: "datetime2",
                 nullable: true);
 
-            migrationBuilder.AddColumn<int>(
-                name: "AccountDeactivationStatus",
-                table: "users",
-                type: "int",
-                nullable: false,
-                defaultValue: 0);
+            migrationBuilder.AddColumn<DateTime>(
+                name: "ArchivedAt",
+                table: "Companies",
+                type: "datetime2",
+                nullable: true);
+
+            migrationBuilder.AddColumn<DateTime>(
+                name: "DeletedAt",
+                table: "Companies",
+                type: "datetime2",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "DeletedBy",
+                table: "Companies",
+                type: "nvarchar(max)",
+                nullable: true);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.DropColumn(
-                name: "AccountDeactivationReason",
-                table: "users");
+                name: "DeactivatedAt",
+                table: "Users");
 
             migrationBuilder.DropColumn(
-                name: "AccountDeactivationRequestedAt",
-                table: "users");
+                name: "ArchivedAt",
+                table: "Companies");
 
             migrationBuilder.DropColumn(
-                name: "AccountDeactivationStatus",
-                table: "users");
+                name: "DeletedAt",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "DeletedBy",
+                table: "Companies");
         }
     }
 }

@@ -11,5 +11,149 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261027053930_Intrastat")]
     public partial class Intrastat : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "CnCode",
+                table: "StockItems",
+                type: "nvarchar(8)",
+                maxLength: 8,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "NetWeightKg",
+                table: "StockItems",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "OriginCountry",
+                table: "StockItems",
+                type: "nvarchar(2)",
+                maxLength: 2,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "SupplementaryUnit",
+                table: "StockItems",
+                type: "nvarchar(10)",
+                maxLength: 10,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "SupplementaryUnitFactor",
+                table: "StockItems",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "IntrastatDeliveryTerms",
+                table: "Documents",
+                type: "nvarchar(3)",
+                maxLength: 3,
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "IntrastatExcluded",
+                table: "Documents",
+                type: "bit",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "IntrastatTransactionKind",
+                table: "Documents",
+                type: "nvarchar(2)",
+                maxLength: 2,
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "IntrastatTransportMode",
+                table: "Documents",
+                type: "int",
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "IntrastatArrivalThreshold",
+                table: "Companies",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 0m);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "IntrastatDispatchThreshold",
+                table: "Companies",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 0m);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "IntrastatEnabled",
+                table: "Companies",
+                type: "bit",
+                nullable: false,
+                defaultValue: false);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "CnCode",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "NetWeightKg",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "OriginCountry",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "SupplementaryUnit",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "SupplementaryUnitFactor",
+                table: "StockItems");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatDeliveryTerms",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatExcluded",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatTransactionKind",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatTransportMode",
+                table: "Documents");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatArrivalThreshold",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatDispatchThreshold",
+                table: "Companies");
+
+            migrationBuilder.DropColumn(
+                name: "IntrastatEnabled",
+                table: "Companies");
+        }
     }
 }

@@ -11,7 +11,451 @@ namespace Briremex.Migrations.SqlServer.Migrations
 {
     [DbContext(typeof(AppDbContext))]
     [Migration("20261017005239_Integracia20261017")]
-    partial class Integracia20261017
+    public partial class Integracia20261017 : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropIndex(
+                name: "IX_VatRates_CompanyId",
+                table: "VatRates");
+
+            migrationBuilder.AlterColumn<string>(
+                name: "Code",
+                table: "VatRates",
+                type: "nvarchar(450)",
+                nullable: false,
+                oldClrType: typeof(string),
+                oldType: "nvarchar(max)");
+
+            migrationBuilder.AddColumn<string>(
+                name: "InputAccount",
+                table: "VatRates",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "OutputAccount",
+                table: "VatRates",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "UnclaimedAccount",
+                table: "VatRates",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<DateOnly>(
+                name: "ValidFrom",
+                table: "TripClosings",
+                type: "date",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "VehicleId",
+                table: "TripClosings",
+                type: "uniqueidentifier",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "SettledCalculationJson",
+                table: "TravelOrders",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "Version",
+                table: "NumberSeries",
+                type: "int",
+                nullable: false,
+                defaultValue: 0);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "IsSystem",
+                table: "JournalEntries",
+                type: "bit",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "VatRateCode",
+                table: "InstalmentPlans",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "DisabledEmployeesShare",
+                table: "IncomeTaxReturns",
+                type: "bit",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "LossDeductionsJson",
+                table: "IncomeTaxReturns",
+                type: "nvarchar(max)",
+                nullable: false,
+                defaultValue: "");
+
+            migrationBuilder.AddColumn<string>(
+                name: "MinimumTaxCreditsJson",
+                table: "IncomeTaxReturns",
+                type: "nvarchar(max)",
+                nullable: false,
+                defaultValue: "");
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "MinimumTaxDifference",
+                table: "IncomeTaxReturns",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 0m);
+
+            migrationBuilder.AddColumn<string>(
+                name: "MinimumTaxExemption",
+                table: "IncomeTaxReturns",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "TaxApplied",
+                table: "DepreciationRows",
+                type: "bit",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "Codes",
+                table: "ControlRuns",
+                type: "nvarchar(max)",
+                nullable: true);
+
+            migrationBuilder.AddColumn<DateOnly>(
+                name: "From",
+                table: "ControlRuns",
+                type: "date",
+                nullable: true);
+
+            migrationBuilder.AddColumn<DateOnly>(
+                name: "To",
+                table: "ControlRuns",
+                type: "date",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "FixId",
+                table: "ControlFindings",
+                type: "uniqueidentifier",
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "AmountEur",
+                table: "BankLines",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "ExchangeRate",
+                table: "BankLines",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "OpeningAccountingDepreciation",
+                table: "Assets",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 0m);
+
+            migrationBuilder.AddColumn<int>(
+                name: "OpeningDepreciationYear",
+                table: "Assets",
+                type: "int",
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "OpeningTaxDepreciation",
+                table: "Assets",
+                type: "decimal(18,4)",
+                precision: 18,
+                scale: 4,
+                nullable: false,
+                defaultValue: 0m);
+
+            migrationBuilder.CreateTable(
+                name: "AccountingClosings",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    ClosedThrough = table.Column<DateOnly>(type: "date", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "datetime2", nullable: false),
+                    CancelledAt = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    EntryCount = table.Column<int>(type: "int", nullable: false),
+                    ClosedBy = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    Note = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AccountingClosings", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "ControlFixes",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    FindingId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    RunId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    Code = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    EntityType = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    EntityId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
+                    DocumentNumber = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    Before = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    After = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    JournalEntryId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
+                    FixedAt = table.Column<DateTime>(type: "datetime2", nullable: false),
+                    FixedBy = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_ControlFixes", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_ControlFixes_ControlRuns_RunId",
+                        column: x => x.RunId,
+                        principalTable: "ControlRuns",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "IncomeTaxLosses",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    Year = table.Column<int>(type: "int", nullable: false),
+                    Amount = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    Note = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_IncomeTaxLosses", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "ReminderSettings",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    MinDays = table.Column<int>(type: "int", nullable: false),
+                    MinAmount = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    MaxLevel = table.Column<int>(type: "int", nullable: false),
+                    IntervalDays = table.Column<int>(type: "int", nullable: false),
+                    DueDays = table.Column<int>(type: "int", nullable: false),
+                    PenaltyDueDays = table.Column<int>(type: "int", nullable: false),
+                    InterestMode = table.Column<int>(type: "int", nullable: false),
+                    Commercial = table.Column<bool>(type: "bit", nullable: false),
+                    TextLevel1 = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    TextLevel2 = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    TextLevel3 = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_ReminderSettings", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "TravelRatePeriods",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
+                    MealAllowance12To18 = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    MealAllowance5To12 = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    MealAllowanceOver18 = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    Source = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    ValidFrom = table.Column<DateOnly>(type: "date", nullable: false),
+                    VehicleRatePerKmCar = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    VehicleRatePerKmMotorcycle = table.Column<decimal>(type: "decimal(18,4)", precision: 18, scale: 4, nullable: false),
+                    CompanyId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_TravelRatePeriods", x => x.Id);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_VatRates_CompanyId_Code_ValidFrom",
+                table: "VatRates",
+                columns: new[] { "CompanyId", "Code", "ValidFrom" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_TripClosings_VehicleId",
+                table: "TripClosings",
+                column: "VehicleId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ControlFixes_RunId",
+                table: "ControlFixes",
+                column: "RunId");
+
+            migrationBuilder.AddForeignKey(
+                name: "FK_TripClosings_Vehicles_VehicleId",
+                table: "TripClosings",
+                column: "VehicleId",
+                principalTable: "Vehicles",
+                principalColumn: "Id");
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropForeignKey(
+                name: "FK_TripClosings_Vehicles_VehicleId",
+                table: "TripClosings");
+
+            migrationBuilder.DropTable(
+                name: "AccountingClosings");
+
+            migrationBuilder.DropTable(
+                name: "ControlFixes");
+
+            migrationBuilder.DropTable(
+                name: "IncomeTaxLosses");
+
+            migrationBuilder.DropTable(
+                name: "ReminderSettings");
+
+            migrationBuilder.DropTable(
+                name: "TravelRatePeriods");
+
+            migrationBuilder.DropIndex(
+                name: "IX_VatRates_CompanyId_Code_ValidFrom",
+                table: "VatRates");
+
+            migrationBuilder.DropIndex(
+                name: "IX_TripClosings_VehicleId",
+                table: "TripClosings");
+
+            migrationBuilder.DropColumn(
+                name: "InputAccount",
+                table: "VatRates");
+
+            migrationBuilder.DropColumn(
+                name: "OutputAccount",
+                table: "VatRates");
+
+            migrationBuilder.DropColumn(
+                name: "UnclaimedAccount",
+                table: "VatRates");
+
+            migrationBuilder.DropColumn(
+                name: "ValidFrom",
+                table: "TripClosings");
+
+            migrationBuilder.DropColumn(
+                name: "VehicleId",
+                table: "TripClosings");
+
+            migrationBuilder.DropColumn(
+                name: "SettledCalculationJson",
+                table: "TravelOrders");
+
+            migrationBuilder.DropColumn(
+                name: "Version",
+                table: "NumberSeries");
+
+            migrationBuilder.DropColumn(
+                name: "IsSystem",
+                table: "JournalEntries");
+
+            migrationBuilder.DropColumn(
+                name: "VatRateCode",
+                table: "InstalmentPlans");
+
+            migrationBuilder.DropColumn(
+                name: "DisabledEmployeesShare",
+                table: "IncomeTaxReturns");
+
+            migrationBuilder.DropColumn(
+                name: "LossDeductionsJson",
+                table: "IncomeTaxReturns");
+
+            migrationBuilder.DropColumn(
+                name: "MinimumTaxCreditsJson",
+                table: "IncomeTaxReturns");
+
+            migrationBuilder.DropColumn(
+                name: "MinimumTaxDifference",
+                table: "IncomeTaxReturns");
+
+            migrationBuilder.DropColumn(
+                name: "MinimumTaxExemption",
+                table: "IncomeTaxReturns");
+
+            migrationBuilder.DropColumn(
+                name: "TaxApplied",
+                table: "DepreciationRows");
+
+            migrationBuilder.DropColumn(
+                name: "Codes",
+                table: "ControlRuns");
+
+            migrationBuilder.DropColumn(
+                name: "From",
+                table: "ControlRuns");
+
+            migrationBuilder.DropColumn(
+                name: "To",
+                table: "ControlRuns");
+
+            migrationBuilder.DropColumn(
+                name: "FixId",
+                table: "ControlFindings");
+
+            migrationBuilder.DropColumn(
+                name: "AmountEur",
+                table: "BankLines");
+
+            migrationBuilder.DropColumn(
+                name: "ExchangeRate",
+                table: "BankLines");
+
+            migrationBuilder.DropColumn(
+                name: "OpeningAccountingDepreciation",
+                table: "Assets");
+
+            migrationBuilder.DropColumn(
+                name: "OpeningDepreciationYear",
+                table: "Assets");
+
+            migrationBuilder.DropColumn(
+                name: "OpeningTaxDepreciation",
+                table: "Assets");
+
+            migrationBuilder.AlterColumn<string>(
+                name: "Code",
+                table: "VatRates",
+                type: "nvarchar(max)",
+                nullable: false,
+                oldClrType: typeof(string),
+                oldType: "nvarchar(450)");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_VatRates_CompanyId",
+                table: "VatRates",
+                column: "CompanyId");
+        }
     }
 }

@@ -10,5 +10,23 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261017082940_SecurityStampAndPostingConcurrency")]
     public partial class SecurityStampAndPostingConcurrency : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "SecurityStamp",
+                table: "Users",
+                type: "nvarchar(max)",
+                nullable: false,
+                defaultValue: "");
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "SecurityStamp",
+                table: "Users");
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
 {
     [DbContext(typeof(Briremex.Api.Data.AppDbContext))]
     [Migration("20261107001909_FakturujBankFeed")]
-    public class FakturujBankFeed : Migration
+    public partial class FakturujBankFeed : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -12,5 +12,22 @@ namespace Briremex.Migrations.SqlServer.Migrations
     [Migration("20261014170957_DocumentAccountingDate")]
     public partial class DocumentAccountingDate : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<DateOnly>(
+                name: "AccountingDate",
+                table: "Documents",
+                type: "date",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "AccountingDate",
+                table: "Documents");
+        }
     }
 }

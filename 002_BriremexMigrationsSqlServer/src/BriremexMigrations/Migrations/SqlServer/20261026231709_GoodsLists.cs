@@ -1,5 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-#nullable disable
-namespace Briremex.Migrations.SqlServer.Migrations {
-    public partial class GoodsLists : Migration { }
-}
