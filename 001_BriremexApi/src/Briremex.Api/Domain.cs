@@ -56,7 +56,7 @@ namespace Briremex.Api.Features
         }
 
         /// <summary>Technické entity platformy, ktoré patria do rozsahu auditu.</summary>
-        public static readonly string[] PlatformEntities = { nameof(SupportTicket), nameof(SupportMessage), nameof(LoginToken), nameof(MailLog), nameof(RegistrationAgreement) };
+        public static readonly string[] PlatformEntities = { nameof(SupportTicket), nameof(SupportMessage), nameof(LoginToken), nameof(MailLog), Registration.AgreementEntity };
 
         public static IQueryable<AuditEntry> Filter(IQueryable<AuditEntry> q, HttpRequest req)
         {

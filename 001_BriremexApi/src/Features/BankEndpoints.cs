@@ -220,7 +220,7 @@ public static class BankEndpoints
             if (input.ClearMatch)
             {
                 line.MatchedDocumentId = null; line.MatchedDocumentNumber = null;
-                line.Status = BankLineStatus.NotProcessed;
+                line.Status = BankLineStatus.Unmatched;
                 line.MatchedBy = null;
             }
             if (input.MatchedDocumentId is { } did)
@@ -230,10 +230,10 @@ public static class BankEndpoints
                 if (d.Status == DocumentStatus.Draft || d.Status == DocumentStatus.Cancelled)
                     throw ApiException.BadRequest("Doklad musí byť vystavený alebo zaúčtovaný.");
                 var issued = DocumentService.IsIssued(d.Type);
-                if (!(issued ? line.Amount > 0 : line.Amount < 0) && d.Type is not (DocumentType.CreditNote or DocumentType.DebitNote))
+                if (!(issued ? line.Amount > 0 : line.Amount < 0) && d.Type is not (DocumentType.IssuedCreditNote or DocumentType.ReceivedCreditNote))
                     throw ApiException.BadRequest("Smer platby nezodpovedá dokladu (príjem k vydanej, výdaj k prijatej faktúre).");
                 line.MatchedDocumentId = d.Id; line.MatchedDocumentNumber = d.Number;
-                line.Status = BankLineStatus.Processed; line.AccountNumber = null;
+                line.Status = BankLineStatus.Matched; line.AccountNumber = null;
                 line.MatchedBy = null;
             }
             // ručná zmena protiúčtu – má prednosť pred spárovaným dokladom
@@ -246,9 +246,9 @@ public static class BankEndpoints
                 if (line.AccountNumber is not null)
                 {
                     line.MatchedDocumentId = null; line.MatchedDocumentNumber = null;
-                    line.Status = BankLineStatus.Processed; line.MatchedBy = null;
+                    line.Status = BankLineStatus.Matched; line.MatchedBy = null;
                 }
-                else if (line.MatchedDocumentId is null) line.Status = BankLineStatus.NotProcessed;
+                else if (line.MatchedDocumentId is null) line.Status = BankLineStatus.Unmatched;
                 if (line.RuleId is not null && line.AccountNumber is not null) { line.RuleId = null; line.RuleName = null; }
                 if (line.AccountNumber is null) { line.RuleId = null; line.RuleName = null; line.Text = null; line.PartnerId = null; }
             }
@@ -387,7 +387,7 @@ public static class BankEndpoints
                         ? remaining
                         : Money.R2(lineEurAbs * rate);
                 }
-                await docs.AddPaymentAsync(d, new PaymentInput(line.Date, amount, PaymentMethod.Bank, originalAmount, null),
+                await docs.AddPaymentAsync(d, new PaymentInput(line.Date, amount, PaymentMethod.Transfer, originalAmount, null),
                     line.Id, st.Number, acc.AccountNumber, true);
                 line.JournalEntryId = d.Payments.OrderByDescending(p => p.Date)
                     .FirstOrDefault(p => p.BankLineId == line.Id)?.JournalEntryId;
@@ -427,9 +427,9 @@ public static class BankEndpoints
         public static async Task<AutoMatchContext> LoadAsync(AppDbContext db)
         {
             var open = await db.Documents.Include(d => d.Payments)
-                    .Where(d => (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Overdue)
+                    .Where(d => (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted)
                         && (d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.ReceivedInvoice
-                            || (d.Type == DocumentType.ProformaInvoice && d.ConvertedToId == null)))
+                            || (d.Type == DocumentType.IssuedProforma && d.ConvertedToId == null)))
                 .ToListAsync();
             var partners = await db.Partners.Where(p => p.Iban != null)
                 .Select(p => new { p.Id, Iban = p.Iban!.Replace(" ", "") }).ToListAsync();
@@ -451,7 +451,7 @@ public static class BankEndpoints
         // doklady už spárované s riadkami výpisu sa nepárujú ešte raz
         used ??= new HashSet<Guid>();
         used.UnionWith(st.Lines.Where(l => l.MatchedDocumentId.HasValue).Select(l => l.MatchedDocumentId!.Value));
-        foreach (var line in st.Lines.Where(l => l.Status == BankLineStatus.NotProcessed && l.AccountNumber is null))
+        foreach (var line in st.Lines.Where(l => l.Status == BankLineStatus.Unmatched && l.AccountNumber is null))
         {
             var incoming = line.Amount > 0;
             var candidates = open.Where(d => !used.Contains(d.Id)
@@ -483,7 +483,7 @@ public static class BankEndpoints
             {
                 line.MatchedDocumentId = match.Id;
                 line.MatchedDocumentNumber = match.Number;
-                line.Status = BankLineStatus.Processed;
+                line.Status = BankLineStatus.Matched;
                 used.Add(match.Id);
             }
         }
@@ -587,7 +587,7 @@ public static class BankEndpoints
         var debitByAccount = await db.JournalLines.Where(l => numbers.Contains(l.AccountNumber))
             .Join(db.JournalEntries, l => l.JournalEntryId, e => e.Id,
                 (l, e) => new { l.AccountNumber, l.Debit, l.Credit, e.Date, e.Period })
-            .Where(x => x.Period != JournalPeriod.OpeningBalance)
+            .Where(x => x.Period != JournalPeriod.Opening)
             .Where(x => balanceStart == null || x.Date >= balanceStart.Value)
             .ToListAsync();
         var debitAll = debitByAccount.GroupBy(x => x.AccountNumber)
@@ -661,7 +661,7 @@ public static class BankEndpoints
             l.Message, l.MatchedDocumentId, l.MatchedDocumentNumber, l.AccountNumber, l.Status,
             l.RuleId, l.RuleName, l.Text, l.PartnerId, l.ExchangeRate, l.AmountEur, l.ExternalId, l.MatchedBy)).ToList() : new(),
         s.Lines.Where(l => l.Amount > 0).Sum(l => l.Amount), -s.Lines.Where(l => l.Amount < 0).Sum(l => l.Amount),
-        s.Lines.Count(l => l.Status != BankLineStatus.NotProcessed), s.Lines.Count, null,
+        s.Lines.Count(l => l.Status != BankLineStatus.Unmatched), s.Lines.Count, null,
         s.Lines.Count(l => l.Status == BankLineStatus.Posted));
 
     static string? N(string? s) => string.IsNullOrWhiteSpace(s) ? null : s.Trim();

@@ -16,10 +16,10 @@ public static class CashValuations
     public static async Task<decimal> ForeignBalanceAsync(AppDbContext db, Guid registerId, DateOnly asOf) =>
         Money.R2(await db.Documents
             .Where(d => d.CashRegisterId == registerId
-                && (d.Type == DocumentType.ReceiptCash || d.Type == DocumentType.ExpenseCash)
-                && d.Status != DocumentStatus.Cancelled && d.Status != DocumentStatus.Draft && d.Status != DocumentStatus.AwaitingApproval
+                && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense)
+                && d.Status != DocumentStatus.Cancelled && d.Status != DocumentStatus.Draft
                 && d.IssueDate <= asOf)
-            .SumAsync(d => d.Type == DocumentType.ReceiptCash ? d.TotalGross : -d.TotalGross));
+            .SumAsync(d => d.Type == DocumentType.CashReceipt ? d.TotalGross : -d.TotalGross));
 
     /// <summary>Kurs do zastosowania na zaksięgowaniu rozchodu — odtwarza rozchodzone partie.
     /// Saldo sprzed przewalutowania kasy (<see cref="CashRegister.RevaluedAt"/>) wchodzi jako jedna partia
@@ -28,8 +28,8 @@ public static class CashValuations
     {
         var docs = await db.Documents.AsNoTracking()
             .Where(d => d.CashRegisterId == reg.Id && d.Id != expense.Id
-                && (d.Type == DocumentType.ReceiptCash || d.Type == DocumentType.ExpenseCash)
-                && d.Status != DocumentStatus.Cancelled && d.Status != DocumentStatus.Draft && d.Status != DocumentStatus.AwaitingApproval
+                && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense)
+                && d.Status != DocumentStatus.Cancelled && d.Status != DocumentStatus.Draft
                 && (d.IssueDate < expense.IssueDate || (d.IssueDate == expense.IssueDate && d.CreatedAt < expense.CreatedAt)))
             .OrderBy(d => d.IssueDate).ThenBy(d => d.CreatedAt)
             .ToListAsync();
@@ -37,13 +37,13 @@ public static class CashValuations
         var effectiveDate = reg.RevaluedAt is { } rv && rv < expense.IssueDate ? rv : (DateOnly?) null;
         if (effectiveDate is { } rvd && reg.RevaluedRate is > 0)
         {
-            var reval = Money.R2(docs.Where(d => d.IssueDate <= rvd).Sum(d => d.Type == DocumentType.ReceiptCash ? d.TotalGross : -d.TotalGross));
+            var reval = Money.R2(docs.Where(d => d.IssueDate <= rvd).Sum(d => d.Type == DocumentType.CashReceipt ? d.TotalGross : -d.TotalGross));
             if (reval > 0) lots.Add(new Lot(reval, reg.RevaluedRate.Value));
             docs = docs.Where(d => d.IssueDate > rvd).ToList();
         }
         foreach (var d in docs)
         {
-            if (d.Type == DocumentType.ReceiptCash) { if (d.TotalGross > 0 && d.ExchangeRate > 0) lots.Add(new Lot(d.TotalGross, d.ExchangeRate)); }
+            if (d.Type == DocumentType.CashReceipt) { if (d.TotalGross > 0 && d.ExchangeRate > 0) lots.Add(new Lot(d.TotalGross, d.ExchangeRate)); }
             else Consume(lots, d.TotalGross, reg.Valuation);
         }
         var amount = expense.TotalGross;
@@ -56,7 +56,7 @@ public static class CashValuations
     private static decimal EurValue(List<Lot> lots, decimal amount, CashValuation method)
     {
         var total = lots.Sum(l => l.Amount);
-        if (method == CashValuation.Wac)
+        if (method == CashValuation.WeightedAverage)
             return lots.Sum(l => l.Amount / l.Rate) / total * Math.Min(amount, total)
                 + (amount > total ? (amount - total) / lots[^1].Rate : 0);
         var eur = 0m; var left = amount;
@@ -73,7 +73,7 @@ public static class CashValuations
 
     private static void Consume(List<Lot> lots, decimal amount, CashValuation method)
     {
-        if (method == CashValuation.Wac)
+        if (method == CashValuation.WeightedAverage)
         {
             var total = lots.Sum(l => l.Amount);
             if (total <= 0) { lots.Clear(); return; }

@@ -19,7 +19,7 @@ public static class AssetClosingEndpoints
             var companyId = cc.RequireCompany();
             var period = await db.Companies
                 .Where(c => c.Id == companyId)
-                .Select(c => c.AssetDepreciationMonths)
+                .Select(c => (int?)c.AssetDepreciationMonths)
                 .FirstOrDefaultAsync() ?? 12;
             var closings = await db.AssetClosings
                 .OrderByDescending(c => c.ClosedThrough)

@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using Briremex.Data;
 
 namespace Briremex.Api.Features;
 

@@ -118,11 +118,11 @@ public static class NumberSeriesEndpoints
 
     public static string GroupName(DocumentType t) => t switch
     {
-        DocumentType.Invoice or DocumentType.Proforma or DocumentType.CreditNote => "Účtovné doklady tuzemské",
+        DocumentType.Invoice or DocumentType.IssuedProforma or DocumentType.CreditNote => "Účtovné doklady tuzemské",
         DocumentType.ReceivedInvoice or DocumentType.ReceivedCreditNote or DocumentType.ReceivedProforma => "Účtovné doklady tuzemské",
-        DocumentType.CashReceipt or DocumentType.CashExpense or DocumentType.BankStatement or DocumentType.InternalDocument => "Účtovné doklady tuzemské",
-        DocumentType.GoodsReceipt or DocumentType.GoodsIssue or DocumentType.InventoryCount => "Sklad",
-        DocumentType.Quote or DocumentType.ReceivedOrder or DocumentType.IssuedOrder => "Neúčtovné doklady",
+        DocumentType.CashReceipt or DocumentType.CashExpense or DocumentType.BankStatement or DocumentType.Internal => "Účtovné doklady tuzemské",
+        DocumentType.StockReceipt or DocumentType.StockIssue or DocumentType.StockAdjustment => "Sklad",
+        DocumentType.Quote or DocumentType.OrderReceived or DocumentType.OrderIssued => "Neúčtovné doklady",
         DocumentType.DeliveryNote or DocumentType.PaymentOrder or DocumentType.Reminder => "Neúčtovné doklady",
         _ => "Účtovné doklady tuzemské"
     };
@@ -130,7 +130,7 @@ public static class NumberSeriesEndpoints
     public static string DefaultName(DocumentType t) => t switch
     {
         DocumentType.Invoice => "Odoslané faktúry",
-        DocumentType.Proforma => "Odoslané preddavkové faktúry",
+        DocumentType.IssuedProforma => "Odoslané preddavkové faktúry",
         DocumentType.CreditNote => "Odoslané dobropisy",
         DocumentType.ReceivedInvoice => "Došlé faktúry",
         DocumentType.ReceivedCreditNote => "Došlé dobropisy",
@@ -138,13 +138,13 @@ public static class NumberSeriesEndpoints
         DocumentType.CashReceipt => "Príjmové pokladničné doklady",
         DocumentType.CashExpense => "Výdavkové pokladničné doklady",
         DocumentType.BankStatement => "Bankové výpisy",
-        DocumentType.InternalDocument => "Interné doklady",
-        DocumentType.GoodsReceipt => "Príjemky",
-        DocumentType.GoodsIssue => "Výdajky",
-        DocumentType.InventoryCount => "Inventúrne doklady",
+        DocumentType.Internal => "Interné doklady",
+        DocumentType.StockReceipt => "Príjemky",
+        DocumentType.StockIssue => "Výdajky",
+        DocumentType.StockAdjustment => "Inventúrne doklady",
         DocumentType.Quote => "Cenové ponuky",
-        DocumentType.ReceivedOrder => "Došlé objednávky",
-        DocumentType.IssuedOrder => "Odoslané objednávky",
+        DocumentType.OrderReceived => "Došlé objednávky",
+        DocumentType.OrderIssued => "Odoslané objednávky",
         DocumentType.DeliveryNote => "Dodacie listy",
         DocumentType.PaymentOrder => "Príkazy na úhradu",
         DocumentType.Reminder => "Upomienky",

@@ -127,13 +127,13 @@ public static class DemoProfiles
             new DemoSupplyDef(4, "Cloud storage & backup {MM}/{YYYY}", 59, 59, "0", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(5, "Pohonné hmoty – nafta", 60, 140, "23", "501.000", DemoSupplyKind.Cash, 0.9),
             new DemoSupplyDef(6, "Kancelárske potreby", 18, 65, "23", "501.000", DemoSupplyKind.Cash, 0.5),
-            new DemoSupplyDef(7, "Poistenie zodpovednosti a majetku – štvrťrok", 312, 312, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie zodpovednosti a majetku – štvrťrok", 312, 312, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(8, "Právne služby – zmluvy", 240, 480, "23", "518.000", DemoSupplyKind.Random, 0.3),
             new DemoSupplyDef(9, "Servis vozidla a pneumatiky", 120, 620, "23", "511.000", DemoSupplyKind.Random, 0.4, SplitPayment: true),
             new DemoSupplyDef(10, "Stavebný materiál", 0, 0, "23", "131.000", DemoSupplyKind.Monthly, 1, false, true),
             new DemoSupplyDef(11, "Prenájom lešenia a strojov", 280, 1450, "23", "518.000", DemoSupplyKind.Random, 0.7),
             new DemoSupplyDef(12, "Betón C25/30 – dodávka na stavbu", 640, 2900, "23", "501.000", DemoSupplyKind.Random, 0.6),
-            new DemoSupplyDef(13, "Elektroinštalačné práce – subdodávka", 1200, 4800, "0", "518.000", DemoSupplyKind.Random, 0.5, Isdoc: "09b")
+            new DemoSupplyDef(13, "Elektroinštalačné práce – subdodávka", 1200, 4800, "0", "518.000", DemoSupplyKind.Random, 0.5, SumType: "09b")
         ],
         Revenues =
         [
@@ -214,11 +214,11 @@ public static class DemoProfiles
             new DemoSupplyDef(9, "Online reklama – kredit kampaní {MM}/{YYYY}", 800, 3200, "0", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(5, "Pohonné hmoty", 55, 95, "23", "501.000", DemoSupplyKind.Cash, 0.7),
             new DemoSupplyDef(6, "Kancelárske potreby a tonery", 25, 120, "23", "501.000", DemoSupplyKind.Cash, 0.6),
-            new DemoSupplyDef(7, "Poistenie kancelárie – štvrťrok", 96, 96, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie kancelárie – štvrťrok", 96, 96, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(8, "Právne služby – licenčné zmluvy", 180, 360, "23", "518.000", DemoSupplyKind.Random, 0.25),
             new DemoSupplyDef(10, "Tlač letákov a vizitiek", 140, 980, "23", "518.000", DemoSupplyKind.Random, 0.8),
             new DemoSupplyDef(11, "Prenájom fotoštúdia a produkcia", 250, 900, "23", "518.000", DemoSupplyKind.Random, 0.5, SplitPayment: true),
-            new DemoSupplyDef(12, "Copywriting – texty kampane", 300, 750, "0", "518.000", DemoSupplyKind.Random, 0.6, Isdoc: "V")
+            new DemoSupplyDef(12, "Copywriting – texty kampane", 300, 750, "0", "518.000", DemoSupplyKind.Random, 0.6, SumType: "V")
         ],
         Revenues =
         [
@@ -286,7 +286,7 @@ public static class DemoProfiles
             new DemoSupplyDef(4, "ERP cloud – prenájom {MM}/{YYYY}", 390, 390, "0", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(5, "Pohonné hmoty – vysokozdvižný vozík", 70, 160, "23", "501.000", DemoSupplyKind.Cash, 0.8),
             new DemoSupplyDef(6, "Kancelárske potreby", 20, 90, "23", "501.000", DemoSupplyKind.Cash, 0.4),
-            new DemoSupplyDef(7, "Poistenie strojov a haly – štvrťrok", 1080, 1080, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie strojov a haly – štvrťrok", 1080, 1080, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(9, "Servis a STK vozidla", 90, 480, "23", "511.000", DemoSupplyKind.Random, 0.3),
             new DemoSupplyDef(10, "Hutný materiál", 0, 0, "23", "131.000", DemoSupplyKind.Monthly, 1, false, true),
             new DemoSupplyDef(11, "Rezné nástroje a spotrebný materiál", 380, 1900, "23", "501.000", DemoSupplyKind.Random, 0.8),
@@ -380,14 +380,14 @@ public static class DemoProfiles
             new DemoSupplyDef(3, "Dopravný informačný systém {MM}/{YYYY}", 520, 520, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(4, "Cloud – dátové úložisko {MM}/{YYYY}", 240, 240, "0", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(10, "Pohonné hmoty – palivové karty {MM}/{YYYY}", 7800, 13500, "23", "501.000", DemoSupplyKind.Monthly),
-            new DemoSupplyDef(11, "Elektronické mýto {MM}/{YYYY}", 1900, 3400, "0", "538.000", DemoSupplyKind.Monthly, Isdoc: "V"),
+            new DemoSupplyDef(11, "Elektronické mýto {MM}/{YYYY}", 1900, 3400, "0", "538.000", DemoSupplyKind.Monthly, SumType: "V"),
             new DemoSupplyDef(12, "Pneumatiky a servis návesov", 400, 2600, "23", "511.000", DemoSupplyKind.Random, 0.8),
             new DemoSupplyDef(13, "GPS monitoring vozidiel {MM}/{YYYY}", 168, 168, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(14, "Školenie vodičov – ADR, tachografy", 320, 780, "23", "518.000", DemoSupplyKind.Random, 0.3),
             new DemoSupplyDef(9, "Servis ťahačov – pravidelná prehliadka", 650, 3200, "23", "511.000", DemoSupplyKind.Random, 0.7, SplitPayment: true),
             new DemoSupplyDef(5, "Pohonné hmoty – služobné vozidlo", 60, 120, "23", "501.000", DemoSupplyKind.Cash, 0.8),
             new DemoSupplyDef(6, "Kancelárske potreby", 30, 110, "23", "501.000", DemoSupplyKind.Cash, 0.5),
-            new DemoSupplyDef(7, "Poistenie vozového parku – štvrťrok", 4350, 4350, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie vozového parku – štvrťrok", 4350, 4350, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(8, "Právne služby – prepravné zmluvy", 300, 900, "23", "518.000", DemoSupplyKind.Random, 0.3)
         ],
         Revenues =
@@ -482,7 +482,7 @@ public static class DemoProfiles
             new DemoSupplyDef(14, "Odvoz odpadu a použitého oleja {MM}/{YYYY}", 86, 86, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(5, "Pohonné hmoty – zásobovanie", 50, 95, "23", "501.000", DemoSupplyKind.Cash, 0.7),
             new DemoSupplyDef(6, "Drobný inventár a čistiace prostriedky", 35, 140, "23", "501.000", DemoSupplyKind.Cash, 0.9),
-            new DemoSupplyDef(7, "Poistenie prevádzky – štvrťrok", 168, 168, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie prevádzky – štvrťrok", 168, 168, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(9, "Servis vozidla", 80, 390, "23", "511.000", DemoSupplyKind.Random, 0.25, SplitPayment: true)
         ],
         Revenues =
@@ -570,7 +570,7 @@ public static class DemoProfiles
             new DemoSupplyDef(10, "Náhradné diely – disky, pamäte", 0, 0, "23", "131.000", DemoSupplyKind.Monthly, 1, false, true),
             new DemoSupplyDef(5, "Pohonné hmoty", 40, 70, "23", "501.000", DemoSupplyKind.Cash, 0.6),
             new DemoSupplyDef(6, "Kancelárske potreby", 12, 40, "23", "501.000", DemoSupplyKind.Cash, 0.4),
-            new DemoSupplyDef(7, "Poistenie prevádzky – štvrťrok", 54, 54, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V")
+            new DemoSupplyDef(7, "Poistenie prevádzky – štvrťrok", 54, 54, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V")
         ],
         Revenues =
         [
@@ -634,11 +634,11 @@ public static class DemoProfiles
             new DemoSupplyDef(0, "Nájom priestorov poradne {MM}/{YYYY}", 380, 380, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(1, "Elektrina a teplo {MM}/{YYYY}", 90, 210, "23", "502.000", DemoSupplyKind.Monthly, 1, true),
             new DemoSupplyDef(2, "Telefón a internet {MM}/{YYYY}", 44.90m, 44.90m, "23", "518.000", DemoSupplyKind.Monthly),
-            new DemoSupplyDef(10, "Supervízia pracovníkov", 150, 300, "0", "518.000", DemoSupplyKind.Random, 0.6, Isdoc: "V"),
+            new DemoSupplyDef(10, "Supervízia pracovníkov", 150, 300, "0", "518.000", DemoSupplyKind.Random, 0.6, SumType: "V"),
             new DemoSupplyDef(11, "Potraviny pre rodiny v núdzi", 120, 420, "19", "501.000", DemoSupplyKind.Random, 0.9),
             new DemoSupplyDef(6, "Kancelárske a výtvarné potreby", 15, 70, "23", "501.000", DemoSupplyKind.Cash, 0.7),
             new DemoSupplyDef(5, "Pohonné hmoty – terénna práca", 45, 80, "23", "501.000", DemoSupplyKind.Cash, 0.8),
-            new DemoSupplyDef(7, "Poistenie – štvrťrok", 72, 72, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie – štvrťrok", 72, 72, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(9, "Servis vozidla", 60, 310, "23", "511.000", DemoSupplyKind.Random, 0.25)
         ],
         Revenues =
@@ -713,7 +713,7 @@ public static class DemoProfiles
             new DemoSupplyDef(11, "Kovania, pánty, spojovací materiál", 90, 420, "23", "501.000", DemoSupplyKind.Random, 0.8),
             new DemoSupplyDef(5, "Pohonné hmoty", 50, 90, "23", "501.000", DemoSupplyKind.Cash, 0.9),
             new DemoSupplyDef(6, "Brúsne papiere, lepidlá, laky", 20, 85, "23", "501.000", DemoSupplyKind.Cash, 0.8),
-            new DemoSupplyDef(7, "Poistenie dielne – štvrťrok", 48, 48, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V")
+            new DemoSupplyDef(7, "Poistenie dielne – štvrťrok", 48, 48, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V")
         ],
         Revenues =
         [
@@ -767,7 +767,7 @@ public static class DemoProfiles
             new DemoSupplyDef(3, "Rezervačný systém {MM}/{YYYY}", 14.90m, 14.90m, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(10, "Farby, šampóny a kozmetika", 180, 520, "23", "501.000"),
             new DemoSupplyDef(6, "Uteráky, čistiace prostriedky", 15, 60, "23", "501.000", DemoSupplyKind.Cash, 0.7),
-            new DemoSupplyDef(7, "Poistenie prevádzky – štvrťrok", 36, 36, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V")
+            new DemoSupplyDef(7, "Poistenie prevádzky – štvrťrok", 36, 36, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V")
         ],
         Revenues =
         [
@@ -821,7 +821,7 @@ public static class DemoProfiles
             new DemoSupplyDef(10, "Svietidlá a zásuvky", 150, 780, "23", "501.000", DemoSupplyKind.Random, 0.7),
             new DemoSupplyDef(11, "Náradie a meracie prístroje", 60, 390, "23", "501.000", DemoSupplyKind.Random, 0.3),
             new DemoSupplyDef(5, "Pohonné hmoty", 60, 110, "23", "501.000", DemoSupplyKind.Cash),
-            new DemoSupplyDef(7, "Poistenie zodpovednosti – štvrťrok", 66, 66, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V"),
+            new DemoSupplyDef(7, "Poistenie zodpovednosti – štvrťrok", 66, 66, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V"),
             new DemoSupplyDef(9, "Servis dodávky", 90, 420, "23", "511.000", DemoSupplyKind.Random, 0.3)
         ],
         Revenues =
@@ -878,10 +878,10 @@ public static class DemoProfiles
             new DemoSupplyDef(0, "Parkovanie a garáž {MM}/{YYYY}", 150, 150, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(2, "Mobil a internet {MM}/{YYYY}", 29.90m, 29.90m, "23", "518.000", DemoSupplyKind.Monthly),
             new DemoSupplyDef(10, "Pohonné hmoty – palivová karta {MM}/{YYYY}", 1100, 2300, "23", "501.000", DemoSupplyKind.Monthly),
-            new DemoSupplyDef(11, "Elektronické mýto {MM}/{YYYY}", 180, 420, "0", "538.000", DemoSupplyKind.Monthly, Isdoc: "V"),
+            new DemoSupplyDef(11, "Elektronické mýto {MM}/{YYYY}", 180, 420, "0", "538.000", DemoSupplyKind.Monthly, SumType: "V"),
             new DemoSupplyDef(9, "Servis a pneumatiky", 120, 890, "23", "511.000", DemoSupplyKind.Random, 0.5),
             new DemoSupplyDef(5, "Umývanie vozidla, drobný materiál", 15, 45, "23", "501.000", DemoSupplyKind.Cash, 0.8),
-            new DemoSupplyDef(7, "Poistenie vozidla – štvrťrok", 312, 312, "0", "548.000", DemoSupplyKind.Quarterly, Isdoc: "V")
+            new DemoSupplyDef(7, "Poistenie vozidla – štvrťrok", 312, 312, "0", "548.000", DemoSupplyKind.Quarterly, SumType: "V")
         ],
         Revenues =
         [

@@ -8,7 +8,7 @@ public class Account : CompanyEntity
     public string? ForeignName { get; set; }
     public string? IncomeStatementRow { get; set; }
     public string? IncomeTaxLine { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public bool IsAnalytic { get; set; }
     public bool IsClosingAccount { get; set; }
     public bool IsCorrective { get; set; }

@@ -1,9 +1,5 @@
 namespace Briremex.Api.Domain;
 
-public class Activity : CompanyEntity
+public class Activity : SzcpEntity
 {
-    public string Code { get; set; } = "";
-    public bool IsActive { get; set; }
-    public string Name { get; set; } = "";
-    public string? Note { get; set; }
 }

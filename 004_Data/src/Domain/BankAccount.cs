@@ -11,7 +11,7 @@ public class BankAccount : CompanyEntity
     public string? Code { get; set; }
     public string Currency { get; set; } = "";
     public string Iban { get; set; } = "";
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public bool IsDefault { get; set; }
     public string Name { get; set; } = "";
     public decimal OpeningBalance { get; set; }

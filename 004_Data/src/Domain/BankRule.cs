@@ -6,7 +6,7 @@ public class BankRule : CompanyEntity
     public Guid? BankAccountId { get; set; }
     public BankRuleDirection Direction { get; set; }
     public BankRuleField Field { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string Name { get; set; } = "";
     public string? Note { get; set; }
     public BankRuleOperator Operator { get; set; }

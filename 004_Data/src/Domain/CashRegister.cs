@@ -6,7 +6,7 @@ public class CashRegister : CompanyEntity
     public string Code { get; set; } = "";
     public DateOnly? ClosedThrough { get; set; }
     public string Currency { get; set; } = "";
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public bool IsDefault { get; set; }
     public string Name { get; set; } = "";
     public string? Note { get; set; }

@@ -3,19 +3,19 @@ namespace Briremex.Api.Domain;
 public class Company
 {
     public Guid Id { get; set; }
-    public AccountingUnitType AccountingUnitType { get; set; }
-    public int AnalyticDigits { get; set; }
+    public AccountingUnitType AccountingUnitType { get; set; } = AccountingUnitType.Small;
+    public int AnalyticDigits { get; set; } = 3;
     public int AssetDepreciationMonths { get; set; }
     public int AutoPostOnIssue { get; set; }
     public bool AutoStockIssueOnIssue { get; set; }
     public string City { get; set; } = "";
     public string Country { get; set; } = "";
-    public string Currency { get; set; } = "";
+    public string Currency { get; set; } = "EUR";
     public string Dic { get; set; } = "";
     public string? EInvoiceInfo { get; set; }
     public string? Email { get; set; }
-    public int FiscalYearStartMonth { get; set; }
-    public bool FxDiffInTaxBase { get; set; }
+    public int FiscalYearStartMonth { get; set; } = 1;
+    public bool FxDiffInTaxBase { get; set; } = true;
     public string? Iban { get; set; }
     public string? IcDph { get; set; }
     public string Ico { get; set; } = "";
@@ -26,19 +26,19 @@ public class Company
     public bool IsDemo { get; set; }
     public bool IsVatPayer { get; set; }
     public int IssuedInvoiceDueDays { get; set; }
-    public string LegalForm { get; set; } = "";
+    public string LegalForm { get; set; } = "Podnikateľský subjekt";
     public byte[]? Logo { get; set; }
     public string? LogoContentType { get; set; }
     public bool ManualDocumentNumbers { get; set; }
     public string Name { get; set; } = "";
     public string? Phone { get; set; }
-    public int ReceivedInvoiceDueDays { get; set; }
+    public int ReceivedInvoiceDueDays { get; set; } = 14;
     public string? RegisterEntry { get; set; }
     public string? Signature { get; set; }
     public string? SkNace { get; set; }
     public string Street { get; set; } = "";
     public string? TaxOfficeCode { get; set; }
-    public decimal VatCoefficient { get; set; }
+    public decimal VatCoefficient { get; set; } = 1.0m;
     public bool VatOnPayment { get; set; }
     public VatPeriod VatPeriod { get; set; }
     public string? VatRegistration { get; set; }

@@ -4,7 +4,7 @@ public class EkasaRegister : CompanyEntity
 {
     public Guid? CashRegisterId { get; set; }
     public string Code { get; set; } = "";
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public EkasaRegisterKind Kind { get; set; }
     public string? Location { get; set; }
     public string Name { get; set; } = "";

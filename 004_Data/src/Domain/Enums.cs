@@ -1,13 +1,19 @@
 namespace Briremex.Api.Domain;
 
 /// <summary>Přístupové právo k jednomu chráněnému celku (firma, modul – pokladna, účetnictví, …).</summary>
-public enum AccessLevel { None = 0, Read = 1, Write = 2, Full = 3 }
+public enum AccessLevel { None = 0, Read = 1, Write = 2, Full = 3, Light = Read, Everything = Full }
 
 public enum AccountingSystem { DoubleEntry, SingleEntry }
 public enum AccountingUnitType { Micro, Small, Large }
 public enum AccountType { Asset, Liability, Equity, Revenue, Expense, OffBalance, Closing }
 public enum VatPeriod { Monthly, Quarterly }
-public enum UserRole { Admin, Accountant, User, Demo, Owner }
+public enum UserRole
+{
+    Admin, Accountant, User, Demo, Owner,
+    Superadmin = Admin, SuperAdmin = Admin, Manager = Admin, Corporate = Admin,
+    Supervisor = Owner, AccountingManager = Owner, Dispatcher = Owner,
+    Corporate2 = User,
+}
 public enum ApiKeyScope
 {
     /// <summary>Jen čtení – GETy.</summary>
@@ -62,7 +68,11 @@ public enum DocumentType
     Quote, OrderReceived, OrderIssued, DeliveryNote,
     PaymentOrder,
     Reminder,
-    ReceivedProforma
+    ReceivedProforma,
+    ReceivedDeliveryNote,
+    Invoice = IssuedInvoice,
+    CreditNote = IssuedCreditNote,
+    AdvanceInvoice = IssuedProforma,
 }
 public enum CalendarEventKind { Event, Task, Reminder }
 public enum ReminderInterestMode { Statutory, FixedDaily, None }
@@ -98,7 +108,11 @@ public enum BankRuleDirection { Any, Incoming, Outgoing }
 public enum BankRuleField { Message, CounterpartyName, CounterpartyIban, VariableSymbol, ConstantSymbol, SpecificSymbol, Any }
 public enum BankRuleOperator { Contains, Equals, StartsWith }
 public enum BankStatementStatus { Imported, Posted }
-public enum LoginTokenPurpose { Register, Login, Invite, RegisterAgreement, RevokedSession }
+public enum LoginTokenPurpose
+{
+    Register, Login, Invite, RegisterAgreement, RevokedSession,
+    Registration = Register, Confirm = Login, PasswordReset = Invite, SignedOut = RevokedSession,
+}
 public enum NotesItemState { Pending, NoContent, Done }
 public enum OffsetAgreementStatus { Draft, Posted }
 public enum OffsetSide { Receivable, Payable }

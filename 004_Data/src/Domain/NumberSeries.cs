@@ -10,7 +10,7 @@ public class NumberSeries : CompanyEntity
     public string? CounterPeriod { get; set; }
     public DocumentType DocumentType { get; set; }
     public string Format { get; set; } = "";
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public bool IsDefault { get; set; }
     public string Name { get; set; } = "";
     public int NextNumber { get; set; }

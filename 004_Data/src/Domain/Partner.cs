@@ -17,7 +17,7 @@ public class Partner : CompanyEntity
     public string? Iban2 { get; set; }
     public string? IcDph { get; set; }
     public string? Ico { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public bool IsNaturalPerson { get; set; }
     public bool IsVatPayer { get; set; }
     public long? LegacyId { get; set; }

@@ -4,7 +4,7 @@ public class ServiceItem : CompanyEntity
 {
     public string Code { get; set; } = "";
     public string? ExpenseAccount { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string Name { get; set; } = "";
     public string? Note { get; set; }
     public string? RevenueAccount { get; set; }

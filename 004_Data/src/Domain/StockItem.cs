@@ -11,7 +11,7 @@ public class StockItem : CompanyEntity
     public string? Ean { get; set; }
     public string? ExpenseAccount { get; set; }
     public string? ForeignName { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public StockItemKind Kind { get; set; }
     public decimal? MaxQuantity { get; set; }
     public decimal MinQuantity { get; set; }

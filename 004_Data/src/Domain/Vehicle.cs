@@ -15,7 +15,7 @@ public class Vehicle : CompanyEntity
     public int? EngineCm3 { get; set; }
     public DateOnly? FirstRegistration { get; set; }
     public FuelType FuelType { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public bool IsCompanyCar { get; set; }
     public decimal? MaxWeightTons { get; set; }
     public string? Model { get; set; }

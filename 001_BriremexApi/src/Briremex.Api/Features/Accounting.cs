@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
-using Briremex.Api.Services;
-using static Briremex.Api.Features.MgmtHelpers;
 
 namespace Briremex.Api.Features;
 

@@ -1,4 +1,3 @@
-using Briremex.Api.Services.Economy;
 
 namespace Briremex.Api.Features;
 

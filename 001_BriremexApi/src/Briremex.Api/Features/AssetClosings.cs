@@ -136,8 +136,8 @@ public static class AssetClosings
                     var a = assets.First(a => a.Id == r.AssetId);
                     var ls = new List<JournalLine>
                     {
-                        DocumentService.Line(a.ExpenseAccount, debit: r.Amount, note: "Odpis " + a.InventoryNumber + " " + a.Name),
-                        DocumentService.Line(a.DepreciationAccount, credit: r.Amount, note: "Odpis " + a.InventoryNumber + " " + a.Name),
+                        DocumentService.Line(a.ExpenseAccount, r.Amount, 0, null, "Odpis " + a.InventoryNumber + " " + a.Name),
+                        DocumentService.Line(a.DepreciationAccount, 0, r.Amount, null, "Odpis " + a.InventoryNumber + " " + a.Name),
                     };
                     lines.AddRange(AssetEndpoints.WithSzcp(ls, a));
                 }

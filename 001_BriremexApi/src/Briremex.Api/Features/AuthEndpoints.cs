@@ -34,7 +34,7 @@ public static class AuthEndpoints
             if (guard.RetryAfterIp(ip) is { } waitIp)
             {
                 SecurityEvents.SignInThrottledByIp(http, "password", waitIp);
-                throw SignInGuard.TooManyAttempts(http, waitIp, fromIp: true);
+                throw SignInGuard.TooManyAttempts(http, waitIp, fromNetwork: true);
             }
 
             User? user;
@@ -249,7 +249,7 @@ public static class AuthEndpoints
         if (guard.LinkRetryAfterIp(ip) is { } waitIp)
         {
             SecurityEvents.SignInThrottledByIp(http, "link", waitIp);
-            throw SignInGuard.TooManyLinks(http, waitIp, fromIp: true);
+            throw SignInGuard.TooManyLinks(http, waitIp, fromNetwork: true);
         }
         guard.LinkRequested(email, ip);
     }
@@ -293,12 +293,12 @@ public static class AuthEndpoints
         if (await Registration.SendLinkAsync(mail, mailOptions, user.Email, purpose, link, log, ct))
         {
             SecurityEvents.LinkIssued(http.HttpContext, purpose.ToString(), user.Id,
-                delivered: true);
+                sent: true);
             return new LoginLinkResponse(EmailSent: true, DevLink: null);
         }
 
         SecurityEvents.LinkIssued(http.HttpContext, purpose.ToString(), user.Id,
-            delivered: false);
+            sent: false);
         if (linksWithoutMail)
             return new LoginLinkResponse(EmailSent: false, DevLink: link);
 

@@ -15,8 +15,8 @@ public static class BankRules
     {
         if (!r.IsActive) return false;
         if (r.BankAccountId is { } ba && ba != bankAccountId) return false;
-        if (r.Direction == BankRuleDirection.Income && line.Amount <= 0) return false;
-        if (r.Direction == BankRuleDirection.Expense && line.Amount >= 0) return false;
+        if (r.Direction == BankRuleDirection.Incoming && line.Amount <= 0) return false;
+        if (r.Direction == BankRuleDirection.Outgoing && line.Amount >= 0) return false;
         var value = SearchText.Normalize(r.Value);
         if (value.Length == 0) return false;
         var fields = r.Field switch
@@ -65,7 +65,7 @@ public static class BankRules
                 line.RuleName = rule.Name;
                 line.Text = string.IsNullOrWhiteSpace(rule.Text) ? null : rule.Text.Trim();
                 line.PartnerId = rule.PartnerId;
-                line.Status = BankLineStatus.Booked;
+                line.Status = BankLineStatus.Matched;
                 applied++;
             }
             else if (line.CounterpartyIban is { } iban && ownIbans.Contains(iban.Replace(" ", "").ToUpperInvariant()) && accounts.Contains(TransferAccount))
@@ -74,7 +74,7 @@ public static class BankRules
                 line.AccountNumber = TransferAccount;
                 line.RuleName = "Vlastný účet";
                 line.Text = "Prevod medzi vlastnými účtami";
-                line.Status = BankLineStatus.Booked;
+                line.Status = BankLineStatus.Matched;
                 applied++;
             }
         }
@@ -90,7 +90,7 @@ public static class BankRules
             CompanyId = companyId,
             Name = "Transakčná daň – Slovenská sporiteľňa (KS 0960)",
             SequenceNo = 10, Field = BankRuleField.ConstantSymbol, Operator = BankRuleOperator.Equals, Value = "0960",
-            Direction = BankRuleDirection.Expense, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
             Note = "SLSP uvádza pri transakčnej dani konštantný symbol 0960.",
         },
         new()
@@ -98,7 +98,7 @@ public static class BankRules
             CompanyId = companyId,
             Name = "Transakčná daň – Tatra banka (popis)",
             SequenceNo = 20, Field = BankRuleField.Message, Operator = BankRuleOperator.Contains, Value = "Transakčná daň",
-            Direction = BankRuleDirection.Expense, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
             Note = "Tatra banka uvádza v popise transakcie text „Transakčná daň“.",
         },
         new()
@@ -106,7 +106,7 @@ public static class BankRules
             CompanyId = companyId,
             Name = "Transakčná daň – Prima banka (poznámka)",
             SequenceNo = 30, Field = BankRuleField.Message, Operator = BankRuleOperator.Contains, Value = "Dan z financnych transakcii",
-            Direction = BankRuleDirection.Expense, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
             Note = "Prima banka uvádza v poznámke „Dan z financnych transakcii“.",
         },
         new()
@@ -114,7 +114,7 @@ public static class BankRules
             CompanyId = companyId,
             Name = "Transakčná daň – ostatné banky (popis)",
             SequenceNo = 40, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "financnych transakcii",
-            Direction = BankRuleDirection.Expense, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "538.000", Text = "Daň z finančných transakcií",
             Note = "Zachytí „daň z finančných transakcií“ v ľubovoľnom poli výpisu.",
         },
         new()
@@ -122,70 +122,70 @@ public static class BankRules
             CompanyId = companyId,
             Name = "Bankové poplatky",
             SequenceNo = 50, Field = BankRuleField.Message, Operator = BankRuleOperator.Contains, Value = "poplatok",
-            Direction = BankRuleDirection.Expense, AccountNumber = "568.000", Text = "Bankové poplatky",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "568.000", Text = "Bankové poplatky",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Kreditné úroky",
             SequenceNo = 60, Field = BankRuleField.Message, Operator = BankRuleOperator.Contains, Value = "úrok",
-            Direction = BankRuleDirection.Income, AccountNumber = "662.000", Text = "Úroky z bankového účtu",
+            Direction = BankRuleDirection.Incoming, AccountNumber = "662.000", Text = "Úroky z bankového účtu",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Sociálna poisťovňa – poistné",
             SequenceNo = 70, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "soc. poist",
-            Direction = BankRuleDirection.Expense, AccountNumber = "336.000", Text = "Poistné – Sociálna poisťovňa",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "336.000", Text = "Poistné – Sociálna poisťovňa",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Sociálna poisťovňa – poistné (celý názov)",
             SequenceNo = 71, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "socialna poistovna",
-            Direction = BankRuleDirection.Expense, AccountNumber = "336.000", Text = "Poistné – Sociálna poisťovňa",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "336.000", Text = "Poistné – Sociálna poisťovňa",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Zdravotná poisťovňa Union",
             SequenceNo = 72, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "union zp",
-            Direction = BankRuleDirection.Expense, AccountNumber = "336.000", Text = "Poistné – zdravotná poisťovňa",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "336.000", Text = "Poistné – zdravotná poisťovňa",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Všeobecná zdravotná poisťovňa",
             SequenceNo = 73, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "vszp",
-            Direction = BankRuleDirection.Expense, AccountNumber = "336.000", Text = "Poistné – zdravotná poisťovňa",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "336.000", Text = "Poistné – zdravotná poisťovňa",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Zdravotná poisťovňa Dôvera",
             SequenceNo = 74, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "dovera",
-            Direction = BankRuleDirection.Expense, AccountNumber = "336.000", Text = "Poistné – zdravotná poisťovňa",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "336.000", Text = "Poistné – zdravotná poisťovňa",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Preddavok na daň z príjmov právnickej osoby",
             SequenceNo = 78, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "z prijmov pravnick",
-            Direction = BankRuleDirection.Expense, AccountNumber = "341.000", Text = "Preddavok na daň z príjmov právnickej osoby",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "341.000", Text = "Preddavok na daň z príjmov právnickej osoby",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Preddavok na daň zo závislej činnosti",
             SequenceNo = 79, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "zavislej cinnosti",
-            Direction = BankRuleDirection.Expense, AccountNumber = "342.000", Text = "Preddavok na daň zo závislej činnosti",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "342.000", Text = "Preddavok na daň zo závislej činnosti",
         },
         new()
         {
             CompanyId = companyId,
             Name = "Preddavková daň zo mzdy",
             SequenceNo = 80, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "preddavkovej dane",
-            Direction = BankRuleDirection.Expense, AccountNumber = "342.000", Text = "Preddavok na daň zo závislej činnosti",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = "342.000", Text = "Preddavok na daň zo závislej činnosti",
             Note = "Mesačná úhrada preddavkov na daň zo mzdy zamestnancov (342). Ak týmto textom platíte preddavok na daň z príjmov firmy, zmeňte účet na 341.",
         },
         new()
@@ -193,7 +193,7 @@ public static class BankRules
             CompanyId = companyId,
             Name = "Výber z bankomatu",
             SequenceNo = 90, Field = BankRuleField.Any, Operator = BankRuleOperator.Contains, Value = "bankomat",
-            Direction = BankRuleDirection.Expense, AccountNumber = TransferAccount, Text = "Výber hotovosti z bankomatu",
+            Direction = BankRuleDirection.Outgoing, AccountNumber = TransferAccount, Text = "Výber hotovosti z bankomatu",
             Note = "Do pokladnice hotovosť prijme príjmový pokladničný doklad proti 261.",
         },
     ];

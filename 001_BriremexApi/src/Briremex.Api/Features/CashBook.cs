@@ -19,8 +19,8 @@ public static class CashBook
         System.Globalization.CultureInfo.GetCultureInfo("sk-SK");
 
     public static bool IsBookDocument(Document d) =>
-        d.Type is DocumentType.CashIn or DocumentType.CashOut &&
-            d.Status is DocumentStatus.Posted or DocumentStatus.CreditNoted;
+        d.Type is DocumentType.CashReceipt or DocumentType.CashExpense &&
+            d.Status is DocumentStatus.Posted or DocumentStatus.Paid;
 
     /// <summary>Pokladnica dokladu — zo samotného dokladu, inak predvolená pokladnica v mene dokladu.</summary>
     public static Guid? RegisterOf(Document d, IReadOnlyList<CashRegister> registers) =>
@@ -46,7 +46,7 @@ public static class CashBook
             foreach (var d in day)
             {
                 var amount = inEUR ? Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate) : d.TotalGross;
-                balance += d.Type == DocumentType.CashIn ? amount : -amount;
+                balance += d.Type == DocumentType.CashReceipt ? amount : -amount;
                 last = d.Number;
             }
             days.Add(new CashBookDay(day.Key, Money.R2(balance), last));

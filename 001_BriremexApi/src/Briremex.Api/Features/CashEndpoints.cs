@@ -29,7 +29,7 @@ public static class CashEndpoints
             // Hotovostné doklady (prichod/vydaj) podľa pokladne; záznamy so Source=OpeningCash
             // sú počiatočný zostatok, nie pohyb.
             var items = await db.Documents.Include(d => d.Items).Where(d =>
-                    (d.Type == DocumentType.Prichod || d.Type == DocumentType.Vydaj) &&
+                    (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense) &&
                     (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Paid || (single && d.Status == DocumentStatus.Draft)) &&
                     (!single || !d.IsOpeningItem) && d.IssueDate <= to)
                 .ToListAsync();
@@ -48,8 +48,8 @@ public static class CashEndpoints
             var events = docs.Select(d => new BookEvent(
                 d.IssueDate, d.Id, d.Number, d.Type.ToString(), d.PartnerName,
                 d.Items.OrderBy(i => i.LineNo).FirstOrDefault()?.Description,
-                d.Type == DocumentType.Prichod ? (foreign ? d.TotalGross : Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate)) : 0,
-                d.Type == DocumentType.Vydaj ? (foreign ? d.TotalGross : Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate)) : 0)).ToList();
+                d.Type == DocumentType.CashReceipt ? (foreign ? d.TotalGross : Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate)) : 0,
+                d.Type == DocumentType.CashExpense ? (foreign ? d.TotalGross : Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate)) : 0)).ToList();
             events.AddRange(opening.Select(r => new BookEvent(
                 r.Date, r.SourceId, r.Number, r.Source, null, r.Description, r.AmountEur ?? 0, 0, true)));
 

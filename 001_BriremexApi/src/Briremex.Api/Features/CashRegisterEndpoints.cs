@@ -14,7 +14,7 @@ public record CashRegisterInput(
     bool IsDefault,
     bool IsActive   = true,
     string? Note    = null,
-    CashValuation Valuation = CashValuation.None);
+    CashValuation Valuation = CashValuation.EcbDaily);
 
 /// <summary>
 /// Pokladnice firmy – každá má vlastnú menu a vlastný účet z osnovy.
@@ -133,6 +133,6 @@ public static class CashRegisterEndpoints
         x.IsDefault = i.IsDefault;
         x.IsActive = i.IsActive;
         x.Note = string.IsNullOrWhiteSpace(i.Note) ? null : i.Note.Trim();
-        x.Valuation = x.Currency == "EUR" ? CashValuation.None : i.Valuation;
+        x.Valuation = x.Currency == "EUR" ? CashValuation.EcbDaily : i.Valuation;
     }
 }

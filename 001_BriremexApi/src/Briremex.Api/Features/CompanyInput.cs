@@ -18,7 +18,7 @@ public record CompanyInput(
     string Iban,
     bool IsVatPayer,
     int FiscalYearStartMonth = 1,
-    AccountingUnitType AccountingUnitType = AccountingUnitType.Entrepreneur,
+    AccountingUnitType AccountingUnitType = AccountingUnitType.Small,
     string? LegalForm = null,
     VatPeriod VatPeriod = VatPeriod.Quarterly,
     bool VatOnPayment = false,

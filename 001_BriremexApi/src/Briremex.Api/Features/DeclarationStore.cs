@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Briremex.Data;
+using Briremex.Api.Data;
 
 namespace Briremex.Api.Features;
 

@@ -26,7 +26,7 @@ public static partial class Ekasa
     private static partial Regex CodeRegex();
 
     public static bool AllowsReceipt(DocumentType t) =>
-        t is DocumentType.A1 or DocumentType.A2 or DocumentType.A3 or DocumentType.Z or DocumentType.N;
+        t is DocumentType.IssuedInvoice or DocumentType.IssuedCreditNote or DocumentType.IssuedProforma or DocumentType.CashReceipt or DocumentType.CashExpense;
 
     public static string NormalizeCode(string code) => (code ?? "").Replace(" ", "").Replace("-", "").Trim();
 
@@ -88,7 +88,7 @@ public static partial class Ekasa
     // alebo so zápisom eKasa dokladu (UID / OKP).
     public static IQueryable<Document> Filter(IQueryable<Document> query, HttpRequest req, bool forSummary = false)
     {
-        query = query.Where(d => d.Type == DocumentType.Z || d.Type == DocumentType.N
+        query = query.Where(d => d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense
             || d.EkasaRegisterId != null || d.EkasaReceiptId != null);
         var register = req.Query["registerId"].FirstOrDefault();
         if (string.Equals(register, "none", StringComparison.OrdinalIgnoreCase)) query = query.Where(d => d.EkasaRegisterId == null);
@@ -208,7 +208,7 @@ public static partial class Ekasa
         [PaymentMethod.Transfer] = "Prevodom",
         [PaymentMethod.Cash] = "Hotovosť",
         [PaymentMethod.Card] = "Kartou",
-        [PaymentMethod.CashOnDelivery] = "Dobierka",
+        [PaymentMethod.Cod] = "Dobierka",
         [PaymentMethod.Offset] = "Zápočet",
     };
 

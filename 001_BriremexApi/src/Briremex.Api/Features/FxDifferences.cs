@@ -52,7 +52,7 @@ public static class FxDifferences
     {
         var docs = await db.Documents.Include(d => d.Payments).Include(d => d.Items)
             .Where(d => d.Currency != "EUR"
-                        && (d.Type == DocumentType.Invoice || d.Type == DocumentType.Receipt)
+                        && (d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.ReceivedInvoice)
                         && d.Status != DocumentStatus.Cancelled
                         && d.Status != DocumentStatus.Draft
                         && d.IssueDate <= asOf)
@@ -140,8 +140,8 @@ public static class FxDifferences
                 var abs = Math.Abs(diff);
                 var partnerId = docs.First(d => d.Id == i.DocumentId).PartnerId;
                 var memo = $"Kurzový rozdiel {i.Number} ({i.Remaining:0.00} {i.Currency})";
-                bool debitIsFx = i.Type == DocumentType.Invoice ? diff > 0 : diff < 0;
-                bool debitGain = i.Type == DocumentType.Invoice ? diff > 0 : diff < 0;
+                bool debitIsFx = i.Type == DocumentType.IssuedInvoice ? diff > 0 : diff < 0;
+                bool debitGain = i.Type == DocumentType.IssuedInvoice ? diff > 0 : diff < 0;
                 je.Lines.Add(new JournalLine
                 {
                     JournalEntryId = je.Id, LineNo = lineNo++,

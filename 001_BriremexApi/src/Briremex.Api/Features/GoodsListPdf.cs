@@ -23,7 +23,7 @@ public static class GoodsListPdf
             ? $"{D(x.PeriodFrom)} – {D(x.PeriodTo)}"
             : null;
 
-        return Document.Create(c => c.Page(page =>
+        return QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4);
             page.Margin(36);

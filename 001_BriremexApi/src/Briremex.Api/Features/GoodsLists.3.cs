@@ -150,7 +150,7 @@ public static class GoodsLists
             Document? note = null;
             if (l.DeliveryNoteId is { } nid)
             {
-                if (!notes.TryGetValue(nid, out note) || note.Type != DocumentType.DodaciList)
+                if (!notes.TryGetValue(nid, out note) || note.Type != DocumentType.DeliveryNote)
                     errors[$"lines[{index}].deliveryNoteId"] = ["Dodací list neexistuje."];
                 else if (note.PartnerId != i.PartnerId)
                     errors[$"lines[{index}].deliveryNoteId"] = [$"Dodací list {note.Number} patrí inému partnerovi."];
@@ -228,7 +228,7 @@ public static class GoodsLists
         DateOnly? from, DateOnly? to)
     {
         var q = db.Documents.AsNoTracking().Include(d => d.Items)
-            .Where(d => d.Type == DocumentType.DodaciList && d.PartnerId == partnerId
+            .Where(d => d.Type == DocumentType.DeliveryNote && d.PartnerId == partnerId
                         && d.Status != DocumentStatus.Cancelled && d.ConvertedToId == null);
         if (from is { } f) q = q.Where(d => d.IssueDate >= f);
         if (to is { } t) q = q.Where(d => d.IssueDate <= t);
@@ -261,7 +261,7 @@ public static class GoodsLists
     /// storno, vyfakturovaný). Možnosť 1 = bez <paramref name="ids"/> (celé obdobie), možnosť 2 = s nimi.
     /// </summary>
     public static async Task<List<Document>> CollectAsync(AppDbContext db, Guid partnerId, DateOnly? from,
-        DateOnly? to, List<Guid>? ids, Guid? exclude)
+        DateOnly? to, List<Guid>? ids, Guid? exclude = null)
     {
         if (from is { } f && to is { } t && t < f)
             throw ApiException.Validation(new Dictionary<string, string[]> { ["to"] = ["Koniec obdobia nemôže byť pred jeho začiatkom."] });
@@ -275,7 +275,7 @@ public static class GoodsLists
             {
                 var n = notes.FirstOrDefault(n => n.Id == id)
                         ?? throw ApiException.BadRequest("Dodací list neexistuje.", "delivery_note_not_found");
-                if (n.Type != DocumentType.DodaciList)
+                if (n.Type != DocumentType.DeliveryNote)
                     throw ApiException.BadRequest($"Doklad {n.Number} nie je dodací list.", "not_delivery_note");
                 if (n.PartnerId != partnerId)
                     throw ApiException.BadRequest($"Dodací list {n.Number} patrí inému partnerovi.", "delivery_note_other_partner");
@@ -290,7 +290,7 @@ public static class GoodsLists
         else
         {
             var qq = db.Documents.Include(d => d.Items)
-                .Where(d => d.Type == DocumentType.DodaciList && d.PartnerId == partnerId
+                .Where(d => d.Type == DocumentType.DeliveryNote && d.PartnerId == partnerId
                             && d.Status != DocumentStatus.Cancelled && d.ConvertedToId == null);
             if (from is { } f2) qq = qq.Where(d => d.IssueDate >= f2);
             if (to is { } t2) qq = qq.Where(d => d.IssueDate <= t2);
@@ -316,7 +316,7 @@ public static class GoodsLists
     }
 
     /// <summary>Dodacie listy → riadky súpisky (1. riadok dostane <paramref name="startLineNo"/>).</summary>
-    public static async Task<List<GoodsListLine>> LinesFromAsync(AppDbContext db, List<Document> notes, DateOnly date, int startLineNo)
+    public static async Task<List<GoodsListLine>> LinesFromAsync(AppDbContext db, List<Document> notes, DateOnly date, int startLineNo = 1)
     {
         var allRates = await VatRates.AllAsync(db);
         var rates = VatRates.At(allRates, date);
@@ -349,13 +349,13 @@ public static class GoodsLists
             VatRates.Recode(allRates, l.VatRateCode, issueDate), 0m, null, null, null, null,
             l.StockItemId, null, null, null)).ToList();
         return new DocumentInput(
-            DocumentType.Faktura, null, x.PartnerId,
+            DocumentType.IssuedInvoice, null, x.PartnerId,
             issueDate, dueDate, issueDate, x.PeriodTo ?? x.Date,
             "EUR", 1m,
             null, null, null, null,
             x.Note,
             $"Fakturujeme Vám dodaný tovar a služby podľa súpisky tovaru č. {x.Number}{period}.",
-            null, PaymentMethod.Prevod,
+            null, PaymentMethod.Transfer,
             items,
             notes.Count == 0 ? null : string.Join(", ", notes),
             null, x.Transport,
@@ -367,8 +367,8 @@ public static class GoodsLists
     // --- CRUD reads ------------------------------------------------------------------------------
 
     /// <summary>Načíta súpisku s riadkami; neexistujúca dostane 404.</summary>
-    public static async Task<GoodsList> LoadAsync(AppDbContext db, Guid id, bool tracking = true)
-        => await (tracking ? db.GoodsLists : db.GoodsLists.AsNoTracking())
+    public static async Task<GoodsList> LoadAsync(AppDbContext db, Guid id, bool tracked = true)
+        => await (tracked ? db.GoodsLists : db.GoodsLists.AsNoTracking())
                .Include(x => x.Lines)
                .FirstOrDefaultAsync(x => x.Id == id)
            ?? throw ApiException.NotFound("Súpiska tovaru", null);
@@ -415,7 +415,7 @@ public static class GoodsLists
             _ => query.OrderByDescending(x => x.Year).ThenByDescending(x => x.Sequence),
         };
 
-    public static GoodsListDto ToDto(GoodsList x, bool includeLines, int? lineCount = null)
+    public static GoodsListDto ToDto(GoodsList x, bool includeLines = true, int? lineCount = null)
     {
         var lines = includeLines ? x.Lines.OrderBy(l => l.LineNo).ToList() : [];
         return new GoodsListDto(x.Id, x.Year, x.Sequence, x.Number, x.Date, x.PartnerId, x.PartnerName,

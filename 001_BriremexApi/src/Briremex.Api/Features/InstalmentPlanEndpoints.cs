@@ -324,7 +324,7 @@ public static class InstalmentPlanEndpoints
 
         x.IsPaid = true;
         x.PaidDate = date;
-        if (plan.Instalments.All(i => i.IsPaid)) plan.Status = InstalmentPlanStatus.Paid;
+        if (plan.Instalments.All(i => i.IsPaid)) plan.Status = InstalmentPlanStatus.Finished;
     }
 
     public static async Task UnpayInstalmentAsync(AppDbContext db, InstalmentPlan plan, Instalment x)

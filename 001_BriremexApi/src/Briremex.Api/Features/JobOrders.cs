@@ -368,7 +368,7 @@ public static class JobOrders
             x.Note,
             $"Fakturujeme Vám opravu / servis podľa zákazkového listu č. {x.Number} – {itemDescription}.",
             null,
-            PaymentMethod.BankTransferToIssuedAccount,
+            PaymentMethod.Transfer,
             items,
             null,
             x.Number,
@@ -395,9 +395,9 @@ public static class JobOrders
 
     // ---------- mapovanie ----------
 
-    public static async Task<JobOrder> LoadAsync(AppDbContext db, Guid id, bool tracking = true)
+    public static async Task<JobOrder> LoadAsync(AppDbContext db, Guid id, bool update = true)
     {
-        IQueryable<JobOrder> q = tracking ? db.JobOrders : db.JobOrders.AsNoTracking();
+        IQueryable<JobOrder> q = update ? db.JobOrders : db.JobOrders.AsNoTracking();
         return await q.Include(x => x.Lines).FirstOrDefaultAsync(x => x.Id == id)
             ?? throw ApiException.NotFound("Zákazkový list");
     }

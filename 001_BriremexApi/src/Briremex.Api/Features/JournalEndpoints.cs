@@ -203,7 +203,7 @@ public static class JournalEndpoints
     private static async Task EnsureVatPeriodOpenAsync(AppDbContext db, DateOnly date,
         JournalPeriod period, IEnumerable<JournalLine> lines, Guid? documentId)
     {
-        if (documentId != null || period != JournalPeriod.Current
+        if (documentId != null || period != JournalPeriod.Normal
             || !lines.Any(l => l.VatSumType != null)) return;
         var closed = await VatClosingEndpoints.LockedClosingAtAsync(db, date);
         if (closed != null) throw VatClosingEndpoints.Locked(closed, "date");

@@ -38,8 +38,7 @@ public sealed class JournalVatInfo
         return new JournalVatInfo(map);
     }
 
-    private static bool HasVat(DocumentType t) => t == DocumentType.Invoice || t == DocumentType.Receipt
+    private static bool HasVat(DocumentType t) => t == DocumentType.Invoice || t == DocumentType.ReceivedInvoice
         || t == DocumentType.CreditNote || t == DocumentType.PaymentOrder
-        || t == DocumentType.ExpenseInvoice || t == DocumentType.DebitNote || t == DocumentType.Acquisition
-        || t == DocumentType.ForeignVatClaim;
+        || t == DocumentType.ReceivedCreditNote || t == DocumentType.CashReceipt || t == DocumentType.CashExpense;
 }

@@ -60,7 +60,7 @@ public static class MoreReportEndpoints
             cc.RequireCompany();
             var asOf = DateOnly.TryParse(req.Query["asOf"], out var a) ? a : DateOnly.FromDateTime(DateTime.Today);
             var assets = await db.Assets.Include(x => x.Plan)
-                .Where(x => x.InServiceDate <= asOf && (x.Status == AssetStatus.Active || x.DisposalDate > asOf))
+                .Where(x => x.InServiceDate <= asOf && (x.Status == AssetStatus.InService || x.DisposalDate > asOf))
                 .OrderBy(x => x.InventoryNumber).ToListAsync();
             var fixedAssets = assets.Select(x =>
             {
@@ -71,7 +71,7 @@ public static class MoreReportEndpoints
                     residualValue = x.AcquisitionPrice - dep, account = x.AssetAccount };
             }).ToList();
             var small = await db.SmallAssets
-                .Where(x => x.AcquisitionDate <= asOf && (x.Status == AssetStatus.Active || x.DisposalDate > asOf))
+                .Where(x => x.AcquisitionDate <= asOf && (x.Status == SmallAssetStatus.InUse || x.DisposalDate > asOf))
                 .OrderBy(x => x.InventoryNumber).ToListAsync();
             return Results.Ok(new
             {

@@ -11,14 +11,14 @@ public static class OffsetAgreementPdf
     public static byte[] Render(OffsetAgreement a, Company company, Partner? partner)
     {
         var sk = System.Globalization.CultureInfo.GetCultureInfo("sk-SK");
-        var rec = a.Lines.Where(l => l.Side == OffsetSide.ReceivableFrom)
+        var rec = a.Lines.Where(l => l.Side == OffsetSide.Receivable)
             .OrderBy(l => l.DueDate ?? DateOnly.MaxValue).ThenBy(l => l.DocumentNumber).ToList();
-        var pay = a.Lines.Where(l => l.Side == OffsetSide.PayableTo)
+        var pay = a.Lines.Where(l => l.Side == OffsetSide.Payable)
             .OrderBy(l => l.DueDate ?? DateOnly.MaxValue).ThenBy(l => l.DocumentNumber).ToList();
         var recOut = rec.Sum(l => l.Outstanding);
         var payOut = pay.Sum(l => l.Outstanding);
 
-        return Document.Create(c => c.Page(page =>
+        return QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(QuestPDF.Helpers.PageSizes.A4);
             page.Margin(40);
@@ -28,7 +28,7 @@ public static class OffsetAgreementPdf
             {
                 col.Item().Text("Dohoda o vzájomnom započítaní pohľadávok a záväzkov").Bold().FontSize(16);
                 col.Item().Text($"číslo {a.Number} · uzatvorená dňa {Date(a.Date)}" +
-                                (a.Status == OffsetAgreementStatus.Signed ? "" : " · návrh")).FontColor(Colors.Grey.Darken1);
+                                (a.Status == OffsetAgreementStatus.Posted ? "" : " · návrh")).FontColor(Colors.Grey.Darken1);
             });
 
             page.Content().PaddingTop(16).Column(col =>

@@ -122,8 +122,8 @@ public static class Registration
 
         try
         {
-            await mail.SendAsync(new MailMessageData([email], [], subject, body,
-                Kind: purpose switch
+            await mail.SendAsync(new MailMessageData([email], [], subject, body, null,
+                Category: purpose switch
                 {
                     LoginTokenPurpose.Invite => "pozvanka",
                     LoginTokenPurpose.Login => "prihlasenie",

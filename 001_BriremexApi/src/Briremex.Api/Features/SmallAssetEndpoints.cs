@@ -132,7 +132,7 @@ public static class SmallAssetEndpoints
         }
         else
         {
-            x.Status = SmallAssetStatus.Active;
+            x.Status = SmallAssetStatus.InUse;
             x.DisposalDate = null;
             x.DisposalReason = null;
         }

@@ -2,8 +2,6 @@ namespace Briremex.Api.Features;
 
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Audit;
-using Briremex.Api.Security;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

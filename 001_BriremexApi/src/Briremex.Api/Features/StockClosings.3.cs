@@ -120,7 +120,7 @@ public static class StockClosings
             posted.Count, movements.Count - posted.Count,
             Money.R2(posted.Where(m => m.Type == StockMovementType.Receipt).Sum(m => m.TotalValue)),
             Money.R2(posted.Where(m => m.Type == StockMovementType.Issue).Sum(m => m.TotalValue)),
-            Money.R2(posted.Where(m => m.Type == StockMovementType.Move).Sum(m => m.TotalValue)),
+            Money.R2(posted.Where(m => m.Type == StockMovementType.Adjustment).Sum(m => m.TotalValue)),
             Money.R2(rows.Sum(r => r.StockValue)), Money.R2(rows.Sum(r => r.LedgerValue)),
             rows, negative);
     }

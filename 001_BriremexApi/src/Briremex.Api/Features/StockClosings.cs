@@ -1,5 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using Briremex.Data;
+using Briremex.Api.Data;
 
 namespace Briremex.Api.Features;
 

@@ -148,7 +148,7 @@ public static class StockEndpoints
             if (!await db.StockItems.AnyAsync(i => i.Id == id))
                 throw ApiException.NotFound("Skladová karta");
             var rows = await db.StockMovementLines.Where(l => l.StockItemId == id)
-                .Join(db.StockMovements.Where(m => m.Status == StockMovementStatus.Booked),
+                .Join(db.StockMovements.Where(m => m.Status == StockMovementStatus.Posted),
                       l => l.StockMovementId, m => m.Id, (l, m) => new { l, m })
                 .OrderBy(x => x.m.Date).ThenBy(x => x.m.Number)
                 .ToListAsync();
@@ -244,7 +244,7 @@ public static class StockEndpoints
             {
                 StockMovementType.Receipt => DocumentType.StockReceipt,
                 StockMovementType.Issue => DocumentType.StockIssue,
-                _ => DocumentType.StockInventory,
+                _ => DocumentType.StockAdjustment,
             }, input.Date.Year);
             db.StockMovements.Add(m);
             await db.SaveChangesAsync();
@@ -255,7 +255,7 @@ public static class StockEndpoints
             DocumentService docs) =>
         {
             var m = await LoadMovement(db, id);
-            if (m.Status == StockMovementStatus.Booked)
+            if (m.Status == StockMovementStatus.Posted)
                 throw ApiException.Conflict("Zaúčtovaný pohyb nemožno upravovať.");
             if (input.Type != m.Type)
                 throw ApiException.BadRequest("Typ pohybu nemožno zmeniť.");
@@ -279,7 +279,7 @@ public static class StockEndpoints
         mg.MapDelete("/movements/{id:guid}", async (Guid id, AppDbContext db) =>
         {
             var m = await LoadMovement(db, id);
-            if (m.Status == StockMovementStatus.Booked)
+            if (m.Status == StockMovementStatus.Posted)
                 throw ApiException.Conflict("Zaúčtovaný pohyb nemožno zmazať.");
             await StockClosings.EnsureOpenAsync(db, m.Date);
             await StockSerials.DetachMovementAsync(db, m);
@@ -358,7 +358,7 @@ public static class StockEndpoints
     public static async Task<StockMovement> CreateReceiptFromDocumentAsync(AppDbContext db,
         DocumentService docs, Guid companyId, Document d)
     {
-        if (d.Type is not (DocumentType.ReceivedInvoice or DocumentType.Order) ||
+        if (d.Type is not (DocumentType.ReceivedInvoice or DocumentType.OrderIssued) ||
             d.Status is not (DocumentStatus.Issued or DocumentStatus.Paid))
             throw ApiException.BadRequest("Príjemku možno vytvoriť z došlej faktúry alebo odoslanej objednávky.");
         if (await db.StockMovements.AnyAsync(m => m.DocumentId == d.Id))
@@ -435,14 +435,14 @@ public static class StockEndpoints
                 StockMovementType.Issue => item.AvgPrice, // výdaj sa oceňuje interne, za aktuálny priemer
                 _ => item.AvgPrice,
             };
-            if (m.Type == StockMovementType.Inventory && li.UnitPrice is { } adjusted)
+            if (m.Type == StockMovementType.Adjustment && li.UnitPrice is { } adjusted)
                 price = adjusted;
             m.Lines.Add(new StockMovementLine
             {
                 StockMovementId = m.Id, LineNo = line++, StockItemId = item.Id,
-                Quantity = m.Type == StockMovementType.Inventory ? li.Quantity : Math.Abs(li.Quantity),
+                Quantity = m.Type == StockMovementType.Adjustment ? li.Quantity : Math.Abs(li.Quantity),
                 UnitPrice = price,
-                Value = Money.R2(price * (m.Type == StockMovementType.Inventory ? li.Quantity : Math.Abs(li.Quantity))),
+                Value = Money.R2(price * (m.Type == StockMovementType.Adjustment ? li.Quantity : Math.Abs(li.Quantity))),
             });
         }
         DistributeAncillaryCosts(m);
@@ -475,7 +475,7 @@ public static class StockEndpoints
 
     public static async Task PostMovement(StockMovement m, AppDbContext db, DocumentService docs)
     {
-        if (m.Status == StockMovementStatus.Booked)
+        if (m.Status == StockMovementStatus.Posted)
             throw ApiException.Conflict("Pohyb je už zaúčtovaný.");
         await docs.EnsureOpenPeriodAsync(m.Date);
         await StockClosings.EnsureOpenAsync(db, m.Date);
@@ -552,14 +552,14 @@ public static class StockEndpoints
             {
                 CompanyId = m.CompanyId, Number = acc,
                 Name = acc == "549.000" ? "Manká a škody" : acc == "131.000" ? "Obstaranie tovaru" : "Doplnený účet",
-                Type = acc.StartsWith('1') ? AccountType.Asset : acc.StartsWith('6') ? AccountType.Income : AccountType.Expense,
+                Type = acc.StartsWith('1') ? AccountType.Asset : acc.StartsWith('6') ? AccountType.Revenue : AccountType.Expense,
             });
 
         var nonZero = lines.Where(l => l.Debit != 0 || l.Credit != 0).ToList();
         var entry = await docs.CreateEntryAsync(m.Date, TypeName(m.Type) + " " + m.Number, nonZero,
-            partnerName: m.PartnerName, booked: true);
+            null, m.PartnerName, true);
         m.JournalEntryId = entry.Id;
-        m.Status = StockMovementStatus.Booked;
+        m.Status = StockMovementStatus.Posted;
     }
 
     public static string TypeName(StockMovementType t) => t switch
@@ -575,7 +575,7 @@ public static class StockEndpoints
     public static async Task<Dictionary<Guid, decimal>> AvgPricesAsOfAsync(AppDbContext db, DateOnly? asOf)
     {
         var items = await db.StockItems.ToDictionaryAsync(i => i.Id, i => i.PurchasePrice);
-        var moves = db.StockMovements.Where(m => m.Status == StockMovementStatus.Booked);
+        var moves = db.StockMovements.Where(m => m.Status == StockMovementStatus.Posted);
         if (asOf is { } d) moves = moves.Where(m => m.Date <= d);
         var lines = await db.StockMovementLines
             .Join(moves, l => l.StockMovementId, m => m.Id,
@@ -616,7 +616,7 @@ public static class StockEndpoints
     {
         if (warehouseId is { } w)
         {
-            var moves = db.StockMovements.Where(m => m.Status == StockMovementStatus.Booked && m.WarehouseId == w);
+            var moves = db.StockMovements.Where(m => m.Status == StockMovementStatus.Posted && m.WarehouseId == w);
             if (asOf is { } a) moves = moves.Where(m => m.Date <= a);
             var lines = await db.StockMovementLines
                 .Join(moves, l => l.StockMovementId, m => m.Id, (l, m) => new { l.StockItemId, l.Quantity, m.Type })
@@ -629,7 +629,7 @@ public static class StockEndpoints
         if (asOf is { } d)
         {
             var later = await db.StockMovementLines
-                .Join(db.StockMovements.Where(m => m.Status == StockMovementStatus.Booked && m.Date > d),
+                .Join(db.StockMovements.Where(m => m.Status == StockMovementStatus.Posted && m.Date > d),
                       l => l.StockMovementId, m => m.Id, (l, m) => new { l.StockItemId, l.Quantity, m.Type })
                 .ToListAsync();
             foreach (var x in later)
@@ -719,8 +719,8 @@ public static class StockEndpoints
         x.DefaultSupplierId = i.DefaultSupplierId;
         x.TracksSerialNumbers = i.TracksSerialNumbers;
         x.TracksBatches = i.TracksBatches;
-        x.CnCode = Intrastat.NormalizeCnCode(i.CnCode).Normalized;
-        x.OriginCountry = Intrastat.NormalizeCountry(i.OriginCountry).Normalized;
+        x.CnCode = Intrastat.NormalizeCnCode(i.CnCode).Code;
+        x.OriginCountry = Intrastat.NormalizeCountry(i.OriginCountry).Code;
         x.NetWeightKg = i.NetWeightKg;
         x.SupplementaryUnit = Trim(i.SupplementaryUnit);
         x.SupplementaryUnitFactor = Trim(i.SupplementaryUnit) is null ? null : i.SupplementaryUnitFactor;

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
-using Briremex.Data;
-using Briremex.Data.Entities;
+using Briremex.Api.Data;
+using Briremex.Api.Domain;
 
 namespace Briremex.Api.Features;
 

@@ -1,7 +1,7 @@
 namespace Briremex.Api.Features;
 
 using Microsoft.EntityFrameworkCore;
-using Briremex.Data;
+using Briremex.Api.Data;
 
 /// <summary>Request body: close the books for an administration through a date.</summary>
 /// <param name="VehicleId">Optional; restricts the close to one vehicle.</param>

@@ -22,7 +22,7 @@ public static class VatReturnPdf
         string N(decimal? v) => v?.ToString("N2", sk) ?? "";
         static string Fmt(DateOnly d) => d.ToString("d. M. yyyy", CultureInfo.GetCultureInfo("sk-SK"));
 
-        return Document.Create(container => container.Page(page =>
+        return QuestPDF.Fluent.Document.Create(container => container.Page(page =>
         {
             page.Size(PageSizes.A4);
             page.Margin(36);

@@ -39,14 +39,14 @@ public static class VehicleTax
         // 2 – Trucks and road tractors, 2 axles.
         foreach (var (upTo, rate) in new[] { (1m, 74m), (2m, 133m), (4m, 212m), (6m, 312m), (8m, 417m), (10m, 518m), (12m, 620m),
             (14m, 777m), (16m, 932m), (18m, 1089m), (20m, 1252m), (22m, 1452m), (24m, 1660m), (26m, 1862m), (28m, 2075m), (30m, 2269m), (Ex, 2480m) })
-            Add(VehicleTaxKind.Chassis, 2, upTo, rate);
+            Add(VehicleTaxKind.Commercial, 2, upTo, rate);
         // 3 – Trucks and road tractors, 3 axles.
         foreach (var (upTo, rate) in new[] { (15m, 566m), (17m, 673m), (19m, 828m), (21m, 982m), (23m, 1144m), (25m, 1295m),
             (27m, 1452m), (29m, 1660m), (31m, 1862m), (33m, 2075m), (35m, 2269m), (Ex, 2480m) })
-            Add(VehicleTaxKind.Chassis, 3, upTo, rate);
+            Add(VehicleTaxKind.Commercial, 3, upTo, rate);
         // 4 – Trucks and road tractors, 4 and more axles.
         foreach (var (upTo, rate) in new[] { (23m, 721m), (25m, 877m), (27m, 1033m), (29m, 1189m), (31m, 1295m), (33m, 1452m), (35m, 1660m), (37m, 1862m), (40m, 2075m), (Ex, 2269m) })
-            Add(VehicleTaxKind.Chassis, 4, upTo, rate);
+            Add(VehicleTaxKind.Commercial, 4, upTo, rate);
         return list;
     }
 
@@ -99,7 +99,7 @@ public static class VehicleTax
         }
         if (v.MaxWeightTons is not > 0m) return null;
         var band = (v.Axles ?? 2) <= 2 ? 2 : v.Axles == 3 ? 3 : 4;
-        return Pick(rates.Where(r => r.Kind == VehicleTaxKind.Chassis && r.Axles == band), v.MaxWeightTons.Value);
+        return Pick(rates.Where(r => r.Kind == VehicleTaxKind.Commercial && r.Axles == band), v.MaxWeightTons.Value);
     }
 
     // The rate for the vehicle, the key of the annex it comes from
@@ -423,11 +423,11 @@ public static class VehicleTax
         var text = $"Daň z motorových vozidiel za rok {year}";
         var lines = new List<JournalLine>
         {
-            DocumentService.Line(ExpenseAccount, report.Total, 0m, text: text),
-            DocumentService.Line(LiabilityAccount, 0m, report.Total, text: text),
+            DocumentService.Line(ExpenseAccount, report.Total, 0m, null, text),
+            DocumentService.Line(LiabilityAccount, 0m, report.Total, null, text),
         };
         await AssetEndpoints.EnsureAccounts(db, companyId, lines);
-        var entry = await docs.CreateEntryAsync(date, text, lines, null, "DMV", recomputeVatPeriod: true);
+        var entry = await docs.CreateEntryAsync(date, text, lines, null, "DMV", isSystem: true);
         entry.Origin = Origin + year;
         await db.SaveChangesAsync();
         return new VehicleTaxPosting(entry.Id, entry.Number, entry.Date, report.Total, entry.IsLocked);

@@ -1,4 +1,4 @@
-using Briremex.Data.Entities;
+using Briremex.Api.Domain;
 
 namespace Briremex.Api.Features;
 

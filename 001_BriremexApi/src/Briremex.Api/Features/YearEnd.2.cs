@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Bookkeeping;
-using Briremex.Api.Features.Classifications;
 using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features;
@@ -29,7 +27,7 @@ public static class YearEndEndpoints
             return Results.Ok(await Closings.AccountingClosings.StatusAsync(db));
         });
         b.MapPost("/closings",
-            async (AccountingClosingInput input, System.Security.Claims.ClaimsPrincipal me, AppDbContext db, ICompanyContext cc) =>
+            async (Closings.AccountingClosingInput input, System.Security.Claims.ClaimsPrincipal me, AppDbContext db, ICompanyContext cc) =>
         {
             var cid = cc.RequireCompany();
             var closing = await Closings.AccountingClosings.CreateAsync(

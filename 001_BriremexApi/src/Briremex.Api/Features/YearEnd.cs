@@ -150,7 +150,7 @@ public static class YearEnd
 
         /* výsledkové účty → kredit/debet na 710 */
         var entry6Desc = $"Závierka účtovníctva {input.Year} – uzatvorenie nákladov a výnosov ({pl})";
-        var e6 = NewEntry(companyId, input.Year, closeDate, closeNo, entry6Desc, OriginClose + input.Year, JournalPeriod.YearEnd, fy.IsClosed);
+        var e6 = NewEntry(companyId, input.Year, closeDate, closeNo, entry6Desc, OriginClose + input.Year, JournalPeriod.Closing, fy.IsClosed);
         decimal profit = 0;
         foreach (var (acc, amtRaw) in bal.Where(k => IsResultAccount(k.Key)).OrderBy(k => k.Key))
         {
@@ -174,7 +174,7 @@ public static class YearEnd
         /* súvahové účty → zaradia sa na 702 Konečný účet súvahový */
         closeNo = closeNo + (e6.Lines.Count > 0 ? 1 : 0);
         var entry7Desc = $"Závierka účtovníctva {input.Year} – uzatvorenie súvahových účtov ({cb})";
-        var eB = NewEntry(companyId, input.Year, closeDate, closeNo, entry7Desc, OriginClose + input.Year, JournalPeriod.YearEnd, fy.IsClosed);
+        var eB = NewEntry(companyId, input.Year, closeDate, closeNo, entry7Desc, OriginClose + input.Year, JournalPeriod.Closing, fy.IsClosed);
         decimal assets = 0, liabilities = 0;
         foreach (var (acc, amtRaw) in bal.Where(k => IsBalanceSheetAccount(k.Key)).OrderBy(k => k.Key))
         {
@@ -479,7 +479,7 @@ public static class YearEnd
         var balanceStart = await AccountingPeriods.BalanceStartAsync(db, year, from);
         var q = from l in db.JournalLines
                 join e in db.JournalEntries on l.JournalEntryId equals e.Id
-                where e.Date <= asOf && e.Period != JournalPeriod.YearEnd
+                where e.Date <= asOf && e.Period != JournalPeriod.Closing
                 select new
                 {
                     l.AccountNumber,

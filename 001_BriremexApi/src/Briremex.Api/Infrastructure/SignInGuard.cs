@@ -113,7 +113,7 @@ public sealed class SignInGuard
                 ctx.Response.Headers.RetryAfter = "5";
                 return Task.CompletedTask;
             });
-            throw new ApiException(503, "Prihlásenie je dočasne preťažené", "Server práve overuje veľa prihlásení naraz. Skúste to o niekoľko sekúnd.", code: "sign_in_busy");
+            throw new ApiException(503, "Prihlásenie je dočasne preťažené", "Server práve overuje veľa prihlásení naraz. Skúste to o niekoľko sekúnd.", errorCode: "sign_in_busy");
         }
         return new Slot(_work);
     }
@@ -180,7 +180,7 @@ public sealed class SignInGuard
         return new ApiException(429,
             "Priveľa pokusov o prihlásenie",
             $"Priveľa neúspešných pokusov o prihlásenie {(fromNetwork ? "z tejto siete" : "s touto adresou")}. Skúste to znova o {minutes} min alebo sa prihláste odkazom v e-maile.",
-            code: "too_many_attempts");
+            errorCode: "too_many_attempts");
     }
 
     static void Expire(Failures f, DateTimeOffset now, TimeSpan window)
@@ -222,7 +222,7 @@ public sealed class SignInGuard
             fromNetwork
                 ? $"Z tejto siete prišlo priveľa žiadostí o odkaz. Skúste to znova o {minutes} min."
                 : $"Na túto adresu sme odkaz už poslali. Skontrolujte doručenú poštu aj priečinok s nevyžiadanou poštou; ďalší si vyžiadate o {minutes} min.",
-            code: "too_many_links");
+            errorCode: "too_many_links");
     }
 
     /// <summary>

@@ -84,3 +84,10 @@ public record JournalAccount(Guid Id, string Kind, string Name, string Currency)
 
 /// <summary>Zostatky k datumu v pokladnici, na banke a na prechodnom ucte.</summary>
 public record JournalBalance(decimal Cash = 0m, decimal Bank = 0m, decimal Transit = 0m);
+
+/// <summary>Zdroje riadkov peňažného denníka, ktoré nevznikajú z dokladu ani zo začiatočného stavu.</summary>
+internal static class JournalSources
+{
+    /// <summary>Oprava členenia – dvojica storno a náhrada.</summary>
+    public const string Correction = "Correction";
+}

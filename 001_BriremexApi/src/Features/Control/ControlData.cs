@@ -68,7 +68,7 @@ public sealed class ControlData
         var vc = await db.Companies.Where(c => c.Id == companyId)
             .Select(c => c.VatCoefficient).FirstOrDefaultAsync();
         data.VatCoefficient = vc > 0 ? vc : 1m;
-        var fxb = await db.Companies.Where(c => c.Id == companyId).Select(c => c.FxDiffInTaxBase)
+        var fxb = await db.Companies.Where(c => c.Id == companyId).Select(c => (bool?)c.FxDiffInTaxBase)
             .FirstOrDefaultAsync();
         data.FxDiffInTaxBase = fxb ?? true;
         data.Vat = await db.Companies.AnyAsync(c => c.Id == companyId)

@@ -15,19 +15,18 @@ public static class SimplifiedInvoices
     public const decimal CashRegisterLimit = 400m;
 
     public static bool CanOverride(DocumentType t) =>
-        t is DocumentType.AccountingDocument
-           or DocumentType.Invoice
-           or DocumentType.ProFormaRegisterCashReceipt or DocumentType.RegisterCashReceipt;
+        t is DocumentType.Invoice
+           or DocumentType.CashReceipt;
 
     /// <summary>Čo systém odvodí z dokladu, ak <see cref="Document.IsSimplifiedInvoice"/> nie je zadané.</summary>
     public static bool IsDefault(Document d) => d.Type switch
     {
         // dobropis a opravná faktúra vždy
-        DocumentType.CreditDebitNote or DocumentType.CorrectiveInvoice => true,
+        DocumentType.IssuedCreditNote => true,
 
         // do 100 € vždy, do 400 € len pri platbe v hotovosti alebo kartou
         // (suma prepočítaná na EUR)
-        DocumentType.ProFormaRegisterCashReceipt or DocumentType.RegisterCashReceipt =>
+        DocumentType.CashReceipt =>
             Math.Abs(Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate)) is var eur
             && (eur <= InvoiceLimit
                 || (eur <= CashRegisterLimit && d.PaymentMethod is PaymentMethod.Cash or PaymentMethod.Card)),

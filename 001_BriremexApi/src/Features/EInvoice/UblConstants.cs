@@ -17,7 +17,7 @@ public static class UblCodes
 
     public static string PaymentMeans(PaymentMethod m) => m switch
     {
-        PaymentMethod.BankTransfer => "30",
+        PaymentMethod.Transfer => "30",
         PaymentMethod.Cash => "10",
         PaymentMethod.Card => "48",
         PaymentMethod.Offset => "97",
@@ -29,7 +29,7 @@ public static class UblCodes
         "10" => PaymentMethod.Cash,
         "48" or "54" or "55" => PaymentMethod.Card,
         "97" => PaymentMethod.Offset,
-        _ => PaymentMethod.BankTransfer,
+        _ => PaymentMethod.Transfer,
     };
 
     public const string ExemptText = "Dodanie je oslobodené od dane (§ 28 až § 42 zákona č. 222/2004 Z. z.)";

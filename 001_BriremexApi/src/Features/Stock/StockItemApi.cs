@@ -21,7 +21,7 @@ public record StockItemInput(
     int? WarrantyMonths = null,
     decimal? MaxQuantity = null,
     decimal? UsualQuantity = null,
-    StockItemKind Kind = StockItemKind.Product,
+    StockItemKind Kind = StockItemKind.Simple,
     bool ReverseCharge = false,
     decimal SalePrice2 = 0m,
     decimal SalePrice3 = 0m,

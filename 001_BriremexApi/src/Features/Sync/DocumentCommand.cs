@@ -131,13 +131,13 @@ public sealed record DocumentCommand(Guid Id, Guid LeaseId, Guid DeviceId, long 
     }
 
     private static bool SupportedType(DocumentType type) => IsSalesInvoice(type)
-        || type is DocumentType.ReceivedInvoice or DocumentType.Expense or DocumentType.CreditNote
-            or DocumentType.DebitNote or DocumentType.ReceivedCreditNote or DocumentType.Voucher;
+        || type is DocumentType.ReceivedInvoice or DocumentType.CashExpense or DocumentType.CreditNote
+            or DocumentType.ReceivedCreditNote or DocumentType.CashReceipt;
 
     public static ApiException Unavailable() => ApiException.Conflict("Túto operáciu možno vykonať iba online.", "offline_not_allowed");
 
     public static bool IsSalesInvoice(DocumentType t) =>
-        t is DocumentType.Invoice or DocumentType.CashInvoice or DocumentType.ProFormaInvoice;
+        t is DocumentType.Invoice or DocumentType.IssuedProforma;
 
     /// <summary>Input gate for document saves while a command is ambient.</summary>
     public static void ValidateInput(Briremex.Api.Features.Documents.DocumentInput input, Document? existing = null)

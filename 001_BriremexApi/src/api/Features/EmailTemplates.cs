@@ -30,9 +30,9 @@ public static class EmailTemplates
 
     public static string TypeName(DocumentType t) => t switch
     {
-        C.Offer => "Cenová ponuka",
-        C.Order or C.OrderReceived => "Objednávka",
-        C.Delivery => "Dodací list",
+        C.Quote => "Cenová ponuka",
+        C.OrderIssued or C.OrderReceived => "Objednávka",
+        C.DeliveryNote => "Dodací list",
         _ => DocumentService.TypeName(t),
     };
 
@@ -58,7 +58,7 @@ public static class EmailTemplates
             $"v prílohe Vám zasielame doklad {TypeName(d.Type)} č. {d.Number} zo dňa {D(d.IssueDate)}.",
         };
         var total = Money.R2(d.TotalGross + d.Rounding);
-        if (d.Type is C.SalesInvoice or C.AdvanceInvoice)
+        if (d.Type is C.IssuedInvoice or C.IssuedProforma)
         {
             var toPay = Money.R2(total - d.PaidAmount);
             string line = "Suma na úhradu: " + M(toPay > 0 ? toPay : total, d.Currency);
@@ -76,8 +76,8 @@ public static class EmailTemplates
             {
                 string dueLabel = d.Type switch
                 {
-                    C.Offer => "platnosť do",
-                    C.Order or C.OrderReceived or C.Delivery => "termín dodania",
+                    C.Quote => "platnosť do",
+                    C.OrderIssued or C.OrderReceived or C.DeliveryNote => "termín dodania",
                     _ => "splatnosť",
                 };
                 line += ", " + dueLabel + " " + D(date);

@@ -350,7 +350,7 @@ public static partial class JournalBulk
 
     /// <summary>Typy dokladov, ktorých saldo sa vyrovnáva pri vyrovnaní saldokontného rozdielu.</summary>
     private static readonly DocumentType[] SettleTypes =
-        { DocumentType.IssuedInvoice, DocumentType.Received, DocumentType.IssuedBill, DocumentType.IssuedCashInvoice };
+        { DocumentType.IssuedInvoice, DocumentType.ReceivedInvoice };
 
     private static OpenDocumentDto ToOpen(Document d)
         => new(d.Id, d.Type, d.Number, d.Status, d.PartnerId, d.PartnerName, d.IssueDate, d.DueDate, d.Currency,
@@ -361,15 +361,14 @@ public static partial class JournalBulk
         Guid? partnerId, DocumentType? type, string? side, string? search)
     {
         IQueryable<Document> q = db.Documents.AsNoTracking()
-            .Where(d => (d.Status == DocumentStatus.Booked || d.Status == DocumentStatus.PartiallyPaid)
+            .Where(d => (d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Issued)
                 && d.TotalGross != d.PaidAmount
-                && d.Type != DocumentType.InstPayHdr && d.Type != DocumentType.InstPayCar && d.Type != DocumentType.InstPayLdr
-                && d.Type != DocumentType.ProformaInvoice
-                && !((d.Type == DocumentType.IssuedCashVoucher || d.Type == DocumentType.ReceivedCashVoucher) && d.ConvertedToId != null));
+                && d.Type != DocumentType.IssuedProforma
+                && !((d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense) && d.ConvertedToId != null));
         if (partnerId != null) q = q.Where(d => d.PartnerId == partnerId);
         if (type != null) q = q.Where(d => d.Type == type);
-        if (side == "receivables") q = q.Where(d => d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.IssuedBill || d.Type == DocumentType.IssuedCashVoucher);
-        else if (side == "payables") q = q.Where(d => d.Type == DocumentType.Received || d.Type == DocumentType.IssuedCashInvoice || d.Type == DocumentType.ReceivedCashVoucher);
+        if (side == "receivables") q = q.Where(d => d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.CashReceipt);
+        else if (side == "payables") q = q.Where(d => d.Type == DocumentType.ReceivedInvoice || d.Type == DocumentType.CashExpense);
         if (!string.IsNullOrWhiteSpace(search))
         {
             var s = SearchText.Normalize(search);
@@ -377,6 +376,48 @@ public static partial class JournalBulk
         }
         var rows = await q.OrderBy(d => d.PartnerName).ThenBy(d => d.DueDate).ThenBy(d => d.Number).Take(500).ToListAsync();
         return rows.Select(ToOpen).ToList();
+    }
+
+    /// <summary>Zaúčtované doklady so zostatkom na úhradu najviac <paramref name="maxDifference"/> (v EUR);
+    /// <paramref name="track"/> = načítané na zápis, s úhradami a položkami.</summary>
+    private static async Task<List<Document>> SettleCandidatesAsync(AppDbContext db,
+        decimal maxDifference, Guid? partnerId, bool track)
+    {
+        if (maxDifference <= 0m) throw ApiException.BadRequest("Najväčší rozdiel musí byť kladný.");
+        IQueryable<Document> q = db.Documents.Where(d => SettleTypes.Contains(d.Type)
+            && (d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Issued)
+            && d.TotalGross != d.PaidAmount);
+        if (partnerId != null) q = q.Where(d => d.PartnerId == partnerId);
+        q = track ? q.Include(d => d.Items).Include(d => d.Payments) : q.AsNoTracking();
+        var rows = await q.OrderBy(d => d.PartnerName).ThenBy(d => d.Number).ToListAsync();
+        return rows.Where(d => d.TotalGross - d.PaidAmount > 0m
+                && Money.ToEur(d.TotalGross - d.PaidAmount, d.Currency, d.ExchangeRate) <= maxDifference)
+            .ToList();
+    }
+
+    /// <summary>Vyrovnanie saldokontného rozdielu: zostatok každého vyhovujúceho dokladu sa uhradí
+    /// k dátumu proti účtu nákladov (pohľadávky, 548) alebo výnosov (záväzky, 648).</summary>
+    public static async Task<SettleResultDto> SettleDifferencesAsync(AppDbContext db, DocumentService docs, SettleInput input)
+    {
+        var accounts = await db.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToListAsync();
+        foreach (var acc in new[] { input.ExpenseAccount, input.RevenueAccount })
+            if (!accounts.Contains(acc)) throw ApiException.BadRequest($"Účet {acc} nie je v účtovom rozvrhu.");
+        var items = new List<SettleResultEntry>();
+        foreach (var d in await SettleCandidatesAsync(db, input.MaxDifference, input.PartnerId, true))
+        {
+            var remaining = Money.R2(d.TotalGross - d.PaidAmount);
+            var account = d.Type == DocumentType.IssuedInvoice ? input.ExpenseAccount : input.RevenueAccount;
+            await docs.AddPaymentAsync(d, new PaymentInput(input.Date, remaining, PaymentMethod.Offset, null, null),
+                null, null, account, true);
+            var entryId = d.Payments.Where(p => p.Date == input.Date && p.Amount == remaining)
+                .Select(p => p.JournalEntryId).LastOrDefault();
+            var number = entryId is { } eid
+                ? await db.JournalEntries.Where(e => e.Id == eid).Select(e => e.Number).FirstOrDefaultAsync() : 0;
+            items.Add(new SettleResultEntry(entryId ?? Guid.Empty, number, d.PartnerId, d.PartnerName, 1,
+                Money.ToEur(remaining, d.Currency, d.ExchangeRate)));
+        }
+        return new SettleResultDto(items.Count(i => i.EntryId != Guid.Empty), items.Count,
+            Money.R2(items.Sum(i => i.Amount)), items);
     }
 
     /// <summary>Náhľad vyrovnateľných dokladov pre dialóg (bez zápisu).</summary>

@@ -140,7 +140,7 @@ public static class SzcpTemplateEndpoints
             var raw = item.Type switch
             {
                 SzcpSplitType.Percent => Money.R2(amount * item.Value / 100m),
-                SzcpSplitType.FixedAmount => Money.R2(Math.Abs(item.Value)) * sign,
+                SzcpSplitType.Amount => Money.R2(Math.Abs(item.Value)) * sign,
                 _ => 0m,
             };
 

@@ -73,7 +73,7 @@ public static class TravelCalculator
     {
         var days = MealDays(o.DepartureAt, o.ArrivalAt, o.BreakfastsProvided, o.LunchesProvided, o.DinnersProvided, rates);
         var mealTotal = R2(days.Sum(d => d.Amount));
-        var usesCar = o.Transport == TravelTransport.VEHICLE;
+        var usesCar = o.Transport == TravelTransport.OwnCar;
         var consumption = vehicle?.ConsumptionPer100Km ?? o.ConsumptionPer100Km;
         var travelDate = DateOnly.FromDateTime(o.DepartureAt);
         var (kmAmount, liters, fuelAmount) = usesCar

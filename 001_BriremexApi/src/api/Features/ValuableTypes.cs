@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Infrastructure;
-using Briremex.Data;
-using Briremex.Data.Entities;
+using Briremex.Api.Data;
+using Briremex.Api.Domain;
 
 namespace Briremex.Api.Features;
 

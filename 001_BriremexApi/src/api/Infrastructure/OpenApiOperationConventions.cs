@@ -1,8 +1,5 @@
-using Briremex.Api.Features.Companies;
-using Briremex.Api.Features.DemoData;
 using Briremex.Api.Features.Documents;
 using Briremex.Api.Features.Sync;
-using Briremex.Api.Security;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Authorization.Infrastructure;
 using Microsoft.AspNetCore.Http.Metadata;

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Domain;
-using Briremex.Data;
+using Briremex.Api.Data;
 
 namespace Briremex.Api.Features;
 

@@ -10,6 +10,7 @@ using Briremex.Api.Domain;
 using Briremex.Api.Features.Calendar;
 using Briremex.Api.Features.Vat;
 using Briremex.Api.Infrastructure;
+using Document = Briremex.Api.Domain.Document;
 
 namespace Briremex.Api.Features;
 
@@ -53,7 +54,7 @@ public static partial class VatClosingEndpoints
             cc.RequireCompany();
             var docs = await db.Documents
                 .Where(d => (d.VatNotApplied || (d.VatApplyDate != null && d.VatApplyDate > d.TaxDate))
-                            && d.Status != DocumentStatus.Storno && d.Status != DocumentStatus.Opened && !d.IsOpeningItem)
+                            && d.Status != DocumentStatus.Cancelled && d.Status != DocumentStatus.Draft && !d.IsOpeningItem)
                 .OrderBy(d => d.TaxDate).ThenBy(d => d.Number).ToListAsync();
             return Results.Ok(docs.Select(d => new
             {
@@ -116,8 +117,7 @@ public static partial class VatClosingEndpoints
 
     /// <summary>Typy dokladov vstupujúcich do priznania (faktúry, dobropis a colné doklady).</summary>
     public static readonly DocumentType[] ReturnTypes =
-        [DocumentType.IssuedInvoice, DocumentType.ReceivedInvoice, DocumentType.ReceivedCreditNote,
-         DocumentType.CustomsRegistration, DocumentType.CustomsRelease, DocumentType.ContinuousCustoms];
+        [DocumentType.IssuedInvoice, DocumentType.ReceivedInvoice, DocumentType.ReceivedCreditNote];
 
     // CREATE
 
@@ -140,7 +140,7 @@ public static partial class VatClosingEndpoints
         var ret = await VatReturnEndpoints.Compute(input.PeriodFrom, input.PeriodTo, db, cc);
         var status = await VatPolicy.OfAsync(db, companyId);
 
-        var docs = await ReturnDocuments(db.Documents, input.PeriodFrom, input.PeriodTo, status.SingleEntry).ToListAsync();
+        var docs = await VatDocuments(db.Documents, input.PeriodFrom, input.PeriodTo, status.SingleEntry).ToListAsync();
         foreach (var d in docs)
         {
             d.VatLocked = true;
@@ -252,7 +252,7 @@ public static partial class VatClosingEndpoints
         if (x.IsCancelled) throw ApiException.Conflict("Zrušenú uzávierku nemožno zamknúť.");
 
         var status = await VatPolicy.OfAsync(db, cc.RequireCompany());
-        var added = await ReturnDocuments(db.Documents, x.PeriodFrom, x.PeriodTo, status.SingleEntry).CountAsync(d => d.VatClosingNo == null);
+        var added = await VatDocuments(db.Documents, x.PeriodFrom, x.PeriodTo, status.SingleEntry).CountAsync(d => d.VatClosingNo == null);
         if (added > 0)
             throw ApiException.Conflict($"Od vytvorenia uzávierky pribudli doklady ({added}) – zrušte ju a vytvorte znova, potom zamknite.", StaleCode);
 
@@ -271,11 +271,11 @@ public static partial class VatClosingEndpoints
 
     public static IQueryable<Document> InReturn(IQueryable<Document> documents, bool singleEntry) =>
         singleEntry
-            ? documents.Where(d => d.Status == DocumentStatus.Received || d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Exported)
-            : documents.Where(d => d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Exported);
+            ? documents.Where(d => d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Paid)
+            : documents.Where(d => d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Paid);
 
     public static bool IsInReturn(Document d, bool singleEntry) =>
-        d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Exported || (singleEntry && d.Status == DocumentStatus.Received);
+        d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Paid || (singleEntry && d.Status == DocumentStatus.Issued);
 
     public static IQueryable<Document> VatDocuments(IQueryable<Document> documents, DateOnly from, DateOnly to, bool singleEntry) =>
         InReturn(documents.Where(d => (d.VatApplyDate ?? d.TaxDate) >= from && (d.VatApplyDate ?? d.TaxDate) <= to

@@ -36,7 +36,7 @@ public static class AccountLedger
                 })
             .Where(x => (x.AccountNumber == number || x.AccountNumber.StartsWith(number + "."))
                 && x.Date >= fy.From && x.Date <= fy.To
-                && x.Period != JournalPeriod.YearEnd)
+                && x.Period != JournalPeriod.Closing)
             .ToListAsync();
 
         // Začiatočný stav zaúčtovaný dokladom začiatočných stavov.
@@ -59,7 +59,7 @@ public static class AccountLedger
                 .Where(x => (x.AccountNumber == number || x.AccountNumber.StartsWith(number + "."))
                     && x.Date < fy.From
                     && (start == null || x.Date >= start)
-                    && x.Period != JournalPeriod.YearEnd)
+                    && x.Period != JournalPeriod.Closing)
                 .ToListAsync();
             carried = Money.R2(prior.Sum(x => x.Debit - x.Credit));
         }
@@ -71,7 +71,7 @@ public static class AccountLedger
         {
             var monthEnd = new DateOnly(month.Year, month.Month, DateTime.DaysInMonth(month.Year, month.Month));
             var rows = turnovers
-                .Where(x => x.Period == JournalPeriod.Regular && x.Date >= month && x.Date <= monthEnd)
+                .Where(x => x.Period == JournalPeriod.Normal && x.Date >= month && x.Date <= monthEnd)
                 .ToList();
             var debit = Money.R2(rows.Sum(x => x.Debit));
             var credit = Money.R2(rows.Sum(x => x.Credit));

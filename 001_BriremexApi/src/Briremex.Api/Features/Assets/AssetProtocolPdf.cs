@@ -33,7 +33,7 @@ public static class AssetProtocolPdf
         string money(decimal v) => v.ToString("N2", sk) + " €";
         static string Date(DateOnly? d) => d is { } v ? v.ToString("d. M. yyyy", CultureInfo.GetCultureInfo("sk-SK")) : "";
 
-        var doc = Document.Create(doc =>
+        var doc = QuestPDF.Fluent.Document.Create(doc =>
         {
             doc.Page(page =>
             {

@@ -17,7 +17,7 @@ public static class DeviceSessionEndpoints
     /// odhaliť e-mail v databáze; dôvod do záznamu sa dopĺňa zvlášť.
     /// </summary>
     private static ApiException InvalidCredentials() =>
-        new(401, "Prihlásenie zlyhalo", "Nesprávny e-mail alebo heslo.", code: "invalid_credentials");
+        new(401, "Prihlásenie zlyhalo", "Nesprávny e-mail alebo heslo.", errorCode: "invalid_credentials");
 
     /// <summary>
     /// Prihlásenie zariadenia: rovnaké meno a heslo ako vo webe, no vzniká <i>oddelená</i> relácia – odhlásenie
@@ -39,7 +39,7 @@ public static class DeviceSessionEndpoints
         if (guard.RetryAfterIp(ip) is { } ipWait)
         {
             SecurityEvents.SignInThrottledByIp(ctx, "device", ipWait);
-            throw SignInGuard.TooManyAttempts(ctx, ipWait, fromIp: true);
+            throw SignInGuard.TooManyAttempts(ctx, ipWait, fromNetwork: true);
         }
         var now = clock.GetUtcNow().UtcDateTime;
 
@@ -73,7 +73,7 @@ public static class DeviceSessionEndpoints
                 SecurityEvents.SignInIpLimitReached(ctx, "device", hosting.SignInFailuresPerIpPerMinute);
             SecurityEvents.SignInFailed(ctx, "device", reason ?? "unknown_account", user?.Id);
             if (reason == "demo_account") throw new ApiException(StatusCodes.Status403Forbidden, "Prístup zamietnutý",
-                "Ukážková firma sa v aplikácii neprihlasuje – vyskúšajte ju v prehliadači.", code: "sync_demo");
+                "Ukážková firma sa v aplikácii neprihlasuje – vyskúšajte ju v prehliadači.", errorCode: "sync_demo");
             throw InvalidCredentials();
         }
         guard.Succeeded(email);
@@ -110,7 +110,7 @@ public static class DeviceSessionEndpoints
         SecurityEvents.SignedIn(ctx, $"device ({platform}, session {session.Prefix})", user.Id);
         await DeviceMails.SendAsync(mail, mailOptions, logs.CreateLogger(LogCategory), DeviceMailKind.NewDevice, user.Email, session, now, ct);
 
-        var token = tokens.Create(user, deviceSession: session.Id, now);
+        var token = tokens.Create(user, device: session.Id, now);
         return new DeviceLoginResponse(secret,
             new DeviceSummary(session.Id, session.Name, session.Prefix, session.ExpiresAt),
             token, tokens.ExpiresAt(now), await UserEndpoints.ToDtoAsync(db, user));
@@ -138,12 +138,12 @@ public static class DeviceSessionEndpoints
         if (session.ExpiresAt <= now) throw DeviceTokens.Expired();
 
         var user = await db.Users.FirstOrDefaultAsync(u => u.Id == session.UserId, ct)
-            ?? throw DeviceTokens.Problem401("user_not_found", "Účet neexistuje – prihláste sa znova.", replace: true);
+            ?? throw DeviceTokens.Problem401("user_not_found", "Účet neexistuje – prihláste sa znova.", wipeRequested: true);
         if (user.DeactivatedAt is not null)
         {
             DeviceTokens.Revoke(session, "deactivated", "system", now);
             await db.SaveChangesAsync(ct);
-            throw DeviceTokens.Problem401("user_deactivated", "Účet bol deaktivovaný – obráťte sa na správcu.", replace: true);
+            throw DeviceTokens.Problem401("user_deactivated", "Účet bol deaktivovaný – obráťte sa na správcu.", wipeRequested: true);
         }
 
         var log = logs.CreateLogger(LogCategory);
@@ -186,7 +186,7 @@ public static class DeviceSessionEndpoints
         if (addressMail)
             await DeviceMails.SendAsync(mail, mailOptions, log, DeviceMailKind.NewAddress, user.Email, session, now, ct);
 
-        var token = tokens.Create(user, deviceSession: session.Id, now);
+        var token = tokens.Create(user, device: session.Id, now);
         return new DeviceTokenResponse(token, tokens.ExpiresAt(now), secret, await UserEndpoints.ToDtoAsync(db, user));
     }
 
@@ -243,7 +243,7 @@ public static class DeviceSessionEndpoints
         return new RevokeAllResponse(revoked, DeviceTokens.SessionOf(me) is null ? tokens.Create(current) : null);
     }
 
-    private static ApiException Unauthorized() => new(401, "Neprihlásený", "Prihláste sa, prosím.", code: "unauthorized");
+    private static ApiException Unauthorized() => new(401, "Neprihlásený", "Prihláste sa, prosím.", errorCode: "unauthorized");
 
     private static async Task<User?> InScopeAsync(AppDbContext db, User current, Guid id)
     {

@@ -93,7 +93,7 @@ public sealed class EcbRateJob(
             var (date, rates) = ExchangeRateEndpoints.ParseEcb(await ExchangeRateEndpoints.DownloadEcbAsync(http, ct));
 
             await using var mine = await InstanceLock.TryAcquireAsync(sp.GetRequiredService<IServiceScopeFactory>(),
-                hash: 2, ct: ct);
+                job: 2, ct: ct);
             if (mine is null)
             {
                 log.LogInformation("ECB rates: another instance is importing them right now – this run is skipped");

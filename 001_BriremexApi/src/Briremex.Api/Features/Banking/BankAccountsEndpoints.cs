@@ -1,5 +1,4 @@
 using System.Security.Claims;
-using Briremex.Api.Contracts;
 using Briremex.Api.Domain;
 
 namespace Briremex.Api.Features;
@@ -8,5 +7,5 @@ public record BankAccountInput(
     string AccountNumber, bool IsDefault, decimal OpeningBalance,
     string? Code = null, string? BankName = null, string? BankCode = null,
     string? Branch = null, string? Swift = null, string? AccountNumberLegacy = null,
-    BankAccountType Type = BankAccountType.Bank, bool IsActive = true,
+    BankAccountType Type = BankAccountType.Current, bool IsActive = true,
     string? StatementPrefix = null);

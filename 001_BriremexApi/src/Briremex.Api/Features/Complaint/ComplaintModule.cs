@@ -37,8 +37,8 @@ public sealed class ComplaintModule : IEndpointModule
             var today = Complaints.Today();
             var soon = today.AddDays(7);
             var open = await db.Complaints.AsNoTracking()
-                .Where(x => x.Status != ComplaintStatus.Uzavreta
-                    && x.Status != ComplaintStatus.Zamietnuta)
+                .Where(x => x.Status != ComplaintStatus.Resolved
+                    && x.Status != ComplaintStatus.Rejected)
                 .Select(x => x.DeadlineAt)
                 .ToListAsync();
             return Results.Ok(new ComplaintSummaryDto(open.Count,
@@ -151,14 +151,14 @@ public sealed class ComplaintModule : IEndpointModule
                     $"Zdrojový doklad {c.SourceDocumentNumber} reklamácie {c.Number} už neexistuje.",
                     "complaint_source_missing");
 
-            if (src.Type != DocumentType.FaktúraVydaná)
+            if (src.Type != DocumentType.IssuedInvoice)
                 throw ApiException.Conflict(
                     $"Dobropis možno vystaviť len k odoslanej faktúre; zdrojový doklad {src.Number} je {DocumentService.TypeName(src.Type).ToLowerInvariant()}. Vrátenie peňazí z pokladničného dokladu riešte výdavkovým pokladničným dokladom.",
                     "complaint_source_not_invoice");
 
             // The credit note is created by the standard document conversion.
             await using var transaction = await db.Database.BeginTransactionAsync();
-            var credit = await DocumentEndpoints.ConvertAsync(db, docs, src, DocumentType.DobropisVydaný);
+            var credit = await DocumentEndpoints.ConvertAsync(db, docs, src, DocumentType.IssuedCreditNote);
             credit.Note = string.IsNullOrWhiteSpace(credit.Note) ? $"Dobropis k reklamácii {c.Number}"
                 : $"{credit.Note}\nDobropis k reklamácii {c.Number}";
 
@@ -166,10 +166,10 @@ public sealed class ComplaintModule : IEndpointModule
             c.CreditNoteNumber = credit.Number;
             // The dobropis settles a complaint that is still pending: it becomes resolved,
             // with a refund as the resolution unless one was already set.
-            if (c.Status is ComplaintStatus.Prijata or ComplaintStatus.NovaVybavuje)
+            if (c.Status is ComplaintStatus.Received or ComplaintStatus.InProgress)
             {
-                c.Status = ComplaintStatus.Vybavena;
-                c.Resolution ??= ComplaintResolution.Vratenie;
+                c.Status = ComplaintStatus.Resolved;
+                c.Resolution ??= ComplaintResolution.Refund;
             }
             await db.SaveChangesAsync();
             await transaction.CommitAsync();

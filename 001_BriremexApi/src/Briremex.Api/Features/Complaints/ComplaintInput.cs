@@ -10,7 +10,7 @@ public record ComplaintInput(
     decimal       Quantity         = 1,
     Guid?         SourceDocumentId = null,
     Guid?         StockItemId      = null,
-    ComplaintStatus Status         = ComplaintStatus.Zgloszona,
+    ComplaintStatus Status         = ComplaintStatus.Received,
     ComplaintResolution? Resolution = null,
     DateOnly?     ResolvedAt       = null,
     DateOnly?     DeadlineAt       = null,

@@ -1,8 +1,6 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Fakturacia;
-using Briremex.Api.Features.Sklad;
 using Briremex.Api.Features.Vat;
 using Briremex.Api.Infrastructure;
 
@@ -20,7 +18,7 @@ public static partial class ControlChecks
         new("DOC_UNPOSTED", "Nezaúčtované vystavené doklady a staré rozpracované doklady", "EUD", true, new[] { "DOC_UNPOSTED", "DOC_DRAFT_OLD" }, UnpostedDocuments),
         new("DOC_ENTRY_TOTAL_MISMATCH", "Suma zaúčtovania sa líši od dokladu", "EUD", true, new[] { "DOC_ENTRY_TOTAL_MISMATCH" }, PostedTotalMismatch),
         new("DOC_VAT_LINE_MISSING", "Zaúčtovaná faktúra s DPH bez riadku 343", "EUD", false, new[] { "DOC_VAT_LINE_MISSING" }, PostedInvoicesWithoutVatLine),
-        new("CASH_NEGATIVE_BALANCE", "Záporný zostatok pokladnice", "EUD", false, new[] { "CASH_NEGATIVE_BALANCE" }, NegativeCashBalance),
+        new("CASH_NEGATIVE_BALANCE", "Záporný zostatok pokladnice", "EUD", false, new[] { "CASH_NEGATIVE_BALANCE" }, CashBookFindings),
         new("DOC_NUMBER_GAP", "Medzery v číslovaní dokladov", "Fakturácia", false, new[] { "DOC_NUMBER_GAP" }, NumberingGaps),
         new("DOC_DUPLICATE_VS", "Rovnaký variabilný symbol na viacerých otvorených faktúrach", "Fakturácia", false, new[] { "DOC_DUPLICATE_VS" }, DuplicateVariableSymbols),
         new("DOC_PARTNER_NO_ICO", "Faktúra pre firmu bez IČO", "Fakturácia", false, new[] { "DOC_PARTNER_NO_ICO" }, InvoicesWithPartnerWithoutIco),
@@ -75,12 +73,69 @@ public static partial class ControlChecks
         }
     }
 
+    /// <summary>
+    /// Mobilné telefóny a integrované obvody (§ 69 ods. 12 ZDPH): prenos daňovej povinnosti na odberateľa
+    /// platí v tuzemsku len vtedy, keď celkový základ dane z týchto tovarov na faktúre presahuje 5 000 €.
+    /// Druh tovaru určuje kód colného sadzobníka položky, inak skladovej karty; prenos daňovej povinnosti
+    /// je účinný typ sumy položky (OA2 na vystavenej, samozdanenie na došlej faktúre).
+    /// </summary>
+    public static IEnumerable<ControlFinding> ReverseChargeLimit(ControlData d)
+    {
+        if (!VatPayer(d)) yield break;
+        var stock = d.StockItems.ToDictionary(s => s.Id);
+        foreach (var doc in d.Documents.Where(x => x.Type is DocumentType.IssuedInvoice or DocumentType.ReceivedInvoice
+                     && x.Status is not (DocumentStatus.Draft or DocumentStatus.Cancelled) && !x.IsOpeningItem))
+        {
+            if (VatSumTypes.AreaOf(doc.PartnerCountry, doc.PartnerIcDph) != PartnerArea.Domestic) continue;
+            var goods = doc.Items.Where(i => i.AdvanceDocumentId is null)
+                .Select(i => (Item: i, Card: i.StockItemId is { } sid && stock.TryGetValue(sid, out var s) ? s : null))
+                .Select(p => (p.Item,
+                    Kind: SelfAssessment.LimitedGoodsOf(p.Item.CustomsCode ?? p.Card?.CustomsCode),
+                    Reverse: SelfAssessment.IsDomesticReverseChargeCode(VatSumTypes.EffectiveOf(doc, p.Item, p.Card, d.Vat)?.Code)))
+                .Where(p => p.Kind is not null)
+                .ToList();
+            if (goods.Count == 0) continue;
+            var total = Money.R2(Money.ToEur(goods.Sum(p => p.Item.Net), doc.Currency, doc.ExchangeRate));
+            var over = total > SelfAssessment.LimitedGoodsThreshold;
+            // Nad limitom sa daň prenáša len na platiteľa – bez IČ DPH partnera je slovenská DPH správna.
+            if (over && string.IsNullOrWhiteSpace(doc.PartnerIcDph)) continue;
+            var wrong = goods.Where(p => p.Reverse != over).ToList();
+            if (wrong.Count == 0) continue;
+            var kinds = string.Join(" a ", goods.Select(p => p.Kind!.Value).Distinct().OrderBy(k => k)
+                .Select(SelfAssessment.LimitedGoodsName));
+            var issued = doc.Type == DocumentType.IssuedInvoice;
+            var lines = string.Join(", ", wrong.Select(p => p.Item.LineNo).OrderBy(n => n).Select(n => $"r. {n}"));
+            yield return F("VAT_69_12_LIMIT", ControlSeverity.Error, "DPH", "Document", doc.Id, doc.Number,
+                over ? "Chýba prenos daňovej povinnosti – mobilné telefóny / integrované obvody nad 5 000 €"
+                     : "Prenos daňovej povinnosti pod limitom 5 000 €",
+                $"{TypeName(doc.Type)} {doc.Number}: základ dane z dodania {kinds} je {M(total)} " +
+                (over
+                    ? $"(nad 5 000 €), položky {lines} však {(issued ? "nemajú prenos daňovej povinnosti – je na nich slovenská DPH" : "nie sú samozdanené")}."
+                    : $"(do 5 000 €), položky {lines} však majú prenos daňovej povinnosti{(issued ? " (typ sumy OA2)" : " (samozdanenie)")}."),
+                over
+                    ? (issued
+                        ? "Daň platí odberateľ (§ 69 ods. 12 ZDPH) – slovenská DPH na faktúre je nesprávna a doklad patrí do kontrolného výkazu A.2."
+                        : "Daň platí príjemca samozdanením (§ 69 ods. 12 ZDPH) – DPH dodávateľa si nemožno odpočítať a samozdanenie chýba v priznaní aj v kontrolnom výkaze B.1.")
+                    : (issued
+                        ? "Pri základe do 5 000 € sa prenos daňovej povinnosti neuplatní – daň platí dodávateľ a v priznaní chýba slovenská DPH."
+                        : "Pri základe do 5 000 € daň platí dodávateľ – samozdanenie nemá oporu v zákone a odpočet dane je nesprávny."),
+                over
+                    ? (issued
+                        ? "Opravte položky na typ sumy OA2 (prenos daňovej povinnosti, sadzba 0 %) a doplňte kód colného sadzobníka; odberateľovi vystavte opravnú faktúru."
+                        : "Vyžiadajte si od dodávateľa opravnú faktúru bez DPH a položky zaúčtujte so samozdanením.")
+                    : (issued
+                        ? "Opravte položky na slovenskú DPH a vystavte odberateľovi opravnú faktúru."
+                        : "Vyžiadajte si od dodávateľa faktúru so slovenskou DPH a položky zaúčtujte bez samozdanenia."),
+                DocRoute(doc));
+        }
+    }
+
     public static IEnumerable<ControlFinding> ResultNotDistributed(ControlData d)
     {
         var today = DateOnly.FromDateTime(DateTime.Today);
         foreach (var fy in d.FiscalYears)
         {
-            var entries = d.Entries.Where(e => e.FiscalYear == fy.Year && e.Period != JournalPeriod.ClosingAdjustment).ToList();
+            var entries = d.Entries.Where(e => e.FiscalYear == fy.Year && e.Period != JournalPeriod.Closing).ToList();
             if (!entries.Any(e => e.Period == JournalPeriod.Opening)) continue;
             var balance = Money.R2(entries.SelectMany(e => e.Lines)
                 .Where(l => l.AccountNumber.StartsWith("431"))
@@ -103,28 +158,28 @@ public static partial class ControlChecks
     public static IEnumerable<ControlFinding> VatAccountVsReturn(ControlData d)
     {
         if (d.VatCoefficient < 1m) yield break;
-        var byPayment = d.Documents.Where(x => x.VatOnPayment || x.Type is DocumentType.CreditNote or DocumentType.DebitNote)
+        var byPayment = d.Documents.Where(x => x.VatOnPayment || x.Type is DocumentType.CreditNote or DocumentType.ReceivedCreditNote)
             .Select(x => x.Id).ToHashSet();
         foreach (var c in d.VatClosings.Where(c => !c.IsCancelled))
         {
             var docIds = d.Documents.Where(x => !byPayment.Contains(x.Id) && !x.VatNotApplied && !x.IsOpeningItem
-                    && x.Status != DocumentStatus.Drawn
+                    && x.Status != DocumentStatus.Draft
                     && (x.VatApplyDate ?? x.TaxDate) >= c.PeriodFrom && (x.VatApplyDate ?? x.TaxDate) <= c.PeriodTo)
                 .Select(x => x.Id).ToHashSet();
             var instalments = d.Entries.Where(e => !e.DocumentId.HasValue && d.InstalmentEntryIds.Contains(e.Id)
-                    && e.Period != JournalPeriod.ClosingAdjustment
+                    && e.Period != JournalPeriod.Closing
                     && e.Date >= c.PeriodFrom && e.Date <= c.PeriodTo).ToList();
             var manual = d.Entries.Where(e => !e.DocumentId.HasValue && !d.InstalmentEntryIds.Contains(e.Id)
-                    && e.Period == JournalPeriod.Regular
+                    && e.Period == JournalPeriod.Normal
                     && e.Date >= c.PeriodFrom && e.Date <= c.PeriodTo
                     && e.Lines.Any(l => l.VatSumType is { } t && SumTypeCatalog.Find(t)?.IsVat == true)).ToList();
             var bookedOnPayment = d.Entries.Where(e => e.DocumentId is { } id && byPayment.Contains(id)
-                    && e.Period != JournalPeriod.ClosingAdjustment
+                    && e.Period != JournalPeriod.Closing
                     && e.Date >= c.PeriodFrom && e.Date <= c.PeriodTo).ToList();
             var diff = Money.R2(c.OutputVat - c.InputVat);
             if (docIds.Count == 0 && instalments.Count == 0 && manual.Count == 0 && diff == 0) continue;
             var journal = Money.R2(d.Entries
-                    .Where(e => e.DocumentId is { } id && docIds.Contains(id) && e.Period != JournalPeriod.ClosingAdjustment)
+                    .Where(e => e.DocumentId is { } id && docIds.Contains(id) && e.Period != JournalPeriod.Closing)
                     .SelectMany(e => e.Lines).Where(l => l.AccountNumber.StartsWith("343"))
                     .Sum(l => l.Credit - l.Debit)
                 + bookedOnPayment.SelectMany(e => e.Lines).Where(l => l.AccountNumber.StartsWith("343"))

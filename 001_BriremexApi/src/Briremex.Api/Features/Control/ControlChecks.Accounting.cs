@@ -4,11 +4,13 @@ namespace Briremex.Api.Features.Control;
 
 public static partial class ControlChecks
 {
-    internal static Dictionary<Guid, decimal> SoldByStockItem(IEnumerable<DocumentItem> items)
-        => items
-            .Where(i => i.Document!.Status != DocumentStatus.Storno && i.Document.ConvertedToId == null
-                        && i.Document.Type is not (DocumentType.Delivery or DocumentType.Order)
-                        && i.StockItemId != null)
+    internal static Dictionary<Guid, decimal> SoldByStockItem(IEnumerable<Document> documents)
+        => documents
+            .Where(x => x.Status != DocumentStatus.Cancelled && x.ConvertedToId == null
+                        && x.Type is not (DocumentType.DeliveryNote or DocumentType.ReceivedDeliveryNote
+                            or DocumentType.OrderReceived or DocumentType.OrderIssued))
+            .SelectMany(x => x.Items)
+            .Where(i => i.StockItemId != null)
             .GroupBy(i => i.StockItemId!.Value)
             .ToDictionary(g => g.Key, g => g.Sum(i => i.Quantity));
 

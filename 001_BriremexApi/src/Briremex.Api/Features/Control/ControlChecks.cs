@@ -100,7 +100,7 @@ public static partial class ControlChecks
         var byId = d.Documents.ToDictionary(x => x.Id);
         foreach (var source in d.Documents.Where(x => x.Status != DocumentStatus.Draft && IsInvoice(x.Type) && x.ConvertedToId is not null))
         {
-            if (!byId.TryGetValue(source.ConvertedToId!.Value, out var target) || target.Status == DocumentStatus.Draft || target.Type is DocumentType.Received or DocumentType.SalesReceipt)
+            if (!byId.TryGetValue(source.ConvertedToId!.Value, out var target) || target.Status == DocumentStatus.Draft || target.Type is DocumentType.ReceivedInvoice or DocumentType.CashReceipt)
             {
                 continue;
             }
@@ -141,7 +141,7 @@ public static partial class ControlChecks
             {
                 continue;
             }
-            var moved = group.SelectMany(m => m.Lines).GroupBy(l => l.StockItemId).ToDictionary(g => g.Key, g => g.Sum(l => l.Issued));
+            var moved = group.SelectMany(m => m.Lines).GroupBy(l => l.StockItemId).ToDictionary(g => g.Key, g => g.Sum(l => l.Quantity));
             var keys = soldQty.Keys.Union(moved.Keys).Where(k => Math.Abs(soldQty.GetValueOrDefault(k) - moved.GetValueOrDefault(k)) > 0.0001m).ToList();
             if (keys.Count == 0)
             {

@@ -16,7 +16,7 @@ public static class DemoAccounts
 {
     /// <summary>Doména e-mailu demo účtov.</summary>
     public const string Domain = "demo.briremex.si";
-    public const UserRole Role = UserRole.AccountantUser;
+    public const UserRole Role = UserRole.Accountant;
 
     private const string Business = "Podnikateľský subjekt";
     private const string Person = "Fyzická osoba – podnikateľ";
@@ -53,7 +53,7 @@ public static class DemoAccounts
                 Business, AccountingUnitType.Large, "73110", true),
             Co("kancelaria/novak", "Ján Novák – stolárstvo", "99000112", "1099000112", null,
                 "Lazovná 18", "Banská Bystrica", "974 01", "SK7002000000000000001112", false, VatPeriod.Monthly,
-                AccountingSystem.Simple, false,
+                AccountingSystem.SingleEntry, false,
                 Person, AccountingUnitType.Micro, "16230"),
             Co("kancelaria/gastro-duo", "GASTRO DUO, s. r. o.", "99000113", "2099000113", "SK2099000113",
                 "Štefánikova trieda 44", "Nitra", "949 01", "SK4711000000000000001113", true, VatPeriod.Quarterly,
@@ -82,14 +82,14 @@ public static class DemoAccounts
             Co("deltalogistik", "DELTA LOGISTIK, a. s.", "99000141", "2099000141", "SK2099000141",
                 "Južná trieda 66", "Košice", "040 01", "SK6302000000000000001141", true, VatPeriod.Monthly,
                 AccountingSystem.DoubleEntry, true,
-                Business, AccountingUnitType.LargeCapital, "49410", true),
+                Business, AccountingUnitType.Large, "49410", true),
         ]),
         new DemoTenant("kadernictvo", "Demo-Kadernictvo-2026", "SZČO neplatiteľ DPH – jednoduché účtovníctvo",
             "Eva Kováčová", "Eva Kováčová (demo účet)",
         [
             Co("kadernictvo", "Eva Kováčová – kaderníctvo", "99000151", "1099000151", null,
                 "Hlavná 92", "Prešov", "080 01", "SK8811000000000000001151", false, VatPeriod.Monthly,
-                AccountingSystem.Simple, false,
+                AccountingSystem.SingleEntry, false,
                 Person, AccountingUnitType.Micro, "96020"),
         ]),
         new DemoTenant("elektro", "Demo-Elektro-2026", "SZČO so zamestnancami – jednoduché účtovníctvo + Mzdy",
@@ -97,7 +97,7 @@ public static class DemoAccounts
         [
             Co("elektro", "Martin Baláž – elektroinštalácie", "99000161", "1099000161", null,
                 "Winterova 5", "Piešťany", "921 01", "SK6509000000000000001161", false, VatPeriod.Monthly,
-                AccountingSystem.Simple, true,
+                AccountingSystem.SingleEntry, true,
                 Person, AccountingUnitType.Micro, "43210"),
         ]),
         new DemoTenant("autodoprava", "Demo-Autodoprava-2026", "SZČO platiteľ DPH – jednoduché účtovníctvo s DPH",
@@ -105,7 +105,7 @@ public static class DemoAccounts
         [
             Co("autodoprava", "Peter Horváth – autodoprava", "99000171", "1099000171", "SK1099000171",
                 "Legionárska 21", "Trenčín", "911 01", "SK8375000000000000001171", true, VatPeriod.Monthly,
-                AccountingSystem.Simple, false,
+                AccountingSystem.SingleEntry, false,
                 Person, AccountingUnitType.Micro, "49410"),
         ]),
         new DemoTenant("zetagastro", "Demo-ZetaGastro-2026", "Reštaurácia, platiteľ DPH štvrťročne – podvojné účtovníctvo + Mzdy",

@@ -5,7 +5,7 @@ namespace Briremex.Api.Features.Demo
     public sealed record DemoAssetDef(string Inv, string Name, int Group, decimal Price, int YearsAgo, int Month, string AssetAccount, string DepAccount);
     public sealed record DemoEmployeeDef(string Name, string Position, decimal Gross);
     public sealed record DemoCashSaleDef(string Text, decimal Min, decimal Max, string Vat, string Account);
-    public sealed record DemoBankIncomeDef(string Text, decimal Min, decimal Max, string Account, double Chance, int PerMonth);
+    public sealed record DemoBankIncomeDef(string Text, decimal Min, decimal Max, string Account, double Chance = 1.0, int PerMonth = 1);
 
     public sealed class DemoProfile
     {

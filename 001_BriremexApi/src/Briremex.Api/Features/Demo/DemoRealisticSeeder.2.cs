@@ -15,7 +15,7 @@ public sealed partial class DemoRealisticSeeder
     {
         /// <summary>Zostaví výpis z banky za mesiac <paramref name="m"/>: príjmy bez dokladu, bankový poplatok,
         /// úhradu DPH a poistné SZČO, potom riadky spáruje s dokladmi alebo zaúčtuje na protiúčet.</summary>
-        public async Task PostMonthStatementAsync(int m)
+        public async Task StatementAsync(int m)
         {
             var monthLines = pending.Where(x => x.Date <= MonthEnd(m)).OrderBy(x => x.Date).ToList();
             pending.RemoveAll(x => x.Date <= MonthEnd(m));
@@ -43,7 +43,7 @@ public sealed partial class DemoRealisticSeeder
                         def.Text.Contains("Dar")
                             ? Pick(DonorNames)
                             : def.Text.Contains("2 %") ? "Finančné riaditeľstvo SR"
-                                : "Mesto " + c.City,
+                                : "Mesto " + this.def.City,
                         null,
                         null,
                         Text(def.Text, m),
@@ -57,7 +57,7 @@ public sealed partial class DemoRealisticSeeder
 
             if (doubleEntry && vatPayer)
             {
-                var every = Vat.VatPeriods.MonthsOf(c.VatPeriod);
+                var every = VatPeriods.MonthsOf(def.VatPeriod);
                 if (m > every && (m - 1) % every == 0)
                 {
                     var pFrom = D(m - every, 1);
@@ -70,17 +70,17 @@ public sealed partial class DemoRealisticSeeder
                             var vr = await VatReturnEndpoints.Compute(pFrom, pTo, db, company);
                             if (vr.Result > 0m)
                                 monthLines.Add(new PendingLine(due, -vr.Result, "Daňový úrad", "SK2581800000007000012345",
-                                    $"{year}{pFrom.Month:00}", "DPH " + Vat.VatPeriods.Label(c.VatPeriod, pFrom), "343.000", null));
+                                    $"{year}{pFrom.Month:00}", "DPH " + VatPeriods.Label(def.VatPeriod, pFrom), "343.000", null));
                         }
                         catch (ApiException ex)
                         {
-                            logger?.LogDebug("Demo {Key}: DPH – {Error}", c.Key, ex.Message);
+                            logger?.LogDebug("Demo {Key}: DPH – {Error}", def.Key, ex.Message);
                         }
                     }
                 }
             }
 
-            if (!doubleEntry && c.LegalForm.Contains("Fyzická"))
+            if (!doubleEntry && def.LegalForm.Contains("Fyzická"))
             {
                 var due = D(m, 8);
                 if (due <= today)
@@ -97,7 +97,7 @@ public sealed partial class DemoRealisticSeeder
             var input = new BankStatementInput(acc.Id, null, statementEnd,
                 m == 1 ? profile.OpeningBank : null,
                 monthLines.Select(x => new BankLineInput(x.Date, x.Amount, x.Counterparty, x.Iban, x.VariableSymbol, x.Message, null, x.Account)).ToList());
-            var statement = await BankEndpoints.CreateAsync(db, c.Id, docs, input);
+            var statement = await BankEndpoints.CreateAsync(db, def.Id, documents, input);
             var rows = statement.Lines.OrderBy(l => l.LineNo).ToList();
             var byId = new Dictionary<Guid, Document>();
             var changed = false;
@@ -142,13 +142,13 @@ public sealed partial class DemoRealisticSeeder
                 foreach (var row in statement.Lines.Where(l => l.Status == BankLineStatus.Unmatched))
                 {
                     logger?.LogWarning("Demo {Key}: riadok výpisu {Statement} r. {Line} ({Date}, {Amount} €, VS {Vs}, {Message}) nemá doklad ani protiúčet – zaúčtovaný na {Account}",
-                        c.Key, statement.Number, row.LineNo, row.Date, row.Amount, row.VariableSymbol, row.Message, row.Amount > 0 ? "648.000" : "548.000");
+                        def.Key, statement.Number, row.LineNo, row.Date, row.Amount, row.VariableSymbol, row.Message, row.Amount > 0 ? "648.000" : "548.000");
                     row.AccountNumber = row.Amount > 0 ? "648.000" : "548.000";
                     row.Text = (row.Message ?? "Platba") + " – nespárované";
                     row.Status = BankLineStatus.Posted;
                 }
                 await db.SaveChangesAsync();
-                await BankEndpoints.PostAsync(db, docs, statement.Id, null, null);
+                await BankEndpoints.PostAsync(db, documents, statement.Id, null, null);
             }
             else
             {
@@ -157,7 +157,7 @@ public sealed partial class DemoRealisticSeeder
                 foreach (var row in settled)
                 {
                     var doc = await db.Documents.Include(d => d.Items).Include(d => d.Payments).FirstAsync(d => d.Id == row.MatchedDocumentId);
-                    await docs.AddPaymentAsync(doc, new PaymentInput(row.Date, Math.Abs(row.Amount), PaymentMethod.BankTransfer, null, null), row.Id,
+                    await documents.AddPaymentAsync(doc, new PaymentInput(row.Date, Math.Abs(row.Amount), PaymentMethod.Transfer, null, null), row.Id,
                         statement.Number, null, true);
                 }
                 await db.SaveChangesAsync();

@@ -20,20 +20,20 @@ public sealed partial class DemoRealisticSeeder
         private async Task IssuedInvoicesAsync(int m)
         {
             const decimal rate = 1m;
-            var count = rnd.Next(afcn.IssuedPerMonth.Item1, afcn.IssuedPerMonth.Item2 + 1);
+            var count = rnd.Next(profile.IssuedPerMonth.Item1, profile.IssuedPerMonth.Item2 + 1);
             for (var i = 0; i < count; i++)
             {
                 var date = Day(m, 1, 31);
                 if (date is null) return;
                 var ci = rnd.Next(customers.Count);
                 var c = customers[ci];
-                var cdef = afcn.Customers[ci];
+                var cdef = profile.Customers[ci];
                 var eu = cdef.Country != "SK";
                 // zákazníkovi v EÚ nejdú tuzemské položky ani tovar zo skladu
-                var revs = afcn.Revenues.Where(r => (!eu || !r.DomesticOnly) && (!eu || r.Stock is null)).ToList();
-                if (revs.Count == 0) revs = afcn.Revenues;
+                var revs = profile.Revenues.Where(r => (!eu || !r.DomesticOnly) && (!eu || r.Stock is null)).ToList();
+                if (revs.Count == 0) revs = profile.Revenues;
                 var lines = new List<DocumentItemDto>();
-                var nLines = rnd.Next(afcn.LinesPerInvoice.Item1, afcn.LinesPerInvoice.Item2 + 1);
+                var nLines = rnd.Next(profile.LinesPerInvoice.Item1, profile.LinesPerInvoice.Item2 + 1);
                 var used = new HashSet<int>();
                 for (var l = 0; l < nLines; l++)
                 {
@@ -57,27 +57,27 @@ public sealed partial class DemoRealisticSeeder
                     ? "Prenesenie daňovej povinnosti – § 69 ods. 12 písm. j) zákona o DPH."
                     : eu ? "Dodanie služby s miestom dodania v inom členskom štáte – daň platí príjemca (§ 15 ods. 1)." : null;
                 var input = new DocumentInput(
-                    DocumentType.VydanaFaktura, null, c.Id,
+                    DocumentType.IssuedInvoice, null, c.Id,
                     date.Value, date.Value.AddDays(cdef.DueDays), date.Value, date.Value, "EUR", rate,
-                    null, "0308", null, null, note, "Ďakujeme za Vašu objednávku.", afcn.TextBelow,
-                    cdef.Pay == DemoPayStyle.Cash ? PaymentMethod.Hotovost : PaymentMethod.Prevodom, lines,
+                    null, "0308", null, null, note, "Ďakujeme za Vašu objednávku.", profile.TextBelow,
+                    cdef.Pay == DemoPayStyle.Cash ? PaymentMethod.Cash : PaymentMethod.Transfer, lines,
                     null, null, null, false, null, null, null, null, null, false, false, null, null, false,
                     null, null, null, null, null, null, null, null, false);
                 Document d;
-                try { d = await afck.CreateAsync(input); }
+                try { d = await documents.CreateAsync(input); }
                 catch (ApiException ex)
                 {
-                    afcp?.LogWarning("Demo {Key}: vydaná faktúra sa nevytvorila – {Error}", afcm.Key, ex.Message);
+                    logger?.LogWarning("Demo {Key}: vydaná faktúra sa nevytvorila – {Error}", def.Key, ex.Message);
                     continue;
                 }
-                await afck.IssueAsync(d);
+                await documents.IssueAsync(d);
                 if (doubleEntry)
                 {
-                    await afck.PostAsync(d, false);
+                    await documents.PostAsync(d, false);
                     if (d.Items.Any(ch => ch.StockItemId is not null)) // tovarová faktúra ide z nášho skladu
                         await StockIssueAsync(d);
                 }
-                await PayIssuedAsync(d, cdef, date.Value);
+                await SettleAsync(d, cdef, date.Value);
             }
         }
 
@@ -86,20 +86,20 @@ public sealed partial class DemoRealisticSeeder
         {
             try
             {
-                await StockEndpoints.CreateIssueFromDocumentAsync(afcj, afck, afcm.Id, d, warehouse.Id);
-                await afcj.SaveChangesAsync();
+                await StockEndpoints.CreateIssueFromDocumentAsync(db, documents, def.Id, d, warehouse.Id);
+                await db.SaveChangesAsync();
             }
             catch (ApiException ex)
             {
                 // chyba výdaja doklad nezruší – rozpracované pohyby skladu sa zahodia
-                foreach (var e in afcj.ChangeTracker.Entries<StockMovement>().Where(e => e.State == EntityState.Added).ToList())
+                foreach (var e in db.ChangeTracker.Entries<StockMovement>().Where(e => e.State == EntityState.Added).ToList())
                     e.State = EntityState.Detached;
                 // stav skladovej zásoby a číselných radov z databázy
-                foreach (var e in afcj.ChangeTracker.Entries<StockItem>().Where(e => e.State == EntityState.Modified).ToList())
+                foreach (var e in db.ChangeTracker.Entries<StockItem>().Where(e => e.State == EntityState.Modified).ToList())
                     await e.ReloadAsync();
-                foreach (var e in afcj.ChangeTracker.Entries<NumberSeries>().Where(e => e.State == EntityState.Modified).ToList())
+                foreach (var e in db.ChangeTracker.Entries<NumberSeries>().Where(e => e.State == EntityState.Modified).ToList())
                     await e.ReloadAsync();
-                afcp?.LogDebug("Demo {Key}: výdajka k {Number} – {Error}", afcm.Key, d.Number, ex.Message);
+                logger?.LogDebug("Demo {Key}: výdajka k {Number} – {Error}", def.Key, d.Number, ex.Message);
             }
         }
 
@@ -109,26 +109,26 @@ public sealed partial class DemoRealisticSeeder
         {
             if (doubleEntry)
             {
-                try { await DocumentFunctions.PayByCashAsync(afcj, afck, d, new PayByCashInput(date, Money.R2(d.TotalGross - d.PaidAmount), null, null, null)); }
-                catch (ApiException ex) { afcp?.LogDebug("Demo {Key}: úhrada PD {Number} – {Error}", afcm.Key, d.Number, ex.Message); return; }
+                try { await DocumentFunctions.PayByCashAsync(db, documents, d, new PayByCashInput(date, Money.R2(d.TotalGross - d.PaidAmount), null, null, null)); }
+                catch (ApiException ex) { logger?.LogDebug("Demo {Key}: úhrada PD {Number} – {Error}", def.Key, d.Number, ex.Message); return; }
                 cash += DocumentFunctions.MoneyIn(d.Type) ? d.TotalGross : -d.TotalGross;
                 return;
             }
             var moneyIn = DocumentFunctions.MoneyIn(d.Type);
             var amount = Money.R2(d.TotalGross - d.PaidAmount);
             // pokladničný doklad s úhradou faktúry, spárovaný cez PaysDocumentId
-            var cashDoc = await afck.CreateAsync(new DocumentInput(
-                moneyIn ? DocumentType.PrijataPokladnicaPrijem : DocumentType.PrijataPokladnicaVydaj,
+            var cashDoc = await documents.CreateAsync(new DocumentInput(
+                moneyIn ? DocumentType.CashReceipt : DocumentType.CashExpense,
                 null, d.PartnerId, date, null, date, date,
-                "EUR", 1, d.VariableSymbol, null, null, null, null, null, null, PaymentMethod.Hotovost,
+                "EUR", 1, d.VariableSymbol, null, null, null, null, null, null, PaymentMethod.Cash,
                 [new DocumentItemDto(null, 1, "Úhrada faktúry č. " + d.Number, 1, "ks", amount, "0", 0,
                     moneyIn ? "311.000" : "321.000", null, null, null, null, null, "V", null)],
                 null, null, null, false, null, null, null, null, null, false, false, null, null, false,
                 null, null, null, null, null, null, null, null, false));
             cashDoc.PaysDocumentId = d.Id;
             cashDoc.PaysDocumentNumber = d.Number;
-            await afck.IssueAsync(cashDoc);
-            await afck.AddPaymentAsync(d, new PaymentInput(date, amount, PaymentMethod.Hotovost, null, null), null, cashDoc.Number, null, true);
+            await documents.IssueAsync(cashDoc);
+            await documents.AddPaymentAsync(d, new PaymentInput(date, amount, PaymentMethod.Cash, null, null), null, cashDoc.Number, null, true);
             cash += moneyIn ? amount : -amount;
         }
 
@@ -136,10 +136,10 @@ public sealed partial class DemoRealisticSeeder
         /// zaradí medzi čakajúce platby.</summary>
         private async Task ReceivedInvoicesAsync(int m)
         {
-            foreach (var s in afcn.Supplies)
+            foreach (var s in profile.Supplies)
             {
                 var supplier = suppliers[s.Supplier];
-                var sdef = afcn.Suppliers[s.Supplier];
+                var sdef = profile.Suppliers[s.Supplier];
                 var occurrences = s.Kind switch
                 {
                     DemoSupplyKind.Monthly => 1,
@@ -192,24 +192,24 @@ public sealed partial class DemoRealisticSeeder
             if (issue > today) return null;
             var received = issue.AddDays(rnd.Next(0, 4));
             if (received > today) received = today;
-            var number = $"{afco}{(extNo += 1):00000}";
+            var number = $"{year}{(extNo += 1):00000}";
             lines ??= [new DocumentItemDto(null, 1, text, 1, "ks", amount, vat, 0, account, null, null, null, null, null, sumType, null)];
             var input = new DocumentInput(
-                DocumentType.PrijataFaktura, null, supplier.Id,
+                DocumentType.ReceivedInvoice, null, supplier.Id,
                 issue, issue.AddDays(supplier.DefaultDueDays), issue, issue,
                 "EUR", 1, null, "0308", null, null, null, null, null,
-                PaymentMethod.Prevodom, lines,
+                PaymentMethod.Transfer, lines,
                 null, null, null, false, received, number, supplier.Iban, null, null, false, false, null, null, false,
                 null, null, null, null, null, null, null, null, false);
             Document d;
-            try { d = await afck.CreateAsync(input); }
+            try { d = await documents.CreateAsync(input); }
             catch (ApiException e)
             {
-                afcp?.LogWarning("Demo {Key}: došlá faktúra {Text} – {Error}", afcm.Key, text, e.Message);
+                logger?.LogWarning("Demo {Key}: došlá faktúra {Text} – {Error}", def.Key, text, e.Message);
                 return null;
             }
-            await afck.IssueAsync(d);
-            if (doubleEntry) await afck.PostAsync(d, false);
+            await documents.IssueAsync(d);
+            if (doubleEntry) await documents.PostAsync(d, false);
             return d;
         }
     }

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.BankAccounts;
-using Briremex.Api.Features.Purchases;
-using Briremex.Api.Features.Sales;
-using Briremex.Data;
 
 namespace Briremex.Api.Features.Demo;
 

@@ -22,7 +22,7 @@ public static class DocumentMapping
         // central author assigns a number its status stays Draft although it is already submitted — so no
         // payment/conversion action appears (avoids concurrent-number conflicts). Pure presentation.
         d.PendingIssue && d.Status == DocumentStatus.Draft && Briremex.Api.Features.Sync.DocumentCommand.IsSalesInvoice(d.Type)
-            ? DocumentStatus.Pending : d.Status,
+            ? DocumentStatus.Draft : d.Status,
         d.PartnerId,
         d.PartnerName is { } pn
             ? new PartnerSnapshotDto(pn, d.PartnerIco, d.PartnerDic, d.PartnerIcDph, d.PartnerStreet, d.PartnerCity, d.PartnerZip, d.PartnerCountry, d.PartnerCode)
@@ -73,7 +73,7 @@ public static class DocumentMapping
     public static List<VatLineDto> VatSummary(IEnumerable<DocumentItem> items) => items
         .GroupBy(i => new { i.VatRateCode, i.VatRate })
         .Select(g => new VatLineDto(g.Key.VatRateCode, g.Key.VatRate, g.Sum(i => i.Net), g.Sum(i => i.Vat), g.Sum(i => i.Gross)))
-        .OrderByDescending(l => l.VatRate).ToList();
+        .OrderByDescending(l => l.Rate).ToList();
 }
 
 public record ConvertInput(DocumentType To);

@@ -55,8 +55,12 @@ public record DocumentDto(
     bool ImportedFromFakturuj = false,
     string? ProvisionalRef = null,
     bool PendingIssue = false,
-    bool ReadyToIssue = false);
+    bool ReadyToIssue = false,
+    bool IsProvisional = false);
 
+// DocumentItemDto, VatLineDto, PaymentDto and AdvanceLinkDto below are copies of another version; the ones its
+// callers fit are built (DocumentLikeDtos.cs, PaymentDtos.cs). These stay out of the build.
+/*
 public record DocumentItemDto(
     Guid Id, int SortOrder, string Name, decimal Quantity, string Unit,
     decimal UnitPrice, PriceMode PriceMode, decimal Discount, DiscountMode DiscountMode,
@@ -70,3 +74,4 @@ public record PaymentDto(Guid Id, DateOnly Date, decimal Amount, PaymentMethod M
     DateTime CreatedAt);
 
 public record AdvanceLinkDto(Guid DocumentId, string Number, decimal Amount);
+*/

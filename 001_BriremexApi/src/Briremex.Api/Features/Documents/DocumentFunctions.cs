@@ -25,8 +25,8 @@ public static class DocumentFunctions
 
     // Uhradiť funkciou „Uhradiť" možno iba faktúru, preddavkovú faktúru a dobropis.
     public static bool IsPayableByFunction(DocumentType t) => t is
-        DocumentType.IssuedInvoice or DocumentType.IssuedAdvanceInvoice or DocumentType.IssuedCreditNote or
-        DocumentType.ReceivedInvoice or DocumentType.ReceivedAdvanceInvoice or DocumentType.ReceivedCreditNote;
+        DocumentType.IssuedInvoice or DocumentType.IssuedProforma or DocumentType.IssuedCreditNote or
+        DocumentType.ReceivedInvoice or DocumentType.ReceivedProforma or DocumentType.ReceivedCreditNote;
 
     // Pri dobropise tečú peniaze opačne ako pri faktúre: prichádzajú pri vystavenej
     // faktúre a pri prijatom dobropise.
@@ -60,7 +60,7 @@ public static class DocumentFunctions
         if (input.Amount <= 0) throw ApiException.BadRequest("Suma úhrady musí byť väčšia ako 0.");
         var rule = await db.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == inv.Type) ?? new();
         var counter = DocumentService.PaymentCounterAccount(inv.Type, rule);
-        var payType = MoneyIn(inv.Type) ? DocumentType.CashReceipt : DocumentType.CashDisbursement;
+        var payType = MoneyIn(inv.Type) ? DocumentType.CashReceipt : DocumentType.CashExpense;
         var text = string.IsNullOrWhiteSpace(input.Text) ? "Úhrada faktúry č. " + inv.Number : input.Text.Trim();
         var register = input.CashRegisterId is { } registerId
             ? await db.CashRegisters.FindAsync(registerId) ?? throw ApiException.NotFound("Pokladnica")
@@ -179,7 +179,7 @@ public static class DocumentFunctions
                        : DocumentService.IsCommercial(d.Type) ? "obchodný doklad sa neúčtuje"
                        : d.Status == DocumentStatus.Cancelled ? "stornovaný doklad"
                        : d.IsOpeningItem ? "počiatočné saldokonto – príznak Neúčtovať"
-                       : (d.Status is DocumentStatus.Accounted or DocumentStatus.Paid) ? "už je zapísaný v EUD"
+                       : (d.Status is DocumentStatus.Posted or DocumentStatus.Paid) ? "už je zapísaný v EUD"
                        : d.Status == DocumentStatus.Draft ? "rozpracovaný doklad – najprv ho vystavte" : null;
             if (skip != null) { result.Skipped.Add(new BulkRowResult(d.Id, d.Number, skip)); continue; }
             try
@@ -209,7 +209,7 @@ public static class DocumentFunctions
             if (d == null) { result.Failed.Add(new BulkRowResult(id, "?", "Doklad neexistuje.")); continue; }
             if (d.Type is not (DocumentType.IssuedInvoice or DocumentType.IssuedCreditNote
                 or DocumentType.ReceivedInvoice or DocumentType.ReceivedCreditNote
-                or DocumentType.CashReceipt or DocumentType.CashDisbursement))
+                or DocumentType.CashReceipt or DocumentType.CashExpense))
             { result.Skipped.Add(new BulkRowResult(d.Id, d.Number, "pohyby sa tvoria iba z faktúr, dobropisov a pokladničných dokladov")); continue; }
             if (d.Status is DocumentStatus.Draft or DocumentStatus.Cancelled)
             { result.Skipped.Add(new BulkRowResult(d.Id, d.Number, d.Status == DocumentStatus.Draft ? "rozpracovaný doklad – najprv ho vystavte" : "stornovaný doklad")); continue; }
@@ -383,7 +383,7 @@ public static class DocumentFunctions
         doc.Payments.Remove(pay);
         db.DocumentPayments.Remove(pay);
         doc.PaidAmount = Money.R2(doc.Payments.Sum(p => p.Amount));
-        if (doc.Status == DocumentStatus.Paid && doc.PaidAmount < doc.TotalGross) doc.Status = doc.JournalEntryId != null ? DocumentStatus.Accounted : DocumentStatus.Issued;
+        if (doc.Status == DocumentStatus.Paid && doc.PaidAmount < doc.TotalGross) doc.Status = doc.JournalEntryId != null ? DocumentStatus.Posted : DocumentStatus.Issued;
         doc.UpdatedAt = DateTime.UtcNow;
         await db.SaveChangesAsync();
         return doc;

@@ -9,35 +9,35 @@ namespace Briremex.Api.Features.Documents;
 public partial class DocumentService
 {
     /// <summary>Vytvorí účtovný návrh – pravidlo podľa typu dokladu + DPH rozpisom.</summary>
-    private async Task<PostingPlan> DraftAsync(Document d)
+    public async Task<PostingPlan> BuildPostingLinesAsync(Document d)
     {
         var date = d.AccountingDate ?? d.TaxDate;
-        var rule = await lod.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type)
+        var rule = await db.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type)
                    ?? throw ApiException.BadRequest("Chýba účtovný predpis pre tento typ dokladu.");
-        var accounts = await lod.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToHashSetAsync();
-        var vatStatus = await VatPolicy.OfAsync(lod, d.CompanyId);
+        var accounts = await db.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToHashSetAsync();
+        var vatStatus = await VatPolicy.OfAsync(db, d.CompanyId);
         var booksVat = vatStatus.BooksVat;
-        var allRates = await VatRates.AllAsync(lod);
+        var allRates = await VatRates.AllAsync(db);
         var ratesByCode = VatRates.At(allRates, d.TaxDate);
 
         var lines = new List<JournalLine>();
-        var sign = d.Type is DocType.CreditNote or DocType.DebitNote ? -1m : 1m;
+        var sign = d.Type is DocType.CreditNote or DocType.ReceivedCreditNote ? -1m : 1m;
 
         var issued = IsIssued(d.Type);
 
         // suma v mene dokladu prepočítaná na EUR a zaokrúhlená
-        decimal Round(decimal amount) => Money.R2(VatAmounts.ToEur(amount, d.Currency, d.ExchangeRate));
+        decimal Round(decimal amount) => Money.R2(Money.ToEur(amount, d.Currency, d.ExchangeRate));
 
         // pokladničná kniha v cudzej mene: výdajka sa oceňuje kurzom podľa nastavenia pokladne
-        CashRegister? register = d.CashRegisterId is null ? null : await lod.CashRegisters.FindAsync(d.CashRegisterId);
-        if (register is not null && d.Type == DocType.CashExpense && d.Currency != "EUR" && register.Valuation != CashValuation.CnbDaily)
-            d.ExchangeRate = await CashValuations.RateForExpenseAsync(lod, register, d);
+        CashRegister? register = d.CashRegisterId is null ? null : await db.CashRegisters.FindAsync(d.CashRegisterId);
+        if (register is not null && d.Type == DocType.CashExpense && d.Currency != "EUR" && register.Valuation != CashValuation.EcbDaily)
+            d.ExchangeRate = await CashValuations.RateForExpenseAsync(db, register, d);
 
         // protiúčet: z dokladu, inak účet pravidla podľa typu dokladu
         var f = d.CounterAccount ?? d.Type switch
         {
             DocType.IssuedInvoice or DocType.CreditNote => rule.ReceivableAccount,
-            DocType.ReceivedInvoice or DocType.DebitNote => rule.PayableAccount,
+            DocType.ReceivedInvoice or DocType.ReceivedCreditNote => rule.PayableAccount,
             DocType.CashExpense or DocType.CashReceipt => register?.AccountNumber ?? rule.CashAccount,
             DocType.BankStatement => rule.BankAccount,
             _ => rule.ReceivableAccount
@@ -45,12 +45,12 @@ public partial class DocumentService
         var total = Round(d.TotalGross) * sign;
         lines.Add(Line(f, issued ? total : 0, issued ? 0 : total, d.PartnerId, $"{d.Number} {d.PartnerName}".Trim()));
 
-        var items = d.Items.Where(i => !i.IsAdvancePayment).ToList();
+        var items = d.Items.Where(i => i.AdvanceDocumentId == null).ToList();
 
         // výnos/náklad podľa účtu položky; neplátca účtuje v brutto
-        foreach (var g in items.GroupBy(i => i.AccountNumber ?? rule.DefaultItemAccount))
+        foreach (var g in items.GroupBy(i => i.AccountNumber ?? (issued ? rule.DefaultRevenueAccount : rule.DefaultExpenseAccount)))
         {
-            var openSide = Round(g.Sum(i => booksVat ? i.LineTotal : i.LineTotalWithVat)) * sign;
+            var openSide = Round(g.Sum(i => booksVat ? i.Net : i.Gross)) * sign;
             lines.Add(Line(g.Key, issued ? 0 : openSide, issued ? openSide : 0, d.PartnerId, g.First().Description));
         }
 
@@ -66,23 +66,23 @@ public partial class DocumentService
         var defaultCardIds = VatSumTypes.StockIdsForDefault([d]);
         var defaultCards = defaultCardIds.Count == 0
             ? new Dictionary<Guid, StockItem>()
-            : await lod.StockItems.Where(x => defaultCardIds.Contains(x.Id)).ToDictionaryAsync(i => i.Id);
+            : await db.StockItems.Where(x => defaultCardIds.Contains(x.Id)).ToDictionaryAsync(i => i.Id);
 
         var bar = items.Select(i => (i, s: VatSumTypes.For(i, d, defaultCards)));
 
         // samozdanenie: odpočítanie aj daňová povinnosť podľa typu sumy
-        foreach (var g in bar.Where(x => SelfAssessment.Applies(x.s)).GroupBy(x => x.s.Code, x => x.i))
+        foreach (var g in bar.Where(x => SelfAssessment.IsSelfAssessed(x.s)).GroupBy(x => x.s.Code, x => x.i))
         {
             var st = SumTypeCatalog.Find(g.Key);
             var pct = st.RatePercent ?? 0m;
             if (pct <= 0) continue;
             var (road, ravd) = SelfAssessment.TaxCodes(st);
-            var rate = ratesByCode.Values.FirstOrDefault(r => r.RatePercent == pct)
-                       ?? allRates.Where(r => r.RatePercent == pct).OrderByDescending(r => r.ValidFrom).FirstOrDefault();
+            var rate = ratesByCode.Values.FirstOrDefault(r => r.Rate == pct)
+                       ?? allRates.Where(r => r.Rate == pct).OrderByDescending(r => r.ValidFrom).FirstOrDefault();
             var rc = rate?.Code ?? pct.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
             var label = $"{SelfAssessment.RegimeLabel(st)} {SelfAssessment.Pct(pct)}";
 
-            decimal DefaultRowValue(IEnumerable<DocumentItem> rows) => Round(rows.Sum(i => i.LineTotal) * pct / 100m) * sign;
+            decimal DefaultRowValue(IEnumerable<DocumentItem> rows) => Round(rows.Sum(i => i.Net) * pct / 100m) * sign;
 
             decimal v;
             if (booksVat)
@@ -94,7 +94,7 @@ public partial class DocumentService
             else
             {
                 // č. 49 ods. 1: bez nároku na odpočítanie sa DPH prirátava k nákladu položky
-                var ownTax = g.GroupBy(i => i.AccountNumber ?? rule.DefaultItemAccount)
+                var ownTax = g.GroupBy(i => i.AccountNumber ?? (issued ? rule.DefaultRevenueAccount : rule.DefaultExpenseAccount))
                     .Select(x => (Acc: x.Key, V: DefaultRowValue(x))).Where(r => r.V != 0).ToList();
                 v = ownTax.Sum(r => r.V);
                 if (v == 0) continue;
@@ -105,12 +105,12 @@ public partial class DocumentService
         }
 
         // preddavky – účet preddavku a DPH z preddavku
-        foreach (var g in d.Items.Where(i => i.IsAdvancePayment).GroupBy(i => i.AdvanceDocumentId))
+        foreach (var g in d.Items.Where(i => i.AdvanceDocumentId != null).GroupBy(i => i.AdvanceDocumentId))
         {
             var firstAcc = g.First().AccountNumber;
             var advAcc = firstAcc != null && firstAcc.StartsWith(AdvanceAccount(d.Type)[..3]) ? firstAcc : AdvanceAccount(d.Type);
 
-            var gross = Round(g.Sum(i => booksVat ? i.LineTotal : i.LineTotalWithVat)) * sign;
+            var gross = Round(g.Sum(i => booksVat ? i.Net : i.Gross)) * sign;
             lines.Add(Line(advAcc, issued ? 0 : gross, issued ? gross : 0, d.PartnerId, g.First().Description));
 
             if (!booksVat) continue;

@@ -9,7 +9,7 @@ using Briremex.Api.Infrastructure;
 namespace Briremex.Api.Features.Documents;
 
 /// <summary>Zakladanie a opravy dokladov: položky, súčty, účtovné pravidlá, rozpis DPH, preddavky, eKasa.</summary>
-public partial class DocumentService(BriremexDbContext db, ICompanyContext current)
+public partial class DocumentService
 {
     private async Task ApplyAsync(Document d, DocumentInput input)
     {
@@ -29,16 +29,16 @@ public partial class DocumentService(BriremexDbContext db, ICompanyContext curre
             d.PartnerCity = p.City;
             d.PartnerZip = p.Zip;
             d.PartnerCountry = p.Country;
-            if (input.DueDate is null && d.Type is DocumentType.Issued or DocumentType.Advance or DocumentType.Received or DocumentType.ReceivedAdvance)
+            if (input.DueDate is null && d.Type is DocumentType.IssuedInvoice or DocumentType.IssuedProforma or DocumentType.ReceivedInvoice or DocumentType.ReceivedProforma)
                 d.DueDate = input.IssueDate.AddDays(p.DefaultDueDays);
         }
         else
         {
             d.PartnerCode = d.PartnerName = d.PartnerIco = d.PartnerDic = d.PartnerIcDph = d.PartnerStreet = d.PartnerCity = d.PartnerZip = null;
         }
-        if (input.DueDate is null && d.DueDate is null && d.Type is DocumentType.Received or DocumentType.ReceivedAdvance)
+        if (input.DueDate is null && d.DueDate is null && d.Type is DocumentType.ReceivedInvoice or DocumentType.ReceivedProforma)
         {
-            var due = await db.Companies.Where(c => c.Id == current.RequireCompany()).Select(c => (int?)c.ReceivedInvoiceDueDays).FirstOrDefaultAsync();
+            var due = await db.Companies.Where(c => c.Id == company.RequireCompany()).Select(c => (int?)c.ReceivedInvoiceDueDays).FirstOrDefaultAsync();
             d.DueDate = input.IssueDate.AddDays(due ?? 14);
         }
 
@@ -57,7 +57,7 @@ public partial class DocumentService(BriremexDbContext db, ICompanyContext curre
         d.TextBelow = N(input.TextBelow);
         d.PaymentMethod = input.PaymentMethod;
         d.CashRegisterId = null;
-        if (d.Type is DocumentType.CashReceipt or DocumentType.CashDisbursement && input.CashRegisterId is { } regId)
+        if (d.Type is DocumentType.CashReceipt or DocumentType.CashExpense && input.CashRegisterId is { } regId)
         {
             var reg = await db.CashRegisters.FindAsync(regId) ?? throw ApiException.BadRequest("Pokladnica neexistuje.");
             d.CashRegisterId = reg.Id;
@@ -67,7 +67,7 @@ public partial class DocumentService(BriremexDbContext db, ICompanyContext curre
         d.DeliveryNoteNumber = N(input.DeliveryNoteNumber);
         d.ContractNumber = N(input.ContractNumber);
         d.Transport = N(input.Transport);
-        d.VatOnPayment = input.VatOnPayment && d.Type == DocumentType.Issued;
+        d.VatOnPayment = input.VatOnPayment && d.Type == DocumentType.IssuedInvoice;
         d.ReceivedDate = IsReceivedSide(d.Type) ? input.ReceivedDate : null;
         d.AccountingDate = input.AccountingDate ?? (IsReceivedSide(d.Type) && input.ReceivedDate is { } rd && rd != input.TaxDate ? rd : null);
         d.ExternalNumber = N(input.ExternalNumber);
@@ -101,18 +101,18 @@ public partial class DocumentService(BriremexDbContext db, ICompanyContext curre
 
         var allRates = await VatRates.AllAsync(db);
         var rates = VatRates.At(allRates, input.TaxDate);   // sadzby sa viažu na dátum dodania, nie na dátum vystavenia
-        decimal RateOf(DocumentItemDto i) => rates.Percent(i.VatRateCode);
+        decimal RateOf(DocumentItemDto i) => rates.GetValueOrDefault(i.VatRateCode)?.Rate ?? 0m;
         var rule = await db.PostingRules.FirstOrDefaultAsync(r => (int)r.DocumentType == (int)d.Type);
         var stockIds = input.Items.Where(it => it.StockItemId is not null).Select(it => it.StockItemId!.Value).Distinct().ToList();
         var stockById = stockIds.Count == 0 ? new() : await db.StockItems.Where(x => stockIds.Contains(x.Id)).ToDictionaryAsync(x => x.Id);
         var sumTypes = VatSumTypes.NormalizeItems(input.Items, d.Type, RateOf);
         VatSumTypes.RequireSkCustomerForA2(input.Items, sumTypes, d.PartnerIcDph);
         var customsByItem = SelfAssessment.NormalizeCustomsCodes(input.Items);
-        var vatStatus = await VatPolicy.OfAsync(db, current.RequireCompany());
+        var vatStatus = await VatPolicy.OfAsync(db, company.RequireCompany());
         if (!vatStatus.IsVatPayer && VatPolicy.IsOwnIssuedDocument(d.Type))
         {
             bool isNew = db.Entry(d).State is EntityState.Detached or EntityState.Added, exempt = false;
-            if (d.Type == DocumentType.Credit && d.CreditedDocumentId is { } creditedId)
+            if (d.Type == DocumentType.IssuedCreditNote && d.CreditedDocumentId is { } creditedId)
                 exempt = await db.Documents.AnyAsync(x => x.Id == creditedId && x.TotalVat != 0);
             if ((isNew || ItemsChanged(d.Items, input.Items)) && !exempt) VatPolicy.RequireNoVatOnOwnDocument(vatStatus, d.Type, input.Items.Select(RateOf));
         }
@@ -123,9 +123,9 @@ public partial class DocumentService(BriremexDbContext db, ICompanyContext curre
         var advancesUsed = new List<Document>();
         if (advanceIds.Count > 0)
         {
-            if (d.Type is not (DocumentType.Issued or DocumentType.Received))
+            if (d.Type is not (DocumentType.IssuedInvoice or DocumentType.ReceivedInvoice))
                 throw ApiException.BadRequest("Preddavok možno odpočítať iba na faktúre (konečnej faktúre).");
-            var wanted = IsIssued(d.Type) ? DocumentType.Advance : DocumentType.ReceivedAdvance;
+            var wanted = IsIssued(d.Type) ? DocumentType.IssuedProforma : DocumentType.ReceivedProforma;
             var advances = await db.Documents.AsNoTracking().Where(x => advanceIds.Contains(x.Id) && x.Type == wanted && x.Status != DocumentStatus.Cancelled).ToListAsync();
             if (advances.Count != advanceIds.Count) throw ApiException.BadRequest("Odpočet preddavku odkazuje na neexistujúcu alebo stornovanú preddavkovú faktúru.");
             var deducted = await DeductedAmountsAsync(db, advanceIds, d.Id);

@@ -87,7 +87,7 @@ public static class InvoicePdf
                             }
                             row("Dátum vystavenia", D(doc.IssueDate));
                             row("Dátum dodania", D(doc.DeliveryDate ?? doc.TaxDate));
-                            if (doc.Type == DocumentType.Ponuka)
+                            if (doc.Type == DocumentType.Quote)
                                 row("Platnosť ponuky do", D(doc.DueDate));
                             else if (!DocumentService.IsCommercial(doc.Type))
                                 row("Dátum splatnosti", D(doc.DueDate));
@@ -95,7 +95,7 @@ public static class InvoicePdf
                             {
                                 PaymentMethod.Cash => "Hotovosť",
                                 PaymentMethod.Card => "Karta",
-                                PaymentMethod.CashOnDelivery => "Dobierka",
+                                PaymentMethod.Cod => "Dobierka",
                                 _ => "Prevodom",
                             });
                             if (doc.ConstantSymbol is not null) row("Konštantný symbol", doc.ConstantSymbol);
@@ -185,7 +185,7 @@ public static class InvoicePdf
                             });
                         }
 
-                        var sign = doc.Type is DocumentType.DobropisFaktura or DocumentType.StornoFaktura
+                        var sign = doc.Type is DocumentType.IssuedCreditNote or DocumentType.ReceivedCreditNote
                             ? -1 : 1;
                         row("Základ spolu", M(doc.TotalNet * sign, doc.Currency));
                         row("DPH spolu", M(doc.TotalVat * sign, doc.Currency));
@@ -303,7 +303,7 @@ public static class InvoicePdf
 
         var tax = new Document
         {
-            Type = DocumentType.FakturaVystavena,
+            Type = DocumentType.IssuedInvoice,
             Number = proforma.Number + "/" + sequence,
             IssueDate = payment.Date, TaxDate = payment.Date,
             DeliveryDate = payment.Date, DueDate = payment.Date,
@@ -337,7 +337,7 @@ public static class InvoicePdf
     static PaymentQrData? PaymentQr(Document doc, Company company, BankAccount? bankAccount)
     {
         // len bežný doklad na úhradu s nezaplateným zostatkom
-        if (doc.Type is not (DocumentType.FakturaVystavena or DocumentType.ZalFaktura)) return null;
+        if (doc.Type is not (DocumentType.IssuedInvoice or DocumentType.IssuedProforma)) return null;
         if (doc.PaymentMethod is PaymentMethod.Cash or PaymentMethod.Card) return null;
         var iban = (bankAccount?.Iban ?? company.Iban)?.Replace(" ", "");
         if (string.IsNullOrWhiteSpace(iban)) return null;

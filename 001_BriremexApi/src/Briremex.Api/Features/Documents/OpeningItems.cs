@@ -116,7 +116,7 @@ public static class OpeningItems
                 ExternalNumber = external,
                 Currency = currency,
                 ExchangeRate = currency == "EUR" ? 1m : it.ExchangeRate!.Value,
-                PaymentMethod = PaymentMethod.BankTransfer,
+                PaymentMethod = PaymentMethod.Transfer,
                 VariableSymbol = Clean(it.VariableSymbol) ?? Digits(isIssued ? number : external ?? number),
                 Note = Clean(it.Note) ?? DefaultNote,
             };

@@ -2,9 +2,8 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.InteropServices;
 using System.Threading.RateLimiting;
 using Microsoft.AspNetCore.Mvc;
-using Briremex.Data;
+using Briremex.Api.Data;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Products;
 using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features.Documents;

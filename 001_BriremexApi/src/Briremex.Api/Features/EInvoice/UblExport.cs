@@ -28,7 +28,7 @@ public static class UblExport
                 new[] { "E-faktúru možno vytvoriť len z vydanej faktúry alebo vydaného dobropisu." });
         if (o.Status == DocumentStatus.Draft)
             errors.Add("doklad je rozpracovaný – najprv ho vystavte (e-faktúra nesie konečné číslo dokladu)");
-        if (o.Status == DocumentStatus.Storno)
+        if (o.Status == DocumentStatus.Cancelled)
             errors.Add("doklad je stornovaný");
 
         var isCreditNote = o.Type == DocumentType.CreditNote;
@@ -319,7 +319,7 @@ public static class UblExport
 
     /// Názov súboru odvodený od čísla dokladu.
     public static string FileName(Document d) =>
-        new(d.Number.Select(ch => char.IsAsciiLetterOrDigit(ch) || ch == '-' || ch == '_' ? ch : '-').ToArray()) + ".xml";
+        new string(d.Number.Select(ch => char.IsAsciiLetterOrDigit(ch) || ch == '-' || ch == '_' ? ch : '-').ToArray()) + ".xml";
 
     private static string? Country(string? c)
     {

@@ -3,6 +3,9 @@ using System.Xml.Linq;
 
 namespace Briremex.Api.Features.EInvoice;
 
+/// <summary>Porušenie pravidla e-faktúry: kód pravidla (Peppol, EN 16931 alebo slovenský) a popis.</summary>
+public record UblViolation(string Rule, string Message);
+
 /// <summary>
 ///     Pravidlá EN 16931 pre Peppol BIS Billing 3.0. Každé pravidlo hlási svoj kód
 ///     (Peppol, EN 16931 alebo slovenský).

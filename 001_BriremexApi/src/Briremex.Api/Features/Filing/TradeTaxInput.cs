@@ -1,5 +1,3 @@
-using Briremex.Data.AisSnapshot;
-
 namespace Briremex.Api.Features.Filing;
 
 public record TradeTaxInput(

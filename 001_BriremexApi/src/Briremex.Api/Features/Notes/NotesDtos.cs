@@ -16,3 +16,12 @@ public record NotesDto(
     int DoneCount, int NoContentCount, int PendingCount,
     bool PreviousYearExists, Domain.AccountingUnitType CompanyUnitType
 );
+
+/// <summary>Prepínače hlavičky poznámok; null = bez zmeny.</summary>
+public record NotesHeaderInput(bool? PrintEmptyItems, string? LastItemKey);
+
+/// <summary>Uloženie položky: stav, text, dodatok, riadky tabuľky a zvolené možnosti.</summary>
+public record NotesItemInput(
+    Domain.NotesItemState State, string? Text, string? Note,
+    List<Dictionary<string, System.Text.Json.JsonElement>>? Rows,
+    List<string>? Selected);

@@ -66,7 +66,7 @@ public static class NotesEndpoints
             var company = await db.Companies.FindAsync(doc.CompanyId) ?? throw ApiException.NotFound("Firma");
             var it = Item(db, doc, key);
             await NotesFill.FillAsync(db, company, doc.Year, tpl, it);
-            if (it.State == NotesItemState.Done) it.State = NotesItemState.NotProcessed;
+            if (it.State == NotesItemState.Done) it.State = NotesItemState.Pending;
             doc.UpdatedAt = DateTime.UtcNow;
             await db.SaveChangesAsync();
             return Results.Ok(ItemDto(doc, tpl));
@@ -88,13 +88,13 @@ public static class NotesEndpoints
                 var src = prev.Items.FirstOrDefault(i => i.Key == tpl.Key);
                 if (src == null) continue;
                 var dst = doc.Items.FirstOrDefault(i => i.Key == tpl.Key);
-                if (dst != null && dst.State != NotesItemState.NotProcessed) continue; // spracované sa neprepisujú
+                if (dst != null && dst.State != NotesItemState.Pending) continue; // spracované sa neprepisujú
                 dst ??= Item(db, doc, tpl.Key);
                 dst.Text = src.Text;
                 dst.Note = src.Note;
                 dst.OptionsJson = src.OptionsJson;
                 dst.RowsJson = ShiftPeriods(tpl, src.RowsJson);
-                dst.State = NotesItemState.NotProcessed;
+                dst.State = NotesItemState.Pending;
                 copied++;
             }
             doc.UpdatedAt = DateTime.UtcNow;
@@ -119,7 +119,7 @@ public static class NotesEndpoints
             foreach (var tpl in NotesTemplate.Items(doc.UnitType))
             {
                 var it = Item(db, doc, tpl.Key);
-                if (it.State == NotesItemState.NotProcessed) it.State = NotesItemState.NoContent;
+                if (it.State == NotesItemState.Pending) it.State = NotesItemState.NoContent;
             }
             doc.UpdatedAt = DateTime.UtcNow;
             await db.SaveChangesAsync();
@@ -129,7 +129,7 @@ public static class NotesEndpoints
         api.MapPost("/{year:int}/unmark-all", async (int year, AppDbContext db, ICompanyContext cc) =>
         {
             var doc = await LoadOrCreate(db, cc, year);
-            foreach (var it in doc.Items.Where(i => i.State == NotesItemState.NoContent)) it.State = NotesItemState.NotProcessed;
+            foreach (var it in doc.Items.Where(i => i.State == NotesItemState.NoContent)) it.State = NotesItemState.Pending;
             doc.UpdatedAt = DateTime.UtcNow;
             await db.SaveChangesAsync();
             return Results.Ok(await DtoAsync(db, doc));
@@ -230,7 +230,7 @@ public static class NotesEndpoints
         return new NotesItemDto(
             tpl.Key, tpl.Article, article.Title, tpl.Title, tpl.Kind, tpl.Columns ?? [], tpl.Options ?? [],
             tpl.Fillable, tpl.Hint, tpl.DefaultText,
-            it?.State ?? NotesItemState.NotProcessed, it?.Text, it?.Note, Rows(it?.RowsJson), Selected(it?.OptionsJson),
+            it?.State ?? NotesItemState.Pending, it?.Text, it?.Note, Rows(it?.RowsJson), Selected(it?.OptionsJson),
             HasContent(tpl, it));
     }
 
@@ -245,7 +245,7 @@ public static class NotesEndpoints
             NotesTemplate.Articles(doc.UnitType), items,
             items.Count(i => i.State == NotesItemState.NoContent),
             items.Count(i => i.State == NotesItemState.Done),
-            items.Count(i => i.State == NotesItemState.NotProcessed),
+            items.Count(i => i.State == NotesItemState.Pending),
             prevExists, company?.AccountingUnitType ?? doc.UnitType);
     }
 }

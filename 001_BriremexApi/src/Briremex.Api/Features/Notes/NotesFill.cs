@@ -31,7 +31,7 @@ public static class NotesFill
         var rows = await db.JournalLines
             .Join(db.JournalEntries, l => l.JournalEntryId, e => e.Id,
                 (l, e) => new { l.AccountNumber, l.Debit, l.Credit, e.Date, e.Period })
-            .Where(x => x.Date >= from && x.Date <= to && x.Period == JournalPeriod.Posted)
+            .Where(x => x.Date >= from && x.Date <= to && x.Period == JournalPeriod.Normal)
             .ToListAsync();
         var m = new Dictionary<string, (decimal Debit, decimal Credit)>();
         foreach (var r in rows)
@@ -48,7 +48,7 @@ public static class NotesFill
     private static async Task<(decimal NotDue, decimal Overdue)> OpenDocs(
         AppDbContext db, DateOnly asOf, bool receivable)
     {
-        var type = receivable ? DocumentType.Sales : DocumentType.Purchase;
+        var type = receivable ? DocumentType.IssuedInvoice : DocumentType.ReceivedInvoice;
         var docs = await db.Documents.Include(d => d.Payments)
             .Where(d => d.Type == type
                         && d.Status != DocumentStatus.Cancelled

@@ -15,3 +15,6 @@ public record NotesTemplateItem(
 public record NotesColumn(string Key, string Label, bool Number = false, bool Total = false, int Width = 0);
 
 public record NotesArticle(string Code, string Title);
+
+/// <summary>Druh položky poznámok: voľný text, tabuľka so stĺpcami alebo výber z možností.</summary>
+public enum NotesKind { Text, Table, Options }

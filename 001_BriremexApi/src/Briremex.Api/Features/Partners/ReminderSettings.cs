@@ -56,7 +56,7 @@ public static class ReminderSettings
         => s.InterestMode switch
         {
             ReminderInterestMode.Statutory => StatutoryInterest.Compute(outstanding, dueDate, asOf, s.Commercial),
-            ReminderInterestMode.Company => Money.R2(outstanding * c.InterestRatePerDay / 100m
+            ReminderInterestMode.FixedDaily => Money.R2(outstanding * c.InterestRatePerDay / 100m
                                                      * Math.Max(0, asOf.DayNumber - dueDate.DayNumber)),
             _ => 0m,
         };
@@ -67,7 +67,7 @@ public static class ReminderSettings
         ReminderInterestMode.Statutory => s.Commercial
             ? "základnej úrokovej sadzby Európskej centrálnej banky platnej v prvý deň omeškania zvýšenej o 9 percentuálnych bodov (§ 369 ods. 2 Obchodného zákonníka, § 1 nariadenia vlády č. 21/2013 Z. z.)"
             : "základnej úrokovej sadzby Európskej centrálnej banky platnej v prvý deň omeškania zvýšenej o 5 percentuálnych bodov (§ 3 nariadenia vlády č. 87/1995 Z. z.)",
-        ReminderInterestMode.Company => c.InterestRatePerDay.ToString("0.##",
+        ReminderInterestMode.FixedDaily => c.InterestRatePerDay.ToString("0.##",
             CultureInfo.GetCultureInfo("sk-SK")) + " % za každý deň omeškania",
         _ => "",
     };

@@ -94,7 +94,7 @@ public sealed class RegistryModule : IEndpointModule
             cc.RequireCompany();
             var r = await db.RegistryRecords.FirstOrDefaultAsync(r => r.Id == id)
                     ?? throw ApiException.NotFound("Záznam registratúrneho denníka");
-            if (r.Status == RegistryStatus.Filed)
+            if (r.Status == RegistryStatus.Archived)
                 throw ApiException.Conflict($"Záznam {r.Number} je uložený (archivovaný) – uložený záznam sa nedá zmazať.", "registry_record_archived");
             db.RegistryRecords.Remove(r);
             await db.SaveChangesAsync();
@@ -109,7 +109,7 @@ public sealed class RegistryModule : IEndpointModule
                     ?? throw ApiException.NotFound("Záznam registratúrneho denníka");
             if (r.Status == RegistryStatus.Resolved)
                 throw ApiException.Conflict($"Záznam {r.Number} je už vybavený.", "registry_record_resolved");
-            if (r.Status == RegistryStatus.Filed)
+            if (r.Status == RegistryStatus.Archived)
                 throw ApiException.Conflict($"Záznam {r.Number} je uložený (archivovaný) – už sa nevybavuje.", "registry_record_archived");
             var resolvedAt = input?.ResolvedAt ?? Registry.Today();
             if (resolvedAt < r.RegisteredAt)

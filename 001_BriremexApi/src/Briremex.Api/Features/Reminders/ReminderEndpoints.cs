@@ -95,13 +95,13 @@ public static class ReminderEndpoints
             var items = x.Documents.Where(d => d.Interest > 0).Select((d, i) => new DocumentItemDto(
                 null, i + 1,
                 $"Úrok z omeškania – faktúra {d.DocumentNumber} ({d.DaysOverdue} dní)",
-                1, "ks", d.Interest, "0", 0, "644.000")).ToList();
+                1, "ks", d.Interest, "0", 0, "644.000", null, null, null)).ToList();
 
             var inv = await docs.CreateAsync(new DocumentInput(
                 DocumentType.Invoice, null, x.PartnerId, today, today.AddDays(14), today, today,
                 "EUR", 1m, null, "0308", null, null,
                 $"Penalizácia podľa upomienky {x.Number}", null,
-                "Úrok z omeškania nie je predmetom DPH.", PaymentMethod.BankTransfer, items));
+                "Úrok z omeškania nie je predmetom DPH.", PaymentMethod.Transfer, items));
 
             x.PenaltyInvoiceId = inv.Id;
             await db.SaveChangesAsync();
@@ -209,7 +209,7 @@ public static class ReminderEndpoints
     {
         var docs = await db.Documents.Include(d => d.Payments)
             .Where(d => d.Type == DocumentType.Invoice && d.PartnerId != null
-                && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.PartiallyPaid)
+                && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted)
                 && d.DueDate != null && d.DueDate < asOf).ToListAsync();
         return docs.Select(d =>
             {

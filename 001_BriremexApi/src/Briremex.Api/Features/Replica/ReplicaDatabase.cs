@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Briremex.Api.Data;
 
 namespace Briremex.Api.Features.Replica;

@@ -10,7 +10,7 @@ namespace Briremex.Api.Features.Reports;
 public static partial class DataWarehouse
 {
     // Predajné typy dokladov.
-    private static readonly DocumentType[] SalesTypes = [DocumentType.Invoice, DocumentType.CreditNote, DocumentType.DeliveryNote];
+    private static readonly DocumentType[] SalesTypes = [DocumentType.IssuedInvoice, DocumentType.IssuedCreditNote, DocumentType.DeliveryNote];
 
     // Zoskupenie: kto → čo → kedy, plus kombinácia kto × čo.
     public static readonly string[] Groupings = [GroupByPartner, GroupByItem, GroupByMonth, GroupByPartnerItem];
@@ -71,7 +71,7 @@ public static partial class DataWarehouse
         var buckets = new Dictionary<string, Bucket>(StringComparer.Ordinal);
         foreach (var l in lines)
         {
-            var sign = l.Type == DocumentType.CreditNote && l.DocumentTotal >= 0 ? -1 : 1;
+            var sign = l.Type == DocumentType.IssuedCreditNote && l.DocumentTotal >= 0 ? -1 : 1;
             var (key, label, detail, month, unit) = KeyOf(l, q.GroupBy);
             if (!buckets.TryGetValue(key, out var b))
             {

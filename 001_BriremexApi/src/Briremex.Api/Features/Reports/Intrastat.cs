@@ -18,8 +18,8 @@ public static partial class Intrastat
     public const string DefaultTransactionKind = "11";
 
     public static DocumentType[] TypesOf(string direction) =>
-        direction == Arrival ? [DocumentType.Receipt, DocumentType.CreditNote] : [DocumentType.Sale, DocumentType.TaxDocument];
-    public static bool AppliesTo(DocumentType t) => t is DocumentType.Sale or DocumentType.TaxDocument or DocumentType.Receipt or DocumentType.CreditNote;
+        direction == Arrival ? [DocumentType.ReceivedInvoice, DocumentType.ReceivedCreditNote] : [DocumentType.IssuedInvoice, DocumentType.IssuedCreditNote];
+    public static bool AppliesTo(DocumentType t) => t is DocumentType.IssuedInvoice or DocumentType.IssuedCreditNote or DocumentType.ReceivedInvoice or DocumentType.ReceivedCreditNote;
 
     public static IntrastatQuery ParseQuery(HttpRequest req)
     {
@@ -222,7 +222,7 @@ public static partial class Intrastat
             .Select(w => w.ToDto()).ToList();
 
         return new IntrastatReport(q.Year, q.Month, q.Direction, settings?.IntrastatEnabled ?? false, threshold, Money.R2(ytdTotal),
-            skippedServices, skippedNoCard, rows, warningsOut, totals);
+            skippedNoCard, skippedServices, rows, warningsOut, totals);
     }
 
     static int Rank(string kind) => kind switch
@@ -237,7 +237,7 @@ public static partial class Intrastat
 
     /// <summary>Opravné doklady s nezápornou sumou znižujú hlásenú hodnotu aj hmotnosť.</summary>
     static int Sign(Line l) =>
-        l.Type is DocumentType.TaxDocument or DocumentType.CreditNote && l.DocumentTotal >= 0m ? -1 : 1;
+        l.Type is DocumentType.IssuedCreditNote or DocumentType.ReceivedCreditNote && l.DocumentTotal >= 0m ? -1 : 1;
 
     static string? Normalize(string? s)
     {

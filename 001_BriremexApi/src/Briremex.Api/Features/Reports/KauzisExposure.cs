@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
-using Briremex.Api.Features.Reports.AuditingReports;
-using Briremex.Data;
 
 namespace Briremex.Api.Features.Reports;
 

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
-using Briremex.Data;
 
 namespace Briremex.Api.Features.Reports;
 
@@ -35,7 +34,7 @@ public sealed class KauzisExposureFeed {
 			if (snapshot != null && snapshot.From == DateOnly.FromDateTime(now).AddDays(-6)) return snapshot;
 			if (retryAt > now) return snapshot;
 			try {
-				snapshot = await LoadAsync(DateOnly.FromDateTime(now), client.GetAsync, ct);
+				snapshot = await LoadAsync(DateOnly.FromDateTime(now), client.FetchChangesPageAsync, ct);
 				retryAt = DateTime.MinValue;
 				return snapshot;
 			} catch (Exception ex) when (ex is HttpRequestException or JsonException or IOException or InvalidDataException or OperationCanceledException) {

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
+using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features.Reports;
 
@@ -12,8 +13,11 @@ namespace Briremex.Api.Features.Reports;
 public static class KauzisReceivables
 {
     public static async Task<KauzisExposureReport> MatchAsync(AppDbContext db, Guid companyId,
-        DateOnly asOf, KauzisFeedSnapshot snapshot, CancellationToken ct)
+        DateOnly asOf, KauzisFeedSnapshot? snapshot, CancellationToken ct)
     {
+        // Feed KAUZIS nie je dostupný: prázdny, neúplný report.
+        if (snapshot is null)
+            return new KauzisExposureReport(DateOnly.FromDateTime(DateTime.UtcNow).AddDays(-6), null, false, []);
         var byIco = snapshot.Events.Where(e => e.Date <= asOf && e.Detected <= asOf)
             .ToLookup(e => e.Ico);
         var icos = byIco.Select(g => g.Key).ToArray();
@@ -22,11 +26,10 @@ public static class KauzisReceivables
         // Kandidáti: vystavené faktúry toho IČO nepreplatené do asOf.
         var candidates = await db.Documents.Where(d => d.CompanyId == companyId
                 && d.Type == DocumentType.Invoice && d.Status != DocumentStatus.Cancelled
-                && icos.Contains(d.BuyerDetails.RegistrationNumber)
-                && d.IssueDate <= asOf
-                && (d.PaidDate == null || d.PaidDate > asOf))
-            .Select(d => new { Document = d, Ico = d.BuyerDetails.RegistrationNumber, d.InvoiceNumber,
-                Paid = d.Payments.Where(p => p.Date <= asOf).Select(p => p.AmountEur).ToList() })
+                && icos.Contains(d.PartnerIco)
+                && d.IssueDate <= asOf)
+            .Select(d => new { Document = d, Ico = d.PartnerIco, d.Number,
+                Paid = d.Payments.Where(p => p.Date <= asOf).Select(p => p.Amount).ToList() })
             .ToListAsync(ct);
         var byIco2 = candidates.ToLookup(x => x.Ico);
 
@@ -41,14 +44,14 @@ public static class KauzisReceivables
                 {
                     continue;
                 }
-                header.Add(new KauzisExposedInvoice(x.InvoiceNumber, x.Document.IssueDate,
-                    x.Document.DueDate, x.Document.VariableSymbol, outstanding));
+                header.Add(new KauzisExposedInvoice(x.Document.Id, x.Number, x.Document.Currency, outstanding,
+                    Money.ToEur(outstanding, x.Document.Currency, x.Document.ExchangeRate)));
             }
             if (header.Count == 0) continue;
             partners.Add(new KauzisPartnerExposure(
-                ico, latest.Name, header.Sum(d => d.OutstandingEur), header, latest.Date));
+                ico, latest.Label, byIco[ico].OrderBy(e => e.Date).ThenBy(e => e.Id).ToList(), header, header.Sum(d => d.OutstandingEur)));
         }
-        return new KauzisExposureReport(snapshot.From, snapshot.AsOf,
-            candidates.Count > 0, partners.OrderByDescending(p => p.TotalEur).ToList());
+        return new KauzisExposureReport(snapshot.From, snapshot.SourceAsOf,
+            snapshot.Complete && candidates.Count > 0, partners.OrderByDescending(p => p.TotalEur).ToList());
     }
 }

@@ -1,5 +1,4 @@
-using Briremex.Api.Features.Intrastat;
-using Briremex.Data.Entities;
+using Briremex.Api.Domain;
 
 namespace Briremex.Api.Features.Reports;
 

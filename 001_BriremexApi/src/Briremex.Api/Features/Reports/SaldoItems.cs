@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
+using Briremex.Api.Features.Documents;
 using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features.Reports;
@@ -29,28 +30,31 @@ public static class SaldoItems
         DateOnly asOf,
         string? side = null,
         Guid? partnerId = null,
-        int? overdueDays = null,
-        bool includeSettled = false)
+        Guid? warehouseId = null,
+        bool includeSettled = false,
+        int? overdueDays = null)
     {
-        // Load the snapshot upfront (three queries, no per-document loads): the per-document
+        // Load the snapshot upfront (two queries, no per-document loads): the per-document
         // math stays in memory over the same bulk loads.
-        var sa = await SaldoAccounts.LoadAsync(db, asOf);
         var postingRules = await db.PostingRules.ToDictionaryAsync(r => r.DocumentType);
 
         var types = side switch
         {
-            "receivables" => [DocumentType.ISSUED_INVOICE, DocumentType.ORDER_ISSUED],
-            "payables" => [DocumentType.RECEIPT, DocumentType.ORDER_RECEIVED],
+            "receivables" => [DocumentType.IssuedInvoice, DocumentType.IssuedCreditNote],
+            "payables" => [DocumentType.ReceivedInvoice, DocumentType.ReceivedCreditNote],
             _ => new[]
             {
-                DocumentType.ISSUED_INVOICE, DocumentType.RECEIPT,
-                DocumentType.ORDER_ISSUED, DocumentType.ORDER_RECEIVED,
+                DocumentType.IssuedInvoice, DocumentType.ReceivedInvoice,
+                DocumentType.IssuedCreditNote, DocumentType.ReceivedCreditNote,
             },
         };
 
-        var queryable = db.Documents.Include(d => d.Payments)
-            .Where(d => !d.IsDeleted && d.Date <= asOf && types.Contains(d.DocumentType));
+        var queryable = db.Documents.Include(d => d.Payments).Include(d => d.Partner)
+            .Where(d => d.Status != DocumentStatus.Draft && d.Status != DocumentStatus.Cancelled
+                        && d.IssueDate <= asOf && types.Contains(d.Type));
         if (partnerId is { } pid) queryable = queryable.Where(d => d.PartnerId == pid);
+        if (warehouseId is { } wid)
+            queryable = queryable.Where(d => db.StockMovements.Any(m => m.DocumentId == d.Id && m.WarehouseId == wid));
         var docs = await queryable.ToListAsync();
 
         DateOnly? pastDue = overdueDays is { } od ? asOf.AddDays(-od) : null;
@@ -58,68 +62,42 @@ public static class SaldoItems
         var rows = new List<SaldoItemRow>(docs.Count);
         foreach (var d in docs)
         {
-            var c = sa.GetDocCurrency(d);
-            var rate = sa.Rate;
+            var receivable = d.Type is DocumentType.IssuedInvoice or DocumentType.IssuedCreditNote;
+            var rate = DocumentService.EffectiveRate(d, asOf);
 
             // How much of the document has been paid by asOf (summed rows — deleted rows don't exist).
             var payments = d.Payments.Where(p => p.Date <= asOf).OrderBy(p => p.Date).ToList();
             var paid = payments.Sum(p => p.Amount);
             var paidEur = payments.Sum(p => p.AmountEur ?? Money.ToEur(p.Amount, d.Currency, rate));
+            var totalEur = Money.R2(Money.ToEur(d.TotalGross, d.Currency, rate));
+            var rule = postingRules.GetValueOrDefault(d.Type);
+            var account = receivable
+                ? (string.IsNullOrEmpty(rule?.ReceivableAccount) ? "311" : rule.ReceivableAccount)
+                : (string.IsNullOrEmpty(rule?.PayableAccount) ? "321" : rule.PayableAccount);
+            var outstanding = d.TotalGross - paid;
+            var daysOverdue = d.DueDate != null && d.DueDate < asOf ? asOf.DayNumber - d.DueDate.Value.DayNumber : 0;
 
-            // Home-currency totals pass through untouched. Foreign-currency totals are re-derived
-            // from the document lines, so a later lines-only edit is reflected even while the
-            // header totals are stale until the next full header save.
-            var totalEur = d.TotalAmountEur;
-            if (c != sa.Home)
-            {
-                var parsed = DocumentReadService.ParseLines(d.LinesSnapshot);
-                var sale = d.DocumentType is DocumentType.ISSUED_INVOICE or DocumentType.RECEIPT;
-                var postingRule = sale && postingRules.TryGetValue(d.DocumentType, out var loadedPostingRule)
-                    ? loadedPostingRule
-                    : null;
-                totalEur = 0m;
-                foreach (var l in parsed)
-                    totalEur += postingRule is null
-                        ? GoodsDocumentWriter.NetValueEurRounded(l, c, rate, sale)
-                        : GoodsDocumentWriter.NetValueEurRounded(l, c, rate, sale, postingRule, d.Date);
-                totalEur = Money.R2(totalEur);
-            }
-
-            var row = new SaldoItemRow
-            {
-                Id = d.Id,
-                PartnerId = d.PartnerId,
-                PartnerName = d.PartnerNameSnapshot,
-                DocumentNumber = d.Number,
+            var row = new SaldoItemRow(
+                d.Id, d.Number, d.Type, receivable ? "receivables" : "payables", account,
+                d.PartnerId, d.PartnerName, d.VariableSymbol,
                 // Issue date of the document.
-                DocumentDate = d.Date,
-                Type = d.DocumentType,
-                Currency = d.Currency,
-                Total = d.TotalAmount,
-                Paid = paid,
-                Outstanding = d.TotalAmount - paid,
-                ExchangeRate = d.ExchangeRate,
-                DocumentDiscountPercent = d.DocumentDiscountPercent,
-                RoundingMethod = d.RoundingMethod,
-                TotalAmountEur = totalEur,
-                PaidEur = paidEur,
-                OutstandingEur = totalEur - paidEur,
-                DueDate = d.DueDate,
-                Status = d.Status,
-                Lines = DocumentReadService.Parse(d.LinesSnapshot),
-                DaysPastDue = d.DueDate != null && d.DueDate < asOf ? asOf.DayNumber - d.DueDate.Value.DayNumber : null,
+                d.IssueDate, d.DueDate,
+                d.Currency, rate, d.TotalGross, paid, outstanding,
+                totalEur, Money.R2(paidEur), Money.R2(totalEur - paidEur),
+                daysOverdue, Math.Abs(outstanding) <= 0.005m, d.IsOpeningItem,
+                payments
+                    .Select(p => new SaldoPaymentRow(
+                        p.Id, p.Date, p.Amount,
+                        p.AmountEur ?? Money.ToEur(p.Amount, d.Currency, rate),
+                        p.Method, p.BankStatementNumber, p.JournalEntryId, p.FxDifference))
+                    .ToList())
+            {
+                PartnerIco = d.PartnerIco ?? d.Partner?.Ico,
             };
 
-            if (!includeSettled && row.Outstanding <= 0.005m) continue;
+            if (!includeSettled && row.Settled) continue;
             if (pastDue is not null && row.DueDate is null) continue;
             if (pastDue is not null && row.DueDate > pastDue) continue;
-
-            row.Payments = payments
-                .Select(p => new SaldoPaymentRow(
-                    p.Id, p.Date, p.Amount,
-                    p.AmountEur ?? Money.ToEur(p.Amount, d.Currency, rate),
-                    p.Method, p.BankStatementNumber, p.JournalEntryId, p.FxDifference))
-                .ToList();
 
             rows.Add(row);
         }
@@ -132,7 +110,7 @@ public static class SaldoItems
                 g.Key,
                 Money.R2(g.Sum(r => r.Type switch
                 {
-                    DocumentType.ISSUED_CREDIT_NOTE or DocumentType.RECEIVED_CREDIT_NOTE => -r.Outstanding,
+                    DocumentType.IssuedCreditNote or DocumentType.ReceivedCreditNote => -r.Outstanding,
                     _ => r.Outstanding,
                 })),
                 Money.R2(g.Sum(SignedOutstanding)),
@@ -156,7 +134,7 @@ public static class SaldoItems
     /// </summary>
     internal static decimal SignedOutstanding(SaldoItemRow r) => r.Type switch
     {
-        DocumentType.ISSUED_CREDIT_NOTE or DocumentType.RECEIVED_CREDIT_NOTE => -r.OutstandingEur,
+        DocumentType.IssuedCreditNote or DocumentType.ReceivedCreditNote => -r.OutstandingEur,
         _ => r.OutstandingEur,
     };
 }

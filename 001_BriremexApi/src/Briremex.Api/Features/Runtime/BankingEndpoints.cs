@@ -1,7 +1,5 @@
 using System.Security.Claims;
-using Briremex.Api.Contracts;
 using Briremex.Api.Domain;
-using Briremex.Api.Observability;
 
 namespace Briremex.Api.Features;
 public record BankLineInput(DateOnly Date, decimal Amount, string CounterpartyName, string CounterpartyIban, string VariableSymbol, string ConstantSymbol, string SpecificSymbol, string Message, decimal? ExchangeRate = null);

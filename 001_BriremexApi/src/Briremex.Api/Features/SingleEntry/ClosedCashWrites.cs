@@ -50,19 +50,19 @@ internal sealed class ClosedCashWrites
         var registers = await db.CashRegisters.AsNoTracking().Where(r => r.ClosedThrough != null).Select(r => new { r.Id, r.Code, r.IsDefault, r.Currency, r.ClosedThrough }).ToListAsync(ct);
         if (registers.Count == 0) return;
 
-        if (parents.Count > 0) vouchers.AddRange((await db.Documents.AsNoTracking().Where(d => parents.Contains(d.Id) && (d.Type == DocumentType.CashVoucherIncome || d.Type == DocumentType.CashVoucherExpense)).Select(d => new { d.CashRegisterId, d.Currency, d.IssueDate }).ToListAsync(ct))
+        if (parents.Count > 0) vouchers.AddRange((await db.Documents.AsNoTracking().Where(d => parents.Contains(d.Id) && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense)).Select(d => new { d.CashRegisterId, d.Currency, d.IssueDate }).ToListAsync(ct))
             .Select(d => (d.CashRegisterId, d.Currency, d.IssueDate)));
         foreach (var register in registers)
         {
             var through = register.ClosedThrough!.Value;
             var hit = vouchers.Any(v => v.Date <= through && (v.RegisterId == register.Id || (v.RegisterId == null && register.IsDefault && v.Currency == register.Currency)));
             var tariffParents = changedDefaults.Contains(register.Id) && await db.Documents.AnyAsync(d => d.CashRegisterId == null
-                && d.Currency == register.Currency && d.IssueDate <= through && (d.Type == DocumentType.CashVoucherIncome || d.Type == DocumentType.CashVoucherExpense), ct);
+                && d.Currency == register.Currency && d.IssueDate <= through && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense), ct);
             if (hit || changedRegisters.Contains(register.Id) || tariffParents) throw ApiException.Conflict($"Pokladnica {register.Code} je uzavretá do {through.ToString("d. M. yyyy")}. Pre zmenu najskôr zrušte príslušnú uzávierku pokladnice.", "period_closed");
         }
     }
 
-    internal static bool Financial(DocumentType t) => t is DocumentType.CashVoucherIncome or DocumentType.CashVoucherExpense;
+    internal static bool Financial(DocumentType t) => t is DocumentType.CashReceipt or DocumentType.CashExpense;
 
     static bool Old<T>(string prop, Func<T, bool> check, EntityEntry e)
         => e.State != EntityState.Added && e.Property(prop).OriginalValue is T v && check(v);

@@ -53,11 +53,11 @@ internal static class RegisterFx
     {
         List<string> missing = [];
         List<CashRegister> registers = await db.CashRegisters.AsNoTracking()
-            .Where(c => c.CompanyId == company && c.CurrencyMode == CashRegisterCurrencyMode.Foreign)
-            .OrderBy(c => c.Number).ToListAsync(ct);
+            .Where(c => c.CompanyId == company && c.Currency != "EUR")
+            .OrderBy(c => c.Code).ToListAsync(ct);
         foreach (CashRegister register in registers)
         {
-            Book book = await Balance(db, register, end, ct);
+            Book book = await ReadBook(db, register, end, end, ct);
             if (book.Native is null && book.Closing != decimal.Zero) missing.Add(register.Name);
         }
         return missing;

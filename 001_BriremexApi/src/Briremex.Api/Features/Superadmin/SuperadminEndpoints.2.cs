@@ -4,8 +4,6 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Briremex.Api.Features.Auth;
-using Briremex.Data;
-using Briremex.Data.Models;
 
 namespace Briremex.Api.Features.Superadmin;
 

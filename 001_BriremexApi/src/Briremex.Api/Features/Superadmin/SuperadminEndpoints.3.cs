@@ -18,16 +18,17 @@ public static partial class SuperadminEndpoints
     {
         var group = secured.MapGroup(Prefix).RequireAuthorization(p => p.RequireRole("Admin"));
 
-        group.MapAdmin();
+        VpdsNotifications.MapAdmin(group);
 
         group.MapGet("/overview", async (AppDbContext db) =>
         {
             var now = DateTime.UtcNow;
             var day30 = now.AddDays(-30);
-            var ackStates = new[] { TicketState.Guiding, TicketState.WaitingCustomer, TicketState.Resolved, TicketState.Closed };
-            var answered = await db.Tickets.AsNoTracking().CountAsync(t => t.LastAgentMessageAt != null || ackStates.Contains(t.State));
-            var avg = (await db.Tickets.AsNoTracking().Where(t => t.FirstAgentReplyAt != null)
-                    .Select(t => new { t.CreatedAt, t.FirstAgentReplyAt }).ToListAsync())
+            var agent = db.SupportMessages.Where(m => !m.Internal && (m.Via == "admin" || m.Via == "assistant"));
+            var answered = await db.SupportTickets.AsNoTracking().CountAsync(t => agent.Any(m => m.TicketId == t.Id) || t.Status != "open");
+            var avg = (await db.SupportTickets.AsNoTracking()
+                    .Select(t => new { t.CreatedAt, FirstAgentReplyAt = agent.Where(m => m.TicketId == t.Id).Min(m => (DateTime?)m.CreatedAt) })
+                    .Where(t => t.FirstAgentReplyAt != null).ToListAsync())
                 .Select(t => (double?)(t.FirstAgentReplyAt!.Value - t.CreatedAt).TotalMinutes)
                 .Average();
             return Results.Ok(new SuperadminOverviewDto(
@@ -35,18 +36,16 @@ public static partial class SuperadminEndpoints
                 await db.Companies.AsNoTracking().CountAsync(),
                 await db.Users.AsNoTracking().CountAsync(),
                 await db.Documents.AsNoTracking().CountAsync(),
-                await db.Documents.AsNoTracking().CountAsync(d => d.IngestedAt > day30),
-                await db.Documents.AsNoTracking().CountAsync(d => d.State == DocumentState.Failed),
-                await db.MailLogs.AsNoTracking().CountAsync(l => l.SentAt > day30),
-                await db.MailLogs.AsNoTracking().CountAsync(l => l.SentAt > day30 && l.Success == false),
-                await db.Users.AsNoTracking().CountAsync(u => u.Registered),
+                await db.Documents.AsNoTracking().CountAsync(d => d.CreatedAt > day30),
+                await db.MailLogs.AsNoTracking().CountAsync(l => l.At > day30),
+                await db.MailLogs.AsNoTracking().CountAsync(l => l.At > day30 && l.Status == "failed"),
+                await db.Users.AsNoTracking().CountAsync(u => u.EmailConfirmedAt != null),
                 await db.Users.AsNoTracking().CountAsync(u => u.CreatedAt > day30),
                 await db.Users.AsNoTracking().CountAsync(u => u.LastLoginAt > day30),
-                await db.Tickets.AsNoTracking().CountAsync(t => t.State == TicketState.OpenBot || t.State == TicketState.Triaged),
-                await db.Tickets.AsNoTracking().CountAsync(t => t.State == TicketState.Escalated || t.State == TicketState.Guiding),
-                await db.Tickets.AsNoTracking().CountAsync(t => t.State == TicketState.WaitingCustomer),
-                await db.Tickets.AsNoTracking().CountAsync(t => t.State == TicketState.Resolved || t.State == TicketState.Closed),
-                answered == 0 ? 0 : (int)Math.Round(100.0 * answered / Math.Max(1, await db.Tickets.AsNoTracking().CountAsync()), MidpointRounding.AwayFromZero),
+                await db.SupportTickets.AsNoTracking().CountAsync(t => t.Status == "open"),
+                await db.SupportTickets.AsNoTracking().CountAsync(t => t.Status == "answered"),
+                await db.SupportTickets.AsNoTracking().CountAsync(t => t.Status == "closed"),
+                answered == 0 ? 0 : (int)Math.Round(100.0 * answered / Math.Max(1, await db.SupportTickets.AsNoTracking().CountAsync()), MidpointRounding.AwayFromZero),
                 avg is null ? null : (int)Math.Round(avg.Value),
                 await db.IntegrationConnections.AsNoTracking().CountAsync(),
                 await db.IntegrationConnections.AsNoTracking().CountAsync(c => c.AutoPost),
@@ -71,12 +70,12 @@ public static partial class SuperadminEndpoints
             var rows = await q.OrderBy(o => o.Name).Skip((Math.Max(page, 1) - 1) * PageSize).Take(PageSize)
                 .Select(o => new OrganizationRowDto(
                     o.Id, o.Name, o.CreatedAt,
-                    o.Users.Count, o.Users.Count(u => u.Registered), o.Companies.Count,
-                    o.Companies.SelectMany(c => c.Documents).Count(d => d.IngestedAt >= monthUtc),
-                    o.Tickets.Count(t => t.State == TicketState.Escalated || t.State == TicketState.Guiding),
-                    o.Users.Max(u => (DateTime?)u.LastLoginAt),
-                    o.Companies.SelectMany(c => c.IntegrationConnections).Any(),
-                    o.Companies.SelectMany(c => c.IntegrationConnections).Any(c => c.Enabled && c.LastStatus == "error"))).ToListAsync();
+                    db.Users.Count(u => u.OrganizationId == o.Id), db.Users.Count(u => u.OrganizationId == o.Id && u.EmailConfirmedAt != null), db.Companies.Count(c => c.OrganizationId == o.Id),
+                    db.Documents.Count(d => d.CreatedAt >= monthUtc && db.Companies.Any(c => c.Id == d.CompanyId && c.OrganizationId == o.Id)),
+                    db.SupportTickets.Count(t => t.OrganizationId == o.Id && t.Status == "open"),
+                    db.Users.Where(u => u.OrganizationId == o.Id).Max(u => u.LastLoginAt),
+                    db.IntegrationConnections.Any(i => db.Companies.Any(c => c.Id == i.CompanyId && c.OrganizationId == o.Id)),
+                    db.IntegrationConnections.Any(i => i.LastStatus == "error" && db.Companies.Any(c => c.Id == i.CompanyId && c.OrganizationId == o.Id)))).ToListAsync();
             return Results.Ok(new PagedDto<OrganizationRowDto>(rows, total, Math.Max(page, 1), PageSize));
         }).Produces<PagedDto<OrganizationRowDto>>().WithSummary("Organizácie (nájomcovia) s počtom používateľov, firiem a dokladov");
 
@@ -192,25 +191,24 @@ public static partial class SuperadminEndpoints
         {
             var q = db.MailLogs.AsNoTracking();
             if (!string.IsNullOrWhiteSpace(eventFilter))
-                q = q.Where(l => l.Event == eventFilter);
+                q = q.Where(l => l.Category == eventFilter);
             if (!string.IsNullOrWhiteSpace(result))
             {
                 var k = result.Trim().ToLower();
-                q = k == "ok" ? q.Where(l => l.Success == true)
-                    : k == "error" ? q.Where(l => l.Success == false)
-                    : k == "queued" ? q.Where(l => l.Success == null)
+                q = k == "ok" ? q.Where(l => l.Status == "sent")
+                    : k == "error" ? q.Where(l => l.Status == "failed")
                     : q;
             }
 
             if (!string.IsNullOrWhiteSpace(search))
             {
                 var s = search.Trim().ToLower();
-                q = q.Where(l => l.To.ToLower().Contains(s) || l.Subject.ToLower().Contains(s) || l.Template.ToLower().Contains(s));
+                q = q.Where(l => l.To.ToLower().Contains(s) || l.Subject.ToLower().Contains(s) || l.Category.ToLower().Contains(s));
             }
 
             var total = await q.CountAsync();
-            var rows = await q.OrderByDescending(l => l.SentAt).Skip((Math.Max(page, 1) - 1) * PageSize).Take(PageSize)
-                .Select(l => new MailLogDto(l.Id, l.SentAt, l.To, l.Subject, l.Template, l.Success, l.Error)).ToListAsync();
+            var rows = await q.OrderByDescending(l => l.At).Skip((Math.Max(page, 1) - 1) * PageSize).Take(PageSize)
+                .Select(l => new MailLogDto(l.Id, l.At, l.To, l.Subject, l.Category, l.Status, l.Provider, l.Error, l.HasAttachment)).ToListAsync();
             return Results.Ok(new PagedDto<MailLogDto>(rows, total, Math.Max(page, 1), PageSize));
         }).Produces<PagedDto<MailLogDto>>().WithSummary("Denník odoslaných e-mailov platformy (bez tela správy)");
 
@@ -290,10 +288,10 @@ public static partial class SuperadminEndpoints
 
 public record SuperadminOverviewDto(
     int Organizations, int Companies, int Users, int Documents,
-    int Documents30d, int DocumentsFailed,
+    int Documents30d,
     int MailsSent30d, int MailsErrors30d,
     int Registered, int Registrations30d, int SeenLast30d,
-    int TicketsNew, int TicketsEscalated, int TicketsOnCustomer, int TicketsClosed,
+    int TicketsNew, int TicketsOnCustomer, int TicketsClosed,
     int TicketResponseRate, int? TicketAvgFirstReplyMinutes,
     int IntegrationsTotal, int IntegrationsAutoPost,
     int IntegrationCompanies30d, int IntegrationRunsOk30d, int IntegrationRunsErrors30d,
@@ -303,40 +301,6 @@ public record OrganizationRowDto(
     Guid Id, string Name, DateTime CreatedAt,
     int Users, int Registered, int Companies, int Documents30d, int TicketsOpen,
     DateTime? LastLoginAt, bool IntegrationConnected, bool IntegrationError);
-
-public record CompanyRowDto(
-    Guid Id, Guid OrganizationId, string Organization, string Name, string Ico, string TaxMode,
-    bool VatPayer, bool AccruesVat, bool SimpleAccounting, bool PayrollEnabled,
-    bool InvoicingEnabled, bool BankDownloadEnabled, Guid? BankAccountId,
-    int Volume, bool Payroll, bool Billing, bool Reports,
-    bool CashEnabled, int Employees, int Clients,
-    int Users, int Documents, int DocumentsWaiting, DateTime? Ingested, DateTime? MonthClosedUntil,
-    bool HasVpdsData,
-    bool IntegrationConnected, string? IntegrationProvider, bool IntegrationEnabled, bool IntegrationAutoPost,
-    DateTime? IntegrationLastSyncAt, string? IntegrationLastStatus, string? IntegrationLastError,
-    string? IntegrationFrom, bool IntegrationRunning,
-    int Recurring, int Pending);
-
-public record UserRowDto(
-    Guid Id, Guid OrganizationId, string Organization, string Email, string Name, string Role,
-    bool Registered, bool Locked, DateTime? LastLoginAt, int Companies);
-
-public record IntegrationRowDto(
-    Guid CompanyId, string Company, string Provider, string? ExternalName,
-    bool AutoPost, DateOnly? SyncFrom, DateTime? LastSyncAt, string? LastStatus, string? LastError, bool Running);
-
-public record IntegrationRunRowDto(
-    Guid CompanyId, string Company, string Trigger, DateTime StartedAt, DateTime? FinishedAt, bool Ok,
-    int Created, int Posted, int Skipped, int Errors, string? Message);
-
-public record IntegrationsDto(
-    IReadOnlyList<IntegrationRowDto> Connections,
-    IReadOnlyList<IntegrationRunRowDto> Runs,
-    DateTime? NextDailyRunAt);
-
-public record MailLogDto(Guid Id, DateTime SentAt, string To, string Subject, string Template, bool? Success, string? Error);
-
-public record OrganizationDetailDto(Guid Id, string Name, DateTime CreatedAt, List<UserRowDto> Users, List<CompanyRowDto> Companies);
 
 /// <summary>Odkaz na prihlásenie. Pošle sa e-mailom; ak sa to nepodarí (<see cref="EmailSent"/> je false), vráti sa <see cref="Link"/> na odovzdanie.</summary>
 public record LoginLinkDto(bool EmailSent, string? Link);

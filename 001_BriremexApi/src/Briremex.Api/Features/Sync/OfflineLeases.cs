@@ -60,7 +60,7 @@ public sealed partial class OfflineLeases : IEndpointModule
         if (current is not null)
         {
             current.ExpiresAt = now;
-            db.Audit("OfflineLeaseForceReleased", "OfflineLease", leaseId.ToString(), null, cid: cid);
+            db.Audit("OfflineLeaseForceReleased", "OfflineLease", leaseId.ToString(), null, [], cid);
             await db.SaveChangesAsync(ct);
         }
         await tx.CommitAsync(ct);
@@ -93,9 +93,9 @@ public sealed partial class OfflineLeases : IEndpointModule
             throw ApiException.Forbidden("Offline účtovanie vyžaduje prihlásenú aplikáciu.", "sync_device_required");
         var company = await db.Companies.AsNoTracking().FirstOrDefaultAsync(c => c.Id == companyId, ct);
         var user = await db.Users.AsNoTracking().SingleAsync(x => x.Id == userId, ct);
-        if (company is null || company.DeletedAt is not null || company.IsDemo || user.Role == UserRole.Platform
+        if (company is null || company.DeletedAt is not null || company.IsDemo || user.Role == UserRole.Admin
             || user.Role != UserRole.Owner && company.OrganizationId != user.OrganizationId
-            || user.Role == UserRole.Member && !await db.UserCompanies.AnyAsync(
+            || user.Role == UserRole.User && !await db.UserCompanies.AnyAsync(
                 x => x.UserId == userId && x.CompanyId == companyId, ct))
             throw ApiException.Forbidden("K tejto firme nemáte offline prístup.", "sync_scope_forbidden");
         var group = user.GroupId is { } g ? await db.UserGroups.AsNoTracking().FirstOrDefaultAsync(x => x.Id == g, ct) : null;
@@ -156,7 +156,7 @@ public sealed partial class OfflineLeases : IEndpointModule
         if (row.ExpiresAt <= now)
         {
             row.ExpiresAt = now.AddDays(14);
-            db.Audit("OfflineLeaseRecovered", "OfflineLease", leaseId.ToString(), null, cid: company);
+            db.Audit("OfflineLeaseRecovered", "OfflineLease", leaseId.ToString(), null, [], company);
             await db.SaveChangesAsync(ct);
         }
         await tx.CommitAsync(ct);
@@ -214,7 +214,7 @@ public sealed partial class OfflineLeases : IEndpointModule
             var lease = await db.Set<OfflineLease>().SingleOrDefaultAsync(x => x.LeaseId == leaseId, ct);
             if (lease is not null && lease.LastSeq == receipt.Seq - 1) lease.LastSeq = receipt.Seq;
             receipt.DiscardedAt = clock.GetUtcNow().UtcDateTime;
-            db.Audit("OfflineConflictDiscarded", "OfflineReceipt", commandId.ToString(), null, cid: company);
+            db.Audit("OfflineConflictDiscarded", "OfflineReceipt", commandId.ToString(), null, [], company);
             await db.SaveChangesAsync(ct);
         }
         await tx.CommitAsync(ct);

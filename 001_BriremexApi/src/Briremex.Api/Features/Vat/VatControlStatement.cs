@@ -12,9 +12,12 @@ public static partial class VatControlStatement
     public const decimal B32Threshold = 3000m;
 
     public static bool AllowsEkasaSummary(DocumentType type) =>
-        type is DocumentType.Invoice or DocumentType.CreditNote or DocumentType.Receipt;
+        type is DocumentType.Invoice or DocumentType.CreditNote or DocumentType.CashReceipt;
 
     public static bool IsEkasaSummary(Document d) => d.IsEkasaSummary && AllowsEkasaSummary(d.Type);
+
+    /// <summary>Doklad sa v KV uvádza jednotlivo – nie súhrnný doklad eKasa (ten ide do súhrnných riadkov).</summary>
+    private static bool IsListable(Document d) => !IsEkasaSummary(d);
 
     public static async Task<ControlStatement> ComputeAsync(
         AppDbContext db, DateOnly from, DateOnly to, string kind = "riadny")
@@ -92,7 +95,7 @@ public static partial class VatControlStatement
                     else foreach (var v in summary) Add(d2, v.Rate, EUR(d, -v.Net), EUR(d, -v.Vat));
                     break;
                 case DocumentType.ReceivedInvoice:
-                case DocumentType.ReceivedReceipt:
+                case DocumentType.CashExpense:
                     foreach (var e in SelfAss(d).Where(e => !e.IsCorrection))
                         b1.Add(new VatReturnEndpoints.KvRow(d.PartnerIcDph, d.PartnerName, DocLabel(d),
                             TaxDate(d), e.RatePercent, e.BaseEur, e.TaxEur));
@@ -110,7 +113,7 @@ public static partial class VatControlStatement
                         supplierRows.Add((d.PartnerIcDph, d.PartnerDic, d.PartnerName,
                             EUR(d, -summary.Sum(v => v.Net)), EUR(d, -summary.Sum(v => v.Vat))));
                     break;
-                case DocumentType.Receipt:
+                case DocumentType.CashReceipt:
                     foreach (var v in summary) Add(d2, v.Rate, EUR(d, v.Net), EUR(d, v.Vat));
                     break;
             }
@@ -168,7 +171,7 @@ public static partial class VatControlStatement
         static decimal EUR(Document d, decimal v) => Money.R2(Money.ToEur(v, d.Currency, d.ExchangeRate));
 
         static string DocLabel(Document d) =>
-            d.Type is DocumentType.ReceivedInvoice or DocumentType.ReceivedCreditNote or DocumentType.ReceivedReceipt
+            d.Type is DocumentType.ReceivedInvoice or DocumentType.ReceivedCreditNote or DocumentType.CashExpense
             && !string.IsNullOrWhiteSpace(d.ExternalNumber)
                 ? d.ExternalNumber : d.Number;
 

@@ -173,9 +173,9 @@ public sealed class VatReturnRows
     /// </summary>
     public void AddJournalLine(SumType t, decimal debit, decimal credit)
     {
-        if (t.Role == SumTypeRole.Registry)
+        if (t.Role == SumTypeRole.Base)
         {
-            var amount = t.Side == SumTypeSide.Credit ? credit - debit : debit - credit;
+            var amount = t.Side == SumTypeSide.Output ? credit - debit : debit - credit;
             foreach (var row in t.DpRows) Add(row, amount);
             if (t.RatePercent is { } rate && t.PairCode is { } paired
                 && SumTypeCatalog.Find(paired) is { } p && p.DpRows.Any(IsDeductionTotalRow))

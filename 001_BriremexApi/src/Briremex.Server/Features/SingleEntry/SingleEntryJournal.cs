@@ -32,8 +32,8 @@ public static partial class SingleEntryJournal
             .Where(d => (id == null || d.Id == id)
                 && d.IssueDate <= to && !d.IsOpeningItem
                 && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense)
-                && (d.Status == DocumentStatus.Processed || d.Status == DocumentStatus.Approved
-                    || d.Status == DocumentStatus.Exported));
+                && (d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Issued
+                    || d.Status == DocumentStatus.Paid));
         var documents = await q.Select(d => new
         {
             d.Id, d.IssueDate, d.Type, d.Number, d.Currency, d.ExchangeRate, d.TotalGross,
@@ -53,6 +53,25 @@ public static partial class SingleEntryJournal
         }).ToList();
     }
 
+    /// <summary>Pohyby na bankových účtoch – riadky výpisov, v EUR podľa kurzu riadku.</summary>
+    static async Task<List<JournalRow>> BankRows(AppDbContext db, DateOnly to, Guid? id)
+    {
+        var banks = await db.BankAccounts.AsNoTracking().ToListAsync();
+        var lines = await db.BankStatements.AsNoTracking()
+            .SelectMany(s => s.Lines.Select(l => new { Line = l, s.BankAccountId, Statement = s.Number }))
+            .Where(x => (id == null || x.Line.Id == id) && x.Line.Date <= to)
+            .ToListAsync();
+        return lines.Select(x =>
+        {
+            var bank = banks.FirstOrDefault(b => b.Id == x.BankAccountId);
+            var l = x.Line;
+            return NewRow(l.Id, "Bank", l.Date, $"{x.Statement}/{l.LineNo}",
+                l.Text ?? l.Message ?? l.CounterpartyName ?? "",
+                bank?.Id, bank?.Name ?? "Bankový účet",
+                bank is null || bank.Currency == "EUR" ? l.Amount : l.AmountEur);
+        }).ToList();
+    }
+
     internal static async Task<JournalRow?> VoucherAsync(AppDbContext db, string source, Guid id) =>
         (source == "Cash" ? await CashRows(db, DateOnly.MaxValue, id, await db.CashRegisters.AsNoTracking().ToListAsync())
             : await BankRows(db, DateOnly.MaxValue, id)).SingleOrDefault();
@@ -65,7 +84,7 @@ public static partial class SingleEntryJournal
     static JournalRow Stored(CashJournalRecord r, string accountName, JournalHistory history) =>
         new(r.SourceId, r.Source, r.Date, r.Number, r.Description, r.AccountId, accountName, r.AmountEur,
             history.Original, true, r.Revision, new JournalBalance(0, 0, 0),
-            Allocations: IsVoucher(r.Source) ? history.Effective : null);
+            EffectiveAllocations: IsVoucher(r.Source) ? history.Effective : null);
 
     static JournalBalance Apply(JournalBalance balance, JournalRow row)
     {
@@ -126,7 +145,7 @@ public static partial class SingleEntryJournal
                 registers.First(r => r.Id == closing.CashRegisterId).Name));
         foreach (var year in await db.FiscalYears.Where(y => y.CompanyId == companyId
             && y.To >= from && y.To <= to).Select(y => y.To).ToListAsync())
-            warnings.AddRange(await RegisterFx.Missing(db, companyId, year));
+            warnings.AddRange(await RegisterFx.Missing(db, companyId, year, default));
         var statements = await db.BankStatements.AsNoTracking()
             .Select(s => new { s.BankAccountId, s.StatementDate, s.Id, s.Number, s.OpeningBalance, s.ClosingBalance,
                 Movement = s.Lines.Sum(l => l.Amount), FirstLine = s.Lines.Min(l => (DateOnly?)l.Date) })

@@ -34,10 +34,10 @@ public static class AssetEndpoints
     {
         AssetMovementType.Acquisition => "Obstaranie – Kúpa",
         AssetMovementType.Commissioning => "Zaradenie – normálne",
-        AssetMovementType.TechnicalEnhancement => "Technické zhodnotenie – zvýšenie ceny",
-        AssetMovementType.PriceRevaluation => "Precenenie – zvýšenie ceny",
+        AssetMovementType.TechnicalImprovement => "Technické zhodnotenie – zvýšenie ceny",
+        AssetMovementType.Revaluation => "Precenenie – zvýšenie ceny",
         AssetMovementType.PartialDisposal => "Čiastočné vyradenie – zníženie ceny",
-        AssetMovementType.FullDisposal => "Vyradenie",
+        AssetMovementType.Disposal => "Vyradenie",
         _ => t.ToString()
     };
 
@@ -86,7 +86,7 @@ public static class AssetEndpoints
             if (x.Status != AssetStatus.Disposed)
                 throw ApiException.Conflict("Majetok nie je vyradený – protokol o vyradení sa tlačí až po vyradení.");
             var company = await db.Companies.FindAsync(cc.RequireCompany()) ?? throw ApiException.NotFound("Firma");
-            var disposal = x.Movements.Where(m => m.Type == AssetMovementType.FullDisposal).OrderByDescending(m => m.Date).FirstOrDefault();
+            var disposal = x.Movements.Where(m => m.Type == AssetMovementType.Disposal).OrderByDescending(m => m.Date).FirstOrDefault();
             JournalEntry? entry = null;
             if (disposal?.JournalEntryId is { } eid)
                 entry = await db.JournalEntries.Include(e => e.Lines).FirstOrDefaultAsync(e => e.Id == eid);
@@ -118,8 +118,8 @@ public static class AssetEndpoints
                 var note = $"Zaradenie {x.InventoryNumber} {x.Name}";
                 var lines = new List<JournalLine>
                 {
-                    DocumentService.Line(x.AssetAccount, x.AcquisitionPrice, 0, note: note),
-                    DocumentService.Line(acquisitionAccount, 0, x.AcquisitionPrice, note: note)
+                    DocumentService.Line(x.AssetAccount, x.AcquisitionPrice, 0, null, note),
+                    DocumentService.Line(acquisitionAccount, 0, x.AcquisitionPrice, null, note)
                 };
                 await EnsureAccounts(db, companyId, lines);
                 var entry = await docs.CreateEntryAsync(x.InServiceDate, $"Zaradenie majetku {x.InventoryNumber}", WithSzcp(lines, x), null, x.Name, true);
@@ -179,8 +179,8 @@ public static class AssetEndpoints
             var note = $"Odpis {x.InventoryNumber} {x.Name}";
             var lines = new List<JournalLine>
             {
-                DocumentService.Line(x.ExpenseAccount, remaining, 0, note: note),
-                DocumentService.Line(x.DepreciationAccount, 0, remaining, note: note)
+                DocumentService.Line(x.ExpenseAccount, remaining, 0, null, note),
+                DocumentService.Line(x.DepreciationAccount, 0, remaining, null, note)
             };
             await EnsureAccounts(db, x.CompanyId, lines);
             var entry = await docs.CreateEntryAsync(date, $"Odpis {input.Year} {x.InventoryNumber}", WithSzcp(lines, x), null, x.Name, true);
@@ -230,7 +230,7 @@ public static class AssetEndpoints
             decimal amount = Money.R2(input.Amount);
 
             await docs.EnsureOpenPeriodAsync(input.Date);
-            if (input.Type == AssetMovementType.FullDisposal)
+            if (input.Type == AssetMovementType.Disposal)
             {
                 await DisposeAsync(db, docs, x, input.Date, ReasonOf(null, text), text, null, docNo);
                 await db.SaveChangesAsync();
@@ -245,15 +245,15 @@ public static class AssetEndpoints
             var note = text + " " + x.InventoryNumber;
             switch (input.Type)
             {
-                case AssetMovementType.TechnicalEnhancement:
+                case AssetMovementType.TechnicalImprovement:
                     x.AcquisitionPrice = Money.R2(x.AcquisitionPrice + amount);
-                    lines.Add(DocumentService.Line(x.AssetAccount, amount, 0, note: note));
-                    lines.Add(DocumentService.Line(AcquisitionAccount(x), 0, amount, note: note));
+                    lines.Add(DocumentService.Line(x.AssetAccount, amount, 0, null, note));
+                    lines.Add(DocumentService.Line(AcquisitionAccount(x), 0, amount, null, note));
                     break;
-                case AssetMovementType.PriceRevaluation:
+                case AssetMovementType.Revaluation:
                     x.AcquisitionPrice = Money.R2(x.AcquisitionPrice + amount);
-                    lines.Add(DocumentService.Line(x.AssetAccount, amount, 0, note: note));
-                    lines.Add(DocumentService.Line("414.000", 0, amount, note: note));
+                    lines.Add(DocumentService.Line(x.AssetAccount, amount, 0, null, note));
+                    lines.Add(DocumentService.Line("414.000", 0, amount, null, note));
                     break;
                 case AssetMovementType.PartialDisposal:
                     var netBook = x.AcquisitionPrice - x.Plan.Where(p => p.Posted).Sum(p => p.AccountingAmount);
@@ -261,8 +261,8 @@ public static class AssetEndpoints
                         throw ApiException.BadRequest("Čiastočné vyradenie musí byť menšie ako obstarávacia cena – inak majetok vyraďte.");
                     if (amount > netBook)
                         throw ApiException.BadRequest($"Čiastočné vyradenie nemôže prevýšiť zostatkovú cenu {netBook:0.00}.");
-                    lines.Add(DocumentService.Line("541.000", amount, 0, note: note));
-                    lines.Add(DocumentService.Line(x.AssetAccount, 0, amount, note: note));
+                    lines.Add(DocumentService.Line("541.000", amount, 0, null, note));
+                    lines.Add(DocumentService.Line(x.AssetAccount, 0, amount, null, note));
                     x.AcquisitionPrice = Money.R2(x.AcquisitionPrice - amount);
                     break;
                 default:
@@ -295,8 +295,8 @@ public static class AssetEndpoints
                 throw ApiException.Conflict("Odpisy za rok pohybu už sú zaúčtované.");
             switch (m.Type)
             {
-                case AssetMovementType.TechnicalEnhancement:
-                case AssetMovementType.PriceRevaluation:
+                case AssetMovementType.TechnicalImprovement:
+                case AssetMovementType.Revaluation:
                     x.AcquisitionPrice = Money.R2(x.AcquisitionPrice - m.Amount);
                     break;
                 case AssetMovementType.PartialDisposal:
@@ -371,7 +371,7 @@ public static class AssetEndpoints
         var taxAmounts = new List<decimal>();
         if (x.TaxYears > 0)
         {
-            if (x.Method == DepreciationMethod.Linear)
+            if (x.Method == DepreciationMethod.Straight)
             {
                 decimal full = Money.R2(acquisitionPrice / x.TaxYears);
                 decimal first = Money.R2(full * monthsFirstYear / 12);
@@ -463,7 +463,7 @@ public static class AssetEndpoints
         var taxAmounts = new List<decimal>();
         if (x.TaxYears > 0 && restTax > 0)
         {
-            if (x.Method == DepreciationMethod.Linear)
+            if (x.Method == DepreciationMethod.Straight)
             {
                 decimal full = Money.R2(price / x.TaxYears);
                 if (full <= 0) full = restTax;
@@ -551,8 +551,8 @@ public static class AssetEndpoints
         if (x.Status == AssetStatus.Disposed && x.DisposalDate is { } dd)
             x.Movements.Add(new AssetMovement
             {
-                AssetId = x.Id, Date = dd, Type = AssetMovementType.FullDisposal,
-                Text = MovementText(AssetMovementType.FullDisposal), Amount = p, Generated = true,
+                AssetId = x.Id, Date = dd, Type = AssetMovementType.Disposal,
+                Text = MovementText(AssetMovementType.Disposal), Amount = p, Generated = true,
                 CreatedAt = x.CreatedAt.AddTicks(2)
             });
         return true;
@@ -590,7 +590,7 @@ public static class AssetEndpoints
         var fy = await FiscalYears.ForDateAsync(db, x.CompanyId, date);
         var computation = AssetDisposal.Compute(x, date, reason, proceeds, fy?.From, fy?.To);
         var label = AssetDisposal.ReasonLabel(reason);
-        var lines = computation.Lines.Select(l => DocumentService.Line(l.Account, l.Debit, l.Credit, note: l.Text)).ToList();
+        var lines = computation.Lines.Select(l => DocumentService.Line(l.Account, l.Debit, l.Credit, null, l.Text)).ToList();
         await EnsureAccounts(db, x.CompanyId, lines);
         var entry = await docs.CreateEntryAsync(date, $"Vyradenie majetku {x.InventoryNumber} ({label})", WithSzcp(lines, x), null, x.Name, true);
 
@@ -634,7 +634,7 @@ public static class AssetEndpoints
             movementText += $" (predaj za {proceeds:0.00} €)";
         var disposal = new AssetMovement
         {
-            AssetId = x.Id, Date = date, Type = AssetMovementType.FullDisposal, Text = movementText,
+            AssetId = x.Id, Date = date, Type = AssetMovementType.Disposal, Text = movementText,
             Amount = x.AcquisitionPrice, DocumentNumber = documentNumber, Generated = true, JournalEntryId = entry.Id
         };
         x.Movements.Add(disposal);
@@ -655,7 +655,7 @@ public static class AssetEndpoints
             db.Accounts.Add(new Account
             {
                 CompanyId = companyId, Number = n, Name = "Doplnený účet",
-                Type = n.StartsWith('0') ? AccountType.Assets : n.StartsWith('4') ? AccountType.Equity : AccountType.Expenses
+                Type = n.StartsWith('0') ? AccountType.Asset : n.StartsWith('4') ? AccountType.Equity : AccountType.Expense
             });
     }
 
@@ -678,7 +678,7 @@ public static class AssetEndpoints
         if (i.AcquisitionPrice <= 0) errors["acquisitionPrice"] = ["Obstarávacia cena musí byť kladná."];
         if (i.Group is < 0 or > 6 and not 99) errors["group"] = ["Odpisová skupina musí byť 0 až 6 (99 = neodpisovaný majetok)."];
         if (i.InServiceDate < i.AcquisitionDate) errors["inServiceDate"] = ["Zaradenie nemôže byť pred obstaraním."];
-        if (i.Method == DepreciationMethod.Degressive && i.Group is not (2 or 3))
+        if (i.Method == DepreciationMethod.Accelerated && i.Group is not (2 or 3))
             errors["method"] = ["Zrýchlené odpisovanie je možné len v odpisovej skupine 2 a 3 (§ 26 ods. 3 zákona o dani z príjmov)."];
         if (i.ProductionYear is { } py && (py < 1900 || py > DateTime.Today.Year + 1))
             errors["productionYear"] = ["Rok výroby musí byť v rozsahu 1900 až budúci rok."];

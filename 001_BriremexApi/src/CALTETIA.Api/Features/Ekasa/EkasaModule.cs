@@ -104,7 +104,7 @@ public sealed class EkasaModule : IEndpointModule
         receipts.MapGet("/summary", async (HttpRequest req, AppDbContext db, ICompanyContext cc) =>
         {
             cc.RequireCompany();
-            var totals = await Ekasa.Filter(db.Documents.AsNoTracking(), req, ignoreStatus: true)
+            var totals = await Ekasa.Filter(db.Documents.AsNoTracking(), req, forSummary: true)
                 .GroupBy(d => d.EkasaRegisterId)
                 .Select(gr => new
                 {

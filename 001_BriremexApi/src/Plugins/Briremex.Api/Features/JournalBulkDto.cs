@@ -1,4 +1,3 @@
-using Briremex.Data.Models.Journal;
 
 namespace Briremex.Api.Features;
 

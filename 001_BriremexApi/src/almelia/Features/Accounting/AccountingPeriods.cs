@@ -14,18 +14,18 @@ public static class AccountingPeriods
     /// Does this FY already have opening (Jan) entries? Each year is probed independently (handles gaps).
     public static Task<bool> HasOpeningEntriesAsync(AppDbContext db, int year)
     {
-        return db.JournalEntries.AnyAsync(e => e.FiscalYear == year && e.Period == JournalPeriod.Jan);
+        return db.JournalEntries.AnyAsync(e => e.FiscalYear == year && e.Period == JournalPeriod.Opening);
     }
 
     public static async Task<DateOnly?> BalanceStartAsync(AppDbContext db, int fyYear, DateOnly fyStart)
     {
-        int? boFy = await db.JournalEntries.Where(e => e.FiscalYear <= fyYear && e.Period == JournalPeriod.Jan).MaxAsync(e => (int?)e.FiscalYear);
+        int? boFy = await db.JournalEntries.Where(e => e.FiscalYear <= fyYear && e.Period == JournalPeriod.Opening).MaxAsync(e => (int?)e.FiscalYear);
         if (boFy == null)
         {
             return null;
         }
 
-        return boFy == fyYear ? fyStart : (await FiscalYears.RangeForAsync(db, db.CurrentCompanyId, boFy.Value)).Start;
+        return boFy == fyYear ? fyStart : (await FiscalYears.RangeForAsync(db, db.CurrentCompanyId, boFy.Value)).From;
     }
 
     public static async Task<List<LedgerLine>> BalanceLinesAsync(AppDbContext db, DateOnly asOf)
@@ -33,7 +33,7 @@ public static class AccountingPeriods
         var (fyYear, fyStart, _) = await FiscalYears.RangeForDateAsync(db, db.CurrentCompanyId, asOf);
         DateOnly? s = await BalanceStartAsync(db, fyYear, fyStart);
         var q = db.JournalLines.Join(db.JournalEntries, l => l.JournalEntryId, e => e.Id, (l, e) => new { l.AccountNumber, l.Debit, l.Credit, e.Date, e.Period })
-            .Where(x => x.Date <= asOf && (int)x.Period != (int)JournalPeriod.OtherClosing);
+            .Where(x => x.Date <= asOf && (int)x.Period != (int)JournalPeriod.Closing);
         if (s != null)
         {
             DateOnly start = s.Value;

@@ -50,7 +50,7 @@ public static class DemoEndpoints
         var scopeCtx = new DemoCompanyScope();
         var db = new AppDbContext(scope.ServiceProvider.GetRequiredService<DbContextOptions<AppDbContext>>(), scopeCtx, null, null);
         var docs = new DocumentService(db, scopeCtx);
-        return await new DemoSeeder(db, docs, scopeCtx).EnsureAsync(reset);
+        return await new DemoSeeder(db, scopeCtx, docs).EnsureAsync(reset);
     }
 
     /// <summary>Brána pre ukážkový login (rola „Demo"): blokuje správu používateľov, import, zmeny firiem

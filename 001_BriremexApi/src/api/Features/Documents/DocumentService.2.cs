@@ -1,8 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Finances;
-using Briremex.Api.Features.Stock;
+using Briremex.Api.Data;
+using Briremex.Api.Features;
 using Briremex.Api.Features.Sync;
 using Briremex.Api.Infrastructure;
 
@@ -10,8 +10,6 @@ namespace Briremex.Api.Features.Documents;
 
 public partial class DocumentService(
     AppDbContext db,
-    FinanceService finances,
-    StockService stock,
     ICompanyContext company)
 {
     /// <summary>
@@ -31,10 +29,10 @@ public partial class DocumentService(
         var invoice = settings != null && d.Type == DocumentType.Invoice;
 
         if (DocumentCommand.Current != null && invoice && settings!.AutoStockIssueOnIssue
-            && d.Items.Any(i => i.ProductId != null))
+            && d.Items.Any(i => i.StockItemId != null))
             throw DocumentCommand.Unavailable();
 
-        if (settings is { AccountingSystem: AccountingSystem.Open })
+        if (settings is { AccountingSystem: AccountingSystem.SingleEntry })
             await EnsureVatPeriodOpenAsync(d, null);
 
         await using IDbContextTransaction? transaction = db.Database.CurrentTransaction == null
@@ -43,14 +41,14 @@ public partial class DocumentService(
 
         d.Status = DocumentStatus.Issued;
         d.UpdatedAt = DocumentCommand.Now;
-        if (invoice && settings!.AutoStockIssueOnIssue && d.Items.Any(i => i.ProductId != null)
+        if (invoice && settings!.AutoStockIssueOnIssue && d.Items.Any(i => i.StockItemId != null)
             && !await db.StockMovements.AnyAsync(m => m.DocumentId == d.Id))
             await StockEndpoints.CreateIssueFromDocumentAsync(db, this, company.RequireCompany(), d, null);
         await db.SaveChangesAsync();
         if (transaction != null)
             await transaction.CommitAsync();
 
-        if (invoice && settings!.AutoPostOnIssue == 2 && settings.AccountingSystem != AccountingSystem.Open)
+        if (invoice && settings!.AutoPostOnIssue == 2 && settings.AccountingSystem != AccountingSystem.SingleEntry)
             await PostAsync(d, false);
         return d;
     }

@@ -2,7 +2,6 @@ using System.Text.Json;
 using System.Text.Unicode;
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Accounting;
 
 namespace Briremex.Api.Features.Import;
 

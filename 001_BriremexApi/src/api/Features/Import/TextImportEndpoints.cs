@@ -95,7 +95,7 @@ public static class TextImportEndpoints
         if (file.Length > MaxFileBytes)
             throw new ApiException(413, "Súbor je príliš veľký",
                 $"Súbor má {file.Length / 1024 / 1024} MB, limit je {MaxFileBytes / 1024 / 1024} MB.",
-                code: "import_file_too_large");
+                errorCode: "import_file_too_large");
         if (file.Length == 0)
             throw ApiException.BadRequest("Súbor je prázdny.", "import_file_encoding");
         using var ms = new MemoryStream();

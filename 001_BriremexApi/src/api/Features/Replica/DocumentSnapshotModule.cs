@@ -6,7 +6,6 @@ using Briremex.Api.Data;
 using Briremex.Api.Domain;
 using Briremex.Api.Features.Sync;
 using Briremex.Api.Infrastructure;
-using Briremex.Api.Services;
 
 namespace Briremex.Api.Features.Replica;
 

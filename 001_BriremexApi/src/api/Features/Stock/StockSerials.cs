@@ -227,7 +227,7 @@ public static class StockSerials
     /// </summary>
     public static async Task SyncMovementAsync(AppDbContext db, StockMovement m, StockMovementInput input, IReadOnlyDictionary<Guid, StockItem> items)
     {
-        if (m.Type == StockMovementType.Correction)
+        if (m.Type == StockMovementType.Adjustment)
         {
             return;
         }

@@ -42,8 +42,8 @@ public sealed class OfflineRecovery : IEndpointModule
             throw ApiException.Forbidden(
                 "Táto záloha nepatrí k odvolanému alebo uplynutému zariadeniu vášho účtu a firmy.",
                 "offline_recovery_forbidden");
-        db.Audit("OfflineRecoveryAuthorized", "DeviceSession", request.DeviceId.ToString(),
-            additional: new Dictionary<string, string> { ["authorizedDevice"] = current.ToString() }, company: company);
+        db.Audit("OfflineRecoveryAuthorized", "DeviceSession", request.DeviceId.ToString(), null,
+            new Dictionary<string, string> { ["authorizedDevice"] = current.ToString() }, company);
         await db.SaveChangesAsync(ct); await tx.CommitAsync(ct);
         http.Response.Headers.CacheControl = "no-store";
         return Results.Ok(new OfflineRecoveryGrant(user, request.DeviceId, company));

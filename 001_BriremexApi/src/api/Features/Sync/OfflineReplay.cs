@@ -148,56 +148,57 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
         await using (var existing = await db.Database.BeginTransactionAsync(http.RequestAborted))
         {
             previous = await db.Database.SqlQuery<DateTime?>(
-                    $"SELECT LastSequenceAt AS Value FROM DeviceSessions WHERE Id = {command.Device} AND RevokedAt IS NULL AND ExpiresAt > {clock.GetUtcNow().UtcDateTime}")
+                    $"SELECT LastSequenceAt AS Value FROM DeviceSessions WHERE Id = {command.DeviceId} AND RevokedAt IS NULL AND ExpiresAt > {clock.GetUtcNow().UtcDateTime}")
                          .FirstOrDefaultAsync(http.RequestAborted)
-                     ?? throw ApiException.Unauthorized();
+                     ?? throw new ApiException(StatusCodes.Status401Unauthorized, "Relácia zariadenia už nie je platná.", null, null, "device_revoked");
             var receipt = await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
-                              r => r.OperationId == command.Operation, http.RequestAborted)
+                              r => r.Id == command.Id, http.RequestAborted)
                           ?? await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
-                              r => r.Device == command.Device && r.Sequence == command.Sequence,
+                              r => r.DeviceId == command.DeviceId && r.Seq == command.Seq,
                               http.RequestAborted);
             if (receipt is not null)
             {
-                if (receipt.OperationId != command.Operation || receipt.Device != command.Device ||
-                    receipt.Sequence != command.Sequence || receipt.User != user ||
-                    receipt.Company != company || receipt.Path != info.Path ||
+                if (receipt.Id != command.Id || receipt.DeviceId != command.DeviceId ||
+                    receipt.Seq != command.Seq || receipt.UserId != user ||
+                    receipt.CompanyId != company || receipt.Path != info.Path ||
                     receipt.RequestHash != info.Hash)
                     throw ApiException.Conflict("Offline príkaz rovnakého ID patrí inému zápisu.", "offline_replay_mismatch");
                 return Response(http, receipt);
             }
-            if (command.ClientAt <= previous) throw ApiException.Conflict(
+            if (command.OccurredAt <= previous) throw ApiException.Conflict(
                 "Offline príkaz nie je v zariadeniach v poradí. Obnovte online zápis a skúste znovu.", "offline_order_conflict");
         }
-        var result = await next(context);
+        object? result;
+        using (DocumentCommand.Begin(command)) result = await next(context);
         if (result is IStatusCodeHttpResult { StatusCode: 409 }) return result;
         await using var tx = await db.Database.BeginTransactionAsync(http.RequestAborted);
-        var stored = await OfflineLeases.Active(db, company, command.ClientAt)
-            .FirstOrDefaultAsync(l => l.LeaseId == command.Lease, http.RequestAborted)
-            ?? throw OfflineLeases.Locked(http, command.ClientAt, clock.GetUtcNow().UtcDateTime);
+        var stored = await OfflineLeases.Active(db, company, command.OccurredAt)
+            .FirstOrDefaultAsync(l => l.LeaseId == command.LeaseId, http.RequestAborted)
+            ?? throw OfflineLeases.Locked(http, command.OccurredAt, clock.GetUtcNow().UtcDateTime);
         var done = await db.Set<OfflineReceipt>().FirstOrDefaultAsync(
-                       r => r.OperationId == command.Operation, http.RequestAborted)
+                       r => r.Id == command.Id, http.RequestAborted)
                    ?? await db.Set<OfflineReceipt>().FirstOrDefaultAsync(
-                       r => r.Device == command.Device && r.Sequence == command.Sequence,
+                       r => r.DeviceId == command.DeviceId && r.Seq == command.Seq,
                        http.RequestAborted);
         if (done is not null)
         {
-            if (done.OperationId != command.Operation || done.Device != command.Device ||
-                done.Sequence != command.Sequence || done.User != user || done.Company != company ||
+            if (done.Id != command.Id || done.DeviceId != command.DeviceId ||
+                done.Seq != command.Seq || done.UserId != user || done.CompanyId != company ||
                 done.Path != info.Path || done.RequestHash != info.Hash)
                 throw ApiException.Conflict("Offline príkaz rovnakého ID patrí inému zápisu.", "offline_replay_mismatch");
             return Response(http, done);
         }
         var session = await db.Set<DeviceSession>().FirstOrDefaultAsync(
-            d => d.Id == command.Device && d.RevokedAt == null && d.ExpiresAt > clock.GetUtcNow().UtcDateTime,
-            http.RequestAborted) ?? throw ApiException.Unauthorized();
+            d => d.Id == command.DeviceId && d.RevokedAt == null && d.ExpiresAt > clock.GetUtcNow().UtcDateTime,
+            http.RequestAborted) ?? throw new ApiException(StatusCodes.Status401Unauthorized, "Relácia zariadenia už nie je platná.", null, null, "device_revoked");
         var nowUtc = clock.GetUtcNow().UtcDateTime;
-        session.LastSequenceAt = command.ClientAt;
-        var target = (await OfflineLeases.AuthorizedDocument(http, db, command.Lease, http.RequestAborted))?.Id;
-        var effective = command.EffectiveDate?.Date;
+        session.LastSequenceAt = command.OccurredAt;
+        var target = (await OfflineLeases.AuthorizedDocument(http, db, command.LeaseId, http.RequestAborted))?.Id;
+        var effective = command.OccurredAt.Date;
         var receiptEntry = db.Set<OfflineReceipt>().Add(new OfflineReceipt
         {
-            OperationId = command.Operation, Lease = command.Lease, Device = command.Device, User = user,
-            Company = company, Sequence = command.Sequence, ClientAt = command.ClientAt, ReceivedAt = nowUtc,
+            Id = command.Id, LeaseId = command.LeaseId, DeviceId = command.DeviceId, UserId = user,
+            CompanyId = company, Seq = command.Seq, ClientAt = command.OccurredAt, ReceivedAt = nowUtc,
             EffectiveDate = effective,
             Path = info.Path, RequestHash = info.Hash,
             Status = (result as IStatusCodeHttpResult)?.StatusCode ?? http.Response.StatusCode,
@@ -211,19 +212,19 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
         target ??= db.ChangeTracker.Entries<Document>().FirstOrDefault(
             e => e.State != EntityState.Unchanged)?.Entity.Id;
         await db.SaveChangesAsync(http.RequestAborted);
-        db.Audit("OfflineSequence", "OfflineReceipt", command.Operation.ToString(),
-            additional: new Dictionary<string, string>
+        db.Audit("OfflineSequence", "OfflineReceipt", command.Id.ToString(), null,
+            new Dictionary<string, string>
             {
-                ["device"] = command.Device.ToString(),
-                ["sequence"] = command.Sequence.ToString(CultureInfo.InvariantCulture),
-                ["lease"] = command.Lease.ToString(),
-                ["offlineAt"] = command.ClientAt.ToString("O", CultureInfo.InvariantCulture),
+                ["device"] = command.DeviceId.ToString(),
+                ["sequence"] = command.Seq.ToString(CultureInfo.InvariantCulture),
+                ["lease"] = command.LeaseId.ToString(),
+                ["offlineAt"] = command.OccurredAt.ToString("O", CultureInfo.InvariantCulture),
                 ["status"] = receiptEntry.Entity.Status.ToString(CultureInfo.InvariantCulture),
                 ["method"] = http.Request.Method,
                 ["path"] = info.Path,
                 ["changed"] = string.Join(",", changed.Distinct()),
                 ["target"] = target?.ToString() ?? "",
-            }, company: company);
+            }, company);
         await db.SaveChangesAsync(http.RequestAborted);
         await tx.CommitAsync(http.RequestAborted);
         return Response(http, receiptEntry.Entity);

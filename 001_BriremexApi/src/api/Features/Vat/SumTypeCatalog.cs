@@ -15,9 +15,14 @@ public enum SumTypeRegime
     Pred2026,
     Obe,
     Korekce,
+    // Režimy slovenského katalógu sum typov (Briremex.Api/Features/Vat/SumTypeCatalog.cs)
+    Domestic, Correction, BadDebt, Exempt, TaxByRecipient, ReverseChargeA2, IntraCommunitySupply,
+    TriangularFirstCustomer, EuService, Free, Export, Deduction, DeductionCoefficient, NoDeduction,
+    DeductionCorrection, DeductionBadDebt, PersonalUse, SelfAssessment, SelfAssessmentCorrection,
+    Acquisition, ImportCustoms, TriangularSecondCustomer, Oss,
 }
 
-public enum SumTypeRole { VatBase, VatTax, Plain, Skip, Tax }
+public enum SumTypeRole { VatBase, VatTax, Plain, Skip, Tax, Total, Advance, Base = VatBase }
 
 public sealed record SumType(
     string Code,

@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
-using Briremex.Api.Common;
+using Briremex.Api.Infrastructure;
 using Briremex.Api.Domain;
-using Briremex.Data;
+using Briremex.Api.Data;
 
 namespace Briremex.Api.Features;
 
@@ -19,6 +19,8 @@ public record RenumberInput(
 
 public record RenumberChange(Guid Id, string? OldNumber, string? NewNumber, DateOnly IssueDate);
 
+// RenumberResultDto stands twice: the copy beside the logic (Renumbering.cs) is built; this one stays out.
+/*
 public record RenumberResultDto(
     bool DryRun,
     string SeriesCode,
@@ -33,3 +35,4 @@ public record RenumberResultDto(
     int OffsetLines,
     int LinkedDocuments
 );
+*/

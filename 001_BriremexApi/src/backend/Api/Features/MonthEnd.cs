@@ -37,7 +37,7 @@ public record SettleResultDto(int Entries, int Documents, decimal Total, List<Se
 public record PayDocumentsInput(
     List<Guid> DocumentIds,
     DateOnly Date,
-    PaymentMethod Method = PaymentMethod.BankTransfer);
+    PaymentMethod Method = PaymentMethod.Transfer);
 
 /// <summary>Bulk payment failure (by document).</summary>
 public record PayFailure(Guid Id, string Number, string Error);

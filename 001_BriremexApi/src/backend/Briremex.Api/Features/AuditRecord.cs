@@ -1,6 +1,5 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using Briremex.Data;
 
 namespace Briremex.Api.Features;
 

@@ -130,7 +130,7 @@ public static partial class CompanyData
         // Souhrn výmazu jde do auditu.
         var summary = counts.ToDictionary(kv => kv.Key, kv => kv.Value.ToString(CultureInfo.InvariantCulture));
         summary["OrganizationId"] = company?.OrganizationId?.ToString();
-        if (db.Audit("CompanyDelete", "Company", companyId.ToString(), company?.Name, summary) != null) await db.SaveChangesAsync();
+        if (db.Audit("CompanyDelete", "Company", companyId.ToString(), company?.Name, summary, null) != null) await db.SaveChangesAsync();
 
         if (tx != null) await tx.CommitAsync();
 

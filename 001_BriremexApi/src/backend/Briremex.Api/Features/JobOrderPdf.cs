@@ -21,7 +21,7 @@ public static class JobOrderPdf
 
     // ---- Zákazkový list (potvrdenie o prijatí do opravy) ----
     public static byte[] RenderOrder(JobOrder x, Company company, Partner? partner)
-        => Document.Create(c => c.Page(page =>
+        => QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4);
             page.Margin(36);
@@ -56,7 +56,7 @@ public static class JobOrderPdf
     {
         var lines = x.Lines.OrderBy(l => l.LineNo).ToList();
         var vat = JobOrders.VatSummary(lines);
-        return Document.Create(c => c.Page(page =>
+        return QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4);
             page.Margin(36);

@@ -25,15 +25,15 @@ public static class OffsetAgreementEndpoints
     [
         DocumentType.Invoice,            // pohľadávka
         DocumentType.CreditNote,         // záväzok
-        DocumentType.IncomingInvoice,    // záväzok
-        DocumentType.IncomingCreditNote, // pohľadávka
+        DocumentType.ReceivedInvoice,    // záväzok
+        DocumentType.ReceivedCreditNote, // pohľadávka
     ];
 
     /// <summary><c>Debit</c> pri pohľadávke, <c>Credit</c> pri záväzku, <c>null</c> ak do dohody nepatrí.</summary>
     public static OffsetSide? SideOf(DocumentType t) => t switch
     {
-        DocumentType.Invoice or DocumentType.IncomingCreditNote => OffsetSide.Debit,
-        DocumentType.CreditNote or DocumentType.IncomingInvoice => OffsetSide.Credit,
+        DocumentType.Invoice or DocumentType.ReceivedCreditNote => OffsetSide.Receivable,
+        DocumentType.CreditNote or DocumentType.ReceivedInvoice => OffsetSide.Payable,
         _ => null,
     };
 
@@ -184,10 +184,10 @@ public static class OffsetAgreementEndpoints
 
         return new OffsetCandidatesDto(
             partnerId, partner.Name,
-            items.Where(d => d.Side == OffsetSide.Debit).ToList(),
-            items.Where(d => d.Side == OffsetSide.Credit).ToList(),
-            Money.R2(items.Where(d => d.Side == OffsetSide.Debit).Sum(d => d.Outstanding)),
-            Money.R2(items.Where(d => d.Side == OffsetSide.Credit).Sum(d => d.Outstanding)));
+            items.Where(d => d.Side == OffsetSide.Receivable).ToList(),
+            items.Where(d => d.Side == OffsetSide.Payable).ToList(),
+            Money.R2(items.Where(d => d.Side == OffsetSide.Receivable).Sum(d => d.Outstanding)),
+            Money.R2(items.Where(d => d.Side == OffsetSide.Payable).Sum(d => d.Outstanding)));
     }
 
     /// <summary>Nezaplatený zostatok dokladu.</summary>
@@ -272,11 +272,11 @@ public static class OffsetAgreementEndpoints
     /// </summary>
     public static decimal Allocate(List<OffsetAgreementLine> lines)
     {
-        var debit = lines.Where(l => l.Side == OffsetSide.Debit).Sum(l => l.Amount);
-        var credit = lines.Where(l => l.Side == OffsetSide.Credit).Sum(l => l.Amount);
+        var debit = lines.Where(l => l.Side == OffsetSide.Receivable).Sum(l => l.Amount);
+        var credit = lines.Where(l => l.Side == OffsetSide.Payable).Sum(l => l.Amount);
         var total = Money.R2(Math.Min(debit, credit));
 
-        foreach (var side in new[] { OffsetSide.Debit, OffsetSide.Credit })
+        foreach (var side in new[] { OffsetSide.Receivable, OffsetSide.Payable })
         {
             var remaining = total;
             foreach (var l in lines.Where(l => l.Side == side)
@@ -328,7 +328,7 @@ public static class OffsetAgreementEndpoints
             // na strane Dal, záväzky na strane Má dať.
             var account = d.Type is DocumentType.Invoice or DocumentType.CreditNote
                 ? rule.ReceivableAccount : rule.PayableAccount;
-            var debit = d.Type is DocumentType.CreditNote or DocumentType.IncomingInvoice;
+            var debit = d.Type is DocumentType.CreditNote or DocumentType.ReceivedInvoice;
             var eur = Money.ToEur(l.Amount, d.Currency, d.ExchangeRate);
             lines.Add(DocumentService.Line(account, debit ? eur : 0, debit ? 0 : eur,
                 d.PartnerId, "Zápočet " + d.Number));
@@ -442,8 +442,8 @@ public static class OffsetAgreementEndpoints
             .ThenBy(l => l.DocumentNumber).ToList();
         return new OffsetAgreementDto(a.Id, a.Number, a.Date, a.PartnerId, a.PartnerName, a.Note,
             a.Status, a.Total,
-            Money.R2(lines.Where(l => l.Side == OffsetSide.Debit).Sum(l => l.Amount)),
-            Money.R2(lines.Where(l => l.Side == OffsetSide.Credit).Sum(l => l.Amount)),
+            Money.R2(lines.Where(l => l.Side == OffsetSide.Receivable).Sum(l => l.Amount)),
+            Money.R2(lines.Where(l => l.Side == OffsetSide.Payable).Sum(l => l.Amount)),
             a.JournalEntryId, a.CreatedAt,
             includeLines ? lines.Select(l => new OffsetLineDto(l.Id, l.DocumentId, l.DocumentNumber,
                 l.DocumentType, l.Side, l.DueDate, l.Outstanding, l.Amount)).ToList() : []);

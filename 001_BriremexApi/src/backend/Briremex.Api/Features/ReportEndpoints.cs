@@ -97,7 +97,7 @@ public static partial class ReportEndpoints
                 else output.Add(row);
             }
             output = output.OrderByDescending(x => x.Rate).ToList();
-            var input = VatLines(docs.Where(d => !DocumentService.IsIssued(d.Type) && d.Type != DocumentType.BankFee && d.Type != DocumentType.PettyCashReceipt));
+            var input = VatLines(docs.Where(d => !DocumentService.IsIssued(d.Type) && d.Type != DocumentType.BankStatement && d.Type != DocumentType.CashReceipt));
             var outputVat = output.Sum(x => x.Vat);
             var inputVat = input.Sum(x => x.Vat);
             return Results.Ok(new { output, input, outputVat, inputVat, payable = outputVat - inputVat, from, to });
@@ -282,10 +282,10 @@ public static partial class ReportEndpoints
                 receivedMonth = receivedMonth.Count,
                 receivedMonthSum = R2(receivedMonth.Sum(d => InEur(d, d.TotalNet))),
                 drafts = docs.Count(d => d.Status == DocumentStatus.Draft
-                    && (d.Type == DocumentType.Invoice || d.Type == DocumentType.ReceivedInvoice || d.Type == DocumentType.ProformaInvoice
+                    && (d.Type == DocumentType.Invoice || d.Type == DocumentType.ReceivedInvoice || d.Type == DocumentType.IssuedProforma
                         || d.Type == DocumentType.CreditNote || d.Type == DocumentType.ReceivedCreditNote)),
                 openQuotes = docs.Count(d => d.Type == DocumentType.Quote && IsOpen(d)),
-                openOrders = docs.Count(d => d.Type == DocumentType.Order && IsOpen(d)),
+                openOrders = docs.Count(d => d.Type == DocumentType.OrderReceived && IsOpen(d)),
             },
             cash,
             banks,
@@ -400,6 +400,6 @@ public static partial class ReportEndpoints
         Money.ToEur(d.TotalGross - d.PaidAmount, d.Currency, d.ExchangeRate);
 
     internal static bool IsOpen(Document d) =>
-        (d.Status == DocumentStatus.Draft || d.Status == DocumentStatus.Open)
+        (d.Status == DocumentStatus.Draft || d.Status == DocumentStatus.Issued)
         && d.ConvertedToId == null;
 }

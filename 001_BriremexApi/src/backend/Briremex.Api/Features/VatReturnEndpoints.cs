@@ -416,7 +416,7 @@ public static class VatReturnEndpoints
         DateOnly from, DateOnly to)
     {
         var docs = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
-            .Where(d => d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.IssuedCreditNote || d.Type == DocumentType.IssuedAdvance).ToListAsync();
+            .Where(d => d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.IssuedCreditNote || d.Type == DocumentType.IssuedProforma).ToListAsync();
         var stockIds = Vat.VatSumTypes.StockIdsForDefault(docs);
         var stock = stockIds.Count == 0 ? new Dictionary<Guid, StockItem>()
             : await db.StockItems.Where(s => stockIds.Contains(s.Id)).ToDictionaryAsync(s => s.Id);
@@ -436,7 +436,7 @@ public static class VatReturnEndpoints
                     // Bez typu sumy: zdaniteľné dodanie, ak má sadzbu dane
                     if (i.VatRate > 0) supplies += eur;
                 }
-                else if (effective.Side == Vat.SumTypeSide.A && effective.Role == Vat.SumTypeRole.Tax && effective.Code != "V")
+                else if (effective.Side == Vat.SumTypeSide.Output && effective.Role == Vat.SumTypeRole.Base && effective.Code != "V")
                 {
                     // Oslobodené dodania (13, 13o) idú len do menovateľa
                     if (effective.Code is "13" or "13o") rightOfDeduction += eur;
@@ -449,7 +449,8 @@ public static class VatReturnEndpoints
 
     private static async Task<(Vat.VatReturnRows Rows, int Count)> BuildRowsAsync(DateOnly from, DateOnly to, AppDbContext db, Vat.VatStatus status)
     {
-        var c = await VatClosingEndpoints.ReturnDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
+        var c = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
+            .Where(d => !d.VatOnPayment && d.PaysDocumentId == null)
             .ToListAsync();
         // Zálohy, DPH pri platbe a splátky sa hlásia ako samostatné riadky
         var instalments = await InstalmentPlanEndpoints.VatRowsAsync(db, from, to);
@@ -460,7 +461,7 @@ public static class VatReturnEndpoints
         var stock = stockIds.Count == 0 ? new Dictionary<Guid, StockItem>()
             : await db.StockItems.Where(s => stockIds.Contains(s.Id)).ToDictionaryAsync(s => s.Id);
         var issuedInvoices = c.Where(d => DocumentService.IsIssued(d.Type) && d.Type != DocumentType.IssuedProforma).ToList();
-        var payableDocuments = c.Where(d => DocumentService.IsPayable(d.Type) || d.Type == DocumentType.ReceivedAdvance).ToList();
+        var payableDocuments = c.Where(d => DocumentService.IsPayable(d.Type) || d.Type == DocumentType.ReceivedProforma).ToList();
         var rows = new Vat.VatReturnRows();
         var applyByRate = status.BooksVat;
 

@@ -19,8 +19,8 @@ public sealed partial class DemoRealisticSeeder
 
         private Project NewProject((string Name, int Customer) z, int i) => new()
         {
-            CompanyId = afcm.Id,
-            Code = $"Z-{afco}-{i + 1:00}",
+            CompanyId = def.Id,
+            Code = $"Z-{year}-{i + 1:00}",
             Name = z.Name,
             PartnerId = customers[z.Customer].Id,
             DateFrom = D(1, 10)
@@ -28,7 +28,7 @@ public sealed partial class DemoRealisticSeeder
 
         private CostCenter NewCostCenter(string name, int i) => new()
         {
-            CompanyId = afcm.Id,
+            CompanyId = def.Id,
             Code = $"S{i + 1}",
             Name = name
         };
@@ -43,7 +43,7 @@ public sealed partial class DemoRealisticSeeder
             params DocumentItemDto[] lines) => new(
                 t, null, partner.Id, date, date.AddDays(30), date, date, "EUR", 1m,
                 null, null, null, orderNo, note, null, null,
-                PaymentMethod.BankTransfer, [.. lines],
+                PaymentMethod.Transfer, [.. lines],
                 null, null, null, false, null, null, null, null, null,
                 false, false, null, null, false, null,
                 null, null, null, null, null, null, null, false);
@@ -54,9 +54,9 @@ public sealed partial class DemoRealisticSeeder
         {
             try
             {
-                var overdue = await afcj.Documents.Include(d => d.Payments)
+                var overdue = await db.Documents.Include(d => d.Payments)
                     .Where(d => d.Type == DocumentType.Invoice && d.DueDate < today
-                        && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.PartiallyPaid))
+                        && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted))
                     .ToListAsync();
 
                 var groups = overdue.Where(d => d.TotalGross - d.PaidAmount > 0.004m && d.PartnerId != null)
@@ -68,12 +68,12 @@ public sealed partial class DemoRealisticSeeder
                     var level = closed.Count > 0 ? 2 : 1;
                     var reminder = new Reminder
                     {
-                        CompanyId = afcm.Id, PartnerId = first.PartnerId!.Value,
+                        CompanyId = def.Id, PartnerId = first.PartnerId!.Value,
                         PartnerName = first.PartnerName ?? "",
                         Level = level,
                         Date = today.AddDays(-rnd.Next(1, 6)),
                         DueDate = today.AddDays(7),
-                        Number = await afck.NextNumberAsync(DocumentType.Reminder, afco),
+                        Number = await documents.NextNumberAsync(DocumentType.Reminder, year),
                         SentAt = DateTime.UtcNow.AddDays(-2)
                     };
                     foreach (var d in grp)
@@ -84,12 +84,12 @@ public sealed partial class DemoRealisticSeeder
                             DaysOverdue = today.DayNumber - d.DueDate!.Value.DayNumber, Interest = 0
                         });
                     reminder.Total = reminder.Documents.Sum(d => d.Outstanding);
-                    afcj.Reminders.Add(reminder);
+                    db.Reminders.Add(reminder);
                 }
 
-                var payables = await afcj.Documents.Include(d => d.Payments)
+                var payables = await db.Documents.Include(d => d.Payments)
                     .Where(d => d.Type == DocumentType.ReceivedInvoice && (d.Status == DocumentStatus.Issued
-                        || d.Status == DocumentStatus.PartiallyPaid))
+                        || d.Status == DocumentStatus.Posted))
                     .ToListAsync();
                 var unpaid = payables.Where(d => d.TotalGross - d.PaidAmount > 0.004m)
                     .OrderBy(d => d.DueDate).Take(8).ToList();
@@ -97,8 +97,8 @@ public sealed partial class DemoRealisticSeeder
                 {
                     var o = new PaymentOrder
                     {
-                        CompanyId = afcm.Id, BankAccountId = acc.Id,
-                        Number = await afck.NextNumberAsync(DocumentType.PaymentOrder, afco),
+                        CompanyId = def.Id, BankAccountId = acc.Id,
+                        Number = await documents.NextNumberAsync(DocumentType.PaymentOrder, year),
                         Date = today, DueDate = today.AddDays(2),
                         Note = "Úhrady dodávateľov – tento týždeň"
                     };
@@ -113,7 +113,7 @@ public sealed partial class DemoRealisticSeeder
                             VariableSymbol = d.VariableSymbol, ConstantSymbol = "0308",
                             Message = d.ExternalNumber ?? d.Number
                         });
-                    afcj.PaymentOrders.Add(o);
+                    db.PaymentOrders.Add(o);
                 }
 
                 var assets = new[]
@@ -122,21 +122,21 @@ public sealed partial class DemoRealisticSeeder
                     ("Tlačiareň laserová", 259m, "Kancelária"), ("Kávovar", 219m, "Kuchynka")
                 };
                 for (var i = 0; i < (doubleEntry ? 4 : 2); i++)
-                    afcj.SmallAssets.Add(new SmallAsset
+                    db.SmallAssets.Add(new SmallAsset
                     {
-                        CompanyId = afcm.Id, InventoryNumber = $"K{i + 1:0000}", Name = assets[i].Item1,
+                        CompanyId = def.Id, InventoryNumber = $"K{i + 1:0000}", Name = assets[i].Item1,
                         AcquisitionDate = D(1, 10 + i), Price = assets[i].Item2, Quantity = 1, Location = assets[i].Item3
                     });
 
-                if (afcn.VehiclePlate is not null)
+                if (profile.VehiclePlate is not null)
                 {
                     var vehicle = new Vehicle
                     {
-                        CompanyId = afcm.Id, Plate = afcn.VehiclePlate, Brand = "Firemné vozidlo",
-                        Model = afcn.VehicleName, FuelType = FuelType.Diesel, ConsumptionPer100Km = 7.2m,
+                        CompanyId = def.Id, Plate = profile.VehiclePlate, Brand = "Firemné vozidlo",
+                        Model = profile.VehicleName, FuelType = FuelType.Diesel, ConsumptionPer100Km = 7.2m,
                         IsCompanyCar = true, OdometerStart = 61200
                     };
-                    afcj.Vehicles.Add(vehicle);
+                    db.Vehicles.Add(vehicle);
                     var odo = 61200m;
                     for (var mth = 1; mth <= Months; mth++)
                     {
@@ -144,10 +144,10 @@ public sealed partial class DemoRealisticSeeder
                         if (d is null)
                             break;
                         var km = rnd.Next(60, 320);
-                        afcj.TripLogs.Add(new TripLog
+                        db.TripLogs.Add(new TripLog
                         {
-                            CompanyId = afcm.Id, VehicleId = vehicle.Id, Date = d.Value,
-                            FromPlace = afcm.City, ToPlace = Pick(afcn.Customers).City,
+                            CompanyId = def.Id, VehicleId = vehicle.Id, Date = d.Value,
+                            FromPlace = def.City, ToPlace = Pick(profile.Customers).City,
                             Purpose = "Služobná cesta – zákazník", DistanceKm = km,
                             OdometerStart = odo, OdometerEnd = odo + km
                         });
@@ -155,40 +155,40 @@ public sealed partial class DemoRealisticSeeder
                     }
                 }
 
-                await afcj.SaveChangesAsync();
+                await db.SaveChangesAsync();
 
-                if (afcn.Extras)
+                if (profile.Extras)
                     await CommercialAsync();
             }
             catch (Exception ex)
             {
-                afcp?.LogWarning(ex, "Demo {Key}: doplnkové evidencie sa nepodarilo založiť", afcm.Key);
+                logger?.LogWarning(ex, "Demo {Key}: doplnkové evidencie sa nepodarilo založiť", def.Key);
             }
         }
 
         /// <summary>Cenová ponuka → objednávka (konverzný reťazec) → dodací list → rozpracovaná ponuka.</summary>
         private async Task CommercialAsync()
         {
-            var revenues = afcn.Revenues.Where(x => x.Stock is null).Take(2).ToList();
+            var revenues = profile.Revenues.Where(x => x.Stock is null).Take(2).ToList();
             var cust = customers[0];
             var lines = revenues.Select((x, i) => LineOf(x, i + 1)).ToArray();
-            var quote = await afck.CreateAsync(Input(DocumentType.Quote, cust, today.AddDays(-24), null, "Cenová ponuka platí 30 dní.", lines));
-            await afck.IssueAsync(quote);
-            var order = await afck.CreateAsync(Input(DocumentType.Order, cust, today.AddDays(-19),
-                $"OBJ-{afco}-{rnd.Next(100, 999)}", "Objednávka podľa cenovej ponuky " + quote.Number + ".", lines));
-            await afck.IssueAsync(order);
+            var quote = await documents.CreateAsync(Input(DocumentType.Quote, cust, today.AddDays(-24), null, "Cenová ponuka platí 30 dní.", lines));
+            await documents.IssueAsync(quote);
+            var order = await documents.CreateAsync(Input(DocumentType.OrderReceived, cust, today.AddDays(-19),
+                $"OBJ-{year}-{rnd.Next(100, 999)}", "Objednávka podľa cenovej ponuky " + quote.Number + ".", lines));
+            await documents.IssueAsync(order);
             quote.ConvertedToId = order.Id;
             quote.ConvertedToNumber = order.Number;
 
-            var dispatch = await afck.CreateAsync(Input(DocumentType.DispatchNote, cust, today.AddDays(-12),
+            var dispatch = await documents.CreateAsync(Input(DocumentType.DeliveryNote, cust, today.AddDays(-12),
                 order.OrderNumber, "Dodané v celom rozsahu.", lines));
-            await afck.IssueAsync(dispatch);
+            await documents.IssueAsync(dispatch);
             order.ConvertedToId = dispatch.Id;
             order.ConvertedToNumber = dispatch.Number;
 
-            await afck.CreateAsync(Input(DocumentType.Quote, customers[Math.Min(1, customers.Count - 1)],
+            await documents.CreateAsync(Input(DocumentType.Quote, customers[Math.Min(1, customers.Count - 1)],
                 today.AddDays(-2), null, "Rozpracovaná ponuka.", LineOf(revenues[0], 1)));
-            await afcj.SaveChangesAsync();
+            await db.SaveChangesAsync();
         }
     }
 }

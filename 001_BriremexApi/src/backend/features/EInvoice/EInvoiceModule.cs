@@ -35,7 +35,7 @@ public sealed class EInvoiceModule : IEndpointModule
                 .Select(x => new { x.FileName, x.CreatedAt }).FirstOrDefaultAsync();
             bool supports = UblExport.Supports(doc.Type) && problems.Count == 0;
             return Results.Ok(new EInvoiceInfoDto(supports, problems,
-                p != null, p?.FileName, p == null ? null : p.CreatedAt.Utc()));
+                p != null, p?.FileName, p == null ? null : Ekasa.Utc(p.CreatedAt)));
         })
         .WithSummary("Stav e-faktúry dokladu – či ho možno stiahnuť ako UBL, čo mu chýba a či má pôvodný súbor prijatej e-faktúry")
         .Produces<EInvoiceInfoDto>();
@@ -107,7 +107,7 @@ public sealed class EInvoiceModule : IEndpointModule
         var stock = stockIds.Count == 0 ? new Dictionary<Guid, StockItem>()
             : await db.StockItems.Where(s => stockIds.Contains(s.Id)).ToDictionaryAsync(s => s.Id);
 
-        var advances = doc.Items.Any(i => i.Type == DocItemType.Advance)
+        var advances = doc.Items.Any(i => i.AdvanceDocumentId != null)
             ? (await DocumentService.DeductedAdvancesAsync(db, doc)).Select(a => a.Number).ToList()
             : new List<string>();
 

@@ -30,7 +30,7 @@ public static class TextImportRunner
 
         // Zálohové faktúry idú prvé, dobropisy posledné, ostatné doklady medzi nimi.
         var order = prepared.Documents.Where(p => p.IsNew)
-            .OrderBy(p => p.Plan.Type is DocumentType.AdvanceInvoice or DocumentType.ReceivedAdvanceInvoice ? 0
+            .OrderBy(p => p.Plan.Type is DocumentType.AdvanceInvoice or DocumentType.ReceivedProforma ? 0
                        : p.Plan.Type is DocumentType.CreditNote or DocumentType.ReceivedCreditNote ? 2 : 1)
             .ThenBy(p => p.Document.IssueDate)
             .ThenBy(p => p.Plan.LineNo)
@@ -79,7 +79,7 @@ public static class TextImportRunner
                     var originalType = doc.Type == DocumentType.CreditNote
                         ? DocumentType.Invoice : DocumentType.ReceivedInvoice;
                     var hit = await db.Documents.Where(x => x.Type == originalType
-                            && x.Number == cn && x.Status != DocumentStatus.Deleted)
+                            && x.Number == cn && x.Status != DocumentStatus.Cancelled)
                         .Select(x => (Guid?)x.Id).FirstOrDefaultAsync();
                     doc.CreditedDocumentId = hit;
                     if (doc.CreditedDocumentId is null)
@@ -95,14 +95,14 @@ public static class TextImportRunner
                 {
                     try
                     {
-                        await svc.PostAsync(doc, manual: false);
+                        await svc.PostAsync(doc);
                         posted++;
                     }
                     catch (ApiException ex)
                     {
                         throw new ApiException(ex.Status, ex.Title,
                             $"Doklad {doc.Number}: {ex.Detail ?? ex.Title}",
-                            ex.Errors, ex.Code ?? "import_posting_failed");
+                            ex.Errors is null ? null : new(ex.Errors), ex.Code ?? "import_posting_failed");
                     }
                 }
                 createdDocuments.Add(new(doc.Id, doc.Type, doc.Number, postAfterImport));
@@ -165,7 +165,7 @@ public static class TextImportRunner
                 $"Doklady {string.Join(", ", collisions.Take(5))}" +
                 (collisions.Count > 5 ? $" a ďalšie ({collisions.Count})" : "") +
                 " už v databáze sú – súbor zrejme naimportoval súbežný beh. Spustite analýzu znova.",
-                code: "import_duplicate_number");
+                errorCode: "import_duplicate_number");
     }
 
     private static async Task<int> PaymentsAsync(
@@ -199,7 +199,7 @@ public static class TextImportRunner
                 else
                     foreach (var (p, pay) in pair)
                         await svc.AddPaymentAsync(p.Document, new PaymentInput(date, pay.Amount, PaymentMethod.Offset, null, null),
-                            bypassClosedPeriod: true, number: g.Key, counterAccount: null);
+                            bankStatementNumber: g.Key, moneyAccountOverride: null);
                 count += 2;
             }
             catch (ApiException ex)
@@ -228,13 +228,13 @@ public static class TextImportRunner
                             || await db.Documents.AnyAsync(x =>
                                    (p.AdvanceRecordId != null && x.ImportKey == p.AdvanceRecordId)
                                 || (p.Number != null && x.Number == p.Number
-                                    && (x.Type == DocumentType.AdvanceInvoice || x.Type == DocumentType.ReceivedAdvanceInvoice)));
+                                    && (x.Type == DocumentType.AdvanceInvoice || x.Type == DocumentType.ReceivedProforma)));
                         if (!hasAdvance)
                             issues.Add(new("warning", "import_advance_not_found",
                                 $"Doklad {doc.Number}: preddavková faktúra {p.Number ?? p.AdvanceRecordId} zápočtu nie je v súbore ani v databáze – zápočet sa zaúčtuje z účtu {p.MoneyAccount} bez väzby.",
                                 p.LineNo, doc.Number));
                         await svc.AddPaymentAsync(doc, new PaymentInput(date, p.Amount, PaymentMethod.Offset, null, null),
-                            bypassClosedPeriod: true, number: p.Number, counterAccount: p.MoneyAccount);
+                            bankStatementNumber: p.Number, moneyAccountOverride: p.MoneyAccount);
                     }
                     else if (p.Source == EudPaymentSource.OffsetInternal)
                     {
@@ -242,12 +242,12 @@ public static class TextImportRunner
                             $"Doklad {doc.Number}: zápočet {p.Number} nemá v súbore protistranu – úhrada Zápočet sa zaúčtuje len na tomto doklade ({p.CounterAccount ?? doc.CounterAccount ?? "311"}).",
                             p.LineNo, doc.Number));
                         await svc.AddPaymentAsync(doc, new PaymentInput(date, p.Amount, PaymentMethod.Offset, null, null),
-                            bypassClosedPeriod: true, number: p.Number, counterAccount: p.CounterAccount ?? doc.CounterAccount);
+                            bankStatementNumber: p.Number, moneyAccountOverride: p.CounterAccount ?? doc.CounterAccount);
                     }
                     else
                     {
                         await svc.AddPaymentAsync(doc, new PaymentInput(date, p.Amount, p.Method, null, null),
-                            bypassClosedPeriod: false, number: p.Number, counterAccount: p.MoneyAccount);
+                            bankStatementNumber: p.Number, moneyAccountOverride: p.MoneyAccount);
                     }
                     count++;
                 }

@@ -5,9 +5,9 @@ namespace Briremex.Api.Features.Vat;
 
 public static class VatPeriods
 {
-    public static int MonthsOf(VatPeriod period) => period == VatPeriod.Quarter ? 3 : 1;
+    public static int MonthsOf(VatPeriod period) => period == VatPeriod.Quarterly ? 3 : 1;
 
-    public static DateOnly StartOf(VatPeriod period, DateOnly date) => period == VatPeriod.Quarter
+    public static DateOnly StartOf(VatPeriod period, DateOnly date) => period == VatPeriod.Quarterly
         ? new DateOnly(date.Year, (date.Month - 1) / 3 * 3 + 1, 1)
         : new DateOnly(date.Year, date.Month, 1);
 
@@ -27,7 +27,7 @@ public static class VatPeriods
     public static bool IsWholePeriod(VatPeriod period, DateOnly from, DateOnly to)
         => from == StartOf(period, from) && StartingAt(period, from).to == to;
 
-    public static string Label(VatPeriod period, DateOnly from) => period == VatPeriod.Quarter
+    public static string Label(VatPeriod period, DateOnly from) => period == VatPeriod.Quarterly
         ? $"{from.Year}-Q{(from.Month - 1) / 3 + 1}"
         : $"{from.Year}-{from.Month:00}";
 
@@ -44,7 +44,7 @@ public static class VatPeriods
             t, @"^(\d{4})-?Q([1-4])$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         if (q.Success)
         {
-            range = StartingAt(VatPeriod.Quarter, new DateOnly(
+            range = StartingAt(VatPeriod.Quarterly, new DateOnly(
                 int.Parse(q.Groups[1].Value), (int.Parse(q.Groups[2].Value) - 1) * 3 + 1, 1));
             return true;
         }
@@ -53,7 +53,7 @@ public static class VatPeriods
         var m = System.Text.RegularExpressions.Regex.Match(t, @"^(\d{4})-(\d{1,2})$");
         if (m.Success && int.Parse(m.Groups[2].Value) is >= 1 and <= 12)
         {
-            range = StartingAt(VatPeriod.Month, new DateOnly(
+            range = StartingAt(VatPeriod.Monthly, new DateOnly(
                 int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), 1));
             return true;
         }
@@ -72,5 +72,5 @@ public static class VatPeriods
     }
 
     public static async Task<VatPeriod> OfCompanyAsync(AppDbContext db, Guid companyId)
-        => (await db.Companies.FindAsync(companyId))?.VatPeriod ?? VatPeriod.Month;
+        => (await db.Companies.FindAsync(companyId))?.VatPeriod ?? VatPeriod.Monthly;
 }

@@ -69,7 +69,7 @@ public static class VatPolicy
 
     public static VatStatus Of(Company c) => Of(c.IsVatPayer, c.VatRegistration, c.AccountingSystem) with { Coefficient = c.VatCoefficient };
 
-    public static VatStatus Of(bool isVatPayer, string? registration, AccountingSystem accountingSystem = AccountingSystem.Double)
+    public static VatStatus Of(bool isVatPayer, string? registration, AccountingSystem accountingSystem = AccountingSystem.DoubleEntry)
     {
         var r = registration?.Trim();
         // Neplatiteľ nemôže byť § 4; dobrovoľnú registráciu (§ 7, § 7a) môže mať ale aj on.
@@ -77,7 +77,7 @@ public static class VatPolicy
         var status = isVatPayer
             ? new VatStatus(true, voluntary ? r! : RegistrationPayer)
             : new VatStatus(false, voluntary ? r : null);
-        return status with { SingleEntry = accountingSystem == AccountingSystem.Single };
+        return status with { SingleEntry = accountingSystem == AccountingSystem.SingleEntry };
     }
 
     public static async Task<VatStatus> OfAsync(AppDbContext db, Guid companyId)

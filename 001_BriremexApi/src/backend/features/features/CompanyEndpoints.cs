@@ -77,7 +77,7 @@ public static class CompanyEndpoints
                 : null;
             if (input.AccountingSystem is { } system)
             {
-                await OfflineLeases.LockCompany(db, co.Id);
+                await OfflineLeases.LockCompany(db, co.Id, default);
                 await db.Entry(co).ReloadAsync();                    // kontrola nad aktuálnym stavom
                 if (system != co.AccountingSystem) await RequireNoJournalAsync(db, co.Id);
             }
@@ -96,7 +96,7 @@ public static class CompanyEndpoints
         {
             await using var tx = await db.Database.BeginTransactionAsync();
             var co = await LoadAsync(db, me, id);
-            await OfflineLeases.LockCompany(db, id);
+            await OfflineLeases.LockCompany(db, id, default);
             await db.Entry(co).Collection(c => c.FiscalYears).LoadAsync();
             if (co.FiscalYears.Any(f => f.Year == input.Year))
                 throw ApiException.Conflict($"Účtovný rok {input.Year} už existuje.");
@@ -120,7 +120,7 @@ public static class CompanyEndpoints
             // Číselné rady nového roka sa prevezmú z predošlého roka; chýbajúci typ dostane predvolený rad.
             var previous = await db.NumberSeries.IgnoreQueryFilters()
                 .Where(s => s.CompanyId == id && s.Year == input.Year - 1).ToListAsync();
-            foreach (var t in Enum.GetValues<DocumentType>())
+            foreach (var t in Enum.GetValues<DocumentType>().Distinct())
             {
                 var series = previous.Where(s => s.DocumentType == t).ToList();
                 if (series.Count == 0)
@@ -199,7 +199,7 @@ public static class CompanyEndpoints
             var co = await LoadAsync(db, me, id, fiscalYears: true);
             var single = co.AccountingSystem == AccountingSystem.SingleEntry;
             await using var cashTx = single ? await db.Database.BeginTransactionAsync() : null;
-            if (single) await OfflineLeases.LockCompany(db, id);
+            if (single) await OfflineLeases.LockCompany(db, id, default);
             var fy = co.FiscalYears.FirstOrDefault(f => f.Id == fyId)
                 ?? throw ApiException.NotFound("Účtovný rok");
             if (single) await db.Entry(fy).ReloadAsync();
@@ -242,8 +242,8 @@ public static class CompanyEndpoints
                     cashTx = await db.Database.BeginTransactionAsync();
                 if (single)
                 {
-                    await OfflineLeases.LockCompany(db, id);
-                    var missing = await RegisterFx.Missing(db, id, fy.To);
+                    await OfflineLeases.LockCompany(db, id, default);
+                    var missing = await RegisterFx.Missing(db, id, fy.To, default);
                     if (missing.Count > 0)
                         throw ApiException.Conflict(string.Join(" ", missing), "cash_journal_incomplete");
                 }
@@ -486,8 +486,8 @@ public static class CompanyEndpoints
         c.AutoPostOnIssue = Math.Clamp(i.AutoPostOnIssue, 0, 2);
         c.Signature = N(i.Signature);
         if (i.IntrastatEnabled is { } intra) c.IntrastatEnabled = intra;
-        if (i.IntrastatArrivalThreshold is { } inThr) c.IntrastatArrivalThreshold = Math.Max(0m, inThr.R2());
-        if (i.IntrastatDispatchThreshold is { } outThr) c.IntrastatDispatchThreshold = Math.Max(0m, outThr.R2());
+        if (i.IntrastatArrivalThreshold is { } inThr) c.IntrastatArrivalThreshold = Math.Max(0m, Money.R2(inThr));
+        if (i.IntrastatDispatchThreshold is { } outThr) c.IntrastatDispatchThreshold = Math.Max(0m, Money.R2(outThr));
         if (i.AccountingSystem is { } accSystem) c.AccountingSystem = accSystem;
         // #185 – rola pre zmenu sa overuje v endpointe (RequireModuleRole).
         if (i.PayrollEnabled is { } wantsPayroll) c.PayrollEnabled = wantsPayroll;

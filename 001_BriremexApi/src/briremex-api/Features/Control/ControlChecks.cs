@@ -17,7 +17,7 @@ public static partial class ControlChecks
             {
                 var end = new DateOnly(day.Date.Year, day.Date.Month, DateTime.DaysInMonth(day.Date.Year, day.Date.Month));
                 var route = $"/cash/book?from={new DateOnly(day.Date.Year, day.Date.Month, 1):yyyy-MM-dd}&to={end:yyyy-MM-dd}{(grp.Key is { } k ? $"&register={k}" : "")}";
-                yield return F("CASH_NEGATIVE_BALANCE", ControlSeverity.Critical, "EUD", "CashRegister",
+                yield return F("CASH_NEGATIVE_BALANCE", ControlSeverity.Error, "EUD", "CashRegister",
                     StableId(new[] { "CASH_NEGATIVE_BALANCE", grp.Key?.ToString() ?? "", day.Date.ToString("O") }), day.LastDocumentNumber,
                     "Záporný zostatok pokladnice",
                     $"{CashBook.Label(reg)}: po dokladoch z {D(day.Date)} je zostatok {CashBook.Format(day.Balance, reg)} (posledný doklad dňa {day.LastDocumentNumber}).",

@@ -13,7 +13,7 @@ public record JobOrderInput(
     string? ContactPhone = null,
     string? SerialNumber = null,
     decimal? EstimatedPrice = null,
-    JobOrderStatus Status = JobOrderStatus.Draft,
+    JobOrderStatus Status = JobOrderStatus.Received,
     string? Resolution = null,
     DateOnly? CompletedAt = null,
     DateOnly? IssuedAt = null,

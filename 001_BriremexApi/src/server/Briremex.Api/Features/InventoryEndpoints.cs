@@ -84,7 +84,7 @@ public static class InventoryEndpoints
                 it.DetailsJson = d.Count == 0 ? null : JsonSerializer.Serialize(d);
             // Bez skutočného stavu ostáva položka nedokončená.
             it.State = input.State ?? (input.ActualBalance is null
-                ? InventoryItemState.Pending : InventoryItemState.Complete);
+                ? InventoryItemState.Pending : InventoryItemState.Done);
             await db.SaveChangesAsync();
             return Results.Ok(ToDto(x));
         });
@@ -111,7 +111,7 @@ public static class InventoryEndpoints
             var isPayable = acc.IsPayable(it.AccountNumber);
             if (!isReceivable && !isPayable)
                 throw ApiException.BadRequest($"Účet {it.AccountNumber} nie je saldokontný – podrobné členenie zadajte ručne.");
-            var type = isReceivable ? DocumentType.Issued : DocumentType.Received;
+            var type = isReceivable ? DocumentType.IssuedInvoice : DocumentType.ReceivedInvoice;
             // Neuhradený zostatok dokladov k dátumu inventarizácie.
             var rows = (await db.Documents.Include(d => d.Payments)
                     .Where(d => d.Type == type && d.Status != DocumentStatus.Cancelled
@@ -129,7 +129,7 @@ public static class InventoryEndpoints
                 .Where(d => d.Amount > 0.004m).OrderBy(d => d.DocumentNumber).ToList();
             it.DetailsJson = rows.Count == 0 ? null : JsonSerializer.Serialize(rows);
             it.ActualBalance = Money.R2(rows.Sum(d => d.Amount)) * (isPayable ? -1m : 1m);
-            it.State = InventoryItemState.Complete;
+            it.State = InventoryItemState.Done;
             await db.SaveChangesAsync();
             return Results.Ok(ToDto(x));
         });
@@ -211,7 +211,7 @@ public static class InventoryEndpoints
             else if (existing.BookBalance != val)
             {
                 existing.BookBalance = val;
-                if (existing.State == InventoryItemState.Complete) existing.State = InventoryItemState.Changed;
+                if (existing.State == InventoryItemState.Done) existing.State = InventoryItemState.Error;
                 changed++;
             }
         }
@@ -219,7 +219,7 @@ public static class InventoryEndpoints
         foreach (var it in x.Items.Where(i => !balances.ContainsKey(i.AccountNumber) && i.BookBalance != 0m))
         {
             it.BookBalance = 0m;
-            if (it.State == InventoryItemState.Complete) it.State = InventoryItemState.Changed;
+            if (it.State == InventoryItemState.Done) it.State = InventoryItemState.Error;
             changed++;
         }
         var no = 1;
@@ -245,15 +245,15 @@ public static class InventoryEndpoints
         x.Id, x.AsOf, x.Title, x.StartedAt, x.FinishedAt, x.Commission, x.ResponsiblePerson,
         x.Statement, x.Conclusion, x.OrderText, x.SumBySynthetic, x.IsClosed, x.CreatedAt,
         x.Items.OrderBy(i => i.LineNo).Select(ItemDto).ToList(),
-        x.Items.Count(i => i.State == InventoryItemState.Complete),
-        x.Items.Count(i => i.State == InventoryItemState.Changed),
+        x.Items.Count(i => i.State == InventoryItemState.Done),
+        x.Items.Count(i => i.State == InventoryItemState.Error),
         x.Items.Count(i => i.State == InventoryItemState.Pending),
         Money.R2(x.Items.Where(i => i.ActualBalance is not null).Sum(i => i.ActualBalance!.Value - i.BookBalance)));
 
     public static InventorySummaryDto Summary(Inventory x) => new(
         x.Id, x.AsOf, x.Title, x.IsClosed, x.Items.Count,
-        x.Items.Count(i => i.State == InventoryItemState.Complete),
-        x.Items.Count(i => i.State == InventoryItemState.Changed),
+        x.Items.Count(i => i.State == InventoryItemState.Done),
+        x.Items.Count(i => i.State == InventoryItemState.Error),
         Money.R2(x.Items.Where(i => i.ActualBalance is not null).Sum(i => i.ActualBalance!.Value - i.BookBalance)),
         x.CreatedAt);
 
@@ -325,8 +325,8 @@ public static class InventoryEndpoints
                         Cell(t, N(diff), true);
                         Cell(t, i.State switch
                         {
-                            InventoryItemState.Complete => "dokončená",
-                            InventoryItemState.Changed => "chybne zadaná",
+                            InventoryItemState.Done => "dokončená",
+                            InventoryItemState.Error => "chybne zadaná",
                             _ => "nedokončená",
                         });
                         if (detailed)

@@ -121,7 +121,7 @@ public static class ValuableEndpoints
             m.EmployeeName = string.IsNullOrWhiteSpace(input.EmployeeName) ? null : input.EmployeeName.Trim();
             m.CounterAccount = CounterAccount(input, type);
             m.Number = await db.ValuableMovements.Where(x => x.Date.Year == input.Date.Year).MaxAsync(x => (int?)x.Number) + 1 ?? 1;
-            if (input.Direction == ValuableDirection.Expense)
+            if (input.Direction == ValuableDirection.Out)
             {
                 var stock = await QuantityAsync(db, type.Id);
                 if (stock < m.Quantity)
@@ -153,7 +153,7 @@ public static class ValuableEndpoints
                     db.JournalEntries.Remove(entry);
                 }
             }
-            if (m.Direction == ValuableDirection.Income && await QuantityAsync(db, m.TypeId) - m.Quantity < 0)
+            if (m.Direction == ValuableDirection.In && await QuantityAsync(db, m.TypeId) - m.Quantity < 0)
                 throw ApiException.Conflict("Po zmazaní príjmu by bol stav ceniny záporný – najprv zmažte výdaje.");
             db.ValuableMovements.Remove(m);
             await db.SaveChangesAsync();
@@ -183,40 +183,40 @@ public static class ValuableEndpoints
     public static ValuableStockDto Stock(ValuableType t, IEnumerable<ValuableMovement> moves)
     {
         var ms = moves.ToList();
-        var inQty = ms.Where(m => m.Direction == ValuableDirection.Income).Sum(m => m.Quantity);
-        var outQty = ms.Where(m => m.Direction == ValuableDirection.Expense).Sum(m => m.Quantity);
-        var inVal = Money.R2(ms.Where(m => m.Direction == ValuableDirection.Income).Sum(m => m.Total));
-        var outVal = Money.R2(ms.Where(m => m.Direction == ValuableDirection.Expense).Sum(m => m.Total));
+        var inQty = ms.Where(m => m.Direction == ValuableDirection.In).Sum(m => m.Quantity);
+        var outQty = ms.Where(m => m.Direction == ValuableDirection.Out).Sum(m => m.Quantity);
+        var inVal = Money.R2(ms.Where(m => m.Direction == ValuableDirection.In).Sum(m => m.Total));
+        var outVal = Money.R2(ms.Where(m => m.Direction == ValuableDirection.Out).Sum(m => m.Total));
         return new ValuableStockDto(t.Id, t.Code, t.Name, t.NominalValue, t.Account,
             inQty, outQty, inQty - outQty, inVal, outVal, Money.R2(inVal - outVal));
     }
 
     private static async Task<decimal> QuantityAsync(AppDbContext db, Guid typeId)
     {
-        var ins = await db.ValuableMovements.Where(m => m.TypeId == typeId && m.Direction == ValuableDirection.Income).SumAsync(m => m.Quantity);
-        var outs = await db.ValuableMovements.Where(m => m.TypeId == typeId && m.Direction == ValuableDirection.Expense).SumAsync(m => m.Quantity);
+        var ins = await db.ValuableMovements.Where(m => m.TypeId == typeId && m.Direction == ValuableDirection.In).SumAsync(m => m.Quantity);
+        var outs = await db.ValuableMovements.Where(m => m.TypeId == typeId && m.Direction == ValuableDirection.Out).SumAsync(m => m.Quantity);
         return ins - outs;
     }
 
     public static async Task PostAsync(AppDbContext db, DocumentService docs, ValuableMovement m, ValuableType type)
     {
         await docs.EnsureOpenPeriodAsync(m.Date);
-        var label = $"{(m.Direction == ValuableDirection.Income ? "Príjem" : "Výdaj")} {type.Name} {m.Quantity:0.##} ks × {m.UnitValue:0.00}";
-        List<JournalLine> lines = m.Direction == ValuableDirection.Income
-            ? [DocumentService.Line(type.Account, m.Total, 0, partnerId: m.PartnerId, memo: label), DocumentService.Line(m.CounterAccount, 0, m.Total, partnerId: m.PartnerId, memo: label)]
-            : [DocumentService.Line(m.CounterAccount, m.Total, 0, memo: label), DocumentService.Line(type.Account, 0, m.Total, memo: label)];
+        var label = $"{(m.Direction == ValuableDirection.In ? "Príjem" : "Výdaj")} {type.Name} {m.Quantity:0.##} ks × {m.UnitValue:0.00}";
+        List<JournalLine> lines = m.Direction == ValuableDirection.In
+            ? [DocumentService.Line(type.Account, m.Total, 0, m.PartnerId, label), DocumentService.Line(m.CounterAccount, 0, m.Total, m.PartnerId, label)]
+            : [DocumentService.Line(m.CounterAccount, m.Total, 0, null, label), DocumentService.Line(type.Account, 0, m.Total, null, label)];
         await EnsureAccounts(db, m.CompanyId, lines);
-        var entry = await docs.CreateEntryAsync(m.Date, "Ceniny – " + label, lines, memo: $"{type.Code} {m.Text} {m.EmployeeName}", external: true);
+        var entry = await docs.CreateEntryAsync(m.Date, "Ceniny – " + label, lines, null, $"{type.Code} {m.Text} {m.EmployeeName}", true);
         m.JournalEntryId = entry.Id;
     }
 
     private static string DefaultText(ValuableDirection d, ValuableType t) =>
-        d == ValuableDirection.Income ? "Príjem – " + t.Name : "Výdaj – " + t.Name;
+        d == ValuableDirection.In ? "Príjem – " + t.Name : "Výdaj – " + t.Name;
 
     private static string CounterAccount(ValuableMovementInput i, ValuableType t)
     {
         var acc = i.CounterAccount?.Trim();
-        if (string.IsNullOrEmpty(acc)) return i.Direction == ValuableDirection.Income ? "211.000" : t.ExpenseAccount;
+        if (string.IsNullOrEmpty(acc)) return i.Direction == ValuableDirection.In ? "211.000" : t.ExpenseAccount;
         if (!IsAccount(acc)) throw ApiException.Validation(new() { ["counterAccount"] = ["Účet zadajte v tvare 211.000."] });
         return acc;
     }
@@ -287,6 +287,6 @@ public static class ValuableEndpoints
         '4' => acc.StartsWith("41") || acc.StartsWith("42") || acc.StartsWith("43") ? AccountType.Equity : AccountType.Liability,
         '6' => AccountType.Expense,
         '7' => AccountType.Revenue,
-        _ => AccountType.None,
+        _ => AccountType.Expense,
     };
 }

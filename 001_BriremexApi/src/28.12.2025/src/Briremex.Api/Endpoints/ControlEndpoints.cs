@@ -127,7 +127,7 @@ public static class ControlEndpoints
     public static async Task<ControlRun> RunAsync(AppDbContext db, Guid companyId,
         string runBy, DateOnly? from, DateOnly? to, string[]? codes)
     {
-        if (from is {} f && to is {} t && t < f)
+        if (from is {} fr && to is {} t && t < fr)
             throw ApiException.BadRequest("Obdobie do nemôže byť pred obdobím od.");
         var selected = codes?.Select(x => x.Trim().ToUpperInvariant()).Where(x => x.Length > 0).Distinct().ToArray();
         if (selected is { Length: > 0 })
@@ -257,7 +257,7 @@ public static class ControlEndpoints
         var warnings = findings.Count(f => f.Severity == ControlSeverity.Warning && !f.Ignored);
         var infos = findings.Count(f => f.Severity == ControlSeverity.Info && !f.Ignored);
 
-        return Document.Create(c => c.Page(page =>
+        return QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4.Landscape());
             page.Margin(30);

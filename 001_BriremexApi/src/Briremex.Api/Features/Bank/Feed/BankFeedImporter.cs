@@ -187,7 +187,7 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                         var postMessages = new List<string>();
                         await using var tx = await db.Database.BeginTransactionAsync(ct);
                         var afterPost = await BankEndpoints.PostAsync(
-                            db, docs, st.Id, postMessages, onlyLineId: line.Id);
+                            db, docs, st.Id, postMessages, onlyLine: line.Id);
                         await tx.CommitAsync(ct);
                         if (afterPost.Lines.Any(l => l.Id == line.Id
                             && l.Status == BankLineStatus.Posted))
@@ -284,7 +284,7 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                 CompanyId = companyId,
                 Number = number,
                 Name = "Bankové účty – " + Pretty(iban),
-                Type = AccountType.Analytic,
+                Type = AccountType.Asset,
                 IsAnalytic = true
             }));
         await db.SaveChangesAsync(ct);

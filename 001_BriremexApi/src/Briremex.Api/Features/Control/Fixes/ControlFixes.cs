@@ -159,7 +159,7 @@ public static class ControlFixes
 						$"Doklad {d.Number} už nemá splatnosť pred vystavením – nález je neaktuálny.");
 				var days = d.PartnerId is Guid pid
 					? (await db.Partners.Where(p => p.Id == pid)
-						.Select(p => p.DefaultDueDays).FirstOrDefaultAsync()) ?? 14
+						.Select(p => (int?)p.DefaultDueDays).FirstOrDefaultAsync()) ?? 14
 					: 14;
 				if (days <= 0) days = 14;
 				var before = $"splatnosť {D(d.DueDate!.Value)} (vystavenie {D(d.IssueDate)})";

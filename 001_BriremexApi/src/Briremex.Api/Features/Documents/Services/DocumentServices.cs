@@ -8,7 +8,7 @@ namespace Briremex.Api.Features.Documents;
 
 public partial class DocumentService
 {
-    public static async Task<List<AdvanceLinkDto>> AdvancesForProformaAndCorrectionAsync(AppDbContext db, Document d)
+    public static async Task<List<AdvanceLinkDto>> DeductedAdvancesAsync(AppDbContext db, Document d)
     {
         var groups = d.Items
             .Where(i => i.AdvanceDocumentId.HasValue)
@@ -43,22 +43,22 @@ public partial class DocumentService
                 x.Number,
                 x.IssueDate,
                 x.Status,
-                x.PaidAmount,
-                groups[x.Id]
+                groups[x.Id],
+                x.PaidAmount
             ))
             .OrderBy(a => a.IssueDate)
             .ThenBy(a => a.Number)
             .ToList();
     }
 
-    public static async Task<Dictionary<Guid, decimal>> SettledAdvancesAsync(
+    public static async Task<Dictionary<Guid, decimal>> DeductedAmountsAsync(
         AppDbContext db,
         IReadOnlyCollection<Guid> proformaIds,
         Guid? excludeDocumentId = null)
     {
         if (proformaIds.Count == 0) return new();
 
-        var query = db.Documents.Where(x => x.Status != DocumentStatus.Obsolete);
+        var query = db.Documents.Where(x => x.Status != DocumentStatus.Cancelled);
 
         if (excludeDocumentId.HasValue)
             query = query.Where(x => x.Id != excludeDocumentId.Value);
@@ -77,7 +77,7 @@ public partial class DocumentService
                 g => g.Key, g => Money.R2(g.Sum(r => Math.Abs(r.Gross)))
             );
 
-        foreach (var (pid, amt) in await SettledAdvancesAsync(db, proformaIds))
+        foreach (var (pid, amt) in await AlreadySettledAmounts(proformaIds, db))
             result[pid] = Money.R2(result.GetValueOrDefault(pid) + amt);
 
         return result;

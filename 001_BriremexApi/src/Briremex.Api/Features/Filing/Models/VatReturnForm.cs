@@ -16,7 +16,7 @@ public sealed record VatReturnFormHeader(
 /// <summary>The data behind one VAT-7 / VAT-7K form: header, every box row, and the
 /// conditions the filer asserts.</summary>
 public sealed record VatReturnForm(
-	VatReturnFormHeader Header, IReadOnlyDictionary<string, decimal> Rows, bool ConditionsMet)
+	VatReturnFormHeader Header, IReadOnlyDictionary<string, decimal> Rows, bool ConditionsMet = false)
 {
 	/// <summary>Line-for-line box code order, as the form prints them.</summary>
 	public static readonly IReadOnlyList<string> RowCodes =
@@ -27,3 +27,9 @@ public sealed record VatReturnForm(
 	/// <summary>0 for an absent code, so every box shows a figure.</summary>
 	public decimal Row(string code) => Rows.GetValueOrDefault(code);
 }
+
+/// <summary>Druh daňového priznania k DPH: riadne, opravné alebo dodatočné.</summary>
+public enum VatReturnKind { Riadne, Opravne, Dodatocne }
+
+/// <summary>Kto podáva priznanie (oddiel hlavičky tlačiva DPH).</summary>
+public enum VatReturnPerson { Platitel, Registrovana, InaPovinna, Zdanitelna, Zastupca, Zastupca69aa }

@@ -147,7 +147,7 @@ public static class VatReturnFormPdf
                 });
                 t.Header(hd =>
                 {
-                    static void head(TableCellDescriptor c, string s) => c.Background(Colors.Grey.Lighten3).BorderBottom(0.75f).Padding(4).Text(s).FontSize(8).SemiBold();
+                    static void head(IContainer c, string s) => c.Background(Colors.Grey.Lighten3).BorderBottom(0.75f).Padding(4).Text(s).FontSize(8).SemiBold();
                     head(hd.Cell(), "Údaj");
                     head(hd.Cell(), "r.");
                     head(hd.Cell(), withBase ? "Základ dane v eurách" : "");

@@ -26,12 +26,12 @@ public static class EudDocumentMapper
     /// <summary>Typ dokladu podľa okruhu dokladu (6.6.2): 100–150 vystavené, 300–350 prijaté; ostatné sa nemapujú.</summary>
     public static DocumentType? TypeOf(EudDocumentKind? kind) => kind?.Code switch
     {
-        100 or 300 => DocumentType.Issued,
-        110 or 310 => DocumentType.Advance,
+        100 or 300 => DocumentType.IssuedInvoice,
+        110 or 310 => DocumentType.IssuedProforma,
         120 or 320 => DocumentType.CreditNote,
-        130 or 330 => DocumentType.Received,
-        140 or 340 => DocumentType.IssuedCash,
-        150 or 350 => DocumentType.Final,
+        130 or 330 => DocumentType.ReceivedInvoice,
+        140 or 340 => DocumentType.ReceivedProforma,
+        150 or 350 => DocumentType.ReceivedCreditNote,
         _ => null,
     };
 
@@ -51,8 +51,8 @@ public static class EudDocumentMapper
 
         bool received = doc.Kind!.IsReceived;
         decimal LineAmount(EudPostingLine l) => received ? -l.SignedAmount : l.SignedAmount;
-        var isAdvance = type is DocumentType.Advance or DocumentType.IssuedCash;
-        var isCredit = type is DocumentType.CreditNote or DocumentType.Final;
+        var isAdvance = type is DocumentType.IssuedProforma or DocumentType.ReceivedProforma;
+        var isCredit = type is DocumentType.CreditNote or DocumentType.ReceivedCreditNote;
 
         // mena dokladu: inú ako EUR prepočíta kurz (bankový, inak NBS) delený množstvom jednotiek
         var currency = string.IsNullOrWhiteSpace(h.Currency) ? "EUR" : h.Currency.Trim().ToUpperInvariant();
@@ -122,7 +122,7 @@ public static class EudDocumentMapper
             Note = h.Note,
             HeaderText = h.HeaderText,
             DueDays = h.DueDays,
-            VatOnPayment = h.VatOnPayment && type == DocumentType.Issued,
+            VatOnPayment = h.VatOnPayment && type == DocumentType.IssuedInvoice,
             OpeningItem = h.DoNotPost && !isAdvance, // Neúčtovať = počiatočné saldokonto
             IsOss = h.IsOss,
             // pôvodný doklad dobropisu (pole 75)
@@ -219,7 +219,7 @@ public static class EudDocumentMapper
         // DPH podľa sadzby
         var leftoverByRate = new Dictionary<decimal, decimal>();
         foreach (var t in plan.TaxLines)
-            leftoverByRate[ksi(t.Ksi)] = leftoverByRate.GetValueOrDefault(ksi(t.Ksi)) + t.Amount;
+            leftoverByRate[ksi(t.Vat)] = leftoverByRate.GetValueOrDefault(ksi(t.Vat)) + t.Amount;
 
         foreach (var group in plan.Items.GroupBy(i => ksi(i.RatePercent)).ToList())
         {
@@ -253,7 +253,7 @@ public static class EudDocumentMapper
         foreach (var (key, tax) in leftoverByRate.Where(p => p.Value != 0m).ToList())
         {
             var rate = key < 0 ? (decimal?)null : key;
-            var t = plan.TaxLines.First(x => ksi(x.Ksi) == key);
+            var t = plan.TaxLines.First(x => ksi(x.Vat) == key);
             plan.Items.Add(new EudItemPlan
             {
                 LineNo = doc.LineNo,
@@ -298,7 +298,7 @@ public static class EudDocumentMapper
                 Source = EudPaymentSource.OffsetAdvance,
                 Date = cashLine?.Date,
                 Amount = amount,
-                Method = PaymentMethod.Internal,
+                Method = PaymentMethod.Offset,
                 MoneyAccount = money,
                 CounterAccount = counter,
                 Number = line.DeductedDocumentNumber,
@@ -349,7 +349,7 @@ public static class EudDocumentMapper
             var money2 = new[] { debit, credit }.FirstOrDefault(a => a != null && !IsSaldoAccount(a));
             if (money2 == null)
             {
-                plan.Payments.Add(new EudPaymentPlan { LineNo = p.LineNo, Source = EudPaymentSource.OffsetInternal, Date = p.Date, Amount = amount, Method = PaymentMethod.Internal, CounterAccount = debit ?? credit, Number = p.ByDocumentNumber });
+                plan.Payments.Add(new EudPaymentPlan { LineNo = p.LineNo, Source = EudPaymentSource.OffsetInternal, Date = p.Date, Amount = amount, Method = PaymentMethod.Offset, CounterAccount = debit ?? credit, Number = p.ByDocumentNumber });
                 continue;
             }
             plan.Payments.Add(PaymentOf(p, money2, debit == money2 ? credit : debit, amount));

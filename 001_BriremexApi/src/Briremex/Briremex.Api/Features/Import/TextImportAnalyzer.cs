@@ -140,7 +140,7 @@ public static class TextImportAnalyzer
             // doklad bez IČ DPH partnera pri položkách, ktoré ho vyžadujú
             if (doc.PartnerIcDph is null)
             {
-                if (plan.Items.Any(i => i.SumType?.Regime is SumTypeRegime.Reverse or SumTypeRegime.IntraEu or SumTypeRegime.EuService))
+                if (plan.Items.Any(i => i.SumType?.Regime is SumTypeRegime.ReverseChargeA2 or SumTypeRegime.IntraCommunitySupply or SumTypeRegime.EuService))
                 {
                     pd.Issues.Add(new("warning", "import_partner_missing", $"Doklad {plan.Number}: partner nemá IČ DPH, kontrolný výkaz A.2 / súhrnný výkaz ho vyžadujú.", plan.LineNo, plan.Number));
                 }
@@ -243,8 +243,8 @@ public static class TextImportAnalyzer
         var synthetic = number.Split('.')[0];
         string name; AccountType type;
         if (accounts.TryGetValue(synthetic + ".000", out var syn)) { name = syn.Name; type = syn.Type; }
-        else if (Seed.ChartOfAccountsSk().FirstOrDefault(a => a.Number == synthetic) is { Number: not null } seeded)
-        { name = seeded.Name; type = seeded.Type; }
+        else if (Seed.ChartOfAccountsSk().FirstOrDefault(a => a.no == synthetic) is { no: not null } seeded)
+        { name = seeded.name; type = seeded.type; }
         else return null;
         var acct = Seed.ApplyAccountDefaults(new Account { CompanyId = companyId, Number = number, Name = name, Type = type, IsAnalytic = true, IsActive = true });
         accounts[number] = acct;
@@ -281,7 +281,7 @@ public static class TextImportAnalyzer
         var received = DocumentService.IsReceivedSide(plan.Type);
         var doc = new Document
         {
-            CompanyId = companyId, Type = plan.Type, Number = plan.Number, Status = DocumentStatus.Posted,
+            CompanyId = companyId, Type = plan.Type, Number = plan.Number, Status = DocumentStatus.Issued,
             ImportKey = plan.ImportKey, CounterAccount = plan.CounterAccount,
             PartnerId = partner?.Id, PartnerCode = partner?.Code ?? plan.PartnerCode, PartnerName = plan.PartnerName,
             PartnerIco = plan.PartnerIco ?? partner?.Ico, PartnerDic = plan.PartnerDic ?? partner?.Dic,
@@ -291,7 +291,7 @@ public static class TextImportAnalyzer
             IssueDate = issueDate, DueDate = plan.DueDate, TaxDate = taxDate, AccountingDate = plan.AccountingDate,
             DeliveryDate = plan.DeliveryDate, Currency = plan.Currency, ExchangeRate = plan.ExchangeRate,
             ConstantSymbol = plan.ConstantSymbol, SpecificSymbol = plan.SpecificSymbol, Note = plan.Note,
-            PaymentMethod = PaymentMethod.BankTransfer, VatOnPayment = plan.VatOnPayment, ExternalNumber = plan.ExternalNumber,
+            PaymentMethod = PaymentMethod.Transfer, VatOnPayment = plan.VatOnPayment, ExternalNumber = plan.ExternalNumber,
             ReceivedDate = received ? header.ReceiptDate : null,
             IsOpeningItem = plan.OpeningItem, CreditedDocumentNumber = plan.CreditedDocumentNumber, Rounding = plan.Rounding
         };

@@ -102,7 +102,7 @@ internal sealed class ReplicaRuntime
             var bytes = await ReadRequest(http, ct);
             var baseline = await DocumentCommand.BaseVersionAsync(db,http.Request, state.LeaseId, ct);
             var command = new DocumentCommand(Guid.CreateVersion7(), state.LeaseId, state.DeviceId,
-                ++state.LastSeq, DateTime.UtcNow, Offline: true, baseline);
+                ++state.LastSeq, DateTime.UtcNow, IsLocal: true, baseline);
             using var scope = DocumentCommand.Begin(command);
             db.OfflineActor = (state.DeviceId, command.Id, command.OccurredAt, "offline-local");
             var original = http.Response.Body;
@@ -488,7 +488,7 @@ internal sealed class ReplicaRuntime
         catch (Exception e) when (e is HttpRequestException || e is OperationCanceledException && !ct.IsCancellationRequested)
         {
             throw new ApiException(503, "Server momentálne nie je dostupný.",
-                code: "sync_unavailable");
+                errorCode: "sync_unavailable");
         }
     }
 
@@ -510,6 +510,6 @@ internal sealed class ReplicaRuntime
         }
         catch (JsonException) { }
         throw new ApiException((int)response.StatusCode, "Synchronizácia", detail,
-            code: code);
+            errorCode: code);
     }
 }

@@ -57,7 +57,7 @@ public sealed class JobOrderModule : IEndpointModule
             var today = JobOrders.Today();
             var soon = today.AddDays(7);
             var open = await db.JobOrders.AsNoTracking()
-                .Where(x => x.Status == JobOrderStatus.New || x.Status == JobOrderStatus.Approved
+                .Where(x => x.Status == JobOrderStatus.Received || x.Status == JobOrderStatus.WaitingForPart
                     || x.Status == JobOrderStatus.InProgress)
                 .Select(x => x.PromisedAt)
                 .ToListAsync();
@@ -131,8 +131,8 @@ public sealed class JobOrderModule : IEndpointModule
                 });
             var invoiced = await JobOrders.IsInvoicedAsync(db, order);
             JobOrders.ApplyStatus(order, input.Status,
-                input.Status == JobOrderStatus.Done ? input.Date : null,
-                input.Status == JobOrderStatus.Closed ? input.Date : null,
+                input.Status == JobOrderStatus.Completed ? input.Date : null,
+                input.Status == JobOrderStatus.Issued ? input.Date : null,
                 invoiced);
             if (!string.IsNullOrWhiteSpace(input.Resolution))
                 order.Resolution = input.Resolution.Trim();
@@ -173,7 +173,7 @@ public sealed class JobOrderModule : IEndpointModule
             order.InvoiceId = invoice.Id;
             order.InvoiceNumber = invoice.Number;
             if (JobOrders.IsOpen(order.Status))
-                JobOrders.ApplyStatus(order, JobOrderStatus.Done,
+                JobOrders.ApplyStatus(order, JobOrderStatus.Completed,
                     issueDate < order.ReceivedAt ? order.ReceivedAt : issueDate, null, false);
             order.UpdatedAt = DateTime.UtcNow;
             await db.SaveChangesAsync();

@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Domain;
 using Briremex.Api.Infrastructure;
-using Briremex.Api.Services;
 
 namespace Briremex.Api.Features.Demo;
 
@@ -12,8 +11,8 @@ public sealed partial class DemoRealisticSeeder
     {
         public async Task ExecuteAsync()
         {
-            acc = await db.BankAccounts.IgnoreQueryFilters().FirstAsync(a => a.CompanyId == company.Id);
-            acc.Iban = company.Iban;
+            acc = await db.BankAccounts.IgnoreQueryFilters().FirstAsync(a => a.CompanyId == def.Id);
+            acc.Iban = def.Iban;
             acc.Code = "HB";
             acc.BankCode = null;
             acc.BankName = null;
@@ -23,7 +22,7 @@ public sealed partial class DemoRealisticSeeder
             acc.Bic ??= acc.Swift;
             acc.OpeningBalance = 0m;
 
-            warehouse = await db.Warehouses.IgnoreQueryFilters().FirstAsync(w => w.CompanyId == company.Id);
+            warehouse = await db.Warehouses.IgnoreQueryFilters().FirstAsync(w => w.CompanyId == def.Id);
             cash = 0m;
 
             await PartnersAsync();

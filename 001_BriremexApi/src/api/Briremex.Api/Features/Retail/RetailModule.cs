@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
+using Briremex.Api.Domain;
 using Briremex.Api.Features.Documents;
 using Briremex.Api.Infrastructure;
 

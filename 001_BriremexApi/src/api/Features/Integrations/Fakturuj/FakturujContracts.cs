@@ -35,3 +35,6 @@ public record FakturujRunDto(
     int BankMatched = 0,
     int BankUnmatched = 0,
     int BankPosted = 0);
+
+public record FakturujTestInput(
+    string ApiKey);

@@ -369,7 +369,7 @@ public static partial class FakturujMapper
         var supplierNumber = Clean(Fk.Str(e, "supplierInvoiceNumber")) ?? Clean(Fk.Str(e, "expenseNumber"));
 
         return new DocumentInput(
-            DocumentType.Expense, null, partnerId, date,
+            DocumentType.ReceivedInvoice, null, partnerId, date,
             Fk.Day(e, "dueDate") is { } x && x >= date ? x : date,
             date, Fk.Day(e, "deliveryDate") ?? date, currency, rate,
             Clean(Fk.Str(e, "variableSymbol")) ?? Digits(supplierNumber),

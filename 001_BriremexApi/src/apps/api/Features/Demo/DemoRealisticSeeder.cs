@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
 using Briremex.Api.Features.Documents;
-using Briremex.Api.Features.Stock;
 using Briremex.Api.Features.Vat;
 using Briremex.Api.Infrastructure;
 
@@ -21,18 +20,18 @@ public sealed partial class DemoRealisticSeeder
         {
             int ms = 1;
             var date = Day(m, 1, 8); if (date is null) return;
-            int cIdx = afcn.Customers.FindIndex(c => c.Country == "SK" && c.Pay != DemoPayStyle.Cash); if (cIdx < 0) cIdx = 0;
+            int cIdx = profile.Customers.FindIndex(c => c.Country == "SK" && c.Pay != DemoPayStyle.Cash); if (cIdx < 0) cIdx = 0;
             // Prvá BEZ skladovej separácie (≥300 €), aby nevznikol skladový prevod.
-            var r = afcn.Revenues.First(x => x.Stock is null);
+            var r = profile.Revenues.First(x => x.Stock is null);
             decimal bigAmount = Amount(Math.Max(300, r.PriceMin*r.QtyMin), Math.Max(800, r.PriceMax*Math.Min(r.QtyMax,10)), 10);
-            var pf = await afck.CreateAsync(new DocumentInput(DocumentType.Proforma, null, customers[cIdx].Id, date.Value, date.Value.AddDays(10),
+            var pf = await documents.CreateAsync(new DocumentInput(DocumentType.IssuedProforma, null, customers[cIdx].Id, date.Value, date.Value.AddDays(10),
                 date.Value, date.Value, "EUR", ms, null, "0308", null, null, $"Záloha 50 % podľa objednávky.", null,
                 "Preddavková faktúra nie je daňovým dokladom.", PaymentMethod.Transfer,
                 [new(null, 1, $"Záloha – {Text(r.Text, m)}", 1, "ks", bigAmount, Vat(r.Vat, vatPayer), 0, "324.000", null, null, null, null, null)]));
-            await afck.IssueAsync(pf);
+            await documents.IssueAsync(pf);
             proformaId = pf.Id; proformaPaid = pf.TotalGross;
             var duePay = date.Value.AddDays(rnd.Next(3,9));
-            if (duePay <= today) pending.Add(new(duePay, pf.TotalGross, pf.PartnerName ?? "", afcn.Customers[cIdx].Iban, pf.VariableSymbol, $"Záloha {pf.Number}"));
+            if (duePay <= today) pending.Add(new(duePay, pf.TotalGross, pf.PartnerName ?? "", profile.Customers[cIdx].Iban, pf.VariableSymbol, $"Záloha {pf.Number}"));
             else proformaId = null; // ešte nezaplatená → konečná faktúra nebude; proforma zostane otvorená
         }
 
@@ -40,18 +39,18 @@ public sealed partial class DemoRealisticSeeder
         {
             int o = 1;
             if (proformaId is not { } pid) return;
-            var pd = await afcj.Documents.Include(d => d.Items).Include(d => d.Payments).FirstOrDefaultAsync(d => d.Id == pid); if (pd is null || pd.PaidAmount <= 0) return;
+            var pd = await db.Documents.Include(d => d.Items).Include(d => d.Payments).FirstOrDefaultAsync(d => d.Id == pid); if (pd is null || pd.PaidAmount <= 0) return;
             var date = Day(m, 5, 20); if (date is null) return;
             // Základ zákazku: netto pôvodného plnenia; odpočet = celá uhradená plnohodnotná záloha.
             var items = new List<DocumentItemDto> { new(null, 1, pd.Items[0].Description.Replace("Záloha – ", ""), 1, "ks", Money.R2(pd.TotalNet*2), pd.Items[0].VatRateCode, 0, "602.000", null, null, null, null, null) };
             items.AddRange(DocumentService.AdvanceDeductionLines(pd, pd.PaidAmount, 2));
-            var cdef = afcn.Customers[customers.FindIndex(c => c.Id == pd.PartnerId)];
+            var cdef = profile.Customers[customers.FindIndex(c => c.Id == pd.PartnerId)];
             Document fin;
-            try { fin = await afck.CreateAsync(new DocumentInput(DocumentType.InvoiceIssued, null, pd.PartnerId, date.Value, date.Value.AddDays(cdef.DueDays), date.Value, date.Value, "EUR", o, null, "0308", null, null, null,
-                $"Vyúčtovanie preddavkovej faktúry č. {pd.Number}", afcn.TextBelow, PaymentMethod.Transfer, items)); }
-            catch (ApiException ex) { afcp?.LogWarning("Demo {Key}: konečná faktúra – {Error}", afcm.Key, ex.Message); return; }
-            await afck.IssueAsync(fin);
-            if (doubleEntry) await afck.PostAsync(fin);
+            try { fin = await documents.CreateAsync(new DocumentInput(DocumentType.IssuedInvoice, null, pd.PartnerId, date.Value, date.Value.AddDays(cdef.DueDays), date.Value, date.Value, "EUR", o, null, "0308", null, null, null,
+                $"Vyúčtovanie preddavkovej faktúry č. {pd.Number}", profile.TextBelow, PaymentMethod.Transfer, items)); }
+            catch (ApiException ex) { logger?.LogWarning("Demo {Key}: konečná faktúra – {Error}", def.Key, ex.Message); return; }
+            await documents.IssueAsync(fin);
+            if (doubleEntry) await documents.PostAsync(fin);
             var duePay = date.Value.AddDays(rnd.Next(4, cdef.DueDays+1));
             if (duePay <= today && fin.TotalGross > 0) pending.Add(new(duePay, fin.TotalGross, fin.PartnerName ?? "", cdef.Iban, fin.VariableSymbol, $"Faktúra {fin.Number}"));
         }
@@ -63,7 +62,7 @@ public sealed partial class DemoRealisticSeeder
             DateOnly payDay = m == 12 ? today : D(m + 1, 10);
             var dc = new List<JournalLine>();
             decimal gross=0, employer=0, employee=0, tax=0, net=0; var netLines = new List<(string Name,decimal Net)>();
-            foreach (var e in afcn.Employees)
+            foreach (var e in profile.Employees)
             {
                 decimal g = e.Gross;
                 decimal se = Money.R2(g*0.134m), az = Money.R2(g*0.362m);
@@ -77,48 +76,48 @@ public sealed partial class DemoRealisticSeeder
                 foreach (var (nm, nx) in netLines)
                 {
                     if (cash - nx < 30) break;
-                    var r = await afck.CreateAsync(new DocumentInput(DocumentType.Expense, null, null, payDay, null, payDay, payDay, "EUR", o, null, null, null, null, null, null, null, PaymentMethod.Cash,
-                        [new(null, 1, $"Výplata mzdy {m:00}/{afco} – {nm}", 1, "ks", nx, "0", 0, "521.000", null, null, null, null, null, "V")]));
-                    await afck.IssueAsync(r);
+                    var r = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, null, payDay, null, payDay, payDay, "EUR", o, null, null, null, null, null, null, null, PaymentMethod.Cash,
+                        [new(null, 1, $"Výplata mzdy {m:00}/{year} – {nm}", 1, "ks", nx, "0", 0, "521.000", null, null, null, null, null, "V")]));
+                    await documents.IssueAsync(r);
                     cash -= nx;
                 }
-                pending.Add(new(payDay, -(employee+employer), "Sociálna a zdravotná poisťovňa", null, null, $"Odvody za {m:00}/{afco}"));
-                pending.Add(new(payDay, -tax, "Daňový úrad", null, null, $"Preddavok na daň zo závislej činnosti {m:00}/{afco}"));
+                pending.Add(new(payDay, -(employee+employer), "Sociálna a zdravotná poisťovňa", null, null, $"Odvody za {m:00}/{year}"));
+                pending.Add(new(payDay, -tax, "Daňový úrad", null, null, $"Preddavok na daň zo závislej činnosti {m:00}/{year}"));
                 return;
             }
-            dc.Add(DocumentService.Line("521.000", gross, 0, null, $"Hrubé mzdy {m:00}/{afco} – {afcn.Employees.Count} zamestnancov"));
-            dc.Add(DocumentService.Line("524.000", employer, 0, null, $"Poistné zamestnávateľa {m:00}/{afco}"));
+            dc.Add(DocumentService.Line("521.000", gross, 0, null, $"Hrubé mzdy {m:00}/{year} – {profile.Employees.Count} zamestnancov"));
+            dc.Add(DocumentService.Line("524.000", employer, 0, null, $"Poistné zamestnávateľa {m:00}/{year}"));
             foreach (var (nm, nx) in netLines) dc.Add(DocumentService.Line("331.000", 0, nx, null, $"Čistá mzda – {nm}"));
-            dc.Add(DocumentService.Line("336.000", 0, employee+employer, null, $"Sociálne a zdravotné poistenie {m:00}/{afco}"));
-            dc.Add(DocumentService.Line("342.000", 0, tax, null, $"Preddavok na daň zo závislej činnosti {m:00}/{afco}"));
-            await afck.CreateEntryAsync(me, $"Mzdy {m:00}/{afco}", dc, null, "mzdy");
+            dc.Add(DocumentService.Line("336.000", 0, employee+employer, null, $"Sociálne a zdravotné poistenie {m:00}/{year}"));
+            dc.Add(DocumentService.Line("342.000", 0, tax, null, $"Preddavok na daň zo závislej činnosti {m:00}/{year}"));
+            await documents.CreateEntryAsync(me, $"Mzdy {m:00}/{year}", dc, null, "mzdy");
             if (payDay > today) return;
-            foreach (var (nm, nx) in netLines) pending.Add(new(payDay, -nx, nm, null, null, $"Mzda {m:00}/{afco}", "331.000"));
-            pending.Add(new(payDay, -(Money.R2((employee+employer)*0.74m)), "Sociálna poisťovňa", "SK1181800000007000014580", null, $"Sociálne poistenie {m:00}/{afco}", "336.000"));
-            pending.Add(new(payDay, -(Money.R2(employee+employer - Money.R2((employee+employer)*0.74m))), "Zdravotná poisťovňa", "SK3781800000007000015231", null, $"Zdravotné poistenie {m:00}/{afco}", "336.000"));
-            pending.Add(new(payDay, -tax, "Daňový úrad", "SK4081800000007000014123", null, $"Daň zo závislej činnosti {m:00}/{afco}", "342.000"));
+            foreach (var (nm, nx) in netLines) pending.Add(new(payDay, -nx, nm, null, null, $"Mzda {m:00}/{year}", "331.000"));
+            pending.Add(new(payDay, -(Money.R2((employee+employer)*0.74m)), "Sociálna poisťovňa", "SK1181800000007000014580", null, $"Sociálne poistenie {m:00}/{year}", "336.000"));
+            pending.Add(new(payDay, -(Money.R2(employee+employer - Money.R2((employee+employer)*0.74m))), "Zdravotná poisťovňa", "SK3781800000007000015231", null, $"Zdravotné poistenie {m:00}/{year}", "336.000"));
+            pending.Add(new(payDay, -tax, "Daňový úrad", "SK4081800000007000014123", null, $"Daň zo závislej činnosti {m:00}/{year}", "342.000"));
         }
 
         private async Task AssetClosingsAsync()
         {
             for (int m = 1; m < Months; m++)
             {
-                try { await AssetClosings.CreateAsync(afcj, afcl, afck, new AssetClosingInput(AssetClosingKind.DepreciationQ1, MonthEnd(m), true, $"Účtovné odpisy {m:00}/{afco}")); }
-                catch (ApiException ex) { afcp?.LogWarning("Demo {Key}: uzávierka majetku {Month} – {Error}", afcm.Key, m, ex.Message); }
-                afcj.ChangeTracker.Clear();
+                try { await AssetClosings.CreateAsync(db, company, documents, new AssetClosingInput(AssetClosingKind.Accounting, MonthEnd(m), true, $"Účtovné odpisy {m:00}/{year}")); }
+                catch (ApiException ex) { logger?.LogWarning("Demo {Key}: uzávierka majetku {Month} – {Error}", def.Key, m, ex.Message); }
+                db.ChangeTracker.Clear();
             }
         }
 
         private async Task VatClosingsAsync()
         {
-            int perMonths = VatPeriods.MonthsOf(afcm.VatPeriod);
+            int perMonths = VatPeriods.MonthsOf(def.VatPeriod);
             DateOnly d = D(1, 1);
             while (d.AddMonths(perMonths).AddDays(-1) < today)
             {
                 DateOnly end = d.AddMonths(perMonths).AddDays(-1);
-                try { await VatClosingEndpoints.CreateAsync(afcj, afcl, new VatClosingInput(d, end, "Uzávierka DPH " + VatPeriods.Label(afcm.VatPeriod, d), true), ClosedBy); }
-                catch (ApiException ex) { afcp?.LogWarning("Demo {Key}: uzávierka DPH {From} – {Error}", afcm.Key, d, ex.Message); }
-                afcj.ChangeTracker.Clear();
+                try { await VatClosingEndpoints.CreateAsync(db, company, new VatClosingInput(d, end, "Uzávierka DPH " + VatPeriods.Label(def.VatPeriod, d), true), ClosedBy); }
+                catch (ApiException ex) { logger?.LogWarning("Demo {Key}: uzávierka DPH {From} – {Error}", def.Key, d, ex.Message); }
+                db.ChangeTracker.Clear();
                 d = d.AddMonths(perMonths);
             }
         }

@@ -112,7 +112,7 @@ public static class TravelEndpoints
         x.MaxWeightTons = i.MaxWeightTons;
         x.Axles = i.Axles;
         x.FirstRegistration = i.FirstRegistration;
-        x.AlternativeFuel = i.AlternativeFuel || i.FuelType == FuelType.Alternative;
+        x.AlternativeFuel = i.AlternativeFuel || i.FuelType is FuelType.Lpg or FuelType.Hybrid;
         x.TaxExempt = i.TaxExempt;
         x.BusinessFrom = i.BusinessFrom;
         x.BusinessTo = i.BusinessTo;
@@ -394,7 +394,7 @@ public static class TravelEndpoints
                     : await db.CashRegisters.Where(r => r.IsActive && r.Currency == "EUR")
                         .OrderByDescending(r => r.IsDefault).ThenBy(r => r.Code).FirstOrDefaultAsync();
                 var vpd = await docs.CreateAsync(new DocumentInput(
-                    DocumentType.PettyCashExpense, null, null, date, null, date, date, "EUR", exchangeRate, null, null, null, null,
+                    DocumentType.CashExpense, null, null, date, null, date, date, "EUR", exchangeRate, null, null, null, null,
                     "Záloha \u2013 " + x.EmployeeName + ", " + x.Destination, null, null,
                     PaymentMethod.Cash,
                     [new DocumentItemDto(null, 1, "Záloha na pracovnú cestu " + x.Number + " \u2013 " + x.EmployeeName,
@@ -472,9 +472,9 @@ public static class TravelEndpoints
     /// <summary>Premietne vypočítané náhrady do položiek príkazu.</summary>
     public static void ApplyCalculation(TravelOrder x, TravelCalculation c)
     {
-        UpsertComputed(x, TravelExpenseKind.Meal, c.MealTotal,
+        UpsertComputed(x, TravelExpenseKind.MealAllowance, c.MealTotal,
             $"{c.MealDays.Count(d => d.Amount > 0)} dní");
-        UpsertComputed(x, TravelExpenseKind.VehicleUse, c.VehicleTotal,
+        UpsertComputed(x, TravelExpenseKind.VehicleCompensation, c.VehicleTotal,
             $"{c.VehicleKm:0.#} km × {c.VehicleRatePerKm:0.000} € + PHM {c.FuelAmount:0.00} €");
         x.CalculatedAt = DateTime.UtcNow;
     }
@@ -498,7 +498,7 @@ public static class TravelEndpoints
     public static decimal TotalClaim(TravelOrder x) => Money.R2(x.Expenses.Sum(e => e.Amount));
 
     /// <summary>Suma položiek stravného.</summary>
-    public static decimal MealTotal(TravelOrder x) => Money.R2(x.Expenses.Where(e => e.Kind == TravelExpenseKind.Meal).Sum(e => e.Amount));
+    public static decimal MealTotal(TravelOrder x) => Money.R2(x.Expenses.Where(e => e.Kind == TravelExpenseKind.MealAllowance).Sum(e => e.Amount));
 
     /// <summary>Zúčtovanie pracovnej cesty (512 ↔ 333) a vyrovnanie zálohy (333 ↔ 335).</summary>
     public static List<JournalLine> SettlementLines(TravelOrder x)
@@ -575,7 +575,7 @@ public static class TravelEndpoints
         x.Note = Trim(i.Note);
         if (keepExpenses) return;
 
-        var manual = (i.Expenses ?? []).Where(e => e.Kind is not (TravelExpenseKind.Meal or TravelExpenseKind.VehicleUse)).ToList();
+        var manual = (i.Expenses ?? []).Where(e => e.Kind is not (TravelExpenseKind.MealAllowance or TravelExpenseKind.VehicleCompensation)).ToList();
         var sent = manual.Where(e => e.Id != null).Select(e => e.Id!.Value).ToHashSet();
         x.Expenses.RemoveAll(o => !o.IsComputed && !sent.Contains(o.Id));
         foreach (var e in manual)
@@ -612,17 +612,17 @@ public static class TravelEndpoints
     public static string TransportName(TravelTransport t) => t switch
     {
         TravelTransport.CompanyCar => "Firemné auto",
-        TravelTransport.PrivateCar => "Vlastné auto",
+        TravelTransport.OwnCar => "Vlastné auto",
         TravelTransport.PublicTransport => "Verejná doprava",
         TravelTransport.Plane => "Lietadlo",
         _ => "Iné",
     };
     public static string ExpenseKindName(TravelExpenseKind k) => k switch
     {
-        TravelExpenseKind.Meal => "Stravné",
-        TravelExpenseKind.Transport => "Cestovné",
+        TravelExpenseKind.MealAllowance => "Stravné",
+        TravelExpenseKind.Fare => "Cestovné",
         TravelExpenseKind.Accommodation => "Ubytovanie",
-        TravelExpenseKind.Other => "Vedľajšie výdavky",
+        TravelExpenseKind.Incidental => "Vedľajšie výdavky",
         _ => "Náhrada za použitie vozidla",
     };
 
@@ -645,7 +645,7 @@ public static class TravelEndpoints
         var total = TotalClaim(x);
         var balance = Money.R2(total - x.AdvanceAmount);
 
-        var doc = Document.Create(c => c.Page(page =>
+        var doc = QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4);
             page.Margin(40);
@@ -733,7 +733,7 @@ public static class TravelEndpoints
                 });
                 col.Item().PaddingTop(4).AlignRight().Text("Stravné spolu: " + FormatMoney(calc.MealTotal)).SemiBold();
 
-                if (x.Transport == TravelTransport.PrivateCar)
+                if (x.Transport == TravelTransport.OwnCar)
                 {
                     col.Item().PaddingTop(12).Text("Náhrada za použitie vlastného motorového vozidla (§ 7 zákona č. 283/2002 Z. z.)").SemiBold();
                     col.Item().PaddingTop(2).Text($"Základná náhrada: {calc.VehicleKm:0.#} km × {calc.VehicleRatePerKm.ToString("0.000", Sk)} € = {FormatMoney(calc.VehicleKmAmount)}");
@@ -808,5 +808,3 @@ public record TravelOrderInput(
     decimal AdvanceAmount, int BreakfastsProvided, int LunchesProvided, int DinnersProvided,
     string? Note, List<TravelExpenseInput>? Expenses);
 
-public record TravelApproveInput(DateOnly? Date, Guid? CashRegisterId);
-public record TravelSettleInput(DateOnly? Date);

@@ -107,3 +107,9 @@ public static class FilingPeriods
 public record TradeTaxBasis(string CompanyName, string? Dic, string? Nace, decimal Income, decimal Expenses, decimal InsuranceColumn, string Snapshot, List<string> Issues, List<string> Notices);
 
 public record TradePremiums(decimal? Social, decimal? VoluntarySocial, decimal? Health, decimal? HealthAdvances);
+
+/// <summary>Jedna XSD schéma z katalógu (<c>GET /filing/xsd</c>).</summary>
+public record XsdInfoDto(string Typ, string Version, string Form, DateOnly ValidFrom, DateOnly? ValidTo, string RootElement, string? Namespace);
+
+/// <summary>Vstup validácie XML podania: typ podania, XML a voliteľne verzia schémy alebo obdobie.</summary>
+public record FilingValidateInput(string Typ, string Xml, string? Version = null, DateOnly? Period = null);

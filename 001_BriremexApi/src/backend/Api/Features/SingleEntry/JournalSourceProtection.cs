@@ -28,11 +28,11 @@ public sealed class JournalSourceProtection : ICashJournalSourceGuard
             closed.Collect(entry);
             switch (entry.Entity)
             {
-                case Document d when d.Type is DocumentType.Receipt or DocumentType.Disbursement:
+                case Document d when d.Type is DocumentType.CashReceipt or DocumentType.CashExpense:
                     {
                         var wasPostable = entry.State != EntityState.Deleted &&
-                            entry.Property(nameof(Document.Status)).OriginalValue is DocumentStatus.Issued or DocumentStatus.Vat or DocumentStatus.Paid;
-                        var willPost = d.Status is DocumentStatus.Issued or DocumentStatus.Vat or DocumentStatus.Paid;
+                            entry.Property(nameof(Document.Status)).OriginalValue is DocumentStatus.Issued or DocumentStatus.Posted or DocumentStatus.Paid;
+                        var willPost = d.Status is DocumentStatus.Issued or DocumentStatus.Posted or DocumentStatus.Paid;
                         if ((!wasPostable && !willPost) ||
                             (wasPostable == willPost && !Changed(
                                 nameof(Document.IssueDate),

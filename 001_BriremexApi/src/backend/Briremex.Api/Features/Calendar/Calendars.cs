@@ -90,8 +90,8 @@ public static class Calendars
     /// <summary>Vlastná udalosť ako spoločná položka (source = custom).</summary>
     public static CalendarItemDto ToItem(CalendarEvent e) => new(
         Id: $"event:{e.Id}",
-        Source: KindCustom,
-        Kind: e.Kind.ToString().ToLowerInvariant(),
+        Kind: KindCustom,
+        Code: e.Kind.ToString().ToLowerInvariant(),
         Date: e.Date,
         Time: e.Time,
         Title: e.Title,
@@ -107,8 +107,8 @@ public static class Calendars
     /// <summary>Zákonný termín ako spoločná položka (source = tax).</summary>
     public static CalendarItemDto ToItem(TaxDeadline d) => new(
         Id: $"tax:{d.Code}:{d.Date:yyyy-MM-dd}",
-        Source: KindTax,
-        Kind: d.Code,
+        Kind: KindTax,
+        Code: d.Code,
         Date: d.Date,
         Time: null,
         Title: d.Title,
@@ -139,22 +139,22 @@ public static class Calendars
         // Zvyšok na úhradu sa počíta v eurách pomocou kurzu dokladu, takže
         // cudzomenová faktúra sa v súčte sčíta s eurovými.
         var docs = await db.Documents.Where(d =>
-                (d.Type == DocumentType.Invoice || d.Type == DocumentType.ReceivedInvoice)
+                (d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.ReceivedInvoice)
                 && d.Status != DocumentStatus.Cancelled && d.Status != DocumentStatus.Draft
                 && d.DueDate != null && d.DueDate >= from && d.DueDate <= to
                 && d.TotalGross > d.PaidAmount)
             .Select(d => new { d.Type, DueDate = d.DueDate!.Value, d.TotalGross, d.PaidAmount, d.Currency, d.ExchangeRate })
             .ToListAsync();
 
-        foreach (var g in docs.GroupBy(d => new { d.DueDate, Receivables = d.Type == DocumentType.Invoice })
+        foreach (var g in docs.GroupBy(d => new { d.DueDate, Receivables = d.Type == DocumentType.IssuedInvoice })
                      .OrderBy(g => g.Key.DueDate))
         {
             var count = g.Count();
             var sum = Money.R2(g.Sum(d => Money.ToEur(d.TotalGross - d.PaidAmount, d.Currency, d.ExchangeRate)));
             items.Add(new CalendarItemDto(
                 Id: $"due:{(g.Key.Receivables ? "receivables" : "payables")}:{g.Key.DueDate:yyyy-MM-dd}",
-                Source: KindInvoiceDue,
-                Kind: g.Key.Receivables ? "receivables" : "payables",
+                Kind: KindInvoiceDue,
+                Code: g.Key.Receivables ? "receivables" : "payables",
                 Date: g.Key.DueDate,
                 Time: null,
                 Title: g.Key.Receivables ? "Splatnosť odoslaných faktúr" : "Splatnosť došlých faktúr",
@@ -175,8 +175,8 @@ public static class Calendars
             foreach (var i in p.Instalments.OrderBy(i => i.DueDate))
                 items.Add(new CalendarItemDto(
                     Id: $"instalment:{i.Id}",
-                    Source: KindInstalment,
                     Kind: KindInstalment,
+                    Code: KindInstalment,
                     Date: i.DueDate,
                     Time: null,
                     Title: $"Splátka {i.SequenceNo}/{p.Count} – {p.Name}",

@@ -56,7 +56,7 @@ public static partial class ControlChecks
             if (x.IsOpeningItem) continue;
             // Two-sided bookkeeping: invoices are posted transactionally, so any open one
             // means a failed posting. One-sided bookkeeping posts only on "Účtuj" by design.
-            if (x.Status == DocumentStatus.Open && age > 30 && !singleEntry)
+            if (x.Status == DocumentStatus.Issued && age > 30 && !singleEntry)
                 yield return F(
                     "DOC_UNPOSTED", ControlSeverity.Warning, "EUD", "Document", x.Id,
                     x.Number, "Nezaúčtovaný doklad",
@@ -78,14 +78,14 @@ public static partial class ControlChecks
     public static IEnumerable<ControlFinding> PostedTotalMismatch(ControlData d)
     {
         Dictionary<Guid, JournalEntry> entries = d.Entries.ToDictionary(e => e.Id);
-        foreach (Document x in d.Documents.Where(d2 => d2.AcceptingPam.HasValue))
+        foreach (Document x in d.Documents.Where(d2 => d2.JournalEntryId.HasValue))
         {
             if (!entries.TryGetValue(x.JournalEntryId!.Value, out JournalEntry? e)) continue;
             decimal expected = Math.Abs(Money.ToEur(x.TotalGross, x.Currency, x.ExchangeRate));
             if (expected < 0.01m) continue;
             // Zápis, ktorý nesie sumu dokladu na pohľadávke, záväzku alebo v pokladnici, je v poriadku.
             if (e.Lines.Any(l =>
-                    l.AccountNumber is Accounts.ReceivableBank or Accounts.ReceivableTrade or Accounts.PayableTrade
+                    Accounts.Synthetic(l.AccountNumber) is Accounts.ReceivableBank or Accounts.ReceivableTrade or Accounts.PayableTrade
                         && (Math.Abs(l.Debit - expected) < 0.005m || Math.Abs(l.Credit - expected) < 0.005m)))
                 continue;
             decimal actual = e.Lines.Sum(l => l.Debit - l.Credit);
@@ -102,10 +102,10 @@ public static partial class ControlChecks
     public static IEnumerable<ControlFinding> PostedInvoicesWithoutVatLine(ControlData d)
     {
         Dictionary<Guid, JournalEntry> entries = d.Entries.ToDictionary(e => e.Id);
-        foreach (Document x in d.Documents.Where(d2 => d2.AcceptingPam.HasValue))
+        foreach (Document x in d.Documents.Where(d2 => d2.JournalEntryId.HasValue && d2.TotalVat != 0))
         {
             if (!entries.TryGetValue(x.JournalEntryId!.Value, out JournalEntry? e)) continue;
-            if (e.Lines.Any(l => l.AccountNumber == Accounts.VatPayable)) continue;
+            if (e.Lines.Any(l => Accounts.Synthetic(l.AccountNumber) == Accounts.VatPayable)) continue;
             yield return F(
                 "DOC_VAT_LINE_MISSING", ControlSeverity.Warning, "EUD", "Document", x.Id,
                 x.Number, "Chýba zaúčtovanie DPH",
@@ -147,8 +147,8 @@ public static partial class ControlChecks
             {
                 if (n <= numbers[^1] && !present.Contains(n)) { gapStart ??= n; continue; }
                 if (gapStart is null) continue;
-                string from = NumberLabel(group.Key.Stem, gapStart.Value, group.Key.Width);
-                string to = NumberLabel(group.Key.Stem, n - 1, group.Key.Width);
+                string from = NextNumber(group.Key.Stem, gapStart.Value, group.Key.Width);
+                string to = NextNumber(group.Key.Stem, n - 1, group.Key.Width);
                 long count = n - gapStart.Value;
                 string range = count == 1 ? from : $"{from} – {to}";
                 yield return F(
@@ -183,6 +183,23 @@ public static partial class ControlChecks
         return all;
     }
 
+    /// <summary>The running part of a number whose digits start with the cycle of its document
+    /// (a series with {month} in its format): width 4 is MMNN, width 6 is YYMMNN or MMNNNN, where
+    /// MM / YYMM is the month of the issue date. A number that does not carry its document's
+    /// month gives an empty component.</summary>
+    private static string Component((Document Doc, string Stem, string Num) t, int width)
+    {
+        if (t.Num.Length != width) return "";
+        foreach (string cycle in width == 6
+                     ? new[] { t.Doc.IssueDate.ToString("yyMM", CultureInfo.InvariantCulture), t.Doc.IssueDate.ToString("MM", CultureInfo.InvariantCulture) }
+                     : new[] { t.Doc.IssueDate.ToString("MM", CultureInfo.InvariantCulture) })
+            if (t.Num.StartsWith(cycle, StringComparison.Ordinal)) return t.Num[cycle.Length..];
+        return "";
+    }
+
+    /// <summary>A number belongs to the cycle of its document when a running part is left after it.</summary>
+    private static bool BelongsToOneCycle(string component, int width) => component.Length > 0 && component.Length < width;
+
     /// <summary>Received tax documents carry the supplier's invoice number in ExternalNumber;
     /// without it the VAT control statement lacks the original invoice number.</summary>
     public static IEnumerable<ControlFinding> ReceivedWithoutExternalNumber(ControlData d)
@@ -190,7 +207,7 @@ public static partial class ControlChecks
         foreach (Document x in d.Documents.Where(x => x.Type == DocumentType.ReceivedInvoice && x.Status != DocumentStatus.Cancelled
             && string.IsNullOrWhiteSpace(x.ExternalNumber)))
             yield return F(
-                "DOC_NO_EXTERNAL_NUMBER", ControlSeverity.Hint, "Fakturácia", "Document", x.Id,
+                "DOC_NO_EXTERNAL_NUMBER", ControlSeverity.Info, "Fakturácia", "Document", x.Id,
                 x.Number, "Došlá faktúra bez externého čísla",
                 $"Došlá faktúra {x.Number} nemá vyplnené číslo faktúry dodávateľa.",
                 "V kontrolnom výkaze DPH chýba pôvodné číslo faktúry; príkaz na úhradu nemá správny variabilný symbol.",
@@ -202,7 +219,7 @@ public static partial class ControlChecks
     public static IEnumerable<ControlFinding> DuplicateVariableSymbols(ControlData d)
     {
         IEnumerable<Document> issued = d.Documents.Where(x => x.Type == DocumentType.Invoice
-            && (x.Status == DocumentStatus.Open || x.Status == DocumentStatus.Paid)
+            && (x.Status == DocumentStatus.Issued || x.Status == DocumentStatus.Posted || x.Status == DocumentStatus.Paid)
             && !string.IsNullOrWhiteSpace(x.VariableSymbol));
         foreach (IGrouping<string, Document> g in issued.GroupBy(x => x.VariableSymbol.Trim()).Where(g => g.Count() > 1))
             foreach (Document x in g.OrderBy(x => x.IssueDate))
@@ -223,12 +240,12 @@ public static partial class ControlChecks
         Dictionary<Guid, Partner> partners = d.Partners.ToDictionary(p => p.Id);
         foreach (Document x in d.Documents.Where(x => x.Type == DocumentType.Invoice && x.Status != DocumentStatus.Cancelled))
         {
-            if (!partners.TryGetValue(x.PartnerId!.Value, out Partner? p)) continue;
+            if (!partners.TryGetValue(x.PartnerId ?? Guid.Empty, out Partner? p)) continue;
             if (p.IsNaturalPerson || !string.IsNullOrWhiteSpace(p.Ico) || !string.IsNullOrWhiteSpace(x.PartnerIco)) continue;
             // Zahraničný partner slovenské IČO nemá.
             if (VatSumTypes.AreaOf(string.IsNullOrWhiteSpace(x.PartnerCountry) ? p.Country : x.PartnerCountry,
                     string.IsNullOrWhiteSpace(x.PartnerIcDph) ? p.IcDph : x.PartnerIcDph)
-                != LegalArea.Domestic) continue;
+                != PartnerArea.Domestic) continue;
             yield return F(
                 "DOC_PARTNER_NO_ICO", ControlSeverity.Info, "Fakturácia", "Document", x.Id,
                 x.Number, "Partner bez IČO",

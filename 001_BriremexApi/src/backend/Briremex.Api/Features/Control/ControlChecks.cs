@@ -48,35 +48,35 @@ public static partial class ControlChecks
     public static Guid StableId(params string[] parts) =>
         new(MD5.HashData(Encoding.UTF8.GetBytes(string.Join("|", parts))));
 
-    private static bool IsCommercial(DocumentType t) => t is DocumentType.PriceQuote or DocumentType.PurchaseOrder
-        or DocumentType.SalesOrder or DocumentType.DeliveryNote;
+    private static bool IsCommercial(DocumentType t) => t is DocumentType.Quote or DocumentType.OrderReceived
+        or DocumentType.OrderIssued or DocumentType.DeliveryNote;
 
     /// <summary>Typ dokladu, ktorý sa účtuje – nie obchodné doklady ani preddavkové faktúry.</summary>
     private static bool IsPostable(DocumentType t) => !IsCommercial(t)
-        && t is not (DocumentType.ProformaIssued or DocumentType.Reminder or DocumentType.PaymentOrder
-            or DocumentType.OrderConfirmation or DocumentType.StockReceipt or DocumentType.StockIssue
-            or DocumentType.ProformaReceived);
+        && t is not (DocumentType.IssuedProforma or DocumentType.Reminder or DocumentType.PaymentOrder
+            or DocumentType.StockReceipt or DocumentType.StockIssue
+            or DocumentType.ReceivedProforma);
 
-    private static bool IsInvoice(DocumentType t) => t is DocumentType.InvoiceIssued or DocumentType.CreditNoteIssued
-        or DocumentType.InvoiceReceived or DocumentType.CreditNoteReceived;
+    private static bool IsInvoice(DocumentType t) => t is DocumentType.IssuedInvoice or DocumentType.IssuedCreditNote
+        or DocumentType.ReceivedInvoice or DocumentType.ReceivedCreditNote;
 
-    private static bool IsPosted(Document d) => d.Status is DocumentStatus.Posted or DocumentStatus.Exported;
+    private static bool IsPosted(Document d) => d.Status is DocumentStatus.Posted or DocumentStatus.Paid;
 
     private static string TypeName(DocumentType t) => t switch
     {
-        DocumentType.InvoiceIssued => "Odoslaná faktúra",
-        DocumentType.ProformaIssued => "Preddavková faktúra",
-        DocumentType.CreditNoteIssued => "Odoslaný dobropis",
-        DocumentType.InvoiceReceived => "Došlá faktúra",
-        DocumentType.CreditNoteReceived => "Došlý dobropis",
-        DocumentType.ProformaReceived => "Došlá preddavková faktúra",
-        DocumentType.CashIncome => "Príjmový pokladničný doklad",
+        DocumentType.IssuedInvoice => "Odoslaná faktúra",
+        DocumentType.IssuedProforma => "Preddavková faktúra",
+        DocumentType.IssuedCreditNote => "Odoslaný dobropis",
+        DocumentType.ReceivedInvoice => "Došlá faktúra",
+        DocumentType.ReceivedCreditNote => "Došlý dobropis",
+        DocumentType.ReceivedProforma => "Došlá preddavková faktúra",
+        DocumentType.CashReceipt => "Príjmový pokladničný doklad",
         DocumentType.CashExpense => "Výdavkový pokladničný doklad",
         DocumentType.BankStatement => "Bankový výpis",
-        DocumentType.InternalDocument => "Interný doklad",
-        DocumentType.PriceQuote => "Cenová ponuka",
-        DocumentType.PurchaseOrder => "Došlá objednávka",
-        DocumentType.SalesOrder => "Odoslaná objednávka",
+        DocumentType.Internal => "Interný doklad",
+        DocumentType.Quote => "Cenová ponuka",
+        DocumentType.OrderReceived => "Došlá objednávka",
+        DocumentType.OrderIssued => "Odoslaná objednávka",
         DocumentType.DeliveryNote => "Dodací list",
         _ => t.ToString(),
     };
@@ -93,11 +93,27 @@ public static partial class ControlChecks
                 FixRoute = route };
 
     /// <summary>Vydané faktúry a dobropisy, ktoré vstupujú do DPH – bez stornovaných, otváracích položiek a súhrnov eKasa.</summary>
-    private static bool IssuedForVat(Document x) => x.Type is DocumentType.InvoiceIssued or DocumentType.CreditNoteIssued
+    private static bool IssuedForVat(Document x) => x.Type is DocumentType.IssuedInvoice or DocumentType.IssuedCreditNote
         && x.Status != DocumentStatus.Cancelled && !x.IsOpeningItem && !x.IsEkasaSummary;
 
     /// <summary>Platiteľ DPH podľa nastavení firmy; bez nastavení sa firma berie ako platiteľ.</summary>
     private static bool VatPayer(ControlData d) => d.Vat?.IsVatPayer ?? true;
+
+    /// <summary>
+    /// Doklad sa započítava do limitu OSS: vydaná faktúra alebo dobropis (nie rozpracovaný) odberateľovi
+    /// z iného štátu EÚ bez IČ DPH – predaj občanom, pri ktorom sa uplatňuje slovenská DPH.
+    /// </summary>
+    private static bool AnyCounts(Document x) => IssuedForVat(x) && x.Status != DocumentStatus.Draft
+        && string.IsNullOrWhiteSpace(x.PartnerIcDph) && VatSumTypes.AreaOf(x.PartnerCountry, x.PartnerIcDph) == PartnerArea.Eu;
+
+    /// <summary>Množstvá položiek dokladu podľa skladovej karty; položky bez karty sa nerátajú.</summary>
+    private static Dictionary<Guid, decimal> Qty(IEnumerable<DocumentItem> items) => items
+        .Where(i => i.StockItemId is not null)
+        .GroupBy(i => i.StockItemId!.Value)
+        .ToDictionary(g => g.Key, g => g.Sum(i => i.Quantity));
+
+    /// <summary>Množstvo do správ.</summary>
+    private static string Q(decimal q) => q.ToString("0.###", Sk);
 
     /// <summary>Slovné označenie oblasti odberateľa do správ.</summary>
     private static string AreaLabel(PartnerArea area) => area == PartnerArea.Domestic ? "tuzemský odberateľ"
@@ -122,7 +138,7 @@ public static partial class ControlChecks
                 .Select(i => (Item: i, Type: VatSumTypes.EffectiveOf(x, i,
                     i.StockItemId is { } sid && stock.TryGetValue(sid, out var s) ? s : null, d.Vat)))
                 .ToList();
-            var plenie = pairs.Where(p => p.Type?.Regime is SumTypeRegime.GoodsEuInternal or SumTypeRegime.WorkEuConstruction
+            var plenie = pairs.Where(p => p.Type?.Regime is SumTypeRegime.IntraCommunitySupply
                 or SumTypeRegime.EuService).ToList();
             if (plenie.Count > 0 && (noId || area != PartnerArea.Eu))
             {

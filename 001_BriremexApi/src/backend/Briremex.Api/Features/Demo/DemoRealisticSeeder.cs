@@ -1,12 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Briremex.Api.Api;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Accounting;
 using Briremex.Api.Features.Bank;
-using Briremex.Api.Features.Business;
-using Briremex.Api.Features.Companies;
 using Briremex.Api.Features.Documents;
 using Briremex.Api.Features.Partners;
 using Briremex.Api.Infrastructure;
@@ -26,7 +22,7 @@ public sealed partial class DemoRealisticSeeder
                 Date = inv.IssueDate, PartnerId = inv.PartnerId, PartnerName = inv.PartnerName,
                 DocumentId = inv.Id, DocumentNumber = inv.Number, InvoiceNumber = inv.ExternalNumber,
                 Note = $"Príjemka k dokladu {inv.Number}",
-                Number = await documents.NextNumberAsync(DocumentType.GoodsReceipt, userId)
+                Number = await documents.NextNumberAsync(DocumentType.StockReceipt, year)
             };
             var ln = 1;
             foreach (var i in inv.Items.Where(i => i.StockItemId is not null))
@@ -51,7 +47,7 @@ public sealed partial class DemoRealisticSeeder
                 {
                     CompanyId = def.Id, Type = StockMovementType.Issue, WarehouseId = wh.Id,
                     Date = issueDate <= today ? issueDate : today, Note = "Výdaj materiálu do výroby",
-                    Number = await documents.NextNumberAsync(DocumentType.GoodsIssue, userId)
+                    Number = await documents.NextNumberAsync(DocumentType.StockIssue, year)
                 };
                 // Spotreba 80 % prijatého materiálu, v celých kusoch
                 var ln2 = 1;
@@ -84,7 +80,7 @@ public sealed partial class DemoRealisticSeeder
                 if (date > today) break;
                 var items = profile.CashSales.Select((s, i) => new DocumentItemDto(null, i + 1, s.Text, 1m, "ks",
                     Amount(s.Min, s.Max, s.Max >= 100 ? 1m : 0.10m), Vat(s.Vat, vatPayer), 0m, s.Account,
-                    Account: s.Account == "648.000" ? "V" : null)).ToList();
+                    null, null, null, VatSumType: s.Account == "648.000" ? "V" : null)).ToList();
                 if (profile.CashSales.Count > 1 && Chance(0.3)) items.RemoveAt(items.Count - 1);   // mix sortimentu (niektorý deň posledná položka chýba)
                 var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashReceipt, null, null, date, null, date,
                     date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash, items,
@@ -102,7 +98,7 @@ public sealed partial class DemoRealisticSeeder
             if (cash - gross < 30) return;
             var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, supplier.Id, date, null, date,
                 date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash,
-                [new DocumentItemDto(null, 1, text, 1, "ks", amount, vat, 0, account)]));
+                [new DocumentItemDto(null, 1, text, 1, "ks", amount, vat, 0, account, null, null, null)]));
             try
             {
                 if (doubleEntry) await documents.PostAsync(doc, false); else await documents.IssueAsync(doc);
@@ -130,7 +126,7 @@ public sealed partial class DemoRealisticSeeder
             if (date > today) return;
             var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashReceipt, null, null, date, null, date,
                 date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash,
-                [new DocumentItemDto(null, 1, "Dotácia pokladnice z bankového účtu", 1, "ks", amount, "0", 0, "261.000", Account: "V")]));
+                [new DocumentItemDto(null, 1, "Dotácia pokladnice z bankového účtu", 1, "ks", amount, "0", 0, "261.000", null, null, null, VatSumType: "V")]));
             if (doubleEntry) await documents.PostAsync(doc, false); else await documents.IssueAsync(doc);
             cash += amount;
             this.pending.Add(new PendingLine(date, -amount, def.Name, def.Iban, null, "Výber hotovosti", doubleEntry ? "261.000" : null, null));
@@ -148,7 +144,7 @@ public sealed partial class DemoRealisticSeeder
             if (amount < 100) return;
             var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, null, date, null, date,
                 date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash,
-                [new DocumentItemDto(null, 1, "Odvod hotovosti na bankový účet", 1, "ks", amount, "0", 0, "261.000", Account: "V")]));
+                [new DocumentItemDto(null, 1, "Odvod hotovosti na bankový účet", 1, "ks", amount, "0", 0, "261.000", null, null, null, VatSumType: "V")]));
             try
             {
                 if (doubleEntry) await documents.PostAsync(doc, false); else await documents.IssueAsync(doc);
@@ -167,7 +163,7 @@ public sealed partial class DemoRealisticSeeder
             if (date is null) return;
             var candidates = await db.Documents.Include(d => d.Items)
                 .Where(d => d.Type == DocumentType.Invoice
-                    && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Paid || d.Status == DocumentStatus.Sent)
+                    && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Paid || d.Status == DocumentStatus.Posted)
                     && d.IssueDate < date && d.PartnerCountry == "SK")
                 .OrderByDescending(d => d.IssueDate).Skip(1).Take(8).ToListAsync();
             var inv = candidates.FirstOrDefault(d => d.Items.All(i => i.VatSumType != "OA2" && i.AdvanceDocumentId is null));
@@ -176,8 +172,8 @@ public sealed partial class DemoRealisticSeeder
             var qty = Math.Max(1m, Math.Floor(item.Quantity * 0.25m));
             var cn = await documents.CreateAsync(new DocumentInput(DocumentType.CreditNote, null, inv.PartnerId,
                 date.Value, date.Value.AddDays(14), date.Value, date.Value, "EUR", weight, null, "0308", null, null,
-                $"Dobropis k faktúre č. {inv.Number} – reklamácia / vrátené množstvo.", null, null, PaymentMethod.BankTransfer,
-                [new DocumentItemDto(null, 1, $"{item.Description} – dobropis", qty, item.Unit, item.UnitPrice, item.VatRateCode, 0, item.AccountNumber)]));
+                $"Dobropis k faktúre č. {inv.Number} – reklamácia / vrátené množstvo.", null, null, PaymentMethod.Transfer,
+                [new DocumentItemDto(null, 1, $"{item.Description} – dobropis", qty, item.Unit, item.UnitPrice, item.VatRateCode, 0, item.AccountNumber, null, null, null)]));
             cn.CreditedDocumentId = inv.Id; cn.CreditedDocumentNumber = inv.Number;
             await documents.IssueAsync(cn);
             if (doubleEntry) await documents.PostAsync(cn, false);

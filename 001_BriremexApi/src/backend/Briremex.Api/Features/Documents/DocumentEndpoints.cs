@@ -138,7 +138,7 @@ public static class DocumentEndpoints
             // s plným právom modulu Účtovníctvo.
             var force = allowNegativeCash == true;
             if (force
-                && await Permissions.LevelAsync(me, db, "uctovnictvo") < PermissionLevel.FullAccess)
+                && await Permissions.LevelAsync(me, db, "uctovnictvo") < AccessLevel.Full)
                 throw ApiException.Forbidden(
                     "Zaúčtovanie výdavkového pokladničného dokladu so záporným zostatkom pokladnice môže potvrdiť len užívateľ s právom Všetko v module Účtovníctvo.",
                     "cash_negative_balance_forbidden");
@@ -227,7 +227,7 @@ public static class DocumentEndpoints
                 : await db.Documents.Where(y => deductedByIds.Contains(y.Id)).ToListAsync();
             var movements = await db.StockMovements.Include(m => m.Lines).Where(m => m.DocumentId == id).OrderBy(m => m.Date).ToListAsync();
             var hasStockItems = x.Items.Any(i => i.StockItemId != null);
-            var statusOkForStock = x.Status is not (DocumentStatus.Draft or DocumentStatus.Canceled);
+            var statusOkForStock = x.Status is not (DocumentStatus.Draft or DocumentStatus.Cancelled);
             bool canCreateMovement = statusOkForStock && hasStockItems && movements.Count == 0
                 && DocumentService.IsIssued(x.Type)
                 && (x.Type == DocumentType.Invoice || x.Type == DocumentType.DeliveryNote);
@@ -278,7 +278,7 @@ public static class DocumentEndpoints
         group.MapGet("/{id:guid}/payments/{paymentId:guid}/tax-document.pdf", async (Guid id, Guid paymentId, AppDbContext db, ICompanyContext cc) =>
         {
             var advance = await Load(db, id);
-            if (advance.Type != DocumentType.Proforma) throw ApiException.BadRequest("Daňový doklad k prijatej platbe sa vystavuje k úhrade odoslanej preddavkovej faktúry.");
+            if (advance.Type != DocumentType.IssuedProforma) throw ApiException.BadRequest("Daňový doklad k prijatej platbe sa vystavuje k úhrade odoslanej preddavkovej faktúry.");
             var ordered = advance.Payments.OrderBy(p => p.Date).ThenBy(p => p.Id).ToList();
             var index = ordered.FindIndex(p => p.Id == paymentId);
             if (index < 0) throw ApiException.NotFound("Úhrada");
@@ -304,7 +304,7 @@ public static class DocumentEndpoints
         }
         var advs = d.Items.Any(i => i.AdvanceDocumentId != null)
             ? await DocumentService.DeductedAdvancesAsync(db, d) : null;
-        return DocumentMapping.ToDto(d, true, advances: advs);
+        return DocumentMapping.ToDto(d, true, deductedAdvances: advs);
     }
 
     /// Povolené páry prevodu.
@@ -312,9 +312,9 @@ public static class DocumentEndpoints
         (from, to) switch
         {
             (DocumentType.Quote, DocumentType.Invoice) => true,
-            (DocumentType.Quote, DocumentType.Order) => true,
-            (DocumentType.Order, DocumentType.Invoice) => true,
-            (DocumentType.Order, DocumentType.DeliveryNote) => true,
+            (DocumentType.Quote, DocumentType.OrderReceived) => true,
+            (DocumentType.OrderReceived, DocumentType.Invoice) => true,
+            (DocumentType.OrderReceived, DocumentType.DeliveryNote) => true,
             (DocumentType.DeliveryNote, DocumentType.Invoice) => true,
             (DocumentType.Invoice, DocumentType.CreditNote) => true,
             (DocumentType.Invoice, DocumentType.DeliveryNote) => true,
@@ -327,7 +327,7 @@ public static class DocumentEndpoints
     public static async Task<Document> ConvertAsync(AppDbContext db, DocumentService svc,
         Document src, DocumentType to)
     {
-        if (src.Status == DocumentStatus.Canceled)
+        if (src.Status == DocumentStatus.Cancelled)
             throw ApiException.Conflict("Stornovaný doklad nemožno previesť.");
         if (!ConvertAllowed(src.Type, to))
             throw ApiException.BadRequest(
@@ -351,7 +351,7 @@ public static class DocumentEndpoints
             null,
             src.ConstantSymbol,
             null,
-            src.OrderNumber ?? (src.Type == DocumentType.Order ? src.Number : null), // číslo objednávky
+            src.OrderNumber ?? (src.Type == DocumentType.OrderReceived ? src.Number : null), // číslo objednávky
             src.Note,
             src.TextAbove, src.TextBelow,
             src.PaymentMethod,

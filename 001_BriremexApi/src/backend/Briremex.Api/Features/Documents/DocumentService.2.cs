@@ -34,7 +34,7 @@ public partial class DocumentService
         var lines = new List<JournalLine>();
         foreach (var d in new[] { a, b })
         {
-            var rule = await lod.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type) ?? new PostingRule();
+            var rule = await db.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type) ?? new PostingRule();
             var account = d.CounterAccount ?? (IsPayable(d.Type) ? rule.PayableAccount : rule.ReceivableAccount);
             bool debit = IsIssued(d.Type) != (d.Type is DocumentType.CreditNote or DocumentType.ReceivedCreditNote);
             var rate = EffectiveRate(d, date);
@@ -58,15 +58,15 @@ public partial class DocumentService
             p.JournalEntryId = entry.Id;
             FinishPayment(d);
         }
-        await lod.SaveChangesAsync();
+        await db.SaveChangesAsync();
         return entry;
     }
 
     /// <summary>Throws if the date falls in a closed fiscal year of the current company.</summary>
     public async Task EnsureOpenPeriodAsync(DateOnly date)
     {
-        var companyId = loe.RequireCompany();
-        await FiscalYears.RequireOpenAsync(lod, companyId, date);
+        var companyId = company.RequireCompany();
+        await FiscalYears.RequireOpenAsync(db, companyId, date);
     }
 
     /// <summary>The VAT closing that locks the document's VAT date (vatApplyDate, otherwise
@@ -75,10 +75,10 @@ public partial class DocumentService
     public async Task<VatClosing?> VatPeriodLockAsync(Document d, VatStatus? status = null)
     {
         if (!VatClosingEndpoints.EntersReturnByVatDate(d)) return null;
-        var lockingClosing = await VatClosingEndpoints.LockedClosingAtAsync(lod,
+        var lockingClosing = await VatClosingEndpoints.LockedClosingAtAsync(db,
             d.VatApplyDate ?? d.TaxDate);
         if (lockingClosing is null) return null;
-        status ??= await VatPolicy.OfAsync(lod, loe.RequireCompany());
+        status ??= await VatPolicy.OfAsync(db, company.RequireCompany());
         if (!status.FilesReturn) return null;                    // a non-payer does not file VAT returns
         return await HasVatEffectAsync(d, status) ? lockingClosing : null;
     }
@@ -98,7 +98,7 @@ public partial class DocumentService
     public async Task EnsureVatPeriodOpenIfInReturnAsync(Document d, DocumentInput? input = null)
     {
         if (!VatClosingEndpoints.EntersReturnByVatDate(d) && input is null) return;
-        var status = await VatPolicy.OfAsync(lod, loe.RequireCompany());
+        var status = await VatPolicy.OfAsync(db, company.RequireCompany());
         if (!status.FilesReturn || !VatClosingEndpoints.IsInReturn(d, status.SingleEntry)) return;
         await EnsureVatPeriodOpenAsync(d, status);
         if (input is null) return;
@@ -109,7 +109,7 @@ public partial class DocumentService
             && (!input.VatOnPayment || d.Type != DocumentType.Invoice)
             && newDate != (d.VatApplyDate ?? d.TaxDate);
         if (!moved) return;
-        var lockingClosing = await VatClosingEndpoints.LockedClosingAtAsync(lod, newDate);
+        var lockingClosing = await VatClosingEndpoints.LockedClosingAtAsync(db, newDate);
         if (lockingClosing is not null)
             throw VatClosingEndpoints.Locked(lockingClosing, input.VatApplyDate is not null ? "vatApplyDate" : "taxDate");
     }
@@ -122,12 +122,12 @@ public partial class DocumentService
         if (d.TotalVat != 0) return true;
         if (IsIssued(d.Type)) return true;                     // issued documents write VAT even at a 0 % line
         var items = d.Items.Count > 0 ? d.Items.ToList()
-            : await lod.DocumentItems.Where(i => i.DocumentId == d.Id).ToListAsync();
+            : await db.DocumentItems.Where(i => i.DocumentId == d.Id).ToListAsync();
         if (items.Any(i => i.VatRate != 0)) return true;       // VAT on a line
         if (d.Items.Count == 0)
             foreach (var i in items) d.Items.Add(i);
         var stockIds = VatSumTypes.StockIdsForDefault([d]);
-        var stock = stockIds.Count == 0 ? [] : await lod.StockItems
+        var stock = stockIds.Count == 0 ? [] : await db.StockItems
             .Where(s => stockIds.Contains(s.Id)).ToDictionaryAsync(s => s.Id);
         return items.Any(i =>
         {
@@ -142,9 +142,9 @@ public partial class DocumentService
     public async Task<VatClosing?> PaymentVatPeriodLockAsync(Document d, DateOnly paymentDate)
     {
         if ((!d.VatOnPayment && !IsProforma(d.Type)) || d.IsOpeningItem) return null;
-        var lockingClosing = await VatClosingEndpoints.LockedClosingAtAsync(lod, paymentDate);
+        var lockingClosing = await VatClosingEndpoints.LockedClosingAtAsync(db, paymentDate);
         if (lockingClosing is null) return null;
-        var status = await VatPolicy.OfAsync(lod, loe.RequireCompany());
+        var status = await VatPolicy.OfAsync(db, company.RequireCompany());
         return status.BooksVat ? lockingClosing : null;
     }
 
@@ -179,14 +179,14 @@ public partial class DocumentService
 
     public async Task<Document> PostAsync(Document d, bool allowNegativeCash = false)
     {
-        DocumentCommand.CheckAndAdopt(lod, d);
+        DocumentCommand.CheckAndAdopt(db, d);
         if (d.JournalEntryId is not null || d.Status is not (DocumentStatus.Draft or DocumentStatus.Issued))
             throw ApiException.Conflict("Doklad už je zaúčtovaný alebo stornovaný.");
-        if (d.Type == DocumentType.Payment)
+        if (d.Type == DocumentType.CashExpense)
             await EnsureCashBalanceAsync(d, allowNegativeCash);
         // A cash document paying another document is posted together with it.
-        if (d.PaysDocumentId is { } paysId && d.Type is DocumentType.Receipt or DocumentType.Payment)
-            return await PostPayingCashAsync(d, paysId);
+        if (d.PaysDocumentId is { } paysId && d.Type is DocumentType.CashReceipt or DocumentType.CashExpense)
+            return await PostPayingDocumentAsync(paysId, d);
         // A proforma invoice is not posted; only its payment is.
         if (IsProforma(d.Type))
             throw ApiException.BadRequest("Preddavková faktúra sa neúčtuje, účtuje sa až jej úhrada.");
@@ -198,7 +198,7 @@ public partial class DocumentService
         await EnsureOpenPeriodAsync(postDate);
         await EnsureVatPeriodOpenAsync(d);
         // Own transaction unless the caller already runs one.
-        var tx = lod.Database.CurrentTransaction is null ? await lod.Database.BeginTransactionAsync() : null;
+        var tx = db.Database.CurrentTransaction is null ? await db.Database.BeginTransactionAsync() : null;
         try
         {
             var plan = await BuildPostingLinesAsync(d);
@@ -215,7 +215,7 @@ public partial class DocumentService
                     await BookPaymentAsync(d, prior, prior.AmountEur);
             d.Status = d.PaidAmount >= d.TotalGross && d.TotalGross > 0 ? DocumentStatus.Paid : DocumentStatus.Posted;
             d.UpdatedAt = DocumentCommand.Now;
-            try { await lod.SaveChangesAsync(); }
+            try { await db.SaveChangesAsync(); }
             catch (DbUpdateConcurrencyException)
             {
                 throw ApiException.Conflict("Doklad už je zaúčtovaný alebo stornovaný.");
@@ -232,11 +232,11 @@ public partial class DocumentService
     /// allowed but recorded in the audit log.</summary>
     private async Task EnsureCashBalanceAsync(Document d, bool allowNegativeCash)
     {
-        var registers = await lod.CashRegisters.AsNoTracking().ToListAsync();
+        var registers = await db.CashRegisters.AsNoTracking().ToListAsync();
         var key = CashBook.RegisterOf(d, registers);
         var register = registers.FirstOrDefault(r => r.Id == key);
-        var before = await lod.Documents.AsNoTracking()
-            .Where(x => x.Id != d.Id && (x.Type == DocumentType.Receipt || x.Type == DocumentType.Payment)
+        var before = await db.Documents.AsNoTracking()
+            .Where(x => x.Id != d.Id && (x.Type == DocumentType.CashReceipt || x.Type == DocumentType.CashExpense)
                 && (x.Status == DocumentStatus.Posted || x.Status == DocumentStatus.Paid))
             .ToListAsync();
         var bad = CashBook.FirstNegativeDay(
@@ -247,10 +247,10 @@ public partial class DocumentService
             throw ApiException.Conflict(
                 message + " Záporný zostatok pokladnice nie je dovolený – doplňte príjmový pokladničný doklad alebo opravte dátum či sumu výdavku. Zaúčtovanie môže potvrdiť len užívateľ s právom Všetko v module Účtovníctvo.",
                 "cash_negative_balance");
-        lod.AuditEntries.Add(new AuditEntry
+        db.AuditEntries.Add(new AuditEntry
         {
             CompanyId = d.CompanyId,
-            User = loe.UserEmail ?? "systém",
+            User = company.UserEmail ?? "systém",
             Entity = nameof(Document), EntityId = d.Id.ToString(), Action = "Modified", Label = d.Number,
             Changes = JsonSerializer.Serialize(new Dictionary<string, string?[]>
             {
@@ -284,7 +284,7 @@ public partial class DocumentService
     /// inside a transaction that posts the document again.</summary>
     public async Task<Document> UnpostForRepairAsync(Document d)
     {
-        if (lod.Database.CurrentTransaction is null)
+        if (db.Database.CurrentTransaction is null)
             throw new InvalidOperationException(
                 "UnpostForRepairAsync must run inside a transaction that posts the document again.");
         if (d.Status is not (DocumentStatus.Posted or DocumentStatus.Paid))

@@ -4,7 +4,6 @@ using Briremex.Api.Features.Fx;
 using Briremex.Api.Features.Sync;
 using Briremex.Api.Infrastructure;
 using Microsoft.EntityFrameworkCore;
-using static Briremex.Api.Features.Documents.DocumentCatalog;
 
 namespace Briremex.Api.Features.Documents;
 
@@ -80,12 +79,13 @@ public partial class DocumentService
         return d;
     }
 
-    public async Task<JournalEntry> CreateEntryAsync(DateOnly date, string description, List<JournalLine> lines, Document d, string? extraSearch = null, bool isSystem = false)
+    public async Task<JournalEntry> CreateEntryAsync(DateOnly date, string description, List<JournalLine> lines, Document? source = null, string? extraSearch = null, bool isSystem = false, bool checkTotal = true)
     {
-        var companyId = ctx.RequireCompany();
+        var d = source;
+        var companyId = company.RequireCompany();
         var md = lines.Sum(l => l.Debit);
         var cr = lines.Sum(l => l.Credit);
-        if (Money.R2(md) != Money.R2(cr)) throw new ApiException(500, "Nevyvážený zápis", $"MD {md} sa nerovná D {cr}");
+        if (checkTotal && Money.R2(md) != Money.R2(cr)) throw new ApiException(500, "Nevyvážený zápis", $"MD {md} sa nerovná D {cr}");
         var fyYear = await FiscalYears.YearForAsync(db, companyId, date);
         int next = await JournalNumbers.NextAsync(db, companyId, fyYear);
         var entry = new JournalEntry

@@ -9,7 +9,7 @@ public partial class DocumentService
     private async Task<Document> PostPayingDocumentAsync(Guid paysId, Document d)
     {
         await EnsureOpenPeriodAsync(d.TaxDate);
-        var inv = await lod.Documents.Include(x => x.Items).Include(x => x.Payments)
+        var inv = await db.Documents.Include(x => x.Items).Include(x => x.Payments)
             .FirstOrDefaultAsync(x => x.Id == paysId)
             ?? throw ApiException.NotFound("Uhrádzaný doklad");
         if (inv.Status is DocumentStatus.Draft or DocumentStatus.Cancelled)
@@ -20,16 +20,16 @@ public partial class DocumentService
         if (inv.Status == DocumentStatus.Issued && !IsProforma(inv.Type) && !inv.IsOpeningItem)
             await PostAsync(inv, false);
 
-        var rule = await lod.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type)
+        var rule = await db.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type)
             ?? throw ApiException.BadRequest("Chýba účtovný predpis pre tento typ dokladu.");
-        var invRule = await lod.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == inv.Type) ?? new PostingRule();
+        var invRule = await db.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == inv.Type) ?? new PostingRule();
         string counterAccount = PaymentCounterAccount(inv, invRule);
         bool issued = IsIssued(d.Type);
         decimal amount = Money.R2(d.TotalGross - d.Rounding);
         decimal gross = Eur(d.TotalGross);
 
         string? cashAccount = d.CashRegisterId is Guid registerId
-            ? (await lod.CashRegisters.FindAsync(registerId))?.AccountNumber
+            ? (await db.CashRegisters.FindAsync(registerId))?.AccountNumber
             : null;
         cashAccount ??= rule.CashAccount;
 
@@ -47,7 +47,7 @@ public partial class DocumentService
         }
         Flip(lines);
 
-        var accounts = await lod.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToHashSetAsync();
+        var accounts = await db.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToHashSetAsync();
         var missing = lines.Select(l => l.AccountNumber).Where(a => !accounts.Contains(a)).Distinct().ToList();
         if (missing.Count > 0)
             throw ApiException.BadRequest($"Účty {string.Join(", ", missing)} nie sú v účtovej osnove.");
@@ -64,7 +64,7 @@ public partial class DocumentService
             await BookAdvanceVatAsync(inv, payment, Money.ToEur(amount, inv.Currency, inv.ExchangeRate), IsIssued(inv.Type), invRule);
 
         FinishPayment(inv);
-        await lod.SaveChangesAsync();
+        await db.SaveChangesAsync();
         return d;
 
         decimal Eur(decimal value) => Money.ToEur(value, d.Currency, d.ExchangeRate);

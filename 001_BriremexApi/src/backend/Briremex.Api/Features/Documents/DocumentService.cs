@@ -64,28 +64,28 @@ public partial class DocumentService
 
     public static string TypeName(DocumentType t) => t switch
     {
-        DocumentType.IssuedInvoice => "Faktúra", DocumentType.ProformaInvoice => "Preddavková faktúra",
+        DocumentType.IssuedInvoice => "Faktúra", DocumentType.IssuedProforma => "Preddavková faktúra",
         DocumentType.IssuedCreditNote => "Dobropis", DocumentType.ReceivedInvoice => "Došlá faktúra",
-        DocumentType.ReceivedCreditNote => "Došlý dobropis", DocumentType.ProformaPurchaseInvoice => "Došlá preddavková faktúra",
-        DocumentType.IncomeReceipt => "Príjmový pokladničný doklad", DocumentType.ExpenseReceipt => "Výdavkový pokladničný doklad",
-        DocumentType.BankStatement => "Bankový výpis", DocumentType.Offer => "Cenová ponuka",
-        DocumentType.ReceivedOrder => "Prijatá objednávka", DocumentType.IssuedOrder => "Vystavená objednávka",
+        DocumentType.ReceivedCreditNote => "Došlý dobropis", DocumentType.ReceivedProforma => "Došlá preddavková faktúra",
+        DocumentType.CashReceipt => "Príjmový pokladničný doklad", DocumentType.CashExpense => "Výdavkový pokladničný doklad",
+        DocumentType.BankStatement => "Bankový výpis", DocumentType.Quote => "Cenová ponuka",
+        DocumentType.OrderReceived => "Prijatá objednávka", DocumentType.OrderIssued => "Vystavená objednávka",
         DocumentType.DeliveryNote => "Dodací list", DocumentType.PaymentOrder => "Príkaz na úhradu",
-        DocumentType.Reminder => "Upomienka", DocumentType.Receipt => "Príjemka", DocumentType.Issue => "Výdajka",
-        DocumentType.InventoryDifference => "Inventúrny rozdiel", _ => "Interný doklad"
+        DocumentType.Reminder => "Upomienka", DocumentType.StockReceipt => "Príjemka", DocumentType.StockIssue => "Výdajka",
+        DocumentType.StockAdjustment => "Inventúrny rozdiel", _ => "Interný doklad"
     };
 
     private static string? N(string? s) => string.IsNullOrWhiteSpace(s) ? null : s.Trim();
 
     public async Task<bool> ManualNumbersAsync(Guid companyId)
-        => await db.Companies.Where(c => c.Id == companyId).Select(c => c.ManualDocumentNumbers).FirstOrDefaultAsync() ?? true;
+        => await db.Companies.Where(c => c.Id == companyId).Select(c => (bool?)c.ManualDocumentNumbers).FirstOrDefaultAsync() ?? true;
 
     public async Task<string> NextNumberAsync(DocumentType type, int year) =>
         await NextNumberAsync(type, year, null);
 
     public async Task<string> NextNumberAsync(DocumentType type, int year, string? seriesCode, DateOnly? date = null)
     {
-        var companyId = companyContext.RequireCompany();
+        var companyId = company.RequireCompany();
         var code = seriesCode?.Trim().ToUpperInvariant();
         var series = string.IsNullOrEmpty(code)
             ? await db.NumberSeries.Where(x => x.DocumentType == type && x.Year == year)
@@ -113,7 +113,7 @@ public partial class DocumentService
         return NumberSeries.Render(series.Format, series.Prefix, year, month, n);
     }
 
-    public static string DefaultPrefix(DocumentType type) => type == DocumentType.ProformaPurchaseInvoice ? "DPF" : type.ToString()[..2].ToUpper();
+    public static string DefaultPrefix(DocumentType type) => type == DocumentType.ReceivedProforma ? "DPF" : type.ToString()[..2].ToUpper();
 
     public async Task<Document> AddPaymentAsync(Document d, PaymentInput p, Guid? bankLineId = null, string? bankStatementNumber = null, string? moneyAccountOverride = null, bool bookAdvanceVat = true)
     {
@@ -157,7 +157,7 @@ public partial class DocumentService
 
     // Úhrada bežného dokladu: peňažná strana proti pohľadávke/záväzku; pri cudzej mene sa rozdiel medzi
     // sumou v kurze dokladu a skutočnou sumou v eurách zaúčtuje ako kurzový zisk alebo strata.
-    private async Task BookPaymentAsync(Document d, DocumentPayment pay, decimal? amountEur, decimal? exchangeRate, string? moneyAccountOverride)
+    private async Task BookPaymentAsync(Document d, DocumentPayment pay, decimal? amountEur, decimal? exchangeRate = null, string? moneyAccountOverride = null)
     {
         var rule = await db.PostingRules.FirstAsync(r => r.DocumentType == d.Type);
         var moneyAccount = moneyAccountOverride ?? (pay.Method == PaymentMethod.Cash ? rule.CashAccount : rule.BankAccount);

@@ -46,7 +46,7 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
         if (year is < 2014 or > 2100) throw ApiException.BadRequest("Vzor Úč FO je dostupný za roky 2014 až 2100.");
         var company = await db.Companies.AsNoTracking().FirstOrDefaultAsync(c => c.Id == companyId)
             ?? throw ApiException.NotFound("Firma");
-        if (company.AccountingSystem != AccountingSystem.Sja)
+        if (company.AccountingSystem != AccountingSystem.SingleEntry)
             throw ApiException.BadRequest("Úč FO patrí firme v sústave jednoduchého účtovníctva.", "single_entry_required");
         if (company.LegalForm is not "Fyzická osoba – podnikateľ" and not "Podnikateľský subjekt")
             throw ApiException.BadRequest("Vzor Úč FO je určený podnikateľom a fyzickým osobám vykonávajúcim inú samostatnú zárobkovú činnosť.");
@@ -64,7 +64,7 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
     {
         if (companyId == Guid.Empty || db.CurrentCompanyId != companyId) throw ApiException.Forbidden("Vyberte firmu.");
         await using var tx = await db.Database.BeginTransactionAsync();
-        await OfflineLeases.LockCompany(db, companyId);
+        await OfflineLeases.LockCompany(db, companyId, default);
         await CompanyAsync(db, companyId, year);
         var (_, to) = await FiscalYears.RangeForAsync(db, companyId, year);
         await FiscalYears.RequireOpenAsync(db, companyId, to);
@@ -115,11 +115,11 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
         var income = SingleEntryStatements.Income(categories);
         var balances = SingleEntryStatements.Balances(input);
         CheckRows(income, balances, issues);
-        CheckPeriod(input, from, to, previousPeriod.to, issues);
+        CheckPeriod(input, from, to, previousPeriod.To, issues);
         CheckIdentification(company, issues);
         var suggestions = await SuggestionsAsync(db, companyId, journal, to);
         var companyDto = new SingleEntryCompany(company.Name, company.Ico, company.Dic, company.SkNace, company.Street, company.City, company.Zip, company.Phone, company.Email);
-        var result = new SingleEntryStatementsDto(year, from, to, input.PreviousMode == "none" ? null : previousPeriod.from, input.PreviousMode == "none" ? null : previousPeriod.to,
+        var result = new SingleEntryStatementsDto(year, from, to, input.PreviousMode == "none" ? null : previousPeriod.From, input.PreviousMode == "none" ? null : previousPeriod.To,
             companyDto, income, balances, input, entity?.Revision, issues, issues.Count == 0, suggestions, null);
         var identity = System.Security.Cryptography.SHA256.HashData(JsonSerializer.SerializeToUtf8Bytes(new
             { result.Year, result.From, result.To, result.PreviousFrom, result.PreviousTo, result.Company, result.IncomeExpenses, result.AssetsLiabilities, result.Input.CompiledOn, result.Revision }));
@@ -169,10 +169,10 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
         if (journal.Warnings.Count > 0) return result;
         result["13"] = journal.Closing.Transit;
         var values = await db.ValuableMovements.Where(v => v.CompanyId == companyId && v.Date <= to).Select(v => new { v.Direction, v.Total }).ToListAsync();
-        var cash = journal.Closing.Cash + values.Sum(v => v.Direction == ValuableDirection.Income ? v.Total : -v.Total);
+        var cash = journal.Closing.Cash + values.Sum(v => v.Direction == ValuableDirection.In ? v.Total : -v.Total);
         if (cash >= 0) result["10"] = cash;
         var banks = await db.BankAccounts.Where(a => a.CompanyId == companyId).Select(a => new { a.Currency, a.Type }).ToListAsync();
-        if (banks.Count <= 1 && banks.All(a => a.Currency == "EUR" && a.Type == BankAccountType.Bank) && journal.Closing.Bank >= 0)
+        if (banks.Count <= 1 && banks.All(a => a.Currency == "EUR" && a.Type == BankAccountType.Current) && journal.Closing.Bank >= 0)
             result["11"] = journal.Closing.Bank;
         return result;
     }

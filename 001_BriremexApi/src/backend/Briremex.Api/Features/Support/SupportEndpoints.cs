@@ -342,10 +342,10 @@ public static class SupportEndpoints
                     $"Re: {t.Subject} [briremex.si #{t.Ref}]",
                     body + "\n\n—\n" + footer,
                     null, "podpora",
-                    From: from,
+                    ReplyTo: from,
                     // A scheduled reply carries an id derived from its own content, so a repeated dispatch of the
                     // same reply is recognised as one message.
-                    MessageId: scheduled && t.ScheduledCreatedAt is { } created ? SubmissionKey(t.Id, created, body) : null), ct);
+                    IdempotencyKey: scheduled && t.ScheduledCreatedAt is { } created ? SubmissionKey(t.Id, created, body) : null), ct);
                 message.EmailedAt = DateTime.UtcNow;
             }
             catch (Exception) when (!ct.IsCancellationRequested)

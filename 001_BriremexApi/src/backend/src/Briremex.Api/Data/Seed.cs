@@ -283,25 +283,15 @@ public static class Seed
                 Series(companyId, DocumentType.ReceivedInvoice, "ZF", year),
                 Series(companyId, DocumentType.CreditNote, "DB", year),
                 // Proforma and tax documents have their own series.
-                Series(companyId, DocumentType.IssuedProformaInvoice, "PF", year),
-                Series(companyId, DocumentType.ReceivedTaxDocument, "PD", year),
-                Series(companyId, DocumentType.ReceivedProformaInvoice, "DPF", year),
-                Series(companyId, DocumentType.ReceivedAdvanceInvoice, "PPD", year),
-                Series(companyId, DocumentType.AdvanceSettlement, "VPD", year),
+                Series(companyId, DocumentType.IssuedProforma, "PF", year),
+                Series(companyId, DocumentType.ReceivedProforma, "DPF", year),
                 Series(companyId, DocumentType.CashReceipt, "BV", year),
                 Series(companyId, DocumentType.StockIssue, "ID", year),
                 Series(companyId, DocumentType.StockReceipt, "PR", year),
-                Series(companyId, DocumentType.InventoryCount, "VY", year),
-                Series(companyId, DocumentType.InventoryTransfer, "IN", year),
-                Series(companyId, DocumentType.CarryParking, "CP", year),
-                Series(companyId, DocumentType.CarryReceivables, "DO", year),
-                Series(companyId, DocumentType.CarryPayables, "OO", year),
-                Series(companyId, DocumentType.FixedAssetPurchase, "DL", year),
-                Series(companyId, DocumentType.SimplePayment, "PU", year),
-                Series(companyId, DocumentType.CashPayment, "UP", year));
+                Series(companyId, DocumentType.CashExpense, "UP", year));
 
         if (!await db.PostingRules.IgnoreQueryFilters().AnyAsync(a => a.CompanyId == companyId))
-            db.PostingRules.AddRange(Enum.GetValues<DocumentType>().Select(t => new PostingRule { CompanyId = companyId, DocumentType = t }));
+            db.PostingRules.AddRange(Enum.GetValues<DocumentType>().Distinct().Select(t => new PostingRule { CompanyId = companyId, DocumentType = t }));
 
         if (!await db.Warehouses.IgnoreQueryFilters().AnyAsync(a => a.CompanyId == companyId))
             db.Warehouses.Add(new Warehouse { CompanyId = companyId, Code = "HS", Name = "Hlavný sklad", StockAccount = "132.000", IsDefault = true });
@@ -422,13 +412,13 @@ public static class Seed
     /// <summary>SK chart of accounts. Only (no, name, type); the caller creates them as analytic accounts.</summary>
     public static IEnumerable<(string no, string name, AccountType type)> ChartOfAccountsSk()
     {
-        const AccountType fixedA = AccountType.FixedAsset;
+        const AccountType fixedA = AccountType.Asset;
         const AccountType liab = AccountType.Liability;
         const AccountType equity = AccountType.Equity;
         const AccountType cost = AccountType.Expense;
         const AccountType income = AccountType.Revenue;
-        const AccountType stat = AccountType.OffBalanceSheet;
-        const AccountType clos = AccountType.StatementClosing;
+        const AccountType stat = AccountType.OffBalance;
+        const AccountType clos = AccountType.Closing;
         return
         [
             // 01x intangible fixed assets

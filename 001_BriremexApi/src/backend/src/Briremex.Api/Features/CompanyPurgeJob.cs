@@ -2,7 +2,7 @@ using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features;
 
-public sealed class CompanyPurgeJob(IServiceScopeFactory scopes, ILogger<CompanyPurgeJob> log, AppOptions app) : BackgroundService
+public sealed partial class CompanyPurgeJob : BackgroundService
 {
     /// <summary>Scope for the purge job, optionally bound to a single company.</summary>
     private sealed class JobCompanyScope(Guid? id) : ICompanyContext

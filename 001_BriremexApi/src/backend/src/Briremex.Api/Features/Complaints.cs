@@ -93,7 +93,7 @@ public static class Complaints
             if (doc is null) errors["sourceDocumentId"] = ["Doklad neexistuje."];
             else
             {
-                if (doc.Type is not (DocumentType.Invoice or DocumentType.CashReceipt))
+                if (doc.Type is not (DocumentType.IssuedInvoice or DocumentType.CashReceipt))
                     errors["sourceDocumentId"] = ["Zdrojový doklad musí byť odoslaná faktúra alebo príjmový pokladničný doklad (" + doc.Number + " je " + DocumentService.TypeName(doc.Type).ToLowerInvariant() + ")."];
                 else if (doc.PartnerId is { } docPartner && i.PartnerId is { } selected && docPartner != selected)
                     errors["sourceDocumentId"] = ["Doklad " + doc.Number + " patrí inému partnerovi."];

@@ -57,20 +57,21 @@ public static class PartnerEndpoints
             cc.RequireCompany();
             _ = await db.Partners.FindAsync(id) ?? throw ApiException.NotFound("Partner");
             DocumentType[] types = side == "outgoing"
-                ? [DocumentType.Prijata, DocumentType.PrijataZalohova, DocumentType.PrijataDobropis]
-                : [DocumentType.Vystavena, DocumentType.VystavenaZalohova, DocumentType.VystavenaDobropis];
+                ? [DocumentType.ReceivedInvoice, DocumentType.ReceivedProforma, DocumentType.ReceivedCreditNote]
+                : [DocumentType.IssuedInvoice, DocumentType.IssuedProforma, DocumentType.IssuedCreditNote];
             var today = Dates.Today();
 
             var rows = await db.Documents
                 .Where(d => types.Contains(d.Type) && d.PartnerId == id)
-                .Select(d => new { d.TotalGross, d.PaidAmount, d.DueDate, d.Invoiced })
+                .Select(d => new { d.TotalGross, d.PaidAmount, d.DueDate, Invoiced = d.ConvertedToId != null })
                 .ToListAsync();
             var paid = rows.Where(d => !d.Invoiced && d.TotalGross - d.PaidAmount <= 0.004m).ToList();
             var open = rows.Where(d => !d.Invoiced && d.TotalGross - d.PaidAmount > 0.004m).ToList();
             var overdue = open.Where(d => d.DueDate.HasValue && d.DueDate.Value < today).ToList();
+            var inDue = open.Except(overdue).ToList();
             return Results.Ok(new PartnerDocumentsSummary(
-                Bucket(open, d => d.TotalGross), Bucket(paid, d => d.TotalGross),
-                Bucket(overdue, d => d.TotalGross), Bucket(open, d => d.PaidAmount)));
+                Bucket(paid.Concat(open).ToList(), d => d.TotalGross), Bucket(paid, d => d.TotalGross),
+                Bucket(open, d => d.TotalGross), Bucket(inDue, d => d.TotalGross), Bucket(overdue, d => d.TotalGross)));
         }).Produces<PartnerDocumentsSummary>();
 
         IdempotencyEndpoints.Idempotent(api.MapPost("", async (PartnerInput input, AppDbContext db, ICompanyContext cc) =>
@@ -157,7 +158,7 @@ public static class PartnerEndpoints
         x.Iban2 = Iban(i.Iban2);
         x.Bic = N(i.Bic)?.ToUpperInvariant();
         x.PriceLevelId = i.PriceLevelId;
-        if (i.PeppolId is not null) x.PeppolId = Features.EInvoice.PeppolIds.Normalize(i.PeppolId, "peppolId", new());
+        if (i.PeppolId is not null) x.PeppolId = Features.EInvoice.PeppolIds.Normalize(i.PeppolId, "peppolId", new Dictionary<string, string[]>());
         if (i.AcceptsEInvoices is { } accepts) x.AcceptsEInvoices = accepts;
         x.SearchKey = SearchText.Key(x.Code, x.Name, x.Ico, x.IcDph, x.City, x.Email, x.ShortName);
     }

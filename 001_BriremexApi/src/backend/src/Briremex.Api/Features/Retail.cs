@@ -145,7 +145,7 @@ public static class Retail
         var receiptId = Clean(input.EkasaReceiptId);
 
         var docInput = new DocumentInput(
-            DocumentType.Sale, null, partner?.Id,
+            DocumentType.CashReceipt, null, partner?.Id,
             issueDate, null, issueDate, issueDate,
             "EUR", 1m, null, null, null, null,
             Clean(input.Note), null, null,
@@ -294,7 +294,7 @@ public static class Retail
             mapped.Add(new DocumentItemDto(
                 Id: null, LineNo: n + 1, Description: description, Quantity: l.Quantity, Unit: unit,
                 UnitPrice: price, VatRateCode: vatCode, DiscountPercent: CombinedDiscount(l.DiscountPercent, input.DiscountPercent),
-                RevenueAccount: revenueAccount, Net: null, Vat: null, Gross: null, StockItemId: stockItemId));
+                AccountNumber: revenueAccount, Net: null, Vat: null, Gross: null, StockItemId: stockItemId));
         }
 
         if (errors.Count > 0) throw ApiException.Validation(errors);
@@ -396,7 +396,7 @@ public static class Retail
         WarehouseId: s.WarehouseId, WarehouseCode: warehouse?.Code,
         PartnerId: s.PartnerId, PartnerName: s.PartnerName,
         DocumentId: s.DocumentId, DocumentStatus: doc?.Status,
-        DocumentIsStorno: doc?.Status == DocumentStatus.Storno,
+        IsCancelled: doc?.Status == DocumentStatus.Cancelled,
         JournalEntryId: doc?.JournalEntryId,
         StockMovementId: s.StockMovementId, StockMovementNumber: s.StockMovementNumber,
         PriceLevelId: s.PriceLevelId,
@@ -405,14 +405,14 @@ public static class Retail
         Rounding: s.Rounding, TotalGross: s.TotalGross, LineCount: s.LineCount,
         EkasaRegisterId: s.EkasaRegisterId, EkasaReceiptId: s.EkasaReceiptId,
         Note: s.Note, SoldBy: s.SoldBy,
-        PrintUrl: $"/api/retail/sales/{s.Id}/pdf",
+        PdfUrl: $"/api/retail/sales/{s.Id}/pdf",
         Lines: includeLines && doc is not null
             ? [.. doc.Items.OrderBy(i => i.LineNo).Select(i => new RetailSaleLineDto(
                 i.LineNo, i.Description, i.Quantity, i.Unit, i.UnitPrice, i.DiscountPercent,
                 i.VatRateCode, i.VatRate, i.Net, i.Vat, i.Gross, i.StockItemId))]
             : [],
         VatSummary: includeLines && doc is not null ? DocumentMapping.VatSummary(doc) : [],
-        StornoWarning: null);
+        PostingWarning: null);
 
     // ------------------------------------------------------------------ denný prehľad
 
@@ -435,7 +435,7 @@ public static class Retail
         var live = sales.Where(s => s is
         {
             DocumentId: { } did
-        } && docs.GetValueOrDefault(did)?.Status != DocumentStatus.Storno || s.DocumentId is null).ToList();
+        } && docs.GetValueOrDefault(did)?.Status != DocumentStatus.Cancelled || s.DocumentId is null).ToList();
 
         var byPayment = Enum.GetValues<RetailPaymentKind>().Select(k => new RetailPaymentSummaryDto(
             k, live.Count(s => s.PaymentKind == k),
@@ -450,7 +450,7 @@ public static class Retail
                 Money.R2(grp.Sum(i => i.Net)),
                 Money.R2(grp.Sum(i => i.Vat)),
                 Money.R2(grp.Sum(i => i.Gross))))
-            .OrderByDescending(v => v.VatRate).ToList();
+            .OrderByDescending(v => v.Rate).ToList();
 
         var cash = live.Where(s => s.PaymentKind == RetailPaymentKind.Cash).ToList();
 

@@ -221,7 +221,7 @@ public static class StockInventories
             }
             m.Kind = m.Lines.All(l => l.Quantity > 0) ? "InventorySurplus"
                 : m.Lines.All(l => l.Quantity < 0) ? "InventoryShortage" : "InventoryDifference";
-            m.Number = await docs.NextNumberAsync(DocumentType.Adjustment, x.AsOf.Year);
+            m.Number = await docs.NextNumberAsync(DocumentType.StockAdjustment, x.AsOf.Year);
             db.StockMovements.Add(m);
             await StockEndpoints.PostMovement(m, db, docs);
 
@@ -314,7 +314,7 @@ public static class StockInventories
         var sk = System.Globalization.CultureInfo.GetCultureInfo("sk-SK");
         string M(decimal v) => v.ToString("N2", sk);
 
-        var doc = Document.Create(c => c.Page(page =>
+        var doc = QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4); page.Margin(36); page.DefaultTextStyle(t => t.FontSize(9.5f).FontFamily("Lato"));
 
@@ -380,7 +380,7 @@ public static class StockInventories
         var lines = x.Lines.OrderBy(l => l.LineNo).Select(LineDto).ToList();
         string M(decimal? v) => v is { } value ? value.ToString("N2", sk) : "";
 
-        return Document.Create(c => c.Page(page =>
+        return QuestPDF.Fluent.Document.Create(c => c.Page(page =>
         {
             page.Size(PageSizes.A4); page.Margin(36);
             page.DefaultTextStyle(t => t.FontSize(9.5f).FontFamily("Lato"));

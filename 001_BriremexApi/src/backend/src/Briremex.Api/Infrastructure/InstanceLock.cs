@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Briremex.Api.Infrastructure;
 
-public static class InstanceLock
+public static partial class InstanceLock
 {
     private sealed class NoCompany : ICompanyContext
     {

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Briremex.Api.Infrastructure;
 
-public sealed class LoggingMailSender(IMailSender real, AppDbContext db, IHttpContextAccessor http) : IMailSender
+public sealed partial class LoggingMailSender
 {
     /// <summary>Scope without a company, used for the e-mail log.</summary>
     private sealed class PlatformScope : ICompanyContext

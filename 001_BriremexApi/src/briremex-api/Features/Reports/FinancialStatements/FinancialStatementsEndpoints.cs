@@ -54,7 +54,7 @@ public static class FinancialStatementsEndpoints
         var company = await FinancialStatementsBuilder.RequireDoubleEntryAsync(db, cc.RequireCompany());
         var raw = req.Query["year"].FirstOrDefault();
         var year = string.IsNullOrWhiteSpace(raw)
-            ? (await FiscalYears.RangeForDateAsync(db, company.Id, DateOnly.FromDateTime(DateTime.Today))).FromYear
+            ? (await FiscalYears.RangeForDateAsync(db, company.Id, DateOnly.FromDateTime(DateTime.Today))).Year
             : ParseYear(raw);
         var set = FinancialStatementsBuilder.ParseSet(req.Query["set"].FirstOrDefault(), company);
         return (company, year, set);
@@ -70,7 +70,7 @@ public static class FinancialStatementsEndpoints
         var company = await FinancialStatementsBuilder.RequireDoubleEntryAsync(db, cc.RequireCompany());
         var year = ParseYear(id);
         StatementSet set = typ.Equals("uz-muj", StringComparison.OrdinalIgnoreCase)
-            ? StatementSet.Muj : StatementSet.Pod;
+            ? StatementSet.MUJ : StatementSet.POD;
         return await FinancialStatementsBuilder.BuildAsync(db, company, year, set, true);
     }
 

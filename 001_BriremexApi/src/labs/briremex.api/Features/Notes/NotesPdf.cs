@@ -31,7 +31,7 @@ public static class NotesPdf
             _ => ""
         };
 
-        return Document.Create(c =>
+        return QuestPDF.Fluent.Document.Create(c =>
         {
             c.Page(page =>
             {
@@ -117,7 +117,7 @@ public static class NotesPdf
                         foreach (var tpl in its)
                         {
                             var item = doc.Items.FirstOrDefault(i => i.Key == tpl.Key);
-                            var isNA = item?.State == NotesItemState.NotApplicable;
+                            var isNA = item?.State == NotesItemState.NoContent;
                             var hasContent = NotesEndpoints.HasContent(tpl, item);
                             if (isNA && !doc.PrintEmptyItems) continue;
                             if (!isNA && !hasContent && item?.Note is null) continue;

@@ -7,12 +7,13 @@ public sealed record DemoSupplyDef(
     decimal Max,
     string Vat,
     string Account,
-    DemoSupplyKind Kind,
+    DemoSupplyKind Kind = DemoSupplyKind.Monthly,
     double Chance = 1.0,
     bool Seasonal = false,
     bool StockLines = false,
     bool LatePayer = false,
-    string? SumType = null);
+    string? SumType = null,
+    bool SplitPayment = false);
 
 public sealed record DemoRevenueDef(
     string Text,

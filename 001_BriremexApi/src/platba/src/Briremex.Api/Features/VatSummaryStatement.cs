@@ -26,7 +26,7 @@ public static class VatSummaryStatement
         var status = await VatPolicy.OfAsync(db, db.CurrentCompanyId);
         VatPolicy.RequireSummaryStatement(status);
         var docs = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
-            .Where(d => (d.Type == DocumentType.Issued || d.Type == DocumentType.CreditNote)
+            .Where(d => (d.Type == DocumentType.IssuedInvoice || d.Type == DocumentType.CreditNote)
                         && d.PartnerIcDph != null && d.PartnerIcDph != "")
             .ToListAsync();
         // A statement row is classified by an item’s own treatment (snapshot or stock); hence load the linked cards.

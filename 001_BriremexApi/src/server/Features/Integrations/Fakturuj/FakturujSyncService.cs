@@ -14,10 +14,10 @@ public sealed partial class FakturujSyncService
     /// every active VAT closing.
     /// </summary>
     private async Task<bool> PeriodOpenAsync(DateOnly day, CancellationToken ct) =>
-        (await kqd.FiscalYears.AsNoTracking()
+        (await db.FiscalYears.AsNoTracking()
              .FirstOrDefaultAsync(f => f.CompanyId == _companyId && f.From <= day && f.To >= day, ct)) is { IsClosed: false } &&
-        ((await Closings.AccountingClosings.LockedThroughAsync(kqd)) is not { } lockedThrough || day > lockedThrough) &&
-        !await kqd.VatClosings.AsNoTracking().AnyAsync(c => !c.IsCancelled && c.PeriodFrom <= day && c.PeriodTo >= day, ct);
+        ((await Closings.AccountingClosings.LockedThroughAsync(db)) is not { } lockedThrough || day > lockedThrough) &&
+        !await db.VatClosings.AsNoTracking().AnyAsync(c => !c.IsCancelled && c.PeriodFrom <= day && c.PeriodTo >= day, ct);
 
     /// <summary>
     /// The rate for a foreign-currency document that carries none: the newest stored rate
@@ -29,19 +29,19 @@ public sealed partial class FakturujSyncService
         if (currency == "EUR" || Fk.Dec(d, "exchangeRate") is > 0m) return null;
         var issue = Fk.Day(d, dateProperty) ?? DateOnly.FromDateTime(DateTime.Today);
 
-        Task<decimal?> Lookup() => kqd.ExchangeRates
+        Task<decimal?> Lookup() => db.ExchangeRates
             .Where(x => x.Currency == currency && x.Date < issue)
             .OrderByDescending(x => x.Date)
             .Select(x => (decimal?)x.Rate)
             .FirstOrDefaultAsync(ct);
 
         var rate = await Lookup();
-        if (rate.HasValue || _historyLoaded || kqh == null) return rate;
+        if (rate.HasValue || _historyLoaded || http == null) return rate;
         _historyLoaded = true;
-        var history = await ExchangeRateEndpoints.DownloadEcbHistoryAsync(kqh, ct);
-        var (days, imported) = await ExchangeRateEndpoints.ImportEcbHistoryAsync(kqd, _companyId, _syncFrom.AddDays(-10), history);
-        await kqd.SaveChangesAsync(ct);
-        kqg.LogInformation("fakturuj.si sync: ECB history imported for company {Company} – {Days} days, {Imported} rates",
+        var history = await ExchangeRateEndpoints.DownloadEcbHistoryAsync(http, ct);
+        var (days, imported) = await ExchangeRateEndpoints.ImportEcbHistoryAsync(db, _companyId, _syncFrom.AddDays(-10), history);
+        await db.SaveChangesAsync(ct);
+        log.LogInformation("fakturuj.si sync: ECB history imported for company {Company} – {Days} days, {Imported} rates",
             _companyId, days, imported);
         return await Lookup();
     }
@@ -72,14 +72,14 @@ public sealed partial class FakturujSyncService
         var refer = doc.Number;
         try
         {
-            await kqe.IssueAsync(doc);
-            if (post && conn.AutoPost && doc.Status == DocumentStatus.Issued) await kqe.PostAsync(doc, false);
+            await documents.IssueAsync(doc);
+            if (post && conn.AutoPost && doc.Status == DocumentStatus.Issued) await documents.PostAsync(doc, false);
         }
         catch (ApiException ex) when (doc.Status != DocumentStatus.Draft)
         {
             run.Errors++;
             errors.Add($"{refer}: nezaúčtované – {ex.Detail ?? ex.Title}");
-            kqd.ChangeTracker.Clear();
+            db.ChangeTracker.Clear();
             Reattach(run);
             return;
         }
@@ -96,19 +96,19 @@ public sealed partial class FakturujSyncService
     private async Task RepairDocumentAsync(Document doc, JsonElement json, DocumentType type, CancellationToken ct)
     {
         var wasPosted = doc.Status is DocumentStatus.Posted or DocumentStatus.Paid;
-        if (wasPosted) await kqe.UnpostForRepairAsync(doc);
+        if (wasPosted) await documents.UnpostForRepairAsync(doc);
         var account = doc.Items.Where(i => i.AdvanceDocumentId == null)
             .OrderByDescending(i => Math.Abs(i.Net)).ThenBy(i => i.LineNo).Select(i => i.AccountNumber).FirstOrDefault();
         var partner = (doc.PartnerCode, doc.PartnerName, doc.PartnerIco, doc.PartnerDic, doc.PartnerIcDph, doc.PartnerStreet, doc.PartnerCity, doc.PartnerZip, doc.PartnerCountry);
         var items = FakturujMapper.Issued(json, type, doc.PartnerId, doc.ExchangeRate, _ => account, false).Items;
-        await kqe.UpdateAsync(doc, SameHeader(doc, doc.PartnerId, items));
+        await documents.UpdateAsync(doc, SameHeader(doc, doc.PartnerId, items));
         (doc.PartnerCode, doc.PartnerName, doc.PartnerIco, doc.PartnerDic, doc.PartnerIcDph, doc.PartnerStreet, doc.PartnerCity, doc.PartnerZip, doc.PartnerCountry) = partner;
         doc.SearchKey = SearchText.Key(doc.Number, doc.PartnerName, doc.PartnerIco, doc.VariableSymbol, doc.OrderNumber, doc.ExternalNumber);
         var reconciled = Reconcile(doc, FakturujMapper.SourceGross(json), null, FakturujMapper.IssuedVatCorrections(json));
         if (reconciled is not null)
             throw ApiException.Conflict("ani po oprave nesedí so zdrojom: " + reconciled);
-        await kqd.SaveChangesAsync(ct);
-        if (wasPosted) await kqe.PostAsync(doc, false);
+        await db.SaveChangesAsync(ct);
+        if (wasPosted) await documents.PostAsync(doc, false);
     }
 
     /// <summary>
@@ -119,17 +119,17 @@ public sealed partial class FakturujSyncService
     {
         var wasPosted = doc.Status is DocumentStatus.Posted or DocumentStatus.Paid;
         var gross = doc.TotalGross;
-        if (wasPosted) await kqe.UnpostForRepairAsync(doc);
+        if (wasPosted) await documents.UnpostForRepairAsync(doc);
         await UpsertPartnerAsync(supplier, ct);
         var partner = await FindPartnerAsync(supplier, ct)
             ?? throw new InvalidOperationException("partner upsert lost");
         var items = doc.Items.OrderBy(i => i.LineNo).Select(i => new DocumentItemDto(
             null, i.LineNo, i.Description, i.Quantity, i.Unit, i.UnitPrice, i.VatRateCode, i.DiscountPercent, i.AccountNumber,
             null, null, null, i.StockItemId, i.AdvanceDocumentId, null, i.CustomsCode)).ToList();
-        await kqe.UpdateAsync(doc, SameHeader(doc, partner.Id, items));
+        await documents.UpdateAsync(doc, SameHeader(doc, partner.Id, items));
         if (doc.TotalGross != gross)
             throw ApiException.Conflict($"suma dokladu by sa zmenila z {Money.Format(gross)} na {Money.Format(doc.TotalGross)}");
-        if (wasPosted) await kqe.PostAsync(doc, false);
+        if (wasPosted) await documents.PostAsync(doc, false);
     }
 
     /// <summary>

@@ -46,7 +46,7 @@ public class EmailService(AppDbContext db, ICompanyContext cc, MailOptions optio
         try
         {
             await sender.SendAsync(new MailMessageData(to, cc2, subject, body,
-                new MailAttachment(attachmentName, pdf, "application/pdf"), "doklad", from, FromName: fromName), ct);
+                new MailAttachment(attachmentName, pdf, "application/pdf"), "doklad", from, SenderName: fromName), ct);
             log.Status = "Sent";
         }
         catch (Exception ex) when (ex is not ApiException)

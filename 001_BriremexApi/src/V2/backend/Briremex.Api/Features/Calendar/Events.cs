@@ -4,7 +4,7 @@ namespace Briremex.Api.Features.Calendar;
 
 /// <summary>Payload of create/update of a calendar note (time is optional → all-day).</summary>
 public record CalendarEventInput(DateOnly Date, TimeOnly? Time, string Title, string? Note = null,
-    CalendarEventKind Kind = CalendarEventKind.Note, bool Done = false);
+    CalendarEventKind Kind = CalendarEventKind.Event, bool Done = false);
 
 /// <summary>DTO of a calendar note – also within offline synchronization (stable
 /// <see cref="Id"/> = both the offline-row key and the server primary key).</summary>

@@ -271,7 +271,7 @@ public static class FinancialStatementsBuilder
     {
         var company = await db.Companies.FindAsync(companyId)
             ?? throw ApiException.NotFound("Firma");
-        if (company.AccountingSystem == AccountingSystem.Simple)
+        if (company.AccountingSystem == AccountingSystem.SingleEntry)
             throw ApiException.Conflict(
                 "Firma vedie jednoduché účtovníctvo. V ponuke Jednoduché účtovníctvo otvorte účtovnú závierku Úč FO.");
         return company;
@@ -298,7 +298,7 @@ public static class FinancialStatementsBuilder
         var (from, to) = await FiscalYears.RangeForAsync(db, company.Id, year);
         var prevTo = from.AddDays(-1);
         var prevFrom = (await FiscalYears.ByYearAsync(db, company.Id, year - 1))?.From ?? prevTo.AddDays(1).AddYears(-1);
-        var hasPrevious = await db.JournalEntries.AnyAsync(e => e.Date >= prevFrom && e.Date <= prevTo && e.Period != EntryPeriod.Closing);
+        var hasPrevious = await db.JournalEntries.AnyAsync(e => e.Date >= prevFrom && e.Date <= prevTo && e.Period != JournalPeriod.Closing);
 
         var balances = await StatementEndpoints.Balances(db, to);
         var previousBalances = hasPrevious

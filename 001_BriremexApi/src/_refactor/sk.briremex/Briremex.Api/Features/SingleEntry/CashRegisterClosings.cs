@@ -327,5 +327,5 @@ public sealed class CashRegisterClosings : IEndpointModule
                         && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense)
                         && (d.CashRegisterId == r.Id || d.CashRegisterId == null && r.IsDefault
                                                     && d.Currency == r.Currency)
-                        && !d.IsOpeningItem && d.Status != DocumentStatus.Voided && d.IssueDate <= to);
+                        && !d.IsOpeningItem && d.Status != DocumentStatus.Cancelled && d.IssueDate <= to);
 }

@@ -27,7 +27,7 @@ public static class SummaryStatementPdf
         string Mon(decimal v) => v.ToString("N2", sk);
         string Date(DateOnly d) => d.ToString("d. M. yyyy", sk);
 
-        return Document.Create(doc => doc.Page(page =>
+        return QuestPDF.Fluent.Document.Create(doc => doc.Page(page =>
         {
             page.Size(PageSizes.A4);
             page.Margin(32);

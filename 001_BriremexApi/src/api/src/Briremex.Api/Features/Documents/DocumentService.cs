@@ -1,13 +1,14 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
+using Briremex.Api.Features;
 using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features.Documents;
 
 public partial class DocumentService
 {
-    public async Task<Dictionary<Guid, decimal>> AlreadySettledAmounts(
+    public static async Task<Dictionary<Guid, decimal>> AlreadySettledAmounts(
         IReadOnlyCollection<Guid> proformaIds, AppDbContext db)
     {
         var invoiceIds = await db.Documents
@@ -17,7 +18,7 @@ public partial class DocumentService
 
         var origins = invoiceIds.Select(AdvanceSettlementOrigin).ToList();
         var rows = await db.DocumentPayments
-            .Where(p => p.Method == PaymentMethod.SetOff && p.JournalEntryId != null)
+            .Where(p => p.Method == PaymentMethod.Offset && p.JournalEntryId != null)
             .Join(db.JournalEntries.Where(e => e.Origin != null && origins.Contains(e.Origin!)),
                   p => p.JournalEntryId,
                   e => e.Id,
@@ -28,16 +29,15 @@ public partial class DocumentService
             .ToDictionary(g => g.Key, g => Money.R2(g.Sum(r => r.Amount)));
     }
 
-    public async Task<List<AdvanceVatRow>> AdvanceVat(DateOnly from, DateOnly to, AppDbContext db, bool singleEntry)
+    public static async Task<List<AdvanceVatRow>> VatOnPaymentAsync(AppDbContext db, DateOnly from, DateOnly to, bool singleEntry)
     {
-        var docs = await db.Documents
+        var docs = await VatClosingEndpoints.InReturn(db.Documents
             .Include(d => d.Items)
             .Include(d => d.Payments)
             .Where(d => d.VatOnPayment && (int)d.Type == (int)DocumentType.Invoice
                         && !d.IsOpeningItem && !d.VatNotApplied
                         && d.TotalGross != 0
-                        && d.Payments.Any(p => p.Date >= from && p.Date <= to))
-            .InReturn(singleEntry)
+                        && d.Payments.Any(p => p.Date >= from && p.Date <= to)), singleEntry)
             .ToListAsync();
 
         var rows = new List<AdvanceVatRow>();

@@ -1,6 +1,6 @@
 using System.Security.Claims;
 using Microsoft.EntityFrameworkCore;
-using Briremex.Data;
+using Briremex.Api.Data;
 using Briremex.Api.Domain;
 
 namespace Briremex.Api.Features;

@@ -59,7 +59,7 @@ public static class AccountingClosings
         var single = await db.Companies.AnyAsync(c => c.Id == companyId && c.AccountingSystem == AccountingSystem.SingleEntry);
         await using var singleTx = single && db.Database.CurrentTransaction == null
             ? await db.Database.BeginTransactionAsync() : null;
-        if (single) await OfflineLeases.LockCompany(db, companyId);
+        if (single) await OfflineLeases.LockCompany(db, companyId, default);
         var locked = await LockedThroughAsync(db);
         if (locked is DateOnly done && input.ClosedThrough <= done)
             throw ApiException.Conflict(

@@ -20,7 +20,7 @@ public static class ControlStatementPdf
         var period = quarter is int q ? $"{q}. štvrťrok {s.From.Year}" : $"{month:00}/{s.From.Year}";
         var kind = s.Kind switch { "opravny" => "opravný", "dodatocny" => "dodatočný", _ => "riadny" };
 
-        return Document.Create(doc =>
+        return QuestPDF.Fluent.Document.Create(doc =>
         {
             doc.Page(page =>
             {

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
@@ -5,7 +6,8 @@ using Briremex.Api.Domain;
 namespace Briremex.Api.Features.Integrations.Fakturuj;
 
 public sealed partial class FakturujSyncService(
-    AppDbContext db, FakturujClient client, ILogger<FakturujSyncService> log)
+    AppDbContext db, FakturujClient client, ILogger<FakturujSyncService> log,
+    Documents.DocumentService documents, IDataProtectionProvider protection, IHttpClientFactory? http = null)
 {
     /// <summary>
     /// Detects documents that were once imported from fakturuj.si but no longer exist there.

@@ -27,7 +27,7 @@ public sealed partial class FakturujSyncService
             {
                 run.Skipped++;
                 if (existing.Status is not (DocumentStatus.Draft or DocumentStatus.Cancelled)
-                    && existing.PaymentMethod != PaymentMethod.Deposit
+                    && existing.PaymentMethod != PaymentMethod.Cash
                     && FakturujMapper.SourceGross(d) is { } source)
                 {
                     var diff = Math.Abs(Math.Abs(existing.TotalGross) - Math.Abs(source));
@@ -58,7 +58,7 @@ public sealed partial class FakturujSyncService
         run.Created++;
         if (mismatch is not null) { Review(doc, mismatch, run, errors); return; }
         await IssueAndPostAsync(doc, type != DocumentType.AdvanceInvoice, conn, run, errors);
-        if (type == DocumentType.Invoice && doc.Status == DocumentStatus.Approved)
+        if (type == DocumentType.Invoice && doc.Status == DocumentStatus.Posted)
             await RecordCardPaymentsAsync(doc, d, conn, errors, ct);
     }
 
@@ -69,10 +69,10 @@ public sealed partial class FakturujSyncService
         if (_cardClearingReady) return;
         if (!await db.Accounts.AnyAsync(a => a.Number == CardClearingAccount, ct))
             db.Accounts.Add(Seed.ApplyAccountDefaults(new Account { CompanyId = _companyId, Number = CardClearingAccount,
-                Name = "Peniaze na ceste – platby kartou (Stripe)", Type = AccountType.Assets, IsAnalytic = true }));
+                Name = "Peniaze na ceste – platby kartou (Stripe)", Type = AccountType.Asset, IsAnalytic = true }));
         if (!await db.BankRules.AnyAsync(r => r.AccountNumber == CardClearingAccount, ct))
             db.BankRules.Add(new BankRule { CompanyId = _companyId, Name = "Výplaty Stripe – platby kartou", SequenceNo = 5,
-                Field = BankRuleField.Name, Operator = BankRuleOperator.Contains, Value = CardPayoutKeyword,
+                Field = BankRuleField.CounterpartyName, Operator = BankRuleOperator.Contains, Value = CardPayoutKeyword,
                 Direction = BankRuleDirection.Incoming, AccountNumber = CardClearingAccount,
                 Text = "Výplata Stripe – platby kartou",
                 Note = "Založila synchronizácia s fakturuj.si: výplata Stripe na banku vyrovnáva platby kartou zaevidované na 261.100; poplatky Stripe ostávajú ako zostatok účtu 261.100." });
@@ -105,11 +105,11 @@ public sealed partial class FakturujSyncService
                 var docCredit = await db.Documents.Include(d => d.Payments)
                     .FirstOrDefaultAsync(d => d.ImportKey == creditKey && d.Type == DocumentType.CreditNote, ct);
                 if (docInvoice is null || docCredit is null) continue;
-                if (docInvoice.Payments.Any(x => x.Method == PaymentMethod.OffsetInvoice && x.BankStatementNumber == docCredit.Number)) continue;
+                if (docInvoice.Payments.Any(x => x.Method == PaymentMethod.Offset && x.BankStatementNumber == docCredit.Number)) continue;
                 amount = Money.R2(amount);
                 var currency = (p.Str("currency") ?? docInvoice.Currency).ToUpperInvariant();
-                if (!(docInvoice.Status == DocumentStatus.Approved || docInvoice.Status == DocumentStatus.Paid)
-                    || !(docCredit.Status == DocumentStatus.Approved || docCredit.Status == DocumentStatus.Paid)
+                if (!(docInvoice.Status == DocumentStatus.Posted || docInvoice.Status == DocumentStatus.Paid)
+                    || !(docCredit.Status == DocumentStatus.Posted || docCredit.Status == DocumentStatus.Paid)
                     || docInvoice.Currency != currency || docCredit.Currency != currency
                     || amount > docInvoice.TotalGross - docInvoice.PaidAmount + 0.01m
                     || amount > docCredit.TotalGross - docCredit.PaidAmount + 0.01m)
@@ -198,7 +198,7 @@ public sealed partial class FakturujSyncService
         await db.SaveChangesAsync(ct);
         run.Created++;
         if (review is not null) { Review(doc, review, run, errors); return; }
-        await IssueAndPostAsync(doc, autoIssue: true, conn, run, errors);
+        await IssueAndPostAsync(doc, post: true, conn, run, errors);
     }
 
     /// <summary>Zosúladí DPH a sumu dokladu s údajmi fakturuj.si v rámci tolerancie; keď sa to nedá,
@@ -237,7 +237,7 @@ public sealed partial class FakturujSyncService
         }
         Totals(doc);
 
-        if (sourceGross is { } g && doc.PaymentMethod != PaymentMethod.Deposit)
+        if (sourceGross is { } g && doc.PaymentMethod != PaymentMethod.Cash)
         {
             var gross = doc.TotalGross;
             var signed = (gross < 0 ? -Math.Abs(g) : Math.Abs(g)) - gross;

@@ -94,9 +94,9 @@ public sealed class JournalModule : IEndpointModule
                     {
                         CashRegister register = await db.CashRegisters.SingleAsync(r => r.Id == accountId, ct);
                         if (await db.Documents.AnyAsync(d =>
-                            (d.Type == DocumentType.Cash || d.Type == DocumentType.Receipt)
+                            (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense)
                             && !d.IsOpeningItem
-                            && (d.Status == DocumentStatus.New || d.Status == DocumentStatus.Sent
+                            && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted
                                 || d.Status == DocumentStatus.Paid)
                             && (d.CashRegisterId == accountId || d.CashRegisterId == null
                                 && register.IsDefault && d.Currency == register.Currency)

@@ -9,7 +9,7 @@ public static partial class ControlChecks
     {
         var reminded = d.Reminders.SelectMany(r => r.Documents.Select(x => x.DocumentId)).ToHashSet();
         foreach (var x in d.Documents.Where(x => x.Type == DocumentType.IssuedInvoice
-            && x.Status is DocumentStatus.Posted or DocumentStatus.Overdue
+            && x.Status is DocumentStatus.Posted or DocumentStatus.Issued
             && x.DueDate is not null && x.PaidAmount < x.TotalGross))
         {
             var overdue = d.Today.DayNumber - x.DueDate!.Value.DayNumber;
@@ -20,35 +20,6 @@ public static partial class ControlChecks
                     "Pohľadávka starne bez vymáhania; po 3 rokoch sa premlčí.",
                     "Vystavte upomienku (Fakturácia → Upomienky a penalizácie) alebo zaevidujte úhradu.", "/reminders");
         }
-    }
-
-    public static IEnumerable<ControlFinding> NegativeCashBalance(ControlData d)
-    {
-        var names = d.CashboxAccounts.ToDictionary(c => c.AccountNumber!, c => c.Name);
-        var balances = new Dictionary<string, decimal>();
-        void add(string acc, DateOnly date, Func<decimal> delta)
-        {
-            if (!names.ContainsKey(acc) || date > d.Today) return;
-            balances[acc] = Money.R2((balances.GetValueOrDefault(acc)) + delta());
-        }
-        foreach (var l in d.Entries.SelectMany(e => e.Lines))
-        {
-            var e = d.Entries.First(x => x.Lines.Contains(l));
-            add(l.AccountNumber, e.Date, () => l.Debit - l.Credit);
-        }
-        foreach (var p in d.CashPayments)
-        {
-            var s = p.Direction == CashPaymentDirection.CashSale;
-            add(p.CashAccount, p.Date, () => s ? p.Amount : -Money.R2(p.Amount / (1 + p.VatRate / 100m)));
-            add(p.RevenueAccount, p.Date, () => s ? -Money.R2(p.Amount / (1 + p.VatRate / 100m)) : Money.R2(p.Amount / (1 + p.VatRate / 100m)));
-            if (!s) add(p.VatAccount, p.Date, () => -(p.Amount - Money.R2(p.Amount / (1 + p.VatRate / 100m))));
-        }
-        foreach (var kv in balances.Where(b => b.Value < 0))
-            yield return F("CASHBOX_NEGATIVE", ControlSeverity.Warning, "Pokladňa", "Account", StableId("CASHBOX_NEGATIVE", kv.Key), kv.Key,
-                "Záporný zostatok pokladne",
-                $"Pokladničný účet {kv.Key} {names[kv.Key]} má zostatok {M(kv.Value)}.",
-                "Pokladňa nemôže byť skutočnosťou záporná; pravdepodobne chýba príjmový pokladničný doklad.",
-                "Skontrolujte pokladňu (Pokladňa) a doplňte chýbajúci príjemok.", "/cash/registry");
     }
 
     public static IEnumerable<ControlFinding> NegativeStock(ControlData d)
@@ -109,10 +80,10 @@ public static partial class ControlChecks
         var journalRec = Money.R2(lines.Where(l => recAccounts.Contains(l.AccountNumber)).Sum(l => l.Debit - l.Credit));
         var journalPay = Money.R2(lines.Where(l => payAccounts.Contains(l.AccountNumber)).Sum(l => l.Credit - l.Debit));
         decimal open(DocumentType t) => Money.R2(d.Documents.Where(x => x.Type == t
-                && (x.Status == DocumentStatus.Posted || x.Status == DocumentStatus.Paid || x.Status == DocumentStatus.Overdue))
+                && (x.Status == DocumentStatus.Posted || x.Status == DocumentStatus.Paid))
             .Sum(x => x.TotalGross - x.PaidAmount));
-        var issued = Money.R2(open(DocumentType.IssuedInvoice) - open(DocumentType.CreditNoteIssued));
-        var received = Money.R2(open(DocumentType.ReceivedInvoice) - open(DocumentType.CreditNoteReceived));
+        var issued = Money.R2(open(DocumentType.IssuedInvoice) - open(DocumentType.IssuedCreditNote));
+        var received = Money.R2(open(DocumentType.ReceivedInvoice) - open(DocumentType.ReceivedCreditNote));
         var diffRec = Money.R2(journalRec - issued);
         if (Math.Abs(diffRec) > 0.01m)
             yield return F("SALDO_RECEIVABLES_MISMATCH", ControlSeverity.Warning, "EUD", "Account",
@@ -133,7 +104,7 @@ public static partial class ControlChecks
     {
         var closed = d.FiscalYears.Where(f => f.IsClosed).Select(f => f.Year).ToHashSet();
         if (closed.Count == 0) yield break;
-        foreach (var a in d.Assets.Where(a => a.Status == AssetStatus.Active))
+        foreach (var a in d.Assets.Where(a => a.Status == AssetStatus.InService))
         {
             var missing = a.Plan.Where(p => closed.Contains(p.Year) && !p.Posted && p.AccountingAmount > 0
                 && p.Year >= a.InServiceDate.Year).Select(p => p.Year).OrderBy(y => y).ToList();

@@ -11,7 +11,7 @@ public static class PayrollContractPdf
     private static string Date(DateOnly date) => date.ToString("dd.MM.yyyy", Sk);
 
     public static byte[] Render(Company company, Employee person, PayrollContractRevision row) =>
-        Document.Create(document =>
+        QuestPDF.Fluent.Document.Create(document =>
         {
             document.Page(page =>
             {

@@ -1,18 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Briremex.Api.Data;
 using Briremex.Api.Domain;
-using Briremex.Api.Features.Accounting;
 using Briremex.Api.Features.Assets;
-using Briremex.Api.Features.Banking;
 using Briremex.Api.Features.Documents;
-using Briremex.Api.Features.Instalments;
-using Briremex.Api.Features.Journal;
-using Briremex.Api.Features.Offsets;
-using Briremex.Api.Features.Owner;
-using Briremex.Api.Features.Payments;
-using Briremex.Api.Features.Stock;
-using Briremex.Api.Features.Valuables;
-using Briremex.Api.Features.Vehicles;
 using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features.Demo;
@@ -97,16 +87,15 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
         {
             var date = F(month, day);
             var received = await docs.CreateAsync(new DocumentInput(DocumentType.ReceivedInvoice, null,
-                partners[partner].Id, date, date.AddDays(14), date, date, "EUR", 1, $"{year}{month:00}{day:00}", "0308", null, null, null, null, null, PaymentMethod.BankTransfer,
-                [new DocumentItemDto(null, 1, title, qty, "ks", price, rate, 0, acct)]));
+                partners[partner].Id, date, date.AddDays(14), date, date, "EUR", 1, $"{year}{month:00}{day:00}", "0308", null, null, null, null, null, PaymentMethod.Transfer,
+                [new DocumentItemDto(null, 1, title, qty, "ks", price, rate, 0, acct, null, null, null)]));
             await docs.IssueAsync(received);
 
             if (date < today.AddDays(-20))
             {
                 await docs.PostAsync(received);
                 await docs.AddPaymentAsync(received,
-                    new PaymentInput(date.AddDays(10), received.TotalGross, PaymentMethod.BankTransfer, null),
-                    generateEntry: true);
+                    new PaymentInput(date.AddDays(10), received.TotalGross, PaymentMethod.Transfer, null));
             }
             else if (date < today.AddDays(-5))
             {
@@ -126,8 +115,8 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
         {
             var date = today.AddDays(-daysAgo);
             var received = await docs.CreateAsync(new DocumentInput(DocumentType.ReceivedInvoice, null,
-                partners[pIdx].Id, date, date.AddDays(14), date, date, "EUR", 1, date.ToString("yyyyMMdd"), "0308", null, null, null, null, null, PaymentMethod.BankTransfer,
-                [new DocumentItemDto(null, 1, title, 1, "ks", gross, "23", 0, pIdx == 8 ? "501.000" : pIdx == 6 ? "511.000" : "518.000")]));
+                partners[pIdx].Id, date, date.AddDays(14), date, date, "EUR", 1, date.ToString("yyyyMMdd"), "0308", null, null, null, null, null, PaymentMethod.Transfer,
+                [new DocumentItemDto(null, 1, title, 1, "ks", gross, "23", 0, pIdx == 8 ? "501.000" : pIdx == 6 ? "511.000" : "518.000", null, null, null)]));
             await docs.IssueAsync(received);
             if (post) await docs.PostAsync(received);
         }
@@ -151,10 +140,10 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
         {
             var date = F(month, day);
             var itemLines = lines.Select((l, i) => new DocumentItemDto(null, i + 1, items[l.item].Name, l.qty, "ks", items[l.item].SalePrice, "23", 0,
-                "604.000", StockItemId: items[l.item].Id)).ToList();
+                "604.000", null, null, null, StockItemId: items[l.item].Id)).ToList();
             var invoice = await docs.CreateAsync(new DocumentInput(DocumentType.IssuedInvoice, null, partners[partner].Id,
                 date, date.AddDays(14), date, date, "EUR", 1, null, "0308", null, null, null, "Ďakujeme za Vašu objednávku.",
-                "Tovar zostáva do úplného zaplatenia majetkom dodávateľa.", PaymentMethod.BankTransfer, itemLines));
+                "Tovar zostáva do úplného zaplatenia majetkom dodávateľa.", PaymentMethod.Transfer, itemLines));
             if (status == "draft") continue;
             await docs.IssueAsync(invoice);
             if (status == "issued") continue;
@@ -166,7 +155,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
                 var delivery = new StockMovement
                 {
                     CompanyId = companyId,
-                    Type = StockMovementType.Delivery,
+                    Type = StockMovementType.Issue,
                     WarehouseId = wh.Id,
                     Date = date,
                     PartnerId = invoice.PartnerId,
@@ -174,7 +163,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
                     DocumentId = invoice.Id,
                     DocumentNumber = invoice.Number,
                     Note = $"Vyskladnenie k dokladu {invoice.Number}",
-                    Number = await docs.NextNumberAsync(DocumentType.StockDelivery, year)
+                    Number = await docs.NextNumberAsync(DocumentType.StockIssue, year)
                 };
                 var lineNo = 1;
                 foreach (var l in itemLines.Where(l => l.StockItemId != null))
@@ -186,18 +175,17 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
 
             if (status == "paid")
                 await docs.AddPaymentAsync(invoice,
-                    new PaymentInput(date.AddDays(9), invoice.TotalGross, PaymentMethod.BankTransfer, null),
-                    generateEntry: true);
+                    new PaymentInput(date.AddDays(9), invoice.TotalGross, PaymentMethod.Transfer, null));
         }
 
         // Pokladnica: príjem a výdaj v hotovosti.
         var cashIn = await docs.CreateAsync(new DocumentInput(DocumentType.CashReceipt, null, partners[6].Id,
             F(3, 10), null, F(3, 10), F(3, 10), "EUR", 1, null, null, null, null, null, null, null, PaymentMethod.Cash,
-            [new DocumentItemDto(null, 1, "Predaj stoličiek TEO v hotovosti", 4, "ks", 39.90m, "23", 0, "604.000")]));
+            [new DocumentItemDto(null, 1, "Predaj stoličiek TEO v hotovosti", 4, "ks", 39.90m, "23", 0, "604.000", null, null, null)]));
         await docs.PostAsync(cashIn);
         var cashOut = await docs.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, null,
             F(3, 12), null, F(3, 12), F(3, 12), "EUR", 1, null, null, null, null, null, null, null, PaymentMethod.Cash,
-            [new DocumentItemDto(null, 1, "Poštovné a balné", 1, "ks", 12.40m, "23", 0, "518.000")]));
+            [new DocumentItemDto(null, 1, "Poštovné a balné", 1, "ks", 12.40m, "23", 0, "518.000", null, null, null)]));
         await docs.PostAsync(cashOut);
 
         // Bankové hospodárstvo: účet firmy a februárový výpis s automatickým párovaním.
@@ -253,28 +241,28 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             db.Assets.Add(asset);
             await docs.CreateEntryAsync(asset.InServiceDate, $"Zaradenie majetku {asset.InventoryNumber}",
                 [
-                    DocumentService.Line(asset.AssetAccount, asset.AcquisitionPrice, 0, description: $"Zaradenie {asset.Name}"),
-                    DocumentService.Line("042.000", 0, asset.AcquisitionPrice, description: $"Zaradenie {asset.Name}")
+                    DocumentService.Line(asset.AssetAccount, asset.AcquisitionPrice, 0, null, $"Zaradenie {asset.Name}"),
+                    DocumentService.Line("042.000", 0, asset.AcquisitionPrice, null, $"Zaradenie {asset.Name}")
                 ], null, asset.Name);
         }
 
         // Zálohové faktúry: vydaná a uhradená, došlá a uhradená.
-        var prepaid = await docs.CreateAsync(new DocumentInput(DocumentType.PrepaymentInvoice, null, partners[3].Id,
+        var prepaid = await docs.CreateAsync(new DocumentInput(DocumentType.IssuedProforma, null, partners[3].Id,
             F(5, 3), F(5, 17), F(5, 3), F(5, 3), "EUR", 1, null, "0308", null, null,
-            "Záloha 50 % na vybavenie izieb.", null, "Preddavková faktúra nie je daňovým dokladom.", PaymentMethod.BankTransfer,
-            [new DocumentItemDto(null, 1, "Záloha na dodávku nábytku", 1, "ks", 1200m, "23", 0, "324.000")]));
+            "Záloha 50 % na vybavenie izieb.", null, "Preddavková faktúra nie je daňovým dokladom.", PaymentMethod.Transfer,
+            [new DocumentItemDto(null, 1, "Záloha na dodávku nábytku", 1, "ks", 1200m, "23", 0, "324.000", null, null, null)]));
         await docs.IssueAsync(prepaid);
         try
         {
-            await docs.AddPaymentAsync(prepaid, new PaymentInput(F(5, 9), prepaid.TotalGross, PaymentMethod.BankTransfer, null), generateEntry: true);
+            await docs.AddPaymentAsync(prepaid, new PaymentInput(F(5, 9), prepaid.TotalGross, PaymentMethod.Transfer, null));
 
-            var receivedPrepaid = await docs.CreateAsync(new DocumentInput(DocumentType.ReceivedPrepaymentInvoice, null, partners[8].Id,
+            var receivedPrepaid = await docs.CreateAsync(new DocumentInput(DocumentType.ReceivedProforma, null, partners[8].Id,
                 F(4, 14), F(4, 28), F(4, 14), F(4, 14), "EUR", 1, null, "0308", null, null,
-                "Záloha na dodávku kancelárskeho papiera.", null, null, PaymentMethod.BankTransfer,
-                [new DocumentItemDto(null, 1, "Záloha 50 % na dodávku papiera A4", 1, "ks", 500m, "23", 0, "501.000")],
+                "Záloha na dodávku kancelárskeho papiera.", null, null, PaymentMethod.Transfer,
+                [new DocumentItemDto(null, 1, "Záloha 50 % na dodávku papiera A4", 1, "ks", 500m, "23", 0, "501.000", null, null, null)],
                 null, null, null, false, F(4, 15), $"ZF{year}0117"));
             await docs.IssueAsync(receivedPrepaid);
-            await docs.AddPaymentAsync(receivedPrepaid, new PaymentInput(F(4, 20), receivedPrepaid.TotalGross, PaymentMethod.BankTransfer, null), generateEntry: true);
+            await docs.AddPaymentAsync(receivedPrepaid, new PaymentInput(F(4, 20), receivedPrepaid.TotalGross, PaymentMethod.Transfer, null));
         }
         catch (ApiException)
         {
@@ -282,8 +270,8 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
 
         var creditNote = await docs.CreateAsync(new DocumentInput(DocumentType.CreditNote, null, partners[0].Id,
             F(4, 22), F(5, 6), F(4, 22), F(4, 22), "EUR", 1, null, "0308", null, null,
-            "Dobropis k vrátenému tovaru.", null, null, PaymentMethod.BankTransfer,
-            [new DocumentItemDto(null, 1, $"{items[3].Name} – vrátenie", 2, "ks", items[3].SalePrice, "23", 0, "604.000", StockItemId: items[3].Id)]));
+            "Dobropis k vrátenému tovaru.", null, null, PaymentMethod.Transfer,
+            [new DocumentItemDto(null, 1, $"{items[3].Name} – vrátenie", 2, "ks", items[3].SalePrice, "23", 0, "604.000", null, null, null, StockItemId: items[3].Id)]));
         await docs.IssueAsync(creditNote);
 
         // Obchodný reťazec: cenová ponuka → objednávka → dodací list.
@@ -296,20 +284,20 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
         await docs.CreateAsync(Input(DocumentType.Quote, 5, F(6, 1), null, "Regály do výdajne – rozpracovaná ponuka.",
             [ItemLine(6, 40, 1), ItemLine(5, 40, 2)]));
 
-        var customerOrder = await docs.CreateAsync(Input(DocumentType.CustomerOrder, 3, F(4, 9), "OBJ-2026-117", $"Objednávka podľa cenovej ponuky {quote.Number}.",
+        var customerOrder = await docs.CreateAsync(Input(DocumentType.OrderReceived, 3, F(4, 9), "OBJ-2026-117", $"Objednávka podľa cenovej ponuky {quote.Number}.",
             [ItemLine(0, 6, 1), ItemLine(4, 6, 2), ItemLine(1, 6, 3)]));
         await docs.IssueAsync(customerOrder);
         Link(quote, customerOrder);
-        var materialOrder = await docs.CreateAsync(Input(DocumentType.CustomerOrder, 1, F(5, 20), "PO-554", "Stavebný materiál na jún.",
+        var materialOrder = await docs.CreateAsync(Input(DocumentType.OrderReceived, 1, F(5, 20), "PO-554", "Stavebný materiál na jún.",
             [ItemLine(5, 20, 1), ItemLine(6, 30, 2)]));
         await docs.IssueAsync(materialOrder);
 
-        var purchaseOrder = await docs.CreateAsync(new DocumentInput(DocumentType.PurchaseOrder, null, partners[8].Id,
+        var purchaseOrder = await docs.CreateAsync(new DocumentInput(DocumentType.OrderIssued, null, partners[8].Id,
             F(5, 25), F(6, 10), F(5, 25), F(6, 10), "EUR", 1, null, null, null, null,
-            "Doplnenie skladu stavebnej chémie.", null, null, PaymentMethod.BankTransfer,
+            "Doplnenie skladu stavebnej chémie.", null, null, PaymentMethod.Transfer,
             [
-                new DocumentItemDto(null, 1, items[5].Name, 60, "ks", items[5].PurchasePrice, "23", 0, "131.000", StockItemId: items[5].Id),
-                new DocumentItemDto(null, 2, items[6].Name, 80, "ks", items[6].PurchasePrice, "23", 0, "131.000", StockItemId: items[6].Id)
+                new DocumentItemDto(null, 1, items[5].Name, 60, "ks", items[5].PurchasePrice, "23", 0, "131.000", null, null, null, StockItemId: items[5].Id),
+                new DocumentItemDto(null, 2, items[6].Name, 80, "ks", items[6].PurchasePrice, "23", 0, "131.000", null, null, null, StockItemId: items[6].Id)
             ]));
         await docs.IssueAsync(purchaseOrder);
 
@@ -442,8 +430,8 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
 
         await docs.CreateEntryAsync(D(1, 2), "Počiatočný stav – základné imanie a bankový účet",
             [
-                DocumentService.Line("221.000", 12500m, 0, description: "Počiatočný stav bankového účtu"),
-                DocumentService.Line("411.000", 0, 12500m, description: "Základné imanie")
+                DocumentService.Line("221.000", 12500m, 0, null, "Počiatočný stav bankového účtu"),
+                DocumentService.Line("411.000", 0, 12500m, null, "Základné imanie")
             ]);
         await db.SaveChangesAsync();
 
@@ -500,7 +488,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
                 Destination = "Žilina",
                 DepartureAt = F(2, 3).ToDateTime(new TimeOnly(7, 0)),
                 ArrivalAt = F(2, 4).ToDateTime(new TimeOnly(16, 30)),
-                Transport = TravelTransport.PrivateCar,
+                Transport = TravelTransport.OwnCar,
                 VehicleId = vehicle.Id,
                 DistanceKm = 408m,
                 AdvanceAmount = 50m,
@@ -511,7 +499,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             db.TravelOrders.Add(order);
             var advanceLines = TravelEndpoints.AdvanceLines(order);
             await TravelEndpoints.EnsureAccountsAsync(db, companyId, advanceLines);
-            var advanceEntry = await docs.CreateEntryAsync(F(2, 2), $"Záloha na pracovnú cestu {order.Number}", advanceLines, employeeName: order.EmployeeName);
+            var advanceEntry = await docs.CreateEntryAsync(F(2, 2), $"Záloha na pracovnú cestu {order.Number}", advanceLines, extraSearch: order.EmployeeName);
             order.AdvanceJournalEntryId = advanceEntry.Id;
             order.Status = TravelOrderStatus.Approved;
             order.ApprovedOn = F(2, 2);
@@ -529,10 +517,10 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             var postStamps = await db.ValuableTypes.FirstAsync(v => v.Code == "PZ");
             (ValuableType type, ValuableDirection dir, DateOnly date, decimal qty, string acc, string text, string? person)[] valuableMoves =
             [
-                (stamps, ValuableDirection.Receipt, F(1, 8), 200m, "211.000", $"Nákup stravných lístkov 01/{year}", null),
-                (stamps, ValuableDirection.Issue, F(1, 30), 120m, "527.000", "Výdaj stravných lístkov – január", "Peter Novák"),
-                (postStamps, ValuableDirection.Receipt, F(2, 5), 50, "211.000", "Nákup poštových známok", null),
-                (postStamps, ValuableDirection.Issue, F(2, 20), 18, "518.000", "Spotreba poštových známok", "Eva Malá")
+                (stamps, ValuableDirection.In, F(1, 8), 200m, "211.000", $"Nákup stravných lístkov 01/{year}", null),
+                (stamps, ValuableDirection.Out, F(1, 30), 120m, "527.000", "Výdaj stravných lístkov – január", "Peter Novák"),
+                (postStamps, ValuableDirection.In, F(2, 5), 50, "211.000", "Nákup poštových známok", null),
+                (postStamps, ValuableDirection.Out, F(2, 20), 18, "518.000", "Spotreba poštových známok", "Eva Malá")
             ];
             var stampIdx = 0;
             foreach (var (type, dir, date, qty, acc, text, person) in valuableMoves)
@@ -568,7 +556,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             plan.Name = "Leasing – dodávka Ford Transit";
             plan.PartnerId = leasingPartner.Id;
             plan.PartnerName = leasingPartner.Name;
-            plan.Kind = InstalmentKind.FinancialLease;
+            plan.Kind = InstalmentKind.Leasing;
             plan.ContractNumber = "LZ-2026-0417";
             plan.TotalPrincipal = 18000m;
             plan.InterestTotal = 1440m;
@@ -582,7 +570,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             db.InstalmentPlans.Add(plan);
             foreach (var inst in plan.Instalments.Where(i => i.DueDate <= today).OrderBy(i => i.SequenceNo))
             {
-                await InstalmentPlanEndpoints.PostInstalmentAsync(db, docs, plan, inst);
+                await InstalmentPlanEndpoints.PostInstalmentAsync(db, docs, plan, inst, null);
                 if (inst.DueDate <= today.AddDays(-5)) await InstalmentPlanEndpoints.PayInstalmentAsync(db, docs, plan, inst, new InstalmentPayInput(inst.DueDate.AddDays(2), true));
             }
             await db.SaveChangesAsync();
@@ -699,6 +687,52 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
         }
         catch (Exception)
         {
+        }
+
+        // Dátum v roku ukážky.
+        DateOnly D(int month, int day) => new(year, month, Math.Min(day, DateTime.DaysInMonth(year, month)));
+
+        // Dátum dokladu v roku ukážky – nie neskôr ako dnes.
+        DateOnly F(int month, int day)
+        {
+            var date = D(month, day);
+            return date > today ? today : date;
+        }
+
+        Partner ToPartner((string Code, string Name, string Ico, string Dic, string? IcDph, string Street, string City, string Zip, string? Iban) p) => new()
+        {
+            CompanyId = companyId, Code = p.Code, Name = p.Name, Ico = p.Ico, Dic = p.Dic, IcDph = p.IcDph,
+            Street = p.Street, City = p.City, Zip = p.Zip, Country = "SK", Iban = p.Iban,
+            IsVatPayer = p.IcDph != null, IsNaturalPerson = p.IcDph == null && p.Dic.StartsWith('1'),
+            DefaultDueDays = 14, IsActive = true,
+            SearchKey = SearchText.Key(p.Code, p.Name, p.Ico, p.IcDph, p.City)
+        };
+
+        // Položka skladu: kód, názov, MJ, predajná a nákupná cena, minimálna zásoba; hodinová položka je služba.
+        StockItem ToStockItem((string Code, string Name, string Unit, decimal Sale, decimal Purchase, decimal Min) x) => new()
+        {
+            CompanyId = companyId, Code = x.Code, Name = x.Name, Unit = x.Unit,
+            SalePrice = x.Sale, PurchasePrice = x.Purchase, MinQuantity = x.Min, VatRateCode = "23",
+            Kind = x.Unit == "hod" ? StockItemKind.Service : StockItemKind.Simple,
+            RevenueAccount = x.Unit == "hod" ? "602.000" : "604.000", IsActive = true, CreatedAt = D(1, 1),
+            SearchKey = SearchText.Key(x.Code, x.Name)
+        };
+
+        // Obchodný doklad (ponuka, objednávka, dodací list) pre partnera zo zoznamu.
+        DocumentInput Input(DocumentType type, int partner, DateOnly date, string? orderNumber, string? note, DocumentItemDto[] lines) => new(
+            type, null, partners[partner].Id, date, date.AddDays(30), date, date, "EUR", 1m,
+            null, null, null, orderNumber, note, null, null, PaymentMethod.Transfer, [.. lines]);
+
+        // Riadok so skladovou položkou za predajnú cenu.
+        DocumentItemDto ItemLine(int item, decimal quantity, int lineNo) => new(
+            null, lineNo, items[item].Name, quantity, items[item].Unit, items[item].SalePrice, "23", 0,
+            items[item].RevenueAccount ?? "604.000", null, null, null, StockItemId: items[item].Id);
+
+        // Väzba v obchodnom reťazci: doklad bol prevedený na nasledujúci.
+        void Link(Document from, Document to)
+        {
+            from.ConvertedToId = to.Id;
+            from.ConvertedToNumber = to.Number;
         }
     }
 }

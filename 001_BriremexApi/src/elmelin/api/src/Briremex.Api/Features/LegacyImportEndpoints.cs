@@ -83,8 +83,8 @@ public static class LegacyImportEndpoints
                     var number = syn + "." + (string.IsNullOrWhiteSpace(ana) ? "000" : ana.PadLeft(3, '0'));
                     var type = B(r[8]) ? AccountType.OffBalance
                         : B(r[7]) ? AccountType.Closing
-                        : B(r[6]) ? AccountType.Profit
-                        : B(r[5]) ? AccountType.Cost
+                        : B(r[6]) ? AccountType.Revenue
+                        : B(r[5]) ? AccountType.Expense
                         : B(r[4]) ? AccountType.Liability
                         : syn.StartsWith('4') ? AccountType.Equity : AccountType.Asset;
                     if (accounts.TryGetValue(number, out var current))
@@ -168,7 +168,7 @@ public static class LegacyImportEndpoints
                     var legacyId = Convert.ToInt64(r[0]);
                     if (importedLegacyIds.Contains(legacyId)) continue; // idempotentne: už importované
                     var typ = S(r[2]).TrimStart('z', 'Z').ToUpperInvariant();
-                    var type = typ switch { "OF" => DocumentType.Invoice, "OPF" => DocumentType.TaxDocument, "OD" => DocumentType.CreditNote, "DF" => DocumentType.SupplierInvoice, "DD" => DocumentType.SupplierCreditNote, _ => (DocumentType?)null };
+                    var type = typ switch { "OF" => DocumentType.Invoice, "OPF" => DocumentType.IssuedProforma, "OD" => DocumentType.CreditNote, "DF" => DocumentType.ReceivedInvoice, "DD" => DocumentType.ReceivedCreditNote, _ => (DocumentType?)null };
                     if (type == null) { unsupported[typ] = unsupported.GetValueOrDefault(typ) + 1; continue; }
 
                     var issueDate = Dt(r[11], r[12], r[13]);
@@ -178,7 +178,7 @@ public static class LegacyImportEndpoints
                     var rate2 = r[25] is DBNull ? 23m : Convert.ToDecimal(r[25]);
                     var rate3 = r[26] is DBNull ? 5m : Convert.ToDecimal(r[26]);
 
-                    var isCredit = type == DocumentType.CreditNote || type == DocumentType.SupplierCreditNote;
+                    var isCredit = type == DocumentType.CreditNote || type == DocumentType.ReceivedCreditNote;
                     var doc = new Document
                     {
                         CompanyId = companyId, LegacyId = legacyId, Type = type.Value, Number = S(r[1]), Status = DocumentStatus.Issued,
@@ -359,7 +359,7 @@ public static class LegacyImportEndpoints
                     fresh.Note = NN(Fix(S(r[15])));
                     fresh.AccountingYears = 0;
                     var disposal = Dt(r[8], r[9], r[10]);
-                    fresh.Status = disposal == null ? AssetStatus.Active : AssetStatus.Disposed;
+                    fresh.Status = disposal == null ? AssetStatus.InService : AssetStatus.Disposed;
                     fresh.DisposalDate = disposal;
 
                     if (fresh.AcquisitionPrice <= 0) { warnings.Add($"Majetok {inv}: nulová obstarávacia cena, preskočený."); if (!existed) db.Assets.Remove(fresh); continue; }

@@ -40,7 +40,7 @@ public sealed class FakturujModule : IEndpointModule
             {
                 throw new ApiException(ex.Status == 401 ? 400 : 502, "Kľúč fakturuj.si neprešiel",
                     ex.Status == 401 ? "fakturuj.si kľúč odmietlo (401) – skontrolujte ho v aplikácii fakturuj.si (Integrácie → REST API)." : ex.Message,
-                    code: "fakturuj_key_rejected");
+                    errorCode: "fakturuj_key_rejected");
             }
             return Results.Ok(list.Select(c => new FakturujCompanyDto(c.Id, c.Title, c.Ico, c.Dic, c.IcDph,
                 c.VatPayerType, c.Ico == ico)).ToList());
@@ -62,7 +62,7 @@ public sealed class FakturujModule : IEndpointModule
             try { list = await client.CompaniesAsync(usedKey, ct); }
             catch (FakturujException ex)
             {
-                throw new ApiException(ex.Status == 401 ? 400 : 502, "Kľúč fakturuj.si neprešiel", ex.Message, code: "fakturuj_key_rejected");
+                throw new ApiException(ex.Status == 401 ? 400 : 502, "Kľúč fakturuj.si neprešiel", ex.Message, errorCode: "fakturuj_key_rejected");
             }
             var ext = list.FirstOrDefault(c => c.Id == (input.ExternalCompanyId ?? "").Trim())
                       ?? throw ApiException.BadRequest("Zvolená firma fakturuj.si nie je medzi firmami tohto kľúča.");

@@ -32,5 +32,5 @@ public sealed record FsTemplate(
 
     public static FsTemplate For(StatementSet set) => set == StatementSet.MUJ ? UcMuj.Template : UcPod.Template;
     public static StatementSet SetFor(AccountingUnitType unitType) =>
-        unitType == AccountingUnitType.SmallAccountingUnit ? StatementSet.MUJ : StatementSet.POD;
+        unitType == AccountingUnitType.Micro ? StatementSet.MUJ : StatementSet.POD;
 }

@@ -25,11 +25,11 @@ public static class OmegaMonthReports
             .Where(u => u.Id == id && u.DeactivatedAt == null)
             .Select(u => new { u.Role, u.GroupId, u.OrganizationId })
             .SingleOrDefaultAsync();
-        if (user is null || user.Role is not (UserRole.SysAdmin or UserRole.Owner or UserRole.Accountant))
+        if (user is null || user.Role is not (UserRole.Admin or UserRole.Owner or UserRole.Accountant))
         {
             throw ApiException.Forbidden("Kontrola mesiaca je určená pre správcu, vlastníka alebo účtovníka firmy.");
         }
-        if (user.Role != UserRole.SysAdmin && !await db.Companies.AnyAsync(c => c.Id == companyId && c.OrganizationId == user.OrganizationId))
+        if (user.Role != UserRole.Admin && !await db.Companies.AnyAsync(c => c.Id == companyId && c.OrganizationId == user.OrganizationId))
         {
             throw ApiException.Forbidden("Táto firma nepatrí do vašej organizácie.");
         }
@@ -38,7 +38,7 @@ public static class OmegaMonthReports
             ? await db.UserGroups.AsNoTracking().FirstOrDefaultAsync(g => g.Id == gid)
             : null;
         var rights = Permissions.Effective(user.Role, group);
-        if (new[] { "uctovnictvo", "fakturacia", "prehlady" }.Any(module => !Permissions.Allows(rights, module, AccessLevel.View)))
+        if (new[] { "uctovnictvo", "fakturacia", "prehlady" }.Any(module => !Permissions.Allows(rights, module, AccessLevel.Read)))
         {
             throw ApiException.Forbidden("Na kontrolu treba právo čítať účtovníctvo, fakturáciu a prehľady.");
         }
@@ -160,7 +160,7 @@ public static class OmegaMonthReports
 
             var side = row.Side == "receivables" ? "R" : "P";
             var key = $"{side}|{SaldoPart(partner)}|{SaldoPart(row.DocumentNumber)}";
-            var balance = row.Type is DocumentType.CreditNote or DocumentType.DebitNote ? -row.OutstandingEur : row.OutstandingEur;
+            var balance = row.Type is DocumentType.CreditNote or DocumentType.ReceivedCreditNote ? -row.OutstandingEur : row.OutstandingEur;
             section.Rows.Add(new OmegaMonthRow(
                 key,
                 $"{row.DocumentNumber} · {row.PartnerName ?? partner}",

@@ -1,0 +1,4 @@
+namespace Briremex.Api.Features;
+
+/// <summary>Druh dimenzie SZČP: stredisko, zákazka, činnosť alebo pracovník.</summary>
+public enum SzcpKind { CostCenter, Project, Activity, Employee }
