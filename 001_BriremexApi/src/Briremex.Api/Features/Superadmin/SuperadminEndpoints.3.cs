@@ -35,8 +35,8 @@ public static partial class SuperadminEndpoints
                 await db.Organizations.AsNoTracking().CountAsync(),
                 await db.Companies.AsNoTracking().CountAsync(),
                 await db.Users.AsNoTracking().CountAsync(),
-                await db.Documents.AsNoTracking().CountAsync(),
-                await db.Documents.AsNoTracking().CountAsync(d => d.CreatedAt > day30),
+                await db.Documents.AsNoTracking().IgnoreQueryFilters().CountAsync(),
+                await db.Documents.AsNoTracking().IgnoreQueryFilters().CountAsync(d => d.CreatedAt > day30),
                 await db.MailLogs.AsNoTracking().CountAsync(l => l.At > day30),
                 await db.MailLogs.AsNoTracking().CountAsync(l => l.At > day30 && l.Status == "failed"),
                 await db.Users.AsNoTracking().CountAsync(u => u.EmailConfirmedAt != null),
@@ -47,11 +47,11 @@ public static partial class SuperadminEndpoints
                 await db.SupportTickets.AsNoTracking().CountAsync(t => t.Status == "closed"),
                 answered == 0 ? 0 : (int)Math.Round(100.0 * answered / Math.Max(1, await db.SupportTickets.AsNoTracking().CountAsync()), MidpointRounding.AwayFromZero),
                 avg is null ? null : (int)Math.Round(avg.Value),
-                await db.IntegrationConnections.AsNoTracking().CountAsync(),
-                await db.IntegrationConnections.AsNoTracking().CountAsync(c => c.AutoPost),
-                await db.IntegrationSyncRuns.AsNoTracking().Where(r => r.StartedAt > day30).Select(r => r.CompanyId).Distinct().CountAsync(),
-                await db.IntegrationSyncRuns.AsNoTracking().CountAsync(r => r.StartedAt > day30 && r.Ok),
-                await db.IntegrationSyncRuns.AsNoTracking().CountAsync(r => r.StartedAt > day30 && !r.Ok),
+                await db.IntegrationConnections.AsNoTracking().IgnoreQueryFilters().CountAsync(),
+                await db.IntegrationConnections.AsNoTracking().IgnoreQueryFilters().CountAsync(c => c.AutoPost),
+                await db.IntegrationSyncRuns.AsNoTracking().IgnoreQueryFilters().Where(r => r.StartedAt > day30).Select(r => r.CompanyId).Distinct().CountAsync(),
+                await db.IntegrationSyncRuns.AsNoTracking().IgnoreQueryFilters().CountAsync(r => r.StartedAt > day30 && r.Ok),
+                await db.IntegrationSyncRuns.AsNoTracking().IgnoreQueryFilters().CountAsync(r => r.StartedAt > day30 && !r.Ok),
                 await RegistrationTrendAsync(db)));
         }).Produces<SuperadminOverviewDto>().WithSummary("Prehľad platformy: organizácie, firmy, používatelia, doklady, tickety, e-maily, integrácie, registrácie po týždňoch");
 
@@ -71,11 +71,11 @@ public static partial class SuperadminEndpoints
                 .Select(o => new OrganizationRowDto(
                     o.Id, o.Name, o.CreatedAt,
                     db.Users.Count(u => u.OrganizationId == o.Id), db.Users.Count(u => u.OrganizationId == o.Id && u.EmailConfirmedAt != null), db.Companies.Count(c => c.OrganizationId == o.Id),
-                    db.Documents.Count(d => d.CreatedAt >= monthUtc && db.Companies.Any(c => c.Id == d.CompanyId && c.OrganizationId == o.Id)),
+                    db.Documents.IgnoreQueryFilters().Count(d => d.CreatedAt >= monthUtc && db.Companies.Any(c => c.Id == d.CompanyId && c.OrganizationId == o.Id)),
                     db.SupportTickets.Count(t => t.OrganizationId == o.Id && t.Status == "open"),
                     db.Users.Where(u => u.OrganizationId == o.Id).Max(u => u.LastLoginAt),
-                    db.IntegrationConnections.Any(i => db.Companies.Any(c => c.Id == i.CompanyId && c.OrganizationId == o.Id)),
-                    db.IntegrationConnections.Any(i => i.LastStatus == "error" && db.Companies.Any(c => c.Id == i.CompanyId && c.OrganizationId == o.Id)))).ToListAsync();
+                    db.IntegrationConnections.IgnoreQueryFilters().Any(i => db.Companies.Any(c => c.Id == i.CompanyId && c.OrganizationId == o.Id)),
+                    db.IntegrationConnections.IgnoreQueryFilters().Any(i => i.LastStatus == "error" && db.Companies.Any(c => c.Id == i.CompanyId && c.OrganizationId == o.Id)))).ToListAsync();
             return Results.Ok(new PagedDto<OrganizationRowDto>(rows, total, Math.Max(page, 1), PageSize));
         }).Produces<PagedDto<OrganizationRowDto>>().WithSummary("Organizácie (nájomcovia) s počtom používateľov, firiem a dokladov");
 
@@ -122,7 +122,7 @@ public static partial class SuperadminEndpoints
         group.MapPost("/users/{id:guid}/role", async (Guid id, RoleInput input, ClaimsPrincipal me, HttpContext http, AppDbContext db) =>
         {
             var admin = await UserEndpoints.CurrentAsync(me, db) ?? throw ApiException.Forbidden("Neznámy správca.");
-            if (!Enum.TryParse<UserRole>(input.Role, true, out var role) || role == UserRole.Superadmin)
+            if (!Enum.TryParse<UserRole>(input.Role, true, out var role))
                 throw ApiException.Validation(new Dictionary<string, string[]>
                     { ["role"] = ["Rola musí byť Admin, Owner, Accountant alebo User."] });
 

@@ -40,7 +40,7 @@ public static partial class SuperadminEndpoints
             docs.TryGetValue(c.Id, out var d);
             orgs.TryGetValue(c.OrganizationId ?? Guid.Empty, out var org);
             return new CompanyRowDto(
-                c.Id, c.Identifier, c.Code, c.Name, org, c.TaxId, c.IsActive, c.PrimaryRisk, users.GetValueOrDefault(c.Id),
+                c.Id, c.Name, c.Ico, c.OrganizationId, org, c.AccountingSystem.ToString(), c.IsDemo, c.IsVatPayer, c.PayrollEnabled, users.GetValueOrDefault(c.Id),
                 d?.Count ?? 0, d?.Last, integrations.GetValueOrDefault(c.Id));
         }).ToList();
     }
@@ -57,7 +57,7 @@ public static partial class SuperadminEndpoints
         return rows.ToDictionary(r => r.Key, r => new DocStat(r.Count, r.Last));
     }
 
-    public static async Task<List<UserRowDto>> UsersAsync(IQueryable<Domain.User> q, AppDbContext db)
+    public static async Task<List<UserRowDto>> UserRowsAsync(AppDbContext db, IQueryable<Domain.User> q)
     {
         var users = await q.ToListAsync();
         var ids = users.Select(u => u.Id).ToList();
@@ -68,13 +68,13 @@ public static partial class SuperadminEndpoints
             .Select(x => new { x.Key, Count = x.Count() })
             .ToDictionaryAsync(x => x.Key, x => x.Count);
 
-        var roleIds = users.Select(u => u.RoleId).Distinct().ToList();
-        var roles = await db.Roles.AsNoTracking()
-            .Where(r => roleIds.Contains(r.Id))
-            .ToDictionaryAsync(r => r.Id, r => r.Name);
+        var orgIds = users.Where(u => u.OrganizationId != null).Select(u => u.OrganizationId!.Value).Distinct().ToList();
+        var orgs = await db.Organizations.AsNoTracking()
+            .Where(o => orgIds.Contains(o.Id))
+            .ToDictionaryAsync(o => o.Id, o => o.Name);
 
         return users.Select(u => new UserRowDto(
-            u.Id, u.FullName, u.Login, u.IsActive, u.IsSuperAdmin, u.IsMfaEnabled,
-            u.LastLogin, companies.GetValueOrDefault(u.Id), roles.GetValueOrDefault(u.RoleId) ?? "")).ToList();
+            u.Id, u.Email, u.Name, u.Role.ToString(), u.OrganizationId, u.OrganizationId == null ? null : orgs.GetValueOrDefault(u.OrganizationId.Value),
+            companies.GetValueOrDefault(u.Id), u.EmailConfirmedAt != null, u.PasswordHash.Length > 0, u.LastLoginAt, u.CreatedAt)).ToList();
     }
 }

@@ -57,14 +57,14 @@ public static partial class SuperadminEndpoints
         var orgIds = page_.Where(c => c.OrganizationId != null).Select(c => c.OrganizationId!.Value).Distinct().ToList();
         var orgs = await db.Organizations.AsNoTracking()
             .Where(o => orgIds.Contains(o.Id)).ToDictionaryAsync(o => o.Id, o => o.Name);
-        // company members counted via the EF navigation (translated to a correlated subquery)
+        // company members counted from UserCompanies (a correlated subquery)
         var users = await db.Companies.AsNoTracking().Where(c => ids.Contains(c.Id))
             .Select(c => new { c.Id, Cnt = db.UserCompanies.Count(uc => uc.CompanyId == c.Id) }).ToDictionaryAsync(x => x.Id, x => x.Cnt);
-        var docs = await db.Documents.AsNoTracking().Where(d => ids.Contains(d.CompanyId))
+        var docs = await db.Documents.AsNoTracking().IgnoreQueryFilters().Where(d => ids.Contains(d.CompanyId))
             .GroupBy(d => d.CompanyId)
             .Select(g => new { g.Key, Count = g.Count(), Last = g.Max(d => (DateOnly?)d.IssueDate) })
             .ToDictionaryAsync(x => x.Key, x => new DocStat(x.Count, x.Last));
-        var integrations = await db.IntegrationConnections.AsNoTracking().Where(i => ids.Contains(i.CompanyId))
+        var integrations = await db.IntegrationConnections.AsNoTracking().IgnoreQueryFilters().Where(i => ids.Contains(i.CompanyId))
             .OrderByDescending(i => i.UpdatedAt)
             .Select(i => new { i.CompanyId, Provider = i.Provider.ToString() })
             .ToDictionaryAsync(x => x.CompanyId, x => x.Provider);
