@@ -451,7 +451,7 @@ public partial class Program
         var secured = api.MapGroup("").RequireAuthorization();
         SupportEndpoints.MapSupport(secured);
         SupportEndpoints.MapAdminSupport(secured);
-        // issue 17: Features.Superadmin.SuperadminEndpoints.MapSuperadmin(secured);
+        Features.Superadmin.SuperadminEndpoints.MapSuperadmin(secured);
         secured.MapCompanies();
         secured.MapPartners();
         secured.MapCatalog();
