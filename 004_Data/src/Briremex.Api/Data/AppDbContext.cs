@@ -109,6 +109,30 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         }
     }
 
+    public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    {
+        using var guard = writeGuard == null ? null : await writeGuard.BeforeSave(this, cancellationToken);
+        using var sources = sourceGuard == null ? null : await sourceGuard.BeforeSave(this, cancellationToken);
+        StampJournalEntryAuthors();
+        if (AuditActive)
+        {
+            await LoadCascadeDependentsAsync(sync: false, cancellationToken);
+        }
+        var audit = CaptureAudit();
+        try
+        {
+            var result = await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+            sources?.Commit();
+            guard?.Commit();
+            return result;
+        }
+        catch
+        {
+            Forget(audit);
+            throw;
+        }
+    }
+
     private void Forget(List<AuditEntry> audit)
     {
         foreach (var a in audit)
