@@ -3,7 +3,7 @@ namespace Briremex.Api.Domain;
 public class UserGroup
 {
     public Guid Id { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string? Description { get; set; }
     public string Name { get; set; } = "";
     public string PermissionsJson { get; set; } = "";
