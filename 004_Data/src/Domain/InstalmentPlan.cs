@@ -5,7 +5,7 @@ public class InstalmentPlan : CompanyEntity
     public string Account { get; set; } = "";
     public string? ContractNumber { get; set; }
     public int Count { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public InstalmentFrequency Frequency { get; set; }
     public decimal InterestTotal { get; set; }
     public InstalmentKind Kind { get; set; }

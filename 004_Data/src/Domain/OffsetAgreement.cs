@@ -2,7 +2,7 @@ namespace Briremex.Api.Domain;
 
 public class OffsetAgreement : CompanyEntity
 {
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly Date { get; set; }
     public Guid? JournalEntryId { get; set; }
     public string? Note { get; set; }

@@ -2,7 +2,7 @@ namespace Briremex.Api.Domain;
 
 public class Reminder : CompanyEntity
 {
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly Date { get; set; }
     public DateOnly? DueDate { get; set; }
     public decimal Interest { get; set; }
