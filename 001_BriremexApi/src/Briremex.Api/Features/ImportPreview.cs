@@ -7,7 +7,7 @@ public record AccountInput(
     string Name,
     AccountType Type,
     bool IsAnalytic,
-    bool IsActive,
+    bool IsActive = true,
     bool IsSaldoReceivable = false,
     bool IsSaldoPayable = false,
     bool IsSaldoOther = false,

@@ -6,7 +6,7 @@ public record PartnerInput(
     string Ico, string Dic, string IcDph,
     string Street, string City, string Zip, string Country,
     string Email, string Phone, string Iban,
-    int DefaultDueDays, string Note, bool IsActive,
+    int DefaultDueDays, string Note, bool IsActive = true,
     string? ShortName = null, bool? IsVatPayer = null, bool IsNaturalPerson = false,
     string? ContactFirstName = null, string? ContactLastName = null,
     string? Web = null, string? Iban2 = null, string? Bic = null,
