@@ -97,6 +97,8 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         b.Entity<Vehicle>().HasIndex(x => new { x.CompanyId, x.Plate }).IsUnique();
         b.Entity<Warehouse>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
         ConfigureReferenceForeignKeys(b);
+        // A company in the trash is seen only through IgnoreQueryFilters (trash list, restore, purge).
+        b.Entity<Company>().HasQueryFilter(x => x.DeletedAt == null);
         ApplyCompanyFilters(b);
     }
 
