@@ -16,6 +16,13 @@ public static class ExchangeRateEndpoints
     /// <summary>Plný historický lístok ECB (od roku 1999), jeden XML súbor.</summary>
     public const string EcbHistoryUrl = "https://www.ecb.europa.eu/stats/eurofxref/eurofxref-hist.xml";
 
+    /// <summary>Adresa denného lístka: nastavenie ExchangeRates:EcbUrl, inak <see cref="EcbUrl"/>.</summary>
+    public static string DailyUrl(IConfiguration cfg) => cfg["ExchangeRates:EcbUrl"] is { Length: > 0 } u ? u : EcbUrl;
+
+    /// <summary>Adresa historického lístka: nastavenie ExchangeRates:EcbHistoryUrl, inak <see cref="EcbHistoryUrl"/>.</summary>
+    public static string HistoryUrl(IConfiguration cfg) =>
+        cfg["ExchangeRates:EcbHistoryUrl"] is { Length: > 0 } u ? u : EcbHistoryUrl;
+
     /// <summary>Meny, ktorých kurzy sa preberajú z lístka ECB (EUR je základ – netreba sťahovať).</summary>
     public static readonly string[] EcbCurrencies =
         ["CZK", "USD", "GBP", "PLN", "HUF", "CHF", "DKK", "SEK", "NOK", "RON"];
@@ -74,10 +81,10 @@ public static class ExchangeRateEndpoints
 
         // Stiahne aktuálny kurzový lístok z ECB a uloží jednotlivé kurzy (source=ECB).
         group.MapPost("/ecb", async (AppDbContext db, ICompanyContext cc, IHttpClientFactory http,
-            CancellationToken ct) =>
+            IConfiguration cfg, CancellationToken ct) =>
         {
             var companyId = cc.RequireCompany();
-            var (date, rates) = ParseEcb(await DownloadEcbAsync(http, ct));
+            var (date, rates) = ParseEcb(await DownloadEcbAsync(http, ct, DailyUrl(cfg)));
 
             foreach (var (currency, rate) in rates)
                 await UpsertAsync(db, companyId, date, currency, rate, "ECB");
@@ -88,11 +95,11 @@ public static class ExchangeRateEndpoints
         // Jednorazový backfill / doplnenie histórie: stiahne plný historický lístok ECB
         // a uloží kurzy od daného dátumu (default 1.1. aktuálneho roka). Idempotentné.
         group.MapPost("/ecb/history", async (DateOnly? from, AppDbContext db, ICompanyContext cc,
-            IHttpClientFactory http, CancellationToken ct) =>
+            IHttpClientFactory http, IConfiguration cfg, CancellationToken ct) =>
         {
             var companyId = cc.RequireCompany();
             var start = from ?? new DateOnly(DateTime.Today.Year, 1, 1);
-            var history = await DownloadEcbHistoryAsync(http, ct);
+            var history = await DownloadEcbHistoryAsync(http, ct, HistoryUrl(cfg));
             var (days, imported) = await ImportEcbHistoryAsync(db, companyId, start, history);
             await db.SaveChangesAsync(ct);
             return Results.Ok(new { from = start, days, imported });
@@ -108,13 +115,14 @@ public static class ExchangeRateEndpoints
     }
 
     /// <summary>Stiahne plný historický kurzový lístok ECB (eurofxref-hist.xml).</summary>
-    public static async Task<string> DownloadEcbHistoryAsync(IHttpClientFactory http, CancellationToken ct)
+    public static async Task<string> DownloadEcbHistoryAsync(IHttpClientFactory http, CancellationToken ct,
+        string url = EcbHistoryUrl)
     {
         try
         {
             var client = http.CreateClient();
             client.Timeout = TimeSpan.FromSeconds(60);
-            using var resp = await client.GetAsync(EcbHistoryUrl, ct);
+            using var resp = await client.GetAsync(url, ct);
             if (!resp.IsSuccessStatusCode)
                 throw new ApiException(StatusCodes.Status502BadGateway, "História kurzov ECB nedostupná",
                     $"Server ECB odpovedal {(int)resp.StatusCode}.");
@@ -222,13 +230,14 @@ public static class ExchangeRateEndpoints
     }
 
     /// <summary>Stiahne denný kurzový lístok ECB. Pri zlyhaní vráti zrozumiteľnú chybu.</summary>
-    public static async Task<string> DownloadEcbAsync(IHttpClientFactory http, CancellationToken ct)
+    public static async Task<string> DownloadEcbAsync(IHttpClientFactory http, CancellationToken ct,
+        string url = EcbUrl)
     {
         try
         {
             var client = http.CreateClient();
             client.Timeout = TimeSpan.FromSeconds(15);
-            using var resp = await client.GetAsync(EcbUrl, ct);
+            using var resp = await client.GetAsync(url, ct);
             if (!resp.IsSuccessStatusCode)
                 throw new ApiException(StatusCodes.Status502BadGateway, "Kurzový lístok ECB nedostupný",
                     $"Server ECB odpovedal {(int)resp.StatusCode}.");

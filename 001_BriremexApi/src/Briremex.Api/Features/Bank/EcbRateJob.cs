@@ -90,7 +90,8 @@ public sealed class EcbRateJob(
     {
         try
         {
-            var (date, rates) = ExchangeRateEndpoints.ParseEcb(await ExchangeRateEndpoints.DownloadEcbAsync(http, ct));
+            var (date, rates) = ExchangeRateEndpoints.ParseEcb(await ExchangeRateEndpoints.DownloadEcbAsync(http, ct,
+                ExchangeRateEndpoints.DailyUrl(cfg)));
 
             await using var mine = await InstanceLock.TryAcquireAsync(sp.GetRequiredService<IServiceScopeFactory>(),
                 job: 2, ct: ct);
