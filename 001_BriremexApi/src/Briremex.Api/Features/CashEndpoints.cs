@@ -30,7 +30,7 @@ public static class CashEndpoints
             // sú počiatočný zostatok, nie pohyb.
             var items = await db.Documents.Include(d => d.Items).Where(d =>
                     (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense) &&
-                    (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Paid || (single && d.Status == DocumentStatus.Draft)) &&
+                    (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted || d.Status == DocumentStatus.Paid || (single && d.Status == DocumentStatus.Draft)) &&
                     (!single || !d.IsOpeningItem) && d.IssueDate <= to)
                 .ToListAsync();
             var docs = CashBook.OfRegister(items, registers, regId);
