@@ -9,7 +9,7 @@ public class NumberSeries : CompanyEntity
     public string Code { get; set; } = "";
     public string? CounterPeriod { get; set; }
     public DocumentType DocumentType { get; set; }
-    public string Format { get; set; } = "";
+    public string Format { get; set; } = "{prefix}{year}{number:0000}";
     public bool IsActive { get; set; } = true;
     public bool IsDefault { get; set; }
     public string Name { get; set; } = "";
