@@ -239,6 +239,7 @@ public static class StockEndpoints
         {
             var companyId = cc.RequireCompany();
             var m = new StockMovement { CompanyId = companyId, Type = input.Type };
+            db.StockMovements.Add(m); // Id pred ApplyMovement – šarže pohybu naň odkazujú
             await ApplyMovement(m, input, db, docs);
             m.Number = await docs.NextNumberAsync(input.Type switch
             {
@@ -246,7 +247,6 @@ public static class StockEndpoints
                 StockMovementType.Issue => DocumentType.StockIssue,
                 _ => DocumentType.StockAdjustment,
             }, input.Date.Year);
-            db.StockMovements.Add(m);
             await db.SaveChangesAsync();
             return Results.Created($"/api/stock/movements/{m.Id}", await DetailAsync(db, m));
         });
