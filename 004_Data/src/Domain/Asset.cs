@@ -7,7 +7,7 @@ public class Asset : CompanyEntity
     public decimal AcquisitionPrice { get; set; }
     public string AssetAccount { get; set; } = "";
     public Guid? CostCenterId { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string DepreciationAccount { get; set; } = "";
     public DateOnly? DisposalDate { get; set; }
     public string ExpenseAccount { get; set; } = "";

@@ -6,7 +6,7 @@ public class AssetClosing : CompanyEntity
     public int AssetCount { get; set; }
     public DateTime? CancelledAt { get; set; }
     public DateOnly ClosedThrough { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public Guid? JournalEntryId { get; set; }
     public int? JournalEntryNumber { get; set; }
     public AssetClosingKind Kind { get; set; }

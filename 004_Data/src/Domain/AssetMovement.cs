@@ -5,7 +5,7 @@ public class AssetMovement
     public Guid Id { get; set; }
     public decimal Amount { get; set; }
     public Guid AssetId { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly Date { get; set; }
     public string? DocumentNumber { get; set; }
     public bool Generated { get; set; }

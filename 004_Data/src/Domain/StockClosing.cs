@@ -4,7 +4,7 @@ public class StockClosing : CompanyEntity
 {
     public DateTime? CancelledAt { get; set; }
     public DateOnly ClosedThrough { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public decimal IssuesValue { get; set; }
     public decimal LedgerValue { get; set; }
     public int MovementCount { get; set; }

@@ -7,7 +7,7 @@ public class StockInventory : CompanyEntity
     public DateOnly AsOf { get; set; }
     public DateTime? ClosedAt { get; set; }
     public string? Commission { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public bool IsClosed { get; set; }
     public string? Note { get; set; }
     public string? ResponsiblePerson { get; set; }

@@ -3,7 +3,7 @@ namespace Briremex.Api.Domain;
 public class StockMovement : CompanyEntity
 {
     public decimal AncillaryCosts { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly Date { get; set; }
     public string? DeliveryNote { get; set; }
     public Guid? DocumentId { get; set; }

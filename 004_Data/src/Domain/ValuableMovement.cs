@@ -3,7 +3,7 @@ namespace Briremex.Api.Domain;
 public class ValuableMovement : CompanyEntity
 {
     public string CounterAccount { get; set; } = "";
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly Date { get; set; }
     public ValuableDirection Direction { get; set; }
     public string? EmployeeName { get; set; }
