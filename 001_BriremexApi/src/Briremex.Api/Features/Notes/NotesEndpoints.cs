@@ -243,8 +243,8 @@ public static class NotesEndpoints
             doc.Id, doc.Year, doc.UnitType, NotesTemplate.UnitLabel(doc.UnitType), NotesTemplate.FormCode(doc.UnitType),
             doc.PrintEmptyItems, doc.LastItemKey, doc.UpdatedAt,
             NotesTemplate.Articles(doc.UnitType), items,
-            items.Count(i => i.State == NotesItemState.NoContent),
             items.Count(i => i.State == NotesItemState.Done),
+            items.Count(i => i.State == NotesItemState.NoContent),
             items.Count(i => i.State == NotesItemState.Pending),
             prevExists, company?.AccountingUnitType ?? doc.UnitType);
     }
