@@ -5,7 +5,7 @@ public class Inventory : CompanyEntity
     public DateOnly AsOf { get; set; }
     public string? Commission { get; set; }
     public string? Conclusion { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly? FinishedAt { get; set; }
     public bool IsClosed { get; set; }
     public string? OrderText { get; set; }
