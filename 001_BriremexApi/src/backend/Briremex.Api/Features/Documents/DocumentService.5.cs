@@ -58,7 +58,7 @@ public partial class DocumentService
         var now = DocumentCommand.Now;
         var d = new Document
         {
-            Id = DocumentCommand.NextId("Document"), CompanyId = companyId, Type = input.Type,
+            Id = DocumentCommand.Current?.Id ?? Guid.CreateVersion7(), CompanyId = companyId, Type = input.Type,
             Status = DocumentStatus.Draft, CreatedAt = now, UpdatedAt = now,
         };
         var remote = DocumentCommand.Current;
