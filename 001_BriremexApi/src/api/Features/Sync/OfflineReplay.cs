@@ -147,10 +147,12 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
         var company = (await OfflineLeases.Access(http, db, http.RequestAborted)).Item1;
         await using (var existing = await db.Database.BeginTransactionAsync(http.RequestAborted))
         {
-            previous = await db.Database.SqlQuery<DateTime?>(
-                    $"SELECT LastSequenceAt AS Value FROM DeviceSessions WHERE Id = {command.DeviceId} AND RevokedAt IS NULL AND ExpiresAt > {clock.GetUtcNow().UtcDateTime}")
-                         .FirstOrDefaultAsync(http.RequestAborted)
-                     ?? throw new ApiException(StatusCodes.Status401Unauthorized, "Relácia zariadenia už nie je platná.", null, null, "device_revoked");
+            // A live session without a replayed command yet has LastSequenceAt NULL: only a missing row is revoked.
+            var now = clock.GetUtcNow().UtcDateTime;
+            previous = (await db.Set<DeviceSession>().AsNoTracking()
+                    .Where(d => d.Id == command.DeviceId && d.RevokedAt == null && d.ExpiresAt > now)
+                    .Select(d => new { d.LastSequenceAt }).FirstOrDefaultAsync(http.RequestAborted)
+                     ?? throw new ApiException(StatusCodes.Status401Unauthorized, "Relácia zariadenia už nie je platná.", null, null, "device_revoked")).LastSequenceAt;
             var receipt = await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
                               r => r.Id == command.Id, http.RequestAborted)
                           ?? await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
