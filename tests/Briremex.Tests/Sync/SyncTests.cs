@@ -1,0 +1,116 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Briremex.Tests.Api;
+
+namespace Briremex.Tests.Sync;
+
+/// <summary>The cloud side of offline work, with <c>Replica:WriteEnabled</c>: an owner signed in from a device leases
+/// a company of his, takes its snapshot, and replays commands written offline.</summary>
+[Collection("api")]
+public sealed class SyncTests(ApiFixture api) : IDisposable
+{
+    private readonly WebApplicationFactory<Briremex.Api.Program> cloud =
+        api.Factory.WithWebHostBuilder(b => b.UseSetting("Replica:WriteEnabled", "true"));
+
+    public void Dispose() => cloud.Dispose();
+
+    private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
+
+    private static async Task<JsonElement> Json(HttpResponseMessage r, HttpStatusCode expected = HttpStatusCode.OK)
+    {
+        var body = await r.Content.ReadAsStringAsync();
+        Assert.True(r.StatusCode == expected, $"{(int)r.StatusCode}: {body}");
+        return body.Length == 0 ? default : JsonDocument.Parse(body).RootElement;
+    }
+
+    /// <summary>A new owner, signed in from a device, in a company of his own.</summary>
+    private async Task<HttpClient> OwnerDeviceAsync()
+    {
+        var email = $"offline-{Guid.NewGuid().ToString("N")[..8]}@firma.example";
+        var c = cloud.CreateClient();
+        (await c.PostAsJsonAsync("/api/auth/register", new { email, presentedTermsVersion = "1.0" })).EnsureSuccessStatusCode();
+        var web = (await Json(await c.PostAsJsonAsync("/api/auth/confirm", new { token = api.LinkTokenFor(email), acceptedTermsVersion = "1.0" }))).GetProperty("token").GetString();
+        c.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", web);
+        await Json(await c.PostAsJsonAsync("/api/users/me/password", new { currentPassword = "", newPassword = "Offline123!" }));
+        var device = await Json(await c.PostAsJsonAsync("/api/auth/device/login",
+            new { email, password = "Offline123!", deviceName = "Notebook", platform = "linux", shellVersion = "1.0.0" }));
+        c.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", device.GetProperty("accessToken").GetString());
+        var co = await Json(await c.PostAsJsonAsync("/api/companies", new
+        {
+            name = "Offline s.r.o.", ico = "", dic = "", icDph = "", street = "", city = "", zip = "", country = "SK", iban = "", isVatPayer = false,
+        }), HttpStatusCode.Created);
+        c.DefaultRequestHeaders.Add("X-Company-Id", co.GetProperty("id").GetString());
+        return c;
+    }
+
+    private static object JournalEntry => new
+    {
+        date = Today, description = "Vklad do pokladne",
+        lines = new[]
+        {
+            new { accountNumber = "211.000", debit = 100m, credit = 0m, text = "Vklad" },
+            new { accountNumber = "411.000", debit = 0m, credit = 100m, text = "Vklad" },
+        },
+    };
+
+    private static object Invoice => new
+    {
+        type = "IssuedInvoice", number = "", partnerId = (Guid?)null, issueDate = Today, dueDate = Today, taxDate = Today,
+        deliveryDate = Today, currency = "EUR", exchangeRate = 1m, note = "Offline faktúra", paymentMethod = "Transfer",
+        items = new[]
+        {
+            new { id = (Guid?)null, lineNo = 1, description = "Konzultácia", quantity = 2m, unit = "h", unitPrice = 50m, vatRateCode = "0",
+                  discountPercent = 0m, accountNumber = "602.000", net = (decimal?)null, vat = (decimal?)null, gross = (decimal?)null },
+        },
+    };
+
+    private static HttpRequestMessage Offline(Guid command, Guid lease, long seq, string? header = null)
+    {
+        var m = new HttpRequestMessage(HttpMethod.Post, "/api/documents") { Content = JsonContent.Create(Invoice) };
+        m.Headers.Add("Idempotency-Key", command.ToString());
+        m.Headers.Add("X-Briremex-Offline", header ?? $"seq={seq};lease={lease};at={DateTime.UtcNow:O};schema=documents-v1");
+        return m;
+    }
+
+    [Fact]
+    public async Task ALeasedCompanyRefusesOnlineAccountingUntilTheLeaseIsReleased()
+    {
+        var c = await OwnerDeviceAsync();
+        var lease = (await Json(await c.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
+        Assert.Equal(lease, (await Json(await c.GetAsync("/api/sync/lease/current"))).GetProperty("leaseId").GetGuid());
+
+        var snapshot = await Json(await c.GetAsync($"/api/sync/snapshot?leaseId={lease}"));
+        Assert.Equal("documents-v1", snapshot.GetProperty("schema").GetString());
+        Assert.Contains(snapshot.GetProperty("tables").GetProperty("Account").EnumerateArray(), a => a.GetProperty("number").GetString() == "211.000");
+        Assert.Equal(HttpStatusCode.Forbidden, (await c.GetAsync($"/api/sync/snapshot?leaseId={Guid.NewGuid()}")).StatusCode);
+
+        var refused = await Json(await c.PostAsJsonAsync("/api/journal", JournalEntry), (HttpStatusCode)423);
+        Assert.Equal("company_checked_out", refused.GetProperty("code").GetString());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await c.DeleteAsync($"/api/sync/lease/{lease}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await c.GetAsync("/api/sync/lease/current")).StatusCode);
+        await Json(await c.PostAsJsonAsync("/api/journal", JournalEntry), HttpStatusCode.Created);
+    }
+
+    [Fact]
+    public async Task AnOfflineCommandCreatesItsDocumentUnderItsOwnIdOnceThoughReplayedTwice()
+    {
+        var c = await OwnerDeviceAsync();
+        var lease = (await Json(await c.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
+        var command = Guid.CreateVersion7();
+
+        var first = await Json(await c.SendAsync(Offline(command, lease, 1)), HttpStatusCode.Created);
+        Assert.Equal(command, first.GetProperty("id").GetGuid());
+        var again = await Json(await c.SendAsync(Offline(command, lease, 1)), HttpStatusCode.Created);
+        Assert.Equal(command, again.GetProperty("id").GetGuid());
+        var list = await Json(await c.GetAsync("/api/documents"));
+        Assert.Equal(1, list.GetProperty("total").GetInt32());
+
+        var bad = await Json(await c.SendAsync(Offline(Guid.CreateVersion7(), lease, 2, $"seq=2;lease={lease};schema=documents-v1")), HttpStatusCode.BadRequest);
+        Assert.Equal("offline_header_invalid", bad.GetProperty("code").GetString());
+    }
+}
