@@ -20,7 +20,7 @@ public static class RegisterLookupEndpoints
             if (digits.Length != 8) throw ApiException.BadRequest("IČO musí mať 8 číslic.");
 
             using var resp = await http.CreateClient("rpo").GetAsync(
-                $"https://api.statistics.sk/rpo/v1/search?identifier={digits}&onlyActive=true", ct);
+                $"search?identifier={digits}&onlyActive=true", ct);
             if (!resp.IsSuccessStatusCode)
                 throw new ApiException(StatusCodes.Status502BadGateway, "Register nedostupný",
                     $"RPO odpovedal {(int)resp.StatusCode}.");

@@ -57,12 +57,13 @@ public partial class Program
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddHttpClient("rpo", c =>
         {
+            c.BaseAddress = new Uri(builder.Configuration["Rpo:BaseUrl"] ?? "https://api.statistics.sk/rpo/v1/");
             c.Timeout = TimeSpan.FromSeconds(10);
             c.DefaultRequestHeaders.UserAgent.ParseAdd("briremex.si/1.0");
         });
         builder.Services.AddHttpClient("kauzis", client =>
         {
-            client.BaseAddress = new Uri("https://www.kauzis.sk/api/v1/firmy/");
+            client.BaseAddress = new Uri(builder.Configuration["Kauzis:BaseUrl"] ?? KauzisClient.BaseUrl);
             client.Timeout = TimeSpan.FromSeconds(8);
             // Cap the body we buffer instead of the .NET default of 2 GB.
             client.MaxResponseContentBufferSize = 6 << 20; // 6 MB

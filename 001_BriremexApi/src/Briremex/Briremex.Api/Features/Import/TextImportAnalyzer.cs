@@ -225,7 +225,8 @@ public static class TextImportAnalyzer
         while (taken.Contains(code)) code = $"{baseCode}-{n++}";
         var p = new Partner
         {
-            CompanyId = companyId, Code = code, Name = plan.PartnerName!.Trim(),
+            // the documents of the plan point at the partner before it is saved
+            Id = Guid.CreateVersion7(), CompanyId = companyId, Code = code, Name = plan.PartnerName!.Trim(),
             Ico = plan.PartnerIco, Dic = plan.PartnerDic, IcDph = plan.PartnerIcDph,
             Country = plan.PartnerCountry, IsVatPayer = plan.PartnerIcDph != null,
             DefaultDueDays = plan.DueDays is > 0 and <= 365 ? plan.DueDays.Value : 14,
