@@ -1,14 +1,16 @@
 namespace Briremex.Api.Domain;
 
+// The accounts a new company's rules start with (Seed adds one rule per document type with these): the chart's
+// 311/321 trade, 343.000 output and 343.100 input VAT, 604/504 goods, 211 cash, 221 bank.
 public class PostingRule : CompanyEntity
 {
-    public string BankAccount { get; set; } = "";
-    public string CashAccount { get; set; } = "";
-    public string DefaultExpenseAccount { get; set; } = "";
-    public string DefaultRevenueAccount { get; set; } = "";
+    public string BankAccount { get; set; } = "221.000";
+    public string CashAccount { get; set; } = "211.000";
+    public string DefaultExpenseAccount { get; set; } = "504.000";
+    public string DefaultRevenueAccount { get; set; } = "604.000";
     public DocumentType DocumentType { get; set; }
-    public string PayableAccount { get; set; } = "";
-    public string ReceivableAccount { get; set; } = "";
-    public string VatInputAccount { get; set; } = "";
-    public string VatOutputAccount { get; set; } = "";
+    public string PayableAccount { get; set; } = "321.000";
+    public string ReceivableAccount { get; set; } = "311.000";
+    public string VatInputAccount { get; set; } = "343.100";
+    public string VatOutputAccount { get; set; } = "343.000";
 }
