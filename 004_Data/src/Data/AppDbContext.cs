@@ -96,7 +96,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         b.Entity<VatSummaryClosing>().HasIndex(x => new { x.CompanyId, x.SequenceNo });
         b.Entity<Vehicle>().HasIndex(x => new { x.CompanyId, x.Plate }).IsUnique();
         b.Entity<Warehouse>().HasIndex(x => new { x.CompanyId, x.Code }).IsUnique();
-        ConfigureReferenceForeignKeys(b);
+        ConfigureReferenceForeignKeys(b, Database.IsSqlServer());
         // A company in the trash is seen only through IgnoreQueryFilters (trash list, restore, purge).
         b.Entity<Company>().HasQueryFilter(x => x.DeletedAt == null);
         ApplyCompanyFilters(b);
@@ -114,7 +114,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         }
     }
 
-    private static void ConfigureReferenceForeignKeys(ModelBuilder b)
+    private static void ConfigureReferenceForeignKeys(ModelBuilder b, bool sqlServer)
     {
         Dictionary<string, Type> references = new(StringComparer.Ordinal) {
             ["PartnerId"] = typeof(Partner),
@@ -222,6 +222,15 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
             [(typeof(RetailSale), nameof(RetailSale.PriceLevelId))] = DeleteBehavior.SetNull,
             [(typeof(RetailSale), nameof(RetailSale.EkasaRegisterId))] = DeleteBehavior.SetNull,
         };
+        // SQL Server refuses a second cascading path into a table (error 1785): there these set null in the program only.
+        HashSet<(Type, string)> secondPaths = new() {
+            (typeof(Complaint), nameof(Complaint.SourceDocumentId)),
+            (typeof(Complaint), nameof(Complaint.StockItemId)),
+            (typeof(GoodsListLine), nameof(GoodsListLine.DeliveryNoteId)),
+            (typeof(JobOrder), nameof(JobOrder.InvoiceId)),
+            (typeof(StockSerial), nameof(StockSerial.ReceivedMovementId)),
+            (typeof(RetailSale), nameof(RetailSale.PriceLevelId)),
+        };
         foreach (IMutableEntityType e in b.Model.GetEntityTypes().ToList())
         {
             foreach (IMutableProperty p in e.GetProperties().ToList())
@@ -232,6 +241,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
                 if (!references.TryGetValue(p.Name, out Type? target))
                     throw new InvalidOperationException($"{e.ClrType.Name}.{p.Name}: reference column without a foreign key – add it to {nameof(ConfigureReferenceForeignKeys)} (target table or polymorphic).");
                 DeleteBehavior delete = deletes.GetValueOrDefault((e.ClrType, p.Name), DeleteBehavior.ClientNoAction);
+                if (sqlServer && secondPaths.Contains((e.ClrType, p.Name))) delete = DeleteBehavior.ClientSetNull;
                 b.Entity(e.ClrType).HasOne(target, null).WithMany().HasForeignKey(p.Name).OnDelete(delete);
             }
         }

@@ -60,5 +60,12 @@ public sealed class SqlServerMigrationTests
         var differences = model.Keys.Union(chain.Keys).Where(k => model.GetValueOrDefault(k) != chain.GetValueOrDefault(k))
             .Select(k => $"{k}: chain '{chain.GetValueOrDefault(k)}', model '{model.GetValueOrDefault(k)}'");
         Assert.Empty(differences);
+
+        // SQL Server refuses a foreign key that opens a second cascading path (CASCADE / SET NULL) into a table (error 1785).
+        var cascading = tables.SelectMany(t => t.ForeignKeyConstraints)
+            .Where(f => f.OnDeleteAction is ReferentialAction.Cascade or ReferentialAction.SetNull).ToList();
+        int Paths(string from, string to) => cascading.Where(f => f.PrincipalTable.Name == from)
+            .Sum(f => f.Table.Name == to ? 1 : Paths(f.Table.Name, to));
+        Assert.Empty(from t in tables from u in tables where Paths(t.Name, u.Name) > 1 select $"{t.Name} -> {u.Name}");
     }
 }

@@ -50,8 +50,7 @@ public partial class Complaints: Migration {
                     name: "FK_Complaints_Documents_SourceDocumentId",
                     column: x => x.SourceDocumentId,
                     principalTable: "Documents",
-                    principalColumn: "Id",
-                    onDelete: ReferentialAction.SetNull);
+                    principalColumn: "Id");
                 table.ForeignKey(
                     name: "FK_Complaints_Partners_PartnerId",
                     column: x => x.PartnerId,
@@ -62,8 +61,7 @@ public partial class Complaints: Migration {
                     name: "FK_Complaints_StockItems_StockItemId",
                     column: x => x.StockItemId,
                     principalTable: "StockItems",
-                    principalColumn: "Id",
-                    onDelete: ReferentialAction.SetNull);
+                    principalColumn: "Id");
             });
 
         migrationBuilder.CreateIndex(

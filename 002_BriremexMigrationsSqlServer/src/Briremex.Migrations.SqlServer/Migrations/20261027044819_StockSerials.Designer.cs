@@ -82,8 +82,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
 	                    name: "FK_StockSerials_StockMovements_ReceivedMovementId",
 	                    column: x => x.ReceivedMovementId,
 	                    principalTable: "StockMovements",
-	                    principalColumn: "Id",
-	                    onDelete: ReferentialAction.SetNull);
+	                    principalColumn: "Id");
 	            });
 
 	        migrationBuilder.CreateIndex(

@@ -80,8 +80,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
                         name: "FK_RetailSales_PriceLevels_PriceLevelId",
                         column: x => x.PriceLevelId,
                         principalTable: "PriceLevels",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.SetNull);
+                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_RetailSales_StockMovements_StockMovementId",
                         column: x => x.StockMovementId,

@@ -6590,13 +6590,11 @@ namespace Briremex.Migrations.SqlServer.Migrations
 
                             b.HasOne("Briremex.Api.Domain.Document", null)
                                 .WithMany()
-                                .HasForeignKey("SourceDocumentId")
-                                .OnDelete(DeleteBehavior.SetNull);
+                                .HasForeignKey("SourceDocumentId");
 
                             b.HasOne("Briremex.Api.Domain.StockItem", null)
                                 .WithMany()
-                                .HasForeignKey("StockItemId")
-                                .OnDelete(DeleteBehavior.SetNull);
+                                .HasForeignKey("StockItemId");
                         });
 
                     modelBuilder.Entity("Briremex.Api.Domain.ControlFinding", b =>
@@ -6791,8 +6789,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
                         {
                             b.HasOne("Briremex.Api.Domain.Document", null)
                                 .WithMany()
-                                .HasForeignKey("DeliveryNoteId")
-                                .OnDelete(DeleteBehavior.SetNull);
+                                .HasForeignKey("DeliveryNoteId");
 
                             b.HasOne("Briremex.Api.Domain.GoodsList", null)
                                 .WithMany("Lines")
@@ -6871,8 +6868,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
 
                             b.HasOne("Briremex.Api.Domain.Document", null)
                                 .WithMany()
-                                .HasForeignKey("InvoiceId")
-                                .OnDelete(DeleteBehavior.SetNull);
+                                .HasForeignKey("InvoiceId");
 
                             b.HasOne("Briremex.Api.Domain.Partner", null)
                                 .WithMany()
@@ -7123,8 +7119,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
 
                             b.HasOne("Briremex.Api.Domain.PriceLevel", null)
                                 .WithMany()
-                                .HasForeignKey("PriceLevelId")
-                                .OnDelete(DeleteBehavior.SetNull);
+                                .HasForeignKey("PriceLevelId");
 
                             b.HasOne("Briremex.Api.Domain.StockMovement", null)
                                 .WithMany()
@@ -7226,8 +7221,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
 
                             b.HasOne("Briremex.Api.Domain.StockMovement", null)
                                 .WithMany()
-                                .HasForeignKey("ReceivedMovementId")
-                                .OnDelete(DeleteBehavior.SetNull);
+                                .HasForeignKey("ReceivedMovementId");
 
                             b.HasOne("Briremex.Api.Domain.StockItem", null)
                                 .WithMany()

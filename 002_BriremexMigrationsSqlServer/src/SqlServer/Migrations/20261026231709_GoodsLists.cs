@@ -95,8 +95,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
                         name: "FK_GoodsListLines_Documents_DeliveryNoteId",
                         column: x => x.DeliveryNoteId,
                         principalTable: "Documents",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.SetNull);
+                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_GoodsListLines_GoodsLists_GoodsListId",
                         column: x => x.GoodsListId,

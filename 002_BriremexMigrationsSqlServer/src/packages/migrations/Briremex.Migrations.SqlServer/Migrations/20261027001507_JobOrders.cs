@@ -67,8 +67,7 @@ public partial class JobOrders : Migration
                     name: "FK_JobOrders_Documents_InvoiceId",
                     column: x => x.InvoiceId,
                     principalTable: "Documents",
-                    principalColumn: "Id",
-                    onDelete: ReferentialAction.SetNull);
+                    principalColumn: "Id");
                 table.ForeignKey(
                     name: "FK_JobOrders_Partners_PartnerId",
                     column: x => x.PartnerId,
