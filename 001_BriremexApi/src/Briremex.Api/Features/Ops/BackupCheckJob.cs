@@ -27,8 +27,8 @@ public sealed class BackupCheckJob(
             return;
         }
 
-        state.Set(new BackupStatusInfo(BackupHealth.Unknown, null, null, "not checked yet",
-            null, null, null, null));
+        state.Update(s => new BackupStatusInfo(BackupHealth.Unknown, null, null, "not checked yet",
+            null, null, null, s.NextRunAt));
         var interval = TimeSpan.FromHours(Math.Max(0.25, options.Check.IntervalHours));
         try { await Task.Delay(TimeSpan.FromSeconds(Math.Max(0, options.Check.InitialDelaySeconds)), ct); }
         catch (OperationCanceledException) { return; }
