@@ -8,7 +8,7 @@ public class JournalEntry : CompanyEntity
     public DateTime? CorrectedAt { get; set; }
     public string? CorrectedBy { get; set; }
     public string? CorrectionReason { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string? CreatedBy { get; set; }
     public string Currency { get; set; } = "";
     public DateOnly Date { get; set; }

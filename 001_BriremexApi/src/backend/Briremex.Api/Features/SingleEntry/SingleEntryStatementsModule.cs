@@ -101,7 +101,7 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
     {
         // One consistent snapshot of all statement inputs.
         await using var tx = db.Database.CurrentTransaction is null
-            ? await db.Database.BeginTransactionAsync(db.Database.IsNpgsql() ? System.Data.IsolationLevel.RepeatableRead : System.Data.IsolationLevel.Snapshot)
+            ? await db.Database.BeginTransactionAsync(db.Database.IsNpgsql() ? System.Data.IsolationLevel.RepeatableRead : db.Database.IsSqlite() ? System.Data.IsolationLevel.Serializable : System.Data.IsolationLevel.Snapshot)
             : null;
         var company = await CompanyAsync(db, companyId, year);
         var (from, to) = await FiscalYears.RangeForAsync(db, companyId, year);
