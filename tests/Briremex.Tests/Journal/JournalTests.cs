@@ -183,6 +183,13 @@ public sealed class JournalTests(ApiFixture api)
         Assert.False(report.GetProperty("ready").GetBoolean());
         Assert.Contains("statement_incomplete", await Problem(await c.GetAsync($"/api/reports/single-entry/{Y}/xml"), HttpStatusCode.Conflict));
         var register = (await Ok(await c.GetAsync("/api/cash-registers"))).EnumerateArray().First().GetProperty("id").GetString();
-        await Ok(await c.GetAsync($"/api/single-entry/cash-closings?registerId={register}&to={D(6, 30)}"));
+        var preview = await Ok(await c.GetAsync($"/api/single-entry/cash-closings?registerId={register}&to={D(6, 30)}"));
+        var closed = await Ok(await c.PostAsJsonAsync("/api/single-entry/cash-closings", new
+        {
+            registerId = register, from = preview.GetProperty("from").GetString(), to = D(6, 30),
+            previewRevision = preview.GetProperty("previewRevision").GetString(),
+        }));
+        Assert.Equal(D(6, 30), (await Ok(await c.GetAsync($"/api/single-entry/cash-closings?registerId={register}&to={D(7, 31)}"))).GetProperty("closedThrough").GetString());
+        await Ok(await c.PostAsync($"/api/single-entry/cash-closings/{closed.GetProperty("id").GetString()}/reopen", null));
     }
 }
