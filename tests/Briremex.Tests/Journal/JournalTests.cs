@@ -148,10 +148,11 @@ public sealed class JournalTests(ApiFixture api)
         var c = await CompanyAsync();
         await Ok(await c.PostAsJsonAsync("/api/journal", Entry(D(3, 1), "Materiál", ("518.000", 10m, 0m), ("211.000", 0m, 10m))));
         var acc = (await Ok(await c.GetAsync("/api/accounts"))).EnumerateArray().First(a => a.GetProperty("number").GetString() == "518.000");
-        await Ok(await c.PutAsJsonAsync($"/api/accounts/{acc.GetProperty("id").GetString()}", new
+        async Task DeactivateAsync() => await Ok(await c.PutAsJsonAsync($"/api/accounts/{acc.GetProperty("id").GetString()}", new
         {
             number = "518.000", name = acc.GetProperty("name").GetString(), type = acc.GetProperty("type"), isAnalytic = true, isActive = false,
         }));
+        await DeactivateAsync();
 
         Assert.Contains((await Ok(await c.GetAsync("/api/control/checks"))).EnumerateArray(), x => x.GetProperty("code").GetString() == "ACCOUNT_INACTIVE_USED");
         var run = await Ok(await c.PostAsJsonAsync("/api/control/run", new { codes = new[] { "ACCOUNT_INACTIVE_USED" } }));
@@ -166,7 +167,10 @@ public sealed class JournalTests(ApiFixture api)
         await Problem(await c.PostAsync($"/api/control/findings/{fid}/fix", null), HttpStatusCode.Conflict);
         var again = await Ok(await c.PostAsJsonAsync("/api/control/run", new { codes = new[] { "ACCOUNT_INACTIVE_USED" } }));
         Assert.Empty((await Ok(await c.GetAsync($"/api/control/runs/{again.GetProperty("id").GetString()}/findings"))).EnumerateArray());
-        Assert.Equal(2, (await Ok(await c.GetAsync("/api/control/runs"))).GetArrayLength());
+        await DeactivateAsync();
+        var third = await Ok(await c.PostAsJsonAsync("/api/control/run", new { codes = new[] { "ACCOUNT_INACTIVE_USED" } }));
+        Assert.Equal(1, (await Ok(await c.PostAsync($"/api/control/runs/{third.GetProperty("id").GetString()}/fix-all", null))).GetProperty("fixed").GetInt32());
+        Assert.Equal(3, (await Ok(await c.GetAsync("/api/control/runs"))).GetArrayLength());
         var pdf = await c.GetAsync($"/api/control/runs/{runId}/pdf");
         Assert.Equal("%PDF", (await pdf.Content.ReadAsStringAsync())[..4]);
     }
