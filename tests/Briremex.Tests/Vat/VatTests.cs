@@ -51,17 +51,18 @@ public sealed class VatTests(ApiFixture api)
         return body;
     }
 
-    private static async Task<string> InvoiceAsync(HttpClient c, string type, decimal price, string icDph, int month = 2)
+    private static async Task<string> InvoiceAsync(HttpClient c, string type, decimal price, string icDph, int month = 2,
+        string rate = "23")
     {
         var partner = await Ok(await c.PostAsJsonAsync("/api/partners", new
-        { name = "Partner " + icDph, country = "SK", ico = "3" + icDph[^7..], icDph }));
+        { name = "Partner " + icDph, country = icDph[..2], ico = "3" + icDph[^7..], icDph }));
         var doc = await Ok(await c.PostAsJsonAsync("/api/documents", new
         {
             type, number = type == "ReceivedInvoice" ? "PF" + icDph[^4..] : "", partnerId = partner.GetProperty("id").GetString(),
             issueDate = D(month, 1), dueDate = D(month, 15), taxDate = D(month, 1), currency = "EUR",
             variableSymbol = icDph[^6..], paymentMethod = "Transfer",
             items = new[] { new { lineNo = 1, description = "Služba", quantity = 1, unit = "ks", unitPrice = price,
-                vatRateCode = "23", discountPercent = 0, accountNumber = type == "ReceivedInvoice" ? "518.000" : "602.000" } },
+                vatRateCode = rate, discountPercent = 0, accountNumber = type == "ReceivedInvoice" ? "518.000" : "602.000" } },
         }));
         var id = doc.GetProperty("id").GetString()!;
         await Ok(await c.PostAsync($"/api/documents/{id}/issue", null));
@@ -87,5 +88,79 @@ public sealed class VatTests(ApiFixture api)
         Assert.Contains("1380", xml);
         var pdf = await c.GetByteArrayAsync("/api/reports/vat-return/pdf?" + Q1);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+    }
+
+    [Fact]
+    public async Task TheControlStatementListsTheInvoicesAndAClosingLocksThePeriod()
+    {
+        var c = await CompanyAsync();
+        await InvoiceAsync(c, "IssuedInvoice", 1000m, "SK2020333333");
+        await InvoiceAsync(c, "ReceivedInvoice", 5000m, "SK2020444444");
+        await InvoiceAsync(c, "ReceivedInvoice", 100m, "SK2020555555");
+        var kv = await Ok(await c.GetAsync("/api/reports/vat-control?" + Q1));
+        // every received invoice of a Slovak supplier is a B2 row, every issued one an A1 row
+        Assert.Equal(["SK2020444444", "SK2020555555"], kv.GetProperty("b2").EnumerateArray().Select(r => r.GetProperty("partnerIcDph").GetString()));
+        Assert.Single(kv.GetProperty("a1").EnumerateArray());
+        Assert.Equal(1173m, kv.GetProperty("totals").GetProperty("b2Tax").GetDecimal());
+        var xml = await Text(await c.GetAsync("/api/reports/vat-control/xml?" + Q1));
+        Assert.Contains("Dod=\"SK2020444444\"", xml);
+
+        var closing = await Ok(await c.PostAsJsonAsync("/api/vat-closings", new { periodFrom = D(1, 1), periodTo = D(3, 31) }));
+        var id = closing.GetProperty("id").GetString();
+        Assert.Equal(-943m, closing.GetProperty("liability").GetDecimal());
+        await Ok(await c.PostAsync($"/api/vat-closings/{id}/lock", null));
+        Assert.Equal(D(4, 1), (await Ok(await c.GetAsync("/api/vat-closings/next-period"))).GetProperty("from").GetString());
+        // a document dated into the locked quarter is refused
+        var late = await c.PostAsJsonAsync("/api/documents", new
+        {
+            type = "IssuedInvoice", number = "", issueDate = D(3, 5), dueDate = D(3, 20), taxDate = D(3, 5), currency = "EUR",
+            paymentMethod = "Transfer", items = new[] { new { lineNo = 1, description = "Neskoro", quantity = 1, unit = "ks",
+                unitPrice = 10m, vatRateCode = "23", discountPercent = 0, accountNumber = "602.000" } },
+        });
+        Assert.Equal(HttpStatusCode.Conflict, late.StatusCode);
+        var pdf = await c.GetByteArrayAsync($"/api/vat-closings/{id}/pdf");
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+        Assert.Contains("dokument", await Text(await c.GetAsync($"/api/filing/dph-dp/{id}.xml")));
+        await Ok(await c.PostAsync($"/api/vat-closings/{id}/unlock", null));
+        Assert.Equal(HttpStatusCode.Conflict, (await c.DeleteAsync($"/api/vat-closings/{id}/purge")).StatusCode);
+        Assert.True((await c.DeleteAsync($"/api/vat-closings/{id}")).IsSuccessStatusCode);
+        Assert.True((await c.DeleteAsync($"/api/vat-closings/{id}/purge")).IsSuccessStatusCode);
+        Assert.Equal(JsonValueKind.Array, (await Ok(await c.GetAsync("/api/vat-closings/unapplied"))).ValueKind);
+    }
+
+    [Fact]
+    public async Task GoodsToAnotherMemberStateGoIntoTheEcSalesList()
+    {
+        var c = await CompanyAsync();
+        await InvoiceAsync(c, "IssuedInvoice", 2500m, "DE123456789", rate: "0");
+        var sv = await Ok(await c.GetAsync("/api/reports/vat-summary-statement?" + Q1));
+        var row = Assert.Single(sv.GetProperty("rows").EnumerateArray());
+        Assert.Equal(2500m, row.GetProperty("amount").GetDecimal());
+        Assert.Equal(2, row.GetProperty("code").GetInt32()); // a service
+        var xml = await Text(await c.GetAsync("/api/reports/vat-summary-statement/xml?" + Q1));
+        Assert.Contains("<hodnota>2500.00</hodnota>", xml);
+        var closing = await Ok(await c.PostAsJsonAsync("/api/vat-summary-closings", new { periodFrom = D(1, 1), periodTo = D(3, 31) }));
+        var closings = await Ok(await c.GetAsync("/api/vat-summary-closings"));
+        Assert.Single(closings.GetProperty("closings").EnumerateArray());
+        Assert.Equal(D(4, 1), closings.GetProperty("nextFrom").GetString());
+        Assert.Contains("Ak", (await Ok(await c.GetAsync("/api/vat/sum-types"))).ToString());
+    }
+
+    [Fact]
+    public async Task TheFilingValidatorReportsAWrongElement()
+    {
+        var c = await CompanyAsync();
+        var xsd = await Ok(await c.GetAsync("/api/filing/xsd"));
+        Assert.Contains(xsd.EnumerateArray(), x => x.GetProperty("version").GetString() == "dph2025");
+        await InvoiceAsync(c, "IssuedInvoice", 100m, "SK2020666666");
+        var xml = await Text(await c.GetAsync("/api/filing/dph-dp/period:2026-Q1.xml"));
+        var ok = await Ok(await c.PostAsJsonAsync("/api/filing/validate", new { typ = "dph-dp", xml }));
+        Assert.True(ok.GetProperty("valid").GetBoolean(), ok.ToString());
+        var bad = await Ok(await c.PostAsJsonAsync("/api/filing/validate", new { typ = "dph-dp", xml = xml.Replace("<r01>", "<r99>").Replace("</r01>", "</r99>") }));
+        Assert.False(bad.GetProperty("valid").GetBoolean());
+        Assert.Contains("r99", bad.GetProperty("errors")[0].GetProperty("message").GetString());
+        var pdf = await c.GetByteArrayAsync("/api/filing/dph-kv/period:2026-Q1.pdf");
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+        Assert.Contains("KVDPH_2025", await Text(await c.GetAsync("/api/filing/dph-kv/period:2026-Q1.xml")));
     }
 }
