@@ -14,7 +14,7 @@ public sealed class VatTests(ApiFixture api)
     private static string D(int month, int day) => new DateOnly(Y, month, day).ToString("yyyy-MM-dd");
     private const string Q1 = "from=2026-01-01&to=2026-03-31";
 
-    private async Task<HttpClient> CompanyAsync()
+    private async Task<HttpClient> CompanyAsync(int? fiscalYear = null)
     {
         var c = api.Factory.CreateClient();
         var login = await c.PostAsJsonAsync("/api/auth/login", new { email = "admin@briremex.example", password = "Admin123!" });
@@ -24,9 +24,11 @@ public sealed class VatTests(ApiFixture api)
         {
             name = "DPH " + Guid.NewGuid().ToString("N")[..8], ico = "44556677", dic = "2022334455", icDph = "SK2022334455",
             street = "Hlavná 2", city = "Košice", zip = "04001", country = "SK", iban = "SK3112000000198742637541",
-            isVatPayer = true, vatPeriod = "Quarterly",
+            isVatPayer = true, vatPeriod = "Quarterly", skNace = "62010", phone = "+421900111222", email = "uctaren@dph.example",
         }));
         c.DefaultRequestHeaders.Add("X-Company-Id", company.GetProperty("id").GetString());
+        if (fiscalYear is { } fy)
+            await Ok(await c.PostAsJsonAsync($"/api/companies/{company.GetProperty("id").GetString()}/fiscal-years", new { year = fy }));
         var rules = new[] { "IssuedInvoice", "ReceivedInvoice" }.Select(t => new
         {
             documentType = t, receivableAccount = "311.000", payableAccount = "321.000", vatOutputAccount = "343.000",
@@ -52,14 +54,14 @@ public sealed class VatTests(ApiFixture api)
     }
 
     private static async Task<string> InvoiceAsync(HttpClient c, string type, decimal price, string icDph, int month = 2,
-        string rate = "23")
+        string rate = "23", int year = Y)
     {
         var partner = await Ok(await c.PostAsJsonAsync("/api/partners", new
         { name = "Partner " + icDph, country = icDph[..2], ico = "3" + icDph[^7..], icDph }));
         var doc = await Ok(await c.PostAsJsonAsync("/api/documents", new
         {
             type, number = type == "ReceivedInvoice" ? "PF" + icDph[^4..] : "", partnerId = partner.GetProperty("id").GetString(),
-            issueDate = D(month, 1), dueDate = D(month, 15), taxDate = D(month, 1), currency = "EUR",
+            issueDate = $"{year}-{month:00}-01", dueDate = $"{year}-{month:00}-15", taxDate = $"{year}-{month:00}-01", currency = "EUR",
             variableSymbol = icDph[^6..], paymentMethod = "Transfer",
             items = new[] { new { lineNo = 1, description = "Služba", quantity = 1, unit = "ks", unitPrice = price,
                 vatRateCode = rate, discountPercent = 0, accountNumber = type == "ReceivedInvoice" ? "518.000" : "602.000" } },
@@ -162,5 +164,53 @@ public sealed class VatTests(ApiFixture api)
         var pdf = await c.GetByteArrayAsync("/api/filing/dph-kv/period:2026-Q1.pdf");
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         Assert.Contains("KVDPH_2025", await Text(await c.GetAsync("/api/filing/dph-kv/period:2026-Q1.xml")));
+    }
+
+    [Fact]
+    public async Task AYearsProfitGivesTheIncomeTaxAndItsReturn()
+    {
+        var c = await CompanyAsync(2025);
+        await InvoiceAsync(c, "IssuedInvoice", 50000m, "SK2020777777", year: 2025);
+        await InvoiceAsync(c, "ReceivedInvoice", 20000m, "SK2020888888", year: 2025);
+        await Ok(await c.PutAsJsonAsync("/api/income-tax/2025", new
+        {
+            nonDeductibleAccounts = "513", adjustments = Array.Empty<object>(), lossDeduction = 0m, paidAdvances = 1000m, note = "",
+        }));
+        var tax = await Ok(await c.GetAsync("/api/reports/income-tax?year=2025"));
+        Assert.Equal(30000m, tax.GetProperty("profit").GetDecimal());
+        Assert.Equal(30000m, tax.GetProperty("taxBase").GetDecimal());
+        Assert.Equal(3000m, tax.GetProperty("tax").GetDecimal()); // 10 % up to a turnover of 100 000 €
+        Assert.Contains("30000", await Text(await c.GetAsync("/api/reports/income-tax/xml?year=2025")));
+        var dppo = await Text(await c.GetAsync("/api/filing/dppo/year:2025.xml"));
+        Assert.Contains("<r100>30000.00</r100>", dppo);
+        Assert.Contains("<r1010>1000.00</r1010>", dppo);
+        await Ok(await c.PostAsync("/api/income-tax/2025/post", null));
+        await Ok(await c.GetAsync("/api/income-tax/losses?year=2025"));
+        // a year the form is not made for
+        Assert.Equal(HttpStatusCode.BadRequest, (await c.GetAsync("/api/filing/dppo/year:2021.xml")).StatusCode);
+    }
+
+    [Fact]
+    public async Task ACompanyCarGivesTheMotorVehicleTaxAndItsReturn()
+    {
+        var c = await CompanyAsync();
+        await Ok(await c.PostAsync("/api/vehicle-tax/rates/reset", null));
+        Assert.NotEmpty((await Ok(await c.GetAsync("/api/vehicle-tax/rates"))).EnumerateArray());
+        await Ok(await c.PostAsJsonAsync("/api/vehicles", new
+        {
+            plate = "KE123AB", brand = "Škoda", model = "Octavia", fuelType = "Diesel", consumptionPer100Km = 5.5m,
+            isCompanyCar = true, driverName = "", odometerStart = 0m, isActive = true, note = "", category = "M1",
+            engineCm3 = 1968, firstRegistration = "2024-05-01",
+        }));
+        var report = await Ok(await c.GetAsync($"/api/reports/vehicle-tax?year={Y}"));
+        var row = Assert.Single(report.GetProperty("rows").EnumerateArray());
+        var total = report.GetProperty("total").GetDecimal();
+        Assert.True(total > 0, report.ToString());
+        var xml = await Text(await c.GetAsync($"/api/reports/vehicle-tax/xml?year={Y}&paid=10"));
+        Assert.Contains("<r06-EVC>KE123AB</r06-EVC>", xml);
+        Assert.Contains($"<r36>{total:0.00}</r36>".Replace(',', '.'), xml);
+        await Ok(await c.PostAsync($"/api/vehicle-tax/{Y}/post", null));
+        // a return before the DMVv25 form
+        Assert.Equal(HttpStatusCode.BadRequest, (await c.GetAsync("/api/filing/dmv/year:2024.xml")).StatusCode);
     }
 }
