@@ -14,7 +14,7 @@ public sealed class VatTests(ApiFixture api)
     private static string D(int month, int day) => new DateOnly(Y, month, day).ToString("yyyy-MM-dd");
     private const string Q1 = "from=2026-01-01&to=2026-03-31";
 
-    private async Task<HttpClient> CompanyAsync(int? fiscalYear = null)
+    private async Task<HttpClient> CompanyAsync(int? fiscalYear = null, bool soleTrader = false)
     {
         var c = api.Factory.CreateClient();
         var login = await c.PostAsJsonAsync("/api/auth/login", new { email = "admin@briremex.example", password = "Admin123!" });
@@ -25,6 +25,7 @@ public sealed class VatTests(ApiFixture api)
             name = "DPH " + Guid.NewGuid().ToString("N")[..8], ico = "44556677", dic = "2022334455", icDph = "SK2022334455",
             street = "Hlavná 2", city = "Košice", zip = "04001", country = "SK", iban = "SK3112000000198742637541",
             isVatPayer = true, vatPeriod = "Quarterly", skNace = "62010", phone = "+421900111222", email = "uctaren@dph.example",
+            legalForm = soleTrader ? "Fyzická osoba – podnikateľ" : null, accountingSystem = soleTrader ? "SingleEntry" : null,
         }));
         c.DefaultRequestHeaders.Add("X-Company-Id", company.GetProperty("id").GetString());
         if (fiscalYear is { } fy)
@@ -90,6 +91,8 @@ public sealed class VatTests(ApiFixture api)
         Assert.Contains("1380", xml);
         var pdf = await c.GetByteArrayAsync("/api/reports/vat-return/pdf?" + Q1);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+        var policy = await Ok(await c.GetAsync("/api/vat/policy"));
+        Assert.True(policy.GetProperty("filesControlStatement").GetBoolean());
     }
 
     [Fact]
@@ -122,7 +125,9 @@ public sealed class VatTests(ApiFixture api)
         Assert.Equal(HttpStatusCode.Conflict, late.StatusCode);
         var pdf = await c.GetByteArrayAsync($"/api/vat-closings/{id}/pdf");
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
-        Assert.Contains("dokument", await Text(await c.GetAsync($"/api/filing/dph-dp/{id}.xml")));
+        Assert.Contains("<r33>", await Text(await c.GetAsync($"/api/filing/dph-dp/{id}.xml")));
+        pdf = await c.GetByteArrayAsync($"/api/filing/dph-dp/{id}.pdf");
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         await Ok(await c.PostAsync($"/api/vat-closings/{id}/unlock", null));
         Assert.Equal(HttpStatusCode.Conflict, (await c.DeleteAsync($"/api/vat-closings/{id}/purge")).StatusCode);
         Assert.True((await c.DeleteAsync($"/api/vat-closings/{id}")).IsSuccessStatusCode);
@@ -146,6 +151,10 @@ public sealed class VatTests(ApiFixture api)
         Assert.Single(closings.GetProperty("closings").EnumerateArray());
         Assert.Equal(D(4, 1), closings.GetProperty("nextFrom").GetString());
         Assert.Contains("Ak", (await Ok(await c.GetAsync("/api/vat/sum-types"))).ToString());
+        Assert.Contains("SV kód 2", (await Ok(await c.GetAsync("/api/vat/sum-types/Osv"))).ToString());
+        Assert.Contains("<kodStatu>DE</kodStatu>", await Text(await c.GetAsync("/api/filing/dph-sv/period:2026-Q1.xml")));
+        var pdf = await c.GetByteArrayAsync("/api/filing/dph-sv/period:2026-Q1.pdf");
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
     }
 
     [Fact]
@@ -212,5 +221,21 @@ public sealed class VatTests(ApiFixture api)
         await Ok(await c.PostAsync($"/api/vehicle-tax/{Y}/post", null));
         // a return before the DMVv25 form
         Assert.Equal(HttpStatusCode.BadRequest, (await c.GetAsync("/api/filing/dmv/year:2024.xml")).StatusCode);
+    }
+
+    [Fact]
+    public async Task ASoleTradersYearGivesTheBasisOfThePersonalIncomeTaxReturn()
+    {
+        var c = await CompanyAsync(2025, soleTrader: true);
+        var basis = await Ok(await c.GetAsync("/api/filing/dpfo-b/2025/podklady"));
+        Assert.Equal(0m, basis.GetProperty("income").GetDecimal());
+        Assert.Contains(basis.GetProperty("issues").EnumerateArray(), i => i.GetString()!.Contains("nie sú zaúčtované pohyby"));
+        // the form is not filled in while the basis has open issues
+        var form = await c.PostAsJsonAsync("/api/filing/dpfo-b/2025/predvyplnit", new
+        { snapshot = basis.GetProperty("snapshot").GetString(), confirmed = true, firstName = "Ján", lastName = "Novák", income = 0m });
+        Assert.Equal(HttpStatusCode.Conflict, form.StatusCode);
+        var check = await Ok(await c.PostAsJsonAsync("/api/filing/validate", new { typ = "dpfo-b", xml = "<dokument><hlavicka><dic>1</dic></hlavicka></dokument>" }));
+        Assert.False(check.GetProperty("valid").GetBoolean());
+        Assert.Equal(HttpStatusCode.BadRequest, (await c.GetAsync("/api/filing/dpfo-b/2024/podklady")).StatusCode);
     }
 }

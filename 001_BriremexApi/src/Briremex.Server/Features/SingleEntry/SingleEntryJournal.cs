@@ -58,7 +58,7 @@ public static partial class SingleEntryJournal
     {
         var banks = await db.BankAccounts.AsNoTracking().ToListAsync();
         var lines = await db.BankStatements.AsNoTracking()
-            .SelectMany(s => s.Lines.Select(l => new { Line = l, s.BankAccountId, Statement = s.Number }))
+            .SelectMany(s => s.Lines, (s, l) => new { Line = l, s.BankAccountId, Statement = s.Number })
             .Where(x => (id == null || x.Line.Id == id) && x.Line.Date <= to)
             .ToListAsync();
         return lines.Select(x =>
