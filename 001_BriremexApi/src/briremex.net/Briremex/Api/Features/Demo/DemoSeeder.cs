@@ -390,6 +390,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             reminder.Total = reminder.Documents.Sum(d => d.Outstanding);
             reminder.Interest = reminder.Documents.Sum(d => d.Interest);
             db.Reminders.Add(reminder);
+            await db.SaveChangesAsync();
         }
 
         (string inv, string name, DateOnly date, decimal price, decimal qty, string loc, string person)[] smallAssets =
