@@ -221,7 +221,7 @@ public static class DemoAccountsSeeder
             db.Users.Add(user);
         }
         user.Name = tenant.UserName;
-        user.Role = Domain.UserRole.Admin;
+        user.Role = DemoAccounts.Role;
         user.OrganizationId = org.Id;
         user.GroupId = null;
         user.DeactivatedAt = null;

@@ -85,6 +85,7 @@ public sealed partial class DemoRealisticSeeder
                         });
                     reminder.Total = reminder.Documents.Sum(d => d.Outstanding);
                     db.Reminders.Add(reminder);
+                    await db.SaveChangesAsync();
                 }
 
                 var payables = await db.Documents.Include(d => d.Payments)
