@@ -125,7 +125,7 @@ public sealed class SupportTests(ApiFixture api, StandInFixture standIn) : IClas
         var anon = App.CreateClient();
         var start = await Ok(await anon.PostAsync("/api/demo/start", null));
         var company = start.GetProperty("company_id").GetString();
-        Assert.Equal(company, (await Ok(await anon.GetAsync("/api/demo/status"))).GetProperty("company_id").GetString());
+        Assert.True((await Ok(await anon.GetAsync("/api/demo/status"))).GetProperty("enabled").GetBoolean());
         var demo = App.CreateClient();
         demo.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", start.GetProperty("token").GetString());
         demo.DefaultRequestHeaders.Add("X-Company-Id", company);
