@@ -1,20 +1,33 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Briremex.Tests.Api;
 
 namespace Briremex.Tests.Sync;
 
 /// <summary>The cloud side of offline work, with <c>Replica:WriteEnabled</c>: an owner signed in from a device leases
-/// a company of his, takes its snapshot, and replays commands written offline.</summary>
+/// a company of his, takes its snapshot, and replays commands written offline. The cloud listens on a port of this
+/// machine, where the local replica (the program started with <c>--replica</c>) reaches it.</summary>
 [Collection("api")]
 public sealed class SyncTests(ApiFixture api) : IDisposable
 {
     private readonly WebApplicationFactory<Briremex.Api.Program> cloud =
-        api.Factory.WithWebHostBuilder(b => b.UseSetting("Replica:WriteEnabled", "true"));
+        Listening(api.Factory.WithWebHostBuilder(b => b.UseSetting("Replica:WriteEnabled", "true")));
+
+    private static WebApplicationFactory<Briremex.Api.Program> Listening(WebApplicationFactory<Briremex.Api.Program> f)
+    {
+        f.UseKestrel(0);
+        f.StartServer();
+        return f;
+    }
 
     public void Dispose() => cloud.Dispose();
 
@@ -27,8 +40,8 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
         return body.Length == 0 ? default : JsonDocument.Parse(body).RootElement;
     }
 
-    /// <summary>A new owner, signed in from a device, in a company of his own.</summary>
-    private async Task<HttpClient> OwnerDeviceAsync()
+    /// <summary>A new owner, signed in from a device, in a company of his own; with the device's sign-in.</summary>
+    private async Task<(HttpClient, JsonElement)> OwnerDeviceAsync()
     {
         var email = $"offline-{Guid.NewGuid().ToString("N")[..8]}@firma.example";
         var c = cloud.CreateClient();
@@ -44,7 +57,7 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
             name = "Offline s.r.o.", ico = "", dic = "", icDph = "", street = "", city = "", zip = "", country = "SK", iban = "", isVatPayer = false,
         }), HttpStatusCode.Created);
         c.DefaultRequestHeaders.Add("X-Company-Id", co.GetProperty("id").GetString());
-        return c;
+        return (c, device);
     }
 
     private static object JournalEntry => new
@@ -79,7 +92,7 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
     [Fact]
     public async Task ALeasedCompanyRefusesOnlineAccountingUntilTheLeaseIsReleased()
     {
-        var c = await OwnerDeviceAsync();
+        var (c, _) = await OwnerDeviceAsync();
         var lease = (await Json(await c.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
         Assert.Equal(lease, (await Json(await c.GetAsync("/api/sync/lease/current"))).GetProperty("leaseId").GetGuid());
 
@@ -99,7 +112,7 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
     [Fact]
     public async Task AnOfflineCommandCreatesItsDocumentUnderItsOwnIdOnceThoughReplayedTwice()
     {
-        var c = await OwnerDeviceAsync();
+        var (c, _) = await OwnerDeviceAsync();
         var lease = (await Json(await c.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
         var command = Guid.CreateVersion7();
 
@@ -112,5 +125,89 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
 
         var bad = await Json(await c.SendAsync(Offline(Guid.CreateVersion7(), lease, 2, $"seq=2;lease={lease};schema=documents-v1")), HttpStatusCode.BadRequest);
         Assert.Equal("offline_header_invalid", bad.GetProperty("code").GetString());
+    }
+
+    /// <summary>The program started with <paramref name="args"/>, a line written to its standard input.</summary>
+    private static Process Start(string line, string[] args, Dictionary<string, string>? settings = null)
+    {
+        var start = new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Briremex.Api.dll"), .. args])
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            WorkingDirectory = AppContext.BaseDirectory,
+        };
+        foreach (var (k, v) in settings ?? []) start.Environment[k] = v;
+        var p = Process.Start(start)!;
+        p.StandardInput.WriteLine(line);
+        p.StandardInput.Flush();
+        return p;
+    }
+
+    private static async Task<(int, string)> ToolAsync(string tool, object input)
+    {
+        using var p = Start(JsonSerializer.Serialize(input), [tool]);
+        var output = await p.StandardOutput.ReadToEndAsync();
+        await p.WaitForExitAsync();
+        return (p.ExitCode, output.Trim());
+    }
+
+    [Fact]
+    public async Task AReplicaServesItsLeasedCompanyAndSyncsADocumentWrittenOnItBackToTheCloud()
+    {
+        var (c, device) = await OwnerDeviceAsync();
+        var company = Guid.Parse(c.DefaultRequestHeaders.GetValues("X-Company-Id").Single());
+        var origin = cloud.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.Single();
+        var secret = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(32));
+        var key = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+        var file = Path.Combine(api.Dir, $"replika-{company:N}.db");
+        using var replica = Start(JsonSerializer.Serialize(new { secret, databaseKey = key }), ["--replica"],
+            new() { ["Replica__CloudOrigin"] = origin.Replace("localhost", "127.0.0.1") + "/", ["Replica__DatabasePath"] = file });
+        var started = new TaskCompletionSource<string>();
+        replica.OutputDataReceived += (_, e) => { if (e.Data?.StartsWith("BRIREMEX_REPLICA ") == true) started.TrySetResult(e.Data[17..]); };
+        replica.BeginOutputReadLine();
+        replica.BeginErrorReadLine();
+        using var r = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{await started.Task.WaitAsync(TimeSpan.FromMinutes(2))}") };
+        try
+        {
+            var session = new
+            {
+                cloudToken = c.DefaultRequestHeaders.Authorization!.Parameter, userId = device.GetProperty("user").GetProperty("id").GetGuid(),
+                companyId = company, deviceId = device.GetProperty("device").GetProperty("id").GetGuid(),
+            };
+            Assert.Equal(HttpStatusCode.Forbidden, (await r.PostAsJsonAsync("/api/replica/prepare", session)).StatusCode);
+            r.DefaultRequestHeaders.Add("X-Briremex-Shell", secret);
+            var local = (await Json(await r.PostAsJsonAsync("/api/replica/prepare", session))).GetProperty("token").GetString();
+            r.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", local);
+            r.DefaultRequestHeaders.Add("X-Company-Id", company.ToString());
+            Assert.Contains((await Json(await r.GetAsync("/api/accounts"))).EnumerateArray(), a => a.GetProperty("number").GetString() == "211.000");
+            Assert.Equal("offline_not_allowed", (await Json(await r.GetAsync("/api/reports/balance"), HttpStatusCode.Conflict)).GetProperty("code").GetString());
+
+            await Json(await c.PostAsJsonAsync("/api/journal", JournalEntry), (HttpStatusCode)423);
+            var written = await r.PostAsJsonAsync("/api/documents", Invoice);
+            var id = (await Json(written, HttpStatusCode.Created)).GetProperty("id").GetGuid();
+            Assert.Equal(id.ToString(), written.Headers.GetValues("X-Briremex-Pending").Single());
+
+            var export = Path.Combine(api.Dir, $"export-{company:N}.db");
+            var password = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+            var input = new { databasePath = file, databaseKey = key, session.userId, session.deviceId, companyId = company, destination = export, exportPassword = password };
+            Assert.Equal((0, "BRIREMEX_OUTBOX 1"), await ToolAsync("--inspect-outbox", input));
+            Assert.Equal(1, (await ToolAsync("--inspect-outbox", input with { databaseKey = password })).Item1);
+            Assert.Equal((0, "BRIREMEX_OUTBOX 1"), await ToolAsync("--export-outbox", input));
+            using (var exported = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source=file:{export}?cipher=sqlcipher&legacy=4;Password={password};Pooling=False"))
+            {
+                exported.Open();
+                using var q = exported.CreateCommand();
+                q.CommandText = "SELECT CommandId FROM OutstandingCommands";
+                Assert.Equal(id, Guid.Parse((string)q.ExecuteScalar()!));
+            }
+
+            await Json(await r.PostAsJsonAsync("/api/replica/sync", session));
+            Assert.Equal("Offline faktúra", (await Json(await c.GetAsync($"/api/documents/{id}"))).GetProperty("note").GetString());
+            Assert.Equal(HttpStatusCode.NoContent, (await c.GetAsync("/api/sync/lease/current")).StatusCode);
+        }
+        finally
+        {
+            replica.StandardInput.Close();
+            await replica.WaitForExitAsync().WaitAsync(TimeSpan.FromSeconds(30));
+        }
     }
 }
