@@ -127,6 +127,33 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
         Assert.Equal("offline_header_invalid", bad.GetProperty("code").GetString());
     }
 
+    [Fact]
+    public async Task AnotherDeviceOfTheOwnerTakesOverTheLeaseOfARevokedDeviceAndIsAuthorizedForItsBackup()
+    {
+        var (c, device) = await OwnerDeviceAsync();
+        var old = device.GetProperty("device").GetProperty("id").GetGuid();
+        var lease = (await Json(await c.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
+        var second = await Json(await c.PostAsJsonAsync("/api/auth/device/login", new
+        {
+            email = device.GetProperty("user").GetProperty("email").GetString(), password = "Offline123!",
+            deviceName = "Druhý", platform = "linux", shellVersion = "1.0.0",
+        }));
+        using var c2 = cloud.CreateClient();
+        c2.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", second.GetProperty("accessToken").GetString());
+        c2.DefaultRequestHeaders.Add("X-Company-Id", c.DefaultRequestHeaders.GetValues("X-Company-Id"));
+
+        await Json(await c2.PostAsync("/api/sync/lease", null), (HttpStatusCode)423);
+        var live = await Json(await c2.PostAsJsonAsync("/api/sync/recovery/authorize", new { deviceId = old }), HttpStatusCode.Forbidden);
+        Assert.Equal("offline_recovery_forbidden", live.GetProperty("code").GetString());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await c2.DeleteAsync($"/api/auth/devices/{old}")).StatusCode);
+        var grant = await Json(await c2.PostAsJsonAsync("/api/sync/recovery/authorize", new { deviceId = old }));
+        Assert.Equal(old, grant.GetProperty("deviceId").GetGuid());
+        Assert.Equal(HttpStatusCode.NoContent, (await c2.PostAsync($"/api/sync/lease/{lease}/force-release", null)).StatusCode);
+        var taken = (await Json(await c2.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
+        Assert.Equal(taken, (await Json(await c2.PostAsync($"/api/sync/lease/{taken}/recover", null))).GetProperty("leaseId").GetGuid());
+    }
+
     /// <summary>The program started with <paramref name="args"/>, a line written to its standard input.</summary>
     private static Process Start(string line, string[] args, Dictionary<string, string>? settings = null)
     {
