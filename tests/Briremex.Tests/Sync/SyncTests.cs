@@ -212,6 +212,11 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
             var written = await r.PostAsJsonAsync("/api/documents", Invoice);
             var id = (await Json(written, HttpStatusCode.Created)).GetProperty("id").GetGuid();
             Assert.Equal(id.ToString(), written.Headers.GetValues("X-Briremex-Pending").Single());
+            Assert.Equal(1, (await Json(await r.PostAsync("/api/replica/status", null))).GetProperty("pending").GetInt32());
+            await Json(await r.PostAsync("/api/replica/pause", null));
+            await Json(await r.PostAsJsonAsync("/api/replica/sync", session), HttpStatusCode.Conflict);
+            await Json(await r.PostAsync("/api/replica/resume", null));
+            Assert.False(string.IsNullOrEmpty((await Json(await r.PostAsJsonAsync("/api/replica/open", session))).GetProperty("token").GetString()));
 
             var export = Path.Combine(api.Dir, $"export-{company:N}.db");
             var password = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
