@@ -133,6 +133,44 @@ public sealed class SupportTests(ApiFixture api, StandInFixture standIn) : IClas
         Assert.Equal(HttpStatusCode.Forbidden, (await demo.PostAsJsonAsync("/api/users", new { email = "x@y.example" })).StatusCode);
     }
 
+    /// <summary>The public demo accounts, built by the hosted DemoAccountsResetService on a database of their own.</summary>
+    [Fact]
+    public async Task ThePublicDemoAccountsAreBuiltAtTheStartSignInWithOneClickAndReset()
+    {
+        await using var demo = api.Factory.WithWebHostBuilder(b =>
+        {
+            b.UseSetting("DemoAccounts:Enabled", "true");
+            b.UseSetting("Database:ConnectionString", $"Data Source={Path.Combine(api.Dir, "demo-accounts.db")}");
+        });
+        var anon = demo.CreateClient();
+        async Task<JsonElement> Done(string kind)
+        {
+            for (var i = 0; i < 600; i++, await Task.Delay(1000))
+                if ((await Ok(await anon.GetAsync("/api/demo/accounts"))).GetProperty("status") is var st
+                    && !st.GetProperty("running").GetBoolean() && st.GetProperty("lastKind").GetString() == kind) return st;
+            throw new TimeoutException(kind);
+        }
+        var accounts = await Ok(await anon.GetAsync("/api/demo/accounts"));
+        Assert.Equal(10, accounts.GetProperty("accounts").GetArrayLength());
+        Assert.True((await Done("ensure")).GetProperty("lastOk").GetBoolean());
+
+        var login = await Ok(await anon.PostAsync("/api/demo/accounts/alfastav/login", null));
+        Assert.Equal("Accountant", login.GetProperty("user").GetProperty("role").GetString());
+        var c = demo.CreateClient();
+        c.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", login.GetProperty("token").GetString());
+        c.DefaultRequestHeaders.Add("X-Company-Id", login.GetProperty("companyId").GetString());
+        Assert.NotEqual(0, (await Ok(await c.GetAsync("/api/documents"))).GetProperty("total").GetInt32());
+        Assert.Equal(HttpStatusCode.NotFound, (await anon.PostAsync("/api/demo/accounts/alfastav/login?company=1", null)).StatusCode);
+
+        var admin = demo.CreateClient();
+        var token = (await Ok(await admin.PostAsJsonAsync("/api/auth/login", new { email = "admin@briremex.example", password = "Admin123!" }))).GetProperty("token").GetString();
+        admin.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        Assert.Equal(HttpStatusCode.Accepted, (await admin.PostAsync("/api/demo/accounts/reset", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Conflict, (await admin.PostAsync("/api/demo/accounts/reset", null)).StatusCode);
+        Assert.True((await Done("reset")).GetProperty("lastOk").GetBoolean());
+        Assert.Equal(HttpStatusCode.OK, (await anon.PostAsync("/api/demo/accounts/kancelaria/login?company=2", null)).StatusCode);
+    }
+
     [Fact]
     public async Task AClientErrorWithConsentReachesSentry()
     {
