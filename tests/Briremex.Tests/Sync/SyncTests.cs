@@ -152,6 +152,7 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
         Assert.Equal(HttpStatusCode.NoContent, (await c2.PostAsync($"/api/sync/lease/{lease}/force-release", null)).StatusCode);
         var taken = (await Json(await c2.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
         Assert.Equal(taken, (await Json(await c2.PostAsync($"/api/sync/lease/{taken}/recover", null))).GetProperty("leaseId").GetGuid());
+        Assert.Equal(HttpStatusCode.NotFound, (await c2.PostAsync($"/api/sync/lease/{taken}/conflicts/{Guid.NewGuid()}/discard", null)).StatusCode);
     }
 
     /// <summary>The program started with <paramref name="args"/>, a line written to its standard input.</summary>
