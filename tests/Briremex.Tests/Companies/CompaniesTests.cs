@@ -114,7 +114,14 @@ public sealed class CompaniesTests(ApiFixture api)
     public async Task AnExportedCompanyImportsAsANewOneWithItsData()
     {
         var (id, c) = await CompanyAsync("Archív s.r.o.");
-        await Json(await c.PostAsJsonAsync("/api/partners", new { name = "Archivovaný partner", ico = "11223344" }), HttpStatusCode.Created);
+        var partner = await Json(await c.PostAsJsonAsync("/api/partners", new { name = "Archivovaný partner", ico = "11223344" }), HttpStatusCode.Created);
+        var year = DateTime.Today.Year;
+        var invoice = await Json(await c.PostAsJsonAsync("/api/documents?post=true", new
+        {
+            type = "IssuedInvoice", number = "", partnerId = partner.GetProperty("id").GetGuid(), issueDate = $"{year}-01-10",
+            dueDate = $"{year}-01-24", taxDate = $"{year}-01-10", currency = "EUR", paymentMethod = "Transfer",
+            items = new[] { new { lineNo = 1, description = "Služba", quantity = 1, unit = "ks", unitPrice = 100m, vatRateCode = "23", discountPercent = 0, accountNumber = "602.000" } },
+        }), HttpStatusCode.Created);
         await Json(await c.PostAsJsonAsync("/api/number-series", new { documentType = "IssuedInvoice", year = DateTime.Today.Year, prefix = "EX", nextNumber = 7 }), HttpStatusCode.Created);
 
         var zip = await c.GetAsync($"/api/companies/{id}/export");
@@ -133,6 +140,13 @@ public sealed class CompaniesTests(ApiFixture api)
         Assert.Equal(["Archivovaný partner"], partners.GetProperty("items").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
         var series = await Json(await cc.GetAsync("/api/number-series"));
         Assert.Contains(series.EnumerateArray(), s => s.GetProperty("code").GetString() == "EX" && s.GetProperty("nextNumber").GetInt32() == 7);
+        // the posted invoice and its journal entry point at each other in the new company too
+        var copied = Assert.Single((await Json(await cc.GetAsync("/api/documents"))).GetProperty("items").EnumerateArray());
+        Assert.Equal((invoice.GetProperty("number").GetString(), "Posted"), (copied.GetProperty("number").GetString(), copied.GetProperty("status").GetString()));
+        Assert.NotEqual(invoice.GetProperty("id").GetGuid(), copied.GetProperty("id").GetGuid());
+        var entry = Assert.Single((await Json(await cc.GetAsync("/api/journal?pageSize=100"))).GetProperty("items").EnumerateArray());
+        Assert.Equal((copied.GetProperty("journalEntryId").GetGuid(), copied.GetProperty("id").GetGuid()),
+            (entry.GetProperty("id").GetGuid(), entry.GetProperty("documentId").GetGuid()));
         Assert.NotNull((await Json(await c.GetAsync($"/api/companies/{id}"))).GetProperty("archivedAt").GetString());
 
         var broken = new MultipartFormDataContent { { new ByteArrayContent("nie je zip"u8.ToArray()), "file", "archiv.zip" } };

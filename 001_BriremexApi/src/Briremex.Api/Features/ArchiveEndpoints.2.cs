@@ -116,6 +116,12 @@ public static partial class ArchiveEndpoints
                 db.Add(row);
                 counts[t.Name] = counts.GetValueOrDefault(t.Name) + 1;
             }
+            // Doklad a jeho zápis v denníku na seba ukazujú navzájom: najprv bez odkazu na zápis, potom s ním.
+            var journalLinks = rows.Select(r => r.Row).OfType<Document>().Where(d => d.JournalEntryId != null)
+                .Select(d => (Doc: d, Entry: d.JournalEntryId)).ToList();
+            foreach (var (d, _) in journalLinks) d.JournalEntryId = null;
+            await db.SaveChangesAsync();
+            foreach (var (d, entry) in journalLinks) d.JournalEntryId = entry;
             await db.SaveChangesAsync();
             if (tx != null) await tx.CommitAsync();
             db.ChangeTracker.Clear();
