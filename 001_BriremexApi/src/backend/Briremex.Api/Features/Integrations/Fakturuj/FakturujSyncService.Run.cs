@@ -315,9 +315,11 @@ public sealed partial class FakturujSyncService
         {
             try
             {
+                await using var tx = await db.Database.BeginTransactionAsync(ct);
                 var doc = await db.Documents.Include(d => d.Items).Include(d => d.Payments).FirstAsync(d => d.Id == id, ct);
                 await action(doc);
                 await db.SaveChangesAsync(ct);
+                await tx.CommitAsync(ct);
                 run.Updated++;
                 repaired.Add(number);
             }
