@@ -81,9 +81,9 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
         },
     };
 
-    private static HttpRequestMessage Offline(Guid command, Guid lease, long seq, string? header = null)
+    private static HttpRequestMessage Offline(Guid command, Guid lease, long seq, string? header = null, object? body = null)
     {
-        var m = new HttpRequestMessage(HttpMethod.Post, "/api/documents") { Content = JsonContent.Create(Invoice) };
+        var m = new HttpRequestMessage(HttpMethod.Post, "/api/documents") { Content = JsonContent.Create(body ?? Invoice) };
         m.Headers.Add("Idempotency-Key", command.ToString());
         m.Headers.Add("X-Briremex-Offline", header ?? $"seq={seq};lease={lease};at={DateTime.UtcNow:O};schema=documents-v1");
         return m;
@@ -125,6 +125,28 @@ public sealed class SyncTests(ApiFixture api) : IDisposable
 
         var bad = await Json(await c.SendAsync(Offline(Guid.CreateVersion7(), lease, 2, $"seq=2;lease={lease};schema=documents-v1")), HttpStatusCode.BadRequest);
         Assert.Equal("offline_header_invalid", bad.GetProperty("code").GetString());
+    }
+
+    [Fact]
+    public async Task ACommandRefusedByAThrownErrorIsDiscardedAndTheNextLeaseOfTheDeviceCountsFromOneAgain()
+    {
+        var (c, _) = await OwnerDeviceAsync();
+        var lease = (await Json(await c.PostAsync("/api/sync/lease", null))).GetProperty("leaseId").GetGuid();
+        await Json(await c.SendAsync(Offline(Guid.CreateVersion7(), lease, 1)), HttpStatusCode.Created);
+        // an invoice of a partner the cloud does not have: its 404 is the command's receipt, replayed as it was
+        var refused = Guid.CreateVersion7();
+        var gone = JsonSerializer.SerializeToNode(Invoice)!;
+        gone["partnerId"] = Guid.NewGuid().ToString();
+        Assert.Equal("not_found", (await Json(await c.SendAsync(Offline(refused, lease, 2, body: gone)), HttpStatusCode.NotFound)).GetProperty("code").GetString());
+        Assert.Equal("not_found", (await Json(await c.SendAsync(Offline(refused, lease, 2, body: gone)), HttpStatusCode.NotFound)).GetProperty("code").GetString());
+        Assert.Equal("offline_conflict_open", (await Json(await c.DeleteAsync($"/api/sync/lease/{lease}"), HttpStatusCode.Conflict)).GetProperty("code").GetString());
+        Assert.Equal(HttpStatusCode.NoContent, (await c.PostAsync($"/api/sync/lease/{lease}/conflicts/{refused}/discard", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await c.DeleteAsync($"/api/sync/lease/{lease}")).StatusCode);
+
+        var next = await Json(await c.PostAsync("/api/sync/lease", null));
+        Assert.Equal(0, next.GetProperty("lastSeq").GetInt64());
+        await Json(await c.SendAsync(Offline(Guid.CreateVersion7(), next.GetProperty("leaseId").GetGuid(), 1)), HttpStatusCode.Created);
+        Assert.Equal(2, (await Json(await c.GetAsync("/api/documents"))).GetProperty("total").GetInt32());
     }
 
     [Fact]

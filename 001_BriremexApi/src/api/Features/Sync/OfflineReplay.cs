@@ -156,7 +156,7 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
             var receipt = await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
                               r => r.Id == command.Id, http.RequestAborted)
                           ?? await db.Set<OfflineReceipt>().AsNoTracking().FirstOrDefaultAsync(
-                              r => r.DeviceId == command.DeviceId && r.Seq == command.Seq,
+                              r => r.DeviceId == command.DeviceId && r.LeaseId == command.LeaseId && r.Seq == command.Seq,
                               http.RequestAborted);
             if (receipt is not null)
             {
@@ -171,7 +171,19 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
                 "Offline príkaz nie je v zariadeniach v poradí. Obnovte online zápis a skúste znovu.", "offline_order_conflict");
         }
         object? result;
-        using (DocumentCommand.Begin(command)) result = await next(context);
+        try
+        {
+            using (DocumentCommand.Begin(command)) result = await next(context);
+        }
+        catch (ApiException ex) when (ex.Status is >= 400 and < 500 and not 409)
+        {
+            // A refusal the handler throws is stored as a returned one is; nothing of the handler is saved.
+            db.ChangeTracker.Clear();
+            var problem = new Microsoft.AspNetCore.Mvc.ProblemDetails { Status = ex.Status, Title = ex.Title, Detail = ex.Detail };
+            if (ex.Errors is not null) problem.Extensions["errors"] = ex.Errors;
+            if (ex.Code is not null) problem.Extensions["code"] = ex.Code;
+            result = TypedResults.Problem(problem);
+        }
         if (result is IStatusCodeHttpResult { StatusCode: 409 }) return result;
         await using var tx = await db.Database.BeginTransactionAsync(http.RequestAborted);
         var stored = await OfflineLeases.Active(db, company, command.OccurredAt)
@@ -180,7 +192,7 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
         var done = await db.Set<OfflineReceipt>().FirstOrDefaultAsync(
                        r => r.Id == command.Id, http.RequestAborted)
                    ?? await db.Set<OfflineReceipt>().FirstOrDefaultAsync(
-                       r => r.DeviceId == command.DeviceId && r.Seq == command.Seq,
+                       r => r.DeviceId == command.DeviceId && r.LeaseId == command.LeaseId && r.Seq == command.Seq,
                        http.RequestAborted);
         if (done is not null)
         {
