@@ -117,6 +117,14 @@ public sealed class DocumentsTests(ApiFixture api)
         var cash = await Ok(await c.PostAsJsonAsync($"/api/documents/{id}/pay-by-cash", new { date = D(1, 21), amount = 198.5 }));
         Assert.Equal("Paid", cash.GetProperty("document").GetProperty("status").GetString());
         Assert.Equal($"BV{Y}0001", cash.GetProperty("cashDocument").GetProperty("number").GetString());
+
+        // the cash payment reversed on a date of its own: the receipt's storno is dated then
+        var paid = cash.GetProperty("document").GetProperty("payments").EnumerateArray().Single(p => p.GetProperty("method").GetString() == "Cash");
+        var reversed = await Ok(await c.DeleteAsync($"/api/documents/{id}/payments/{paid.GetProperty("id").GetString()}?date={D(1, 25)}"));
+        Assert.Equal((100m, "Posted"), (reversed.GetProperty("paidAmount").GetDecimal(), reversed.GetProperty("status").GetString()));
+        var journal = await Ok(await c.GetAsync("/api/journal?pageSize=100"));
+        Assert.Equal(D(1, 25), journal.GetProperty("items").EnumerateArray()
+            .Single(e => e.GetProperty("description").GetString() == $"Storno BV{Y}0001").GetProperty("date").GetString());
     }
 
     [Fact]
@@ -137,7 +145,7 @@ public sealed class DocumentsTests(ApiFixture api)
         Assert.Contains("strana 1 / 1", text);
     }
 
-    private static string PdfText(byte[] pdf)
+    internal static string PdfText(byte[] pdf)
     {
         var file = Path.GetTempFileName();
         File.WriteAllBytes(file, pdf);

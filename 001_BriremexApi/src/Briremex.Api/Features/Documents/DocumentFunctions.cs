@@ -364,7 +364,7 @@ public static class DocumentFunctions
         if (pay.PayingDocumentId is { } cashId)
         {
             var cash = await db.Documents.Include(x => x.Items).Include(x => x.Payments).FirstOrDefaultAsync(x => x.Id == cashId);
-            if (cash != null && cash.Status != DocumentStatus.Cancelled) await svc.CancelAsync(cash);
+            if (cash != null && cash.Status != DocumentStatus.Cancelled) await svc.CancelAsync(cash, date);
         }
         else
         {
