@@ -153,8 +153,9 @@ public sealed class VatTests(ApiFixture api)
         Assert.Contains("Ak", (await Ok(await c.GetAsync("/api/vat/sum-types"))).ToString());
         Assert.Contains("SV kód 2", (await Ok(await c.GetAsync("/api/vat/sum-types/Osv"))).ToString());
         Assert.Contains("<kodStatu>DE</kodStatu>", await Text(await c.GetAsync("/api/filing/dph-sv/period:2026-Q1.xml")));
-        var pdf = await c.GetByteArrayAsync("/api/filing/dph-sv/period:2026-Q1.pdf");
-        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+        var pdf = Documents.DocumentsTests.PdfText(await c.GetByteArrayAsync("/api/filing/dph-sv/period:2026-Q1.pdf"));
+        Assert.Contains("2 – dodanie služby (§ 15 ods. 1)", pdf);
+        Assert.DoesNotContain("DEDE", pdf);
     }
 
     [Fact]

@@ -11,9 +11,9 @@ public static class SummaryStatementPdf
 {
     public static string CodeLabel(int code) => code switch
     {
-        1 => "1 – dodanie tovaru (§ 43)",
-        2 => "2 – trojstranný obchod (§ 45)",
-        3 => "3 – dodanie služby (§ 15 ods. 1)",
+        0 => "0 – dodanie tovaru (§ 43)",
+        1 => "1 – trojstranný obchod (§ 45)",
+        2 => "2 – dodanie služby (§ 15 ods. 1)",
         _ => code.ToString(),
     };
 
@@ -108,7 +108,7 @@ public static class SummaryStatementPdf
                         {
                             CellC(t).Text(Date(d.VatDate)).FontSize(8);
                             CellC(t).Text(d.Number).FontSize(8);
-                            CellC(t).Text(d.Country + d.IcDph).FontSize(8);
+                            CellC(t).Text(d.IcDph).FontSize(8);
                             CellC(t).Text(d.PartnerName ?? "").FontSize(8);
                             CellC(t).AlignCenter().Text(d.Code.ToString()).FontSize(8);
                             CellC(t).AlignRight().Text(Mon(d.Amount)).FontSize(8);
