@@ -7,7 +7,7 @@ public class ApiKey : CompanyEntity
     public string KeyHash { get; set; } = "";
     public ApiKeyScope Scope { get; set; }
     public Guid? CreatedByUserId { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime? ExpiresAt { get; set; }
     public DateTime? LastUsedAt { get; set; }
     public DateTime? RevokedAt { get; set; }

@@ -4,7 +4,7 @@ public class BankStatement : CompanyEntity
 {
     public Guid BankAccountId { get; set; }
     public decimal ClosingBalance { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string Number { get; set; } = "";
     public decimal OpeningBalance { get; set; }
     public string? SourceFileName { get; set; }

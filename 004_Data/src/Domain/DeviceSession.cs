@@ -11,7 +11,7 @@ public class DeviceSession
     public string TokenHash { get; set; } = "";
     public string? PreviousTokenHash { get; set; }
     public DateTime? PreviousValidUntil { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime? LastSeenAt { get; set; }
     public DateTime? LastSequenceAt { get; set; }
     public string? LastSeenIp { get; set; }

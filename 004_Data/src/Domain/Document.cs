@@ -9,7 +9,7 @@ public class Document : CompanyEntity
     public Guid? ConvertedToId { get; set; }
     public string? ConvertedToNumber { get; set; }
     public string? CounterAccount { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public Guid? CreditedDocumentId { get; set; }
     public string? CreditedDocumentNumber { get; set; }
     public string Currency { get; set; } = "";

@@ -9,5 +9,5 @@ public class EInvoicePayload : CompanyEntity
     public string? SupplierPeppolId { get; set; }
     public string Sha256 { get; set; } = "";
     public byte[] Content { get; set; } = [];
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
 }

@@ -8,6 +8,6 @@ public class IdempotencyRecord : CompanyEntity
     public int StatusCode { get; set; }
     public string? Location { get; set; }
     public string ResponseBody { get; set; } = "";
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime ExpiresAt { get; set; }
 }

@@ -4,7 +4,7 @@ public class InboundMail
 {
     public Guid Id { get; set; }
     public bool Automated { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string DeliveryKey { get; set; } = "";
     public string? MessageId { get; set; }
     public string Recipient { get; set; } = "";

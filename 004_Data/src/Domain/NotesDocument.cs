@@ -2,7 +2,7 @@ namespace Briremex.Api.Domain;
 
 public class NotesDocument : CompanyEntity
 {
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string? LastItemKey { get; set; }
     public bool PrintEmptyItems { get; set; }
     public AccountingUnitType UnitType { get; set; }

@@ -3,7 +3,7 @@ namespace Briremex.Api.Domain;
 public class PaymentOrder : CompanyEntity
 {
     public Guid BankAccountId { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateOnly Date { get; set; }
     public DateOnly DueDate { get; set; }
     public DateTime? ExportedAt { get; set; }

@@ -9,7 +9,7 @@ public class TravelOrder : CompanyEntity
     public int BreakfastsProvided { get; set; }
     public DateTime? CalculatedAt { get; set; }
     public decimal ConsumptionPer100Km { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime DepartureAt { get; set; }
     public string Destination { get; set; } = "";
     public int DinnersProvided { get; set; }

@@ -3,7 +3,7 @@ namespace Briremex.Api.Domain;
 public class User
 {
     public Guid Id { get; set; }
-    public DateTime CreatedAt { get; set; }
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public string Email { get; set; } = "";
     public Guid? GroupId { get; set; }
     public string Name { get; set; } = "";

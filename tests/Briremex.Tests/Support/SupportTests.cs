@@ -193,6 +193,8 @@ public sealed class SupportTests(ApiFixture api, StandInFixture standIn) : IClas
         var c = await AdminAsync();
         Assert.True((await Ok(await c.GetAsync("/api/superadmin/overview"))).GetProperty("companies").GetInt32() >= 1);
         var user = await Ok(await c.PostAsJsonAsync("/api/users", new { email = "ucto@podpora.example", name = "Účtovníčka", role = "Accountant", password = "" }));
+        var listed = await Ok(await c.GetAsync("/api/superadmin/users?search=ucto@podpora.example"));
+        Assert.True(listed.GetProperty("items")[0].GetProperty("createdAt").GetDateTime() > DateTime.UtcNow.AddHours(-1));
         var sent = await Ok(await c.PostAsync($"/api/superadmin/users/{user.GetProperty("id").GetString()}/login-link", null));
         Assert.True(sent.GetProperty("emailSent").GetBoolean());
         Assert.NotEmpty(api.LinkTokenFor("ucto@podpora.example"));
