@@ -5,7 +5,7 @@ public class AuditEntry
     public Guid Id { get; set; }
     public Guid? CompanyId { get; set; }
     public string Action { get; set; } = "";
-    public DateTime At { get; set; }
+    public DateTime At { get; set; } = DateTime.UtcNow;
     public string Changes { get; set; } = "";
     public string Entity { get; set; } = "";
     public string EntityId { get; set; } = "";

@@ -72,7 +72,7 @@ public class Document : CompanyEntity
     public decimal TotalVat { get; set; }
     public string? Transport { get; set; }
     public DocumentType Type { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime UpdatedAt { get; set; } = DateTime.UtcNow;
     public string? VariableSymbol { get; set; }
     public DateOnly? VatApplyDate { get; set; }
     public int? VatClosingNo { get; set; }

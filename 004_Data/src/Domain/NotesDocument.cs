@@ -6,7 +6,7 @@ public class NotesDocument : CompanyEntity
     public string? LastItemKey { get; set; }
     public bool PrintEmptyItems { get; set; }
     public AccountingUnitType UnitType { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime UpdatedAt { get; set; } = DateTime.UtcNow;
     public int Year { get; set; }
     public List<NotesItem> Items { get; set; } = new();
 }

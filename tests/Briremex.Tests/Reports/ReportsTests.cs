@@ -336,6 +336,7 @@ public sealed class ReportsTests(ApiFixture api)
     public async Task NotesFillFromTheBooksCountTheirStatesAndCarryOver()
     {
         var b = await BooksAsync();
+        Assert.True((await Get(b, "/api/notes/2026")).GetProperty("updatedAt").GetDateTime() > DateTime.UtcNow.AddHours(-1));
         var cash = await Ok(await b.Client.PostAsync("/api/notes/2026/items/cash/fill", null));
         Assert.Equal(5000m, D(cash.GetProperty("rows")[0], "current"));
         Assert.Contains("nemožno načítať", await Problem(await b.Client.PostAsync("/api/notes/2026/items/reason/fill", null), HttpStatusCode.BadRequest));
