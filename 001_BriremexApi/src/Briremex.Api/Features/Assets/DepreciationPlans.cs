@@ -92,8 +92,8 @@ public static class DepreciationPlans
             errors["rows"] = ["Každý rok môže byť v pláne len raz."];
         if (errors.Count > 0) throw ApiException.Validation(errors);
 
-        var fixedRows = x.Plan.Where(p => p.Posted || p.PostedAmount > 0 || p.TaxApplied).ToList();
         var closed = await AssetClosings.AnyLockedThroughAsync(db);
+        var fixedRows = x.Plan.Where(p => p.Posted || p.PostedAmount > 0 || p.TaxApplied || (closed != null && p.Year <= closed.Value.Year)).ToList();
         var editableFrom = Math.Max(fixedRows.Count == 0 ? 0 : fixedRows.Max(p => p.Year) + 1, closed == null ? 0 : closed.Value.Year + 1);
         var firstEditable = Math.Max(editableFrom, x.InServiceDate.Year);
 
