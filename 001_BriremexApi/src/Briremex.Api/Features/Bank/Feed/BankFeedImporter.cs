@@ -114,9 +114,13 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                     source, dayGroup.Key.acc, dayGroup.Key.day, dayGroup.ToList(), before, messages, state, ct);
                 await db.SaveChangesAsync(ct);
                 touched.UnionWith(before);
-                if (imported && (!priorFrom.TryGetValue(dayGroup.Key.acc, out var earliest)
-                    || dayGroup.Key.day < earliest))
-                    priorFrom[dayGroup.Key.acc] = dayGroup.Key.day;
+                if (imported)
+                {
+                    var since = (await db.BankStatements.Where(s => before.Contains(s.Id))
+                        .Select(s => s.StatementDate).ToListAsync(ct)).Append(dayGroup.Key.day).Min();
+                    if (!priorFrom.TryGetValue(dayGroup.Key.acc, out var earliest) || since < earliest)
+                        priorFrom[dayGroup.Key.acc] = since;
+                }
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
