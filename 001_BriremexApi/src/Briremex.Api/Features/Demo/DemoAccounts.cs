@@ -171,7 +171,7 @@ public static class DemoAccounts
     /// <summary>Obmedzená v demo účtoch: e-maily (všetky POST …/email), zmena hesla a zápis profilu/predvolieb.</summary>
     private static bool IsRestricted(HttpRequest r)
     {
-        var path = r.Path.Value ?? "";
+        var path = (r.Path.Value ?? "").TrimEnd('/');
         if (IsProfileWrite(r)) return true;
         if (r.Method != HttpMethods.Post) return false;
         return path.EndsWith("/email", StringComparison.OrdinalIgnoreCase)
