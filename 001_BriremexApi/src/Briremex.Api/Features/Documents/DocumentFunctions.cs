@@ -324,9 +324,10 @@ public static class DocumentFunctions
         var result = new CopyForPartnersResult([], []);
         foreach (var p in partners)
         {
+            Document? copy = null;
             try
             {
-                var copy = await svc.CreateAsync(CopyInput(src, p.Id, today, code));
+                copy = await svc.CreateAsync(CopyInput(src, p.Id, today, code));
                 if (input.Post)
                 {
                     await svc.IssueAsync(copy);
@@ -342,6 +343,11 @@ public static class DocumentFunctions
             catch (ApiException ex)
             {
                 await RollbackAsync(db);
+                if (copy != null)
+                {
+                    db.Documents.Remove(copy);
+                    await db.SaveChangesAsync();
+                }
                 result.Failed.Add(new CopyForPartnerRow(null, null, p.Id, p.Name, null, ex.Detail ?? ex.Title));
             }
         }
