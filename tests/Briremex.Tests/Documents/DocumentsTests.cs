@@ -354,7 +354,8 @@ public sealed class DocumentsTests(ApiFixture api)
     public async Task APaidProformaGivesATaxDocumentAndItsFinalInvoiceDeductsItOnce()
     {
         var c = await CompanyAsync("51000011");
-        var proforma = await CreateAsync(c, Invoice(await PartnerAsync(c, "P", "36123456", ""), "IssuedProforma"));
+        var partner = await PartnerAsync(c, "P", "36123456", "");
+        var proforma = await CreateAsync(c, Invoice(partner, "IssuedProforma"));
         var id = Id(proforma);
         Assert.Equal($"PF{Y}0001", proforma.GetProperty("number").GetString());
         var paid = await Ok(await c.PostAsJsonAsync($"/api/documents/{id}/payments", new { date = D(1, 12), amount = 298.5, method = "Transfer" }));
@@ -367,6 +368,13 @@ public sealed class DocumentsTests(ApiFixture api)
         Assert.Equal(0m, final.GetProperty("totalGross").GetDecimal());
         Assert.Equal(4, final.GetProperty("items").GetArrayLength());
         await Fails(await c.PostAsync($"/api/documents/{id}/final-invoice", null), HttpStatusCode.Conflict);
+        var again = new
+        {
+            type = "IssuedInvoice", number = "", partnerId = partner, issueDate = D(1, 20), dueDate = D(1, 24), taxDate = D(1, 20),
+            currency = "EUR", paymentMethod = "Transfer",
+            items = new object[] { new { lineNo = 1, description = "Odpočet", quantity = 1, unit = "ks", unitPrice = -100, vatRateCode = "23", discountPercent = 0, advanceDocumentId = id } },
+        };
+        Assert.Contains("presahuje", (await Fails(await c.PostAsJsonAsync("/api/documents", again), HttpStatusCode.BadRequest)).GetProperty("detail").GetString());
     }
 
     [Fact]

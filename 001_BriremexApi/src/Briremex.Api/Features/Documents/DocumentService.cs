@@ -135,7 +135,7 @@ public partial class DocumentService
                 if (old.Any(t => t.UnitPrice >= 0)) throw ApiException.BadRequest($"Odpočet preddavku č. {adv.Number} musí byť záporná položka.");
                 if (adv.PaidAmount <= 0) throw ApiException.BadRequest($"Preddavková faktúra č. {adv.Number} nie je uhradená, nie je čo odpočítať.");
                 var remaining = Money.R2(adv.PaidAmount - deducted.GetValueOrDefault(adv.Id));
-                var deducting = Money.R2(old.Sum(t => t.Quantity * t.UnitPrice));
+                var deducting = Money.R2(-old.Sum(t => t.Quantity * t.UnitPrice));
                 if (deducting > remaining + 0.01m) throw ApiException.BadRequest($"Odpočet preddavku č. {adv.Number} ({deducting:0.00}) presahuje neodpočítanú uhradenú sumu ({remaining:0.00}).");
             }
             advancesUsed = advances;
