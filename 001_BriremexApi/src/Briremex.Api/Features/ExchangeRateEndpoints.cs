@@ -71,8 +71,9 @@ public static class ExchangeRateEndpoints
             return created ? Results.Created($"/api/exchange-rates/{row.Id}", row) : Results.Ok(row);
         });
 
-        group.MapDelete("/{id:guid}", async (Guid id, AppDbContext db) =>
+        group.MapDelete("/{id:guid}", async (Guid id, AppDbContext db, ICompanyContext cc) =>
         {
+            cc.RequireCompany();
             var r = await db.ExchangeRates.FindAsync(id) ?? throw ApiException.NotFound("Kurz");
             db.ExchangeRates.Remove(r);
             await db.SaveChangesAsync();
