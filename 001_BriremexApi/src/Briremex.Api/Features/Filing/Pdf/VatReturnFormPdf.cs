@@ -183,7 +183,7 @@ public static class VatReturnFormPdf
             col.Item().PaddingBottom(5).Column(c =>
             {
                 c.Item().Text(label).FontSize(7.5f).FontColor(Colors.Grey.Darken1);
-                c.Item().PaddingBottom(2).BorderBottom(0.5f).BorderColor(Colors.Grey.Medium).Text(value.Length == 0 ? " " : value).FontSize(10);
+                c.Item().PaddingBottom(2).BorderBottom(0.5f).BorderColor(Colors.Grey.Medium).Text(string.IsNullOrEmpty(value) ? " " : value).FontSize(10);
             });
         }
     }
