@@ -133,7 +133,8 @@ public static class MoreReportEndpoints
             Financing: Money.R2(financing),
             CashOpen: Money.R2(cashOpen),
             CashClose: Money.R2(cashClose),
-            TotalAssets: Money.R2(BalanceAt(n => n[0] is '0' or '1' or '2' or '3', to)),
+            TotalAssets: Money.R2(BalanceAt(n => n[0] is '0' or '1' or '2' or '3'
+                && !hit(n, "32", "33", "34", "36", "37", "23", "24") && !(n[0] == '3' && saldo.IsPayable(n)), to)),
             Equity: Money.R2(BalanceAt(n => n[0] == '4' && !hit(n, "45", "46", "47"), to, true) + lines
                 .Where(x => x.AccountNumber[0] == '6' || x.AccountNumber[0] == '5')
                 .Where(x => x.Date <= to)
