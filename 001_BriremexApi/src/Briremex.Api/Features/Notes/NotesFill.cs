@@ -137,8 +137,8 @@ public static class NotesFill
             => new(label, BalanceSum(cur, pick, true), BalanceSum(prev, pick, true));
         Row Flow(string label, Func<string, bool> pick, bool credit = false)
             => new(label, TurnoverSum(curMoves, pick, credit), TurnoverSum(prevMoves, pick, credit));
-        bool TaxReceivable(string n) => n.StartsWith("34") && cur.GetValueOrDefault(n) > 0;
-        bool TaxPayable(string n) => n.StartsWith("34") && cur.GetValueOrDefault(n) < 0;
+        Func<string, bool> TaxReceivable(Dictionary<string, decimal> b) => n => n.StartsWith("34") && b.GetValueOrDefault(n) > 0;
+        Func<string, bool> TaxPayable(Dictionary<string, decimal> b) => n => n.StartsWith("34") && b.GetValueOrDefault(n) < 0;
 
         List<Row> rows;
         switch (tpl.Key)
@@ -155,7 +155,7 @@ public static class NotesFill
             }); return;
             case "dhm": SetMovement(it, tpl, prev, cur, curMoves, new[]
             {
-                ("Pozemky", Prefix("031"), Prefix("092")),
+                ("Pozemky", Prefix("031"), new Func<string, bool>(n => n.StartsWith("092") && !n.StartsWith("092.9"))),
                 ("Stavby", Prefix("021"), Prefix("081")),
                 ("Samostatné hnuteľné veci a súbory hnuteľných vecí", Prefix("022"), Prefix("082")),
                 ("Pestovateľské celky trvalých porastov", Prefix("025"), Prefix("085")),
@@ -195,7 +195,7 @@ public static class NotesFill
                     new("Pohľadávky z obchodného styku po lehote splatnosti", docOverdue, docOverdueP),
                     P("Poskytnuté preddavky", Prefix("314")),
                     P("Pohľadávky voči zamestnancom a spoločníkom", Prefix("335", "355")),
-                    P("Daňové pohľadávky a dotácie", TaxReceivable),
+                    new("Daňové pohľadávky a dotácie", BalanceSum(cur, TaxReceivable(cur), false), BalanceSum(prev, TaxReceivable(prev), false)),
                     P("Iné pohľadávky", Prefix("315", "378")),
                 };
                 break;
@@ -245,7 +245,7 @@ public static class NotesFill
             }
             case "reserves": SetReserve(it, tpl, prev, cur, curMoves, new[]
             {
-                ("Rezervy zákonné krátkodobé", Prefix("323")),
+                ("Rezervy zákonné krátkodobé", new Func<string, bool>(n => n.StartsWith("323") && !n.StartsWith("323.9"))),
                 ("Ostatné krátkodobé rezervy", Prefix("323.9")),
                 ("Rezervy zákonné dlhodobé", Prefix("451")),
                 ("Ostatné dlhodobé rezervy", Prefix("459")),
@@ -265,7 +265,7 @@ public static class NotesFill
                     Pll("Prijaté preddavky", Prefix("324", "475")),
                     Pll("Záväzky voči zamestnancom", Prefix("331", "333")),
                     Pll("Záväzky zo sociálneho poistenia", Prefix("336")),
-                    Pll("Daňové záväzky", TaxPayable),
+                    new("Daňové záväzky", BalanceSum(cur, TaxPayable(cur), true), BalanceSum(prev, TaxPayable(prev), true)),
                     Pll("Záväzky voči spoločníkom", Prefix("365", "366", "367")),
                     Pll("Iné záväzky", Prefix("325", "379", "479")),
                 };
