@@ -26,18 +26,18 @@ public sealed class KauzisExposureFeed {
 	public async Task<KauzisFeedSnapshot?> ReadAsync(CancellationToken ct)
 	{
 		var now = DateTime.UtcNow;
-		if (snapshot != null && snapshot.From == DateOnly.FromDateTime(now).AddDays(-6)) return snapshot;
+		if (snapshot != null && snapshot.Complete && snapshot.From == DateOnly.FromDateTime(now).AddDays(-6)) return snapshot;
 		if (retryAt > now) return snapshot;
 		await refresh.WaitAsync(ct);
 		try {
 			now = DateTime.UtcNow;
-			if (snapshot != null && snapshot.From == DateOnly.FromDateTime(now).AddDays(-6)) return snapshot;
+			if (snapshot != null && snapshot.Complete && snapshot.From == DateOnly.FromDateTime(now).AddDays(-6)) return snapshot;
 			if (retryAt > now) return snapshot;
 			try {
 				snapshot = await LoadAsync(DateOnly.FromDateTime(now), client.FetchChangesPageAsync, ct);
-				retryAt = DateTime.MinValue;
+				retryAt = snapshot.Complete ? DateTime.MinValue : DateTime.UtcNow.AddMinutes(15);
 				return snapshot;
-			} catch (Exception ex) when (ex is HttpRequestException or JsonException or IOException or InvalidDataException or OperationCanceledException) {
+			} catch (Exception ex) when ((ex is HttpRequestException or JsonException or IOException or InvalidDataException or OperationCanceledException) && !ct.IsCancellationRequested) {
 				retryAt = DateTime.UtcNow.AddMinutes(15);
 				log.LogWarning(ex, "Kauzis exposure screening data is unavailable.");
 				if (snapshot != null) return snapshot with { Complete = false }; return null;
