@@ -77,6 +77,10 @@ public static class UserEndpoints
             var current = await CurrentAsync(me, db);
             Validate(input, requirePassword: false);
             var x = await InScopeAsync(db, current, id);
+            if (current?.Role == UserRole.Owner &&
+                x.Role is UserRole.Admin or UserRole.Owner)
+                throw new ApiException(StatusCodes.Status403Forbidden, "Nepovolené",
+                    "Vlastníka organizácie ani správcu nemôžete upravovať.");
             EnsureRoleAllowed(current, input.Role);
             var email = Registration.NormalizeEmail(input.Email);
             if (await db.Users.AnyAsync(o => o.Email == email && o.Id != id))
