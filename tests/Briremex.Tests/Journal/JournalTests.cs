@@ -133,7 +133,8 @@ public sealed class JournalTests(ApiFixture api)
         await Ok(await c.GetAsync($"/api/year-end/status?year={Y}"));
         await Ok(await c.GetAsync($"/api/year-end/checks?year={Y}"));
         await Problem(await c.PostAsJsonAsync("/api/year-end/close", new { year = Y - 5 }), HttpStatusCode.BadRequest);
-        await Ok(await c.PostAsJsonAsync("/api/year-end/close", new { year = Y }));
+        var close = await Ok(await c.PostAsJsonAsync("/api/year-end/close", new { year = Y }));
+        Assert.Equal(300m, close.GetProperty("resultOfYear").GetDecimal());
         var carry = await Ok(await c.PostAsJsonAsync("/api/year-end/carry-over", new { year = Y }));
         Assert.Equal(Y + 1, carry.GetProperty("toYear").GetInt32());
         Assert.Equal(1300m, await BalanceAsync(c, "221.000", Y + 1));

@@ -232,7 +232,7 @@ public static class YearEnd
             profit,
             assets = Money.R2(assets),
             liabilities = Money.R2(liabilities),
-            resultOfYear = diff,
+            resultOfYear = profit,
             profitLossAccount = pl,
             closingBalanceAccount = cb,
             warnings,
