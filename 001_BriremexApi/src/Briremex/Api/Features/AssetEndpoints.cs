@@ -147,6 +147,13 @@ public static class AssetEndpoints
             await AssetClosings.EnsureOpenAsync(db, x.InServiceDate);
             if (x.Plan.Any(p => p.JournalEntryId != null))
                 throw ApiException.Conflict("Majetok so zaúčtovanými odpismi nemožno zmazať, vyraďte ho.");
+            foreach (var jid in x.Movements.Where(m => m.JournalEntryId != null).Select(m => m.JournalEntryId!.Value).Distinct().ToList())
+            {
+                var je = await db.JournalEntries.Include(e => e.Lines).FirstOrDefaultAsync(e => e.Id == jid);
+                if (je == null) continue;
+                if (je.IsLocked) throw ApiException.Conflict("Zápis pohybu je v uzavretom období.");
+                db.JournalEntries.Remove(je);
+            }
             db.Assets.Remove(x);
             await db.SaveChangesAsync();
             return Results.NoContent();
@@ -238,7 +245,7 @@ public static class AssetEndpoints
             }
             if (amount <= 0) throw ApiException.BadRequest("Suma pohybu musí byť kladná.");
             // TÚ/precenenie/čiastočné vyradenie sa zaúčtujú samostatným zápisom.
-            if (x.Plan.Any(p => p.Posted && p.Year > input.Date.Year))
+            if (x.Plan.Any(p => p.Posted && p.Year >= input.Date.Year))
                 throw ApiException.Conflict("Za rok pohybu už sú zaúčtované odpisy – pohyb musí byť v roku bez zaúčtovaného odpisu.");
 
             var lines = new List<JournalLine>();
