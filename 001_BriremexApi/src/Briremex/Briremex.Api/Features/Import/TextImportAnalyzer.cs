@@ -368,7 +368,7 @@ public static class TextImportAnalyzer
         Add(h.BaseNoVat, 0, 0, "V");
         if (list.Count == 0 && (h.TotalDomestic ?? 0) != 0) Add(h.TotalDomestic, 0, 0, "V");
         // výsledná suma položiek sa nesmie odpútať od hlavičky
-        var total = Math.Abs(h.TotalDomestic ?? 0);
+        var total = Math.Abs(h.TotalDomestic ?? 0) * sign;
         var sum = list.Sum(i => i.Net + i.Vat);
         if (list.Count > 0 && total != 0 && Math.Abs(sum - total) > 0.005M) list[^1].Vat += total - sum;
         return list;
