@@ -150,6 +150,8 @@ public sealed class CashRegisterClosings : IEndpointModule
             throw ApiException.Conflict("Zrušiť možno iba poslednú platnú uzávierku tejto pokladnice.");
         await FiscalYears.RequireOpenAsync(db, company, closing.From);
         await FiscalYears.RequireOpenAsync(db, company, closing.To);
+        if (closing.From <= await AccountingClosings.LockedThroughAsync(db))
+            throw ApiException.Conflict("Pre zrušenie uzávierky pokladnice otvorte uzávierku účtovníctva daného obdobia.");
         register.ClosedThrough = await db.CashRegisterClosings
             .Where(c => c.CashRegisterId == register.Id && c.Id != id && c.ReopenedAt == null)
             .MaxAsync(c => (DateOnly?)c.To, ct);
