@@ -6,7 +6,7 @@ using Briremex.Api.Infrastructure;
 namespace Briremex.Api.Features.Documents;
 
 /// <summary>Sales/purchase documents and their journal posting.</summary>
-public class DocumentService
+public partial class DocumentService
 {
     public sealed record PostingPlan(DateOnly Date, List<JournalLine> Lines, List<string> MissingAccounts);
 }
