@@ -206,6 +206,11 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
             d => d.Id == command.DeviceId && d.RevokedAt == null && d.ExpiresAt > clock.GetUtcNow().UtcDateTime,
             http.RequestAborted) ?? throw new ApiException(StatusCodes.Status401Unauthorized, "Relácia zariadenia už nie je platná.", null, null, "device_revoked");
         var nowUtc = clock.GetUtcNow().UtcDateTime;
+        if (await db.Set<DeviceSession>()
+                .Where(d => d.Id == command.DeviceId && (d.LastSequenceAt == null || d.LastSequenceAt < command.OccurredAt))
+                .ExecuteUpdateAsync(s => s.SetProperty(d => d.LastSequenceAt, command.OccurredAt), http.RequestAborted) == 0)
+            throw ApiException.Conflict(
+                "Offline príkaz nie je v zariadeniach v poradí. Obnovte online zápis a skúste znovu.", "offline_order_conflict");
         session.LastSequenceAt = command.OccurredAt;
         var target = (await OfflineLeases.AuthorizedDocument(http, db, command.LeaseId, http.RequestAborted))?.Id;
         var effective = command.OccurredAt.Date;
