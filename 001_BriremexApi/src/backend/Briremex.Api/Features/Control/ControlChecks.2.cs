@@ -178,7 +178,7 @@ public static partial class ControlChecks
             int inside = all.Count(t => t.Num.Length == width);
             if (all.Count >= 2 && inside >= all.Count * 0.9m
                 && all.All(t => BelongsToOneCycle(Component(t, width), width)))
-                return all.Select(t => (t.Doc, t.Stem, Component(t, width)));
+                return all.Select(t => (t.Doc, t.Stem + t.Num[..(width - Component(t, width).Length)], Component(t, width)));
         }
         return all;
     }
