@@ -39,9 +39,10 @@ public partial class DocumentService
         {
             if (d.Status != DocumentStatus.Draft)
                 throw ApiException.Conflict("Číslo vystaveného dokladu nemožno zmeniť.");
-            if (await db.Documents.AnyAsync(x => x.Type == d.Type && x.Number == input.Number && x.Id != d.Id))
-                throw ApiException.Conflict($"Doklad {input.Number} už existuje.");
-            d.Number = input.Number!.Trim();
+            var number = input.Number!.Trim();
+            if (await db.Documents.AnyAsync(x => x.Type == d.Type && x.Number == number && x.Id != d.Id))
+                throw ApiException.Conflict($"Doklad {number} už existuje.");
+            d.Number = number;
             d.SearchKey = SearchText.Key(d.Number, d.PartnerName, d.PartnerIco, d.VariableSymbol, d.OrderNumber, d.ExternalNumber);
         }
 
