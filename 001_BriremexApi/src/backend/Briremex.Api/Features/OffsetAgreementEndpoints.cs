@@ -169,7 +169,7 @@ public static class OffsetAgreementEndpoints
         var partner = await db.Partners.FindAsync(partnerId)
             ?? throw ApiException.BadRequest("Vyberte partnera.");
         var docs = await db.Documents
-            .Where(d => d.PartnerId == partnerId && CandidateTypes.Contains(d.Type)
+            .Where(d => d.PartnerId == partnerId && CandidateTypes.Contains(d.Type) && d.Currency == "EUR"
                 && (d.Status == DocumentStatus.Issued || d.Status == DocumentStatus.Posted))
             .ToListAsync();
 
