@@ -64,10 +64,10 @@ public static partial class SuperadminEndpoints
             .GroupBy(d => d.CompanyId)
             .Select(g => new { g.Key, Count = g.Count(), Last = g.Max(d => (DateOnly?)d.IssueDate) })
             .ToDictionaryAsync(x => x.Key, x => new DocStat(x.Count, x.Last));
-        var integrations = await db.IntegrationConnections.AsNoTracking().IgnoreQueryFilters().Where(i => ids.Contains(i.CompanyId))
+        var integrations = (await db.IntegrationConnections.AsNoTracking().IgnoreQueryFilters().Where(i => ids.Contains(i.CompanyId))
             .OrderByDescending(i => i.UpdatedAt)
             .Select(i => new { i.CompanyId, Provider = i.Provider.ToString() })
-            .ToDictionaryAsync(x => x.CompanyId, x => x.Provider);
+            .ToListAsync()).GroupBy(x => x.CompanyId).ToDictionary(g => g.Key, g => g.First().Provider);
 
         var rows = page_.Select(c => new CompanyRowDto(c.Id, c.Name, c.Ico, c.OrganizationId,
             c.OrganizationId == null ? null : orgs.GetValueOrDefault(c.OrganizationId.Value),
