@@ -75,7 +75,7 @@ public static partial class ControlChecks
         var recAccounts = d.Accounts.Where(a => a.IsSaldoReceivable).Select(a => a.Number).ToHashSet();
         var payAccounts = d.Accounts.Where(a => a.IsSaldoPayable).Select(a => a.Number).ToHashSet();
         var latest = d.FiscalYears.OrderByDescending(f => f.To).FirstOrDefault();
-        var lines = d.Entries.Where(e => (e.Date >= (latest?.From ?? e.Date) && e.Date <= (latest?.To ?? e.Date)) || e.Period == JournalPeriod.Opening)
+        var lines = d.Entries.Where(e => (e.Date >= (latest?.From ?? e.Date) && e.Date <= (latest?.To ?? e.Date)) || (e.Period == JournalPeriod.Opening && e.FiscalYear == latest?.Year))
             .SelectMany(e => e.Lines).ToList();
         var journalRec = Money.R2(lines.Where(l => recAccounts.Contains(l.AccountNumber)).Sum(l => l.Debit - l.Credit));
         var journalPay = Money.R2(lines.Where(l => payAccounts.Contains(l.AccountNumber)).Sum(l => l.Credit - l.Debit));
