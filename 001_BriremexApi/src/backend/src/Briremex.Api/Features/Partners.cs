@@ -68,7 +68,7 @@ public static class PartnerEndpoints
             var paid = rows.Where(d => !d.Invoiced && d.TotalGross - d.PaidAmount <= 0.004m).ToList();
             var open = rows.Where(d => !d.Invoiced && d.TotalGross - d.PaidAmount > 0.004m).ToList();
             var overdue = open.Where(d => d.DueDate.HasValue && d.DueDate.Value < today).ToList();
-            var inDue = open.Except(overdue).ToList();
+            var inDue = open.Where(d => !(d.DueDate.HasValue && d.DueDate.Value < today)).ToList();
             return Results.Ok(new PartnerDocumentsSummary(
                 Bucket(paid.Concat(open).ToList(), d => d.TotalGross), Bucket(paid, d => d.TotalGross),
                 Bucket(open, d => d.TotalGross), Bucket(inDue, d => d.TotalGross), Bucket(overdue, d => d.TotalGross)));
