@@ -66,7 +66,7 @@ public static class NotesPdf
                         KeyVal("Veľkostná skupina", NotesTemplate.UnitLabel(doc.UnitType), ref t);
                         KeyVal("Účtovné obdobie", $"od {from:d. M. yyyy} do {to:d. M. yyyy}", ref t);
                         KeyVal("Bezprostredne predchádzajúce obdobie",
-                            $"od {new DateOnly(doc.Year - 1, 1, 1):d. M. yyyy} do {new DateOnly(doc.Year - 1, 12, 31):d. M. yyyy}", ref t);
+                            $"od {from.AddYears(-1):d. M. yyyy} do {from.AddDays(-1):d. M. yyyy}", ref t);
                         var reasons = doc.Items.FirstOrDefault(i => i.Key == "reason")?.OptionsJson;
                         string reasonLbl = "riadna";
                         if (reasons is not null)
