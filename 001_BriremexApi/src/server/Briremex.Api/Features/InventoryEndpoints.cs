@@ -216,7 +216,7 @@ public static class InventoryEndpoints
             }
         }
         // Položka, ktorej účet už nemá zostatok, dostane účtovný stav nula.
-        foreach (var it in x.Items.Where(i => !balances.ContainsKey(i.AccountNumber) && i.BookBalance != 0m))
+        foreach (var it in x.Items.Where(i => Math.Abs(balances.GetValueOrDefault(i.AccountNumber)) < 0.005m && i.BookBalance != 0m))
         {
             it.BookBalance = 0m;
             if (it.State == InventoryItemState.Done) it.State = InventoryItemState.Error;
