@@ -104,7 +104,7 @@ public static class FxCash
             {
                 if (mine != 0)
                     items.Add(new FxCashItem("bank", acc.Id, acc.Code ?? acc.Name, acc.Name, acc.Currency, acc.AccountNumber,
-                        0, mine, null, null, null, "Účet nemá importovaný výpis k dátumu – zostatok v cudzej mene nie je známy, precenenie sa preskočí."));
+                        0, mine, await RateAsync(acc.Currency), null, null, "Účet nemá importovaný výpis k dátumu – zostatok v cudzej mene nie je známy, precenenie sa preskočí."));
                 continue;
             }
             var closing = Money.R2(stmt.ClosingBalance);
