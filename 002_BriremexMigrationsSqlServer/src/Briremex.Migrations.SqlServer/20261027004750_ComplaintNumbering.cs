@@ -25,6 +25,11 @@ namespace Briremex.Migrations.SqlServer.Migrations
                 nullable: false,
                 defaultValue: 0);
 
+            // EXEC: a script runs this in the batch that adds the column, which SQL Server compiles before the column exists.
+            migrationBuilder.Sql(
+                "EXEC(N'WITH numbered AS (SELECT [Sequence], ROW_NUMBER() OVER (PARTITION BY [CompanyId] ORDER BY (SELECT NULL)) AS rn FROM [Complaints]) " +
+                "UPDATE numbered SET [Sequence] = rn;');");
+
             migrationBuilder.CreateIndex(
                 name: "IX_Complaints_CompanyId_Year_Sequence",
                 table: "Complaints",
