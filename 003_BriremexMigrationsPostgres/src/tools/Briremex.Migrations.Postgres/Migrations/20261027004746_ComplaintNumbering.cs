@@ -28,6 +28,8 @@ namespace Briremex.Migrations.Postgres.Migrations
                 nullable: false,
                 defaultValue: 0);
 
+            migrationBuilder.Sql(@"UPDATE ""Complaints"" AS c SET ""Sequence"" = n.rn FROM (SELECT ctid, ROW_NUMBER() OVER (PARTITION BY ""CompanyId"", ""Year"" ORDER BY ctid) AS rn FROM ""Complaints"") AS n WHERE c.ctid = n.ctid;");
+
             migrationBuilder.CreateIndex(
                 name: "IX_Complaints_CompanyId_Year_Sequence",
                 table: "Complaints",
