@@ -53,6 +53,25 @@ public sealed class SqliteMigrationTests
         }
     }
 
+    [Fact]
+    public void ComplaintsStoredBeforeTheirNumberingGetDistinctSequencesPerCompany()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        connection.Open();
+        var options = new DbContextOptionsBuilder<AppDbContext>();
+        DbProviders.ConfigureSqlite(options, connection);
+        using var db = new AppDbContext(options.Options, new NoCompany());
+        db.GetService<IMigrator>().Migrate("20261026231458_Complaints");
+        var company = Guid.NewGuid();
+        foreach (var number in new[] { "R1", "R2" })
+            Strings(connection, "INSERT INTO Complaints (Id, DeadlineAt, ItemDescription, Number, PartnerName, Quantity, Reason, ReceivedAt, Status, CompanyId) " +
+                $"VALUES ('{Guid.NewGuid()}', '2026-10-30', 'x', '{number}', 'P', '1', 'r', '2026-10-01', 0, '{company}')");
+
+        db.Database.Migrate();
+
+        Assert.Equal(["R1|1", "R2|2"], Strings(connection, "SELECT Number, Sequence FROM Complaints ORDER BY Number"));
+    }
+
     private static string Action(ReferentialAction a) => a switch
     {
         ReferentialAction.Cascade => "CASCADE",

@@ -30,6 +30,10 @@ namespace Briremex.Migrations.Sqlite.Migrations
                 nullable: false,
                 defaultValue: 0);
 
+            migrationBuilder.Sql(
+                "UPDATE \"Complaints\" SET \"Sequence\" = (SELECT COUNT(*) FROM \"Complaints\" AS c2 " +
+                "WHERE c2.\"CompanyId\" = \"Complaints\".\"CompanyId\" AND c2.rowid <= \"Complaints\".rowid);");
+
             migrationBuilder.CreateIndex(
                 name: "IX_Complaints_CompanyId_Year_Sequence",
                 table: "Complaints",
