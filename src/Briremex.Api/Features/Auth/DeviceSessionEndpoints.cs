@@ -13,7 +13,7 @@ public static class DeviceSessionEndpoints
     private const string LogCategory = "DeviceSessions";
 
     /// <summary>
-    /// Presná odpoveď na zlé údaje – a na zamknutý alebo deaktivovaný účet (§3.3). Žiaden iný kód by nedal
+    /// Presná odpoveď na zlé údaje – a na zamknutý alebo deaktivovaný účet. Žiaden iný kód by nedal
     /// odhaliť e-mail v databáze; dôvod do záznamu sa dopĺňa zvlášť.
     /// </summary>
     private static ApiException InvalidCredentials() =>
@@ -55,7 +55,7 @@ public static class DeviceSessionEndpoints
                 : user.Role == UserRole.Demo ? "demo_account"
                 : null;
 
-            // Rovnaká cena overenia bez ohľadu na dôvod – inak by sa existencia e-mailu dala hádať aj na čas (§3.3).
+            // Rovnaká cena overenia bez ohľadu na dôvod – inak by sa existencia e-mailu dala hádať aj na čas.
             if (reason is "unknown_account" or "deactivated" or "no_password")
                 PasswordHasher.VerifyNothing(req.Password);
             if (reason is null)
@@ -118,7 +118,7 @@ public static class DeviceSessionEndpoints
 
     /// <summary>
     /// Obnova prístupového tokenu za spárované zariadenie: v parametri uložený tajný reťazec, vo výsledku
-    /// nový. Predošlý zostáva ešte krátku chvíľu platný (§3.3).
+    /// nový. Predošlý zostáva ešte krátku chvíľu platný.
     /// </summary>
     public static async Task<DeviceTokenResponse> TokenAsync(
         DeviceTokenRequest req, HttpContext ctx, AppDbContext db, TokenService tokens, TimeProvider clock,
@@ -157,7 +157,7 @@ public static class DeviceSessionEndpoints
         }
         else if (session.PreviousValidUntil is null || now > session.PreviousValidUntil.Value)
         {
-            // Nedá sa rozlíšiť, kto tajný reťazec vlastní – reláciu treba zavrieť ako pri útoku (§3.3).
+            // Nedá sa rozlíšiť, kto tajný reťazec vlastní – reláciu treba zavrieť ako pri útoku.
             DeviceTokens.Revoke(session, "token_reuse", "system", now);
             await db.SaveChangesAsync(ct);
             log.LogWarning("Device token reuse detected for session {Prefix} of user {UserId} – session revoked",
@@ -171,7 +171,7 @@ public static class DeviceSessionEndpoints
         session.Prefix = DeviceTokens.DisplayPrefix(secret);
         session.ExpiresAt = now.AddDays(DeviceTokens.TokenDays(configuration));
 
-        // Zmena adresy pošle e-mail, najviac raz za určený interval (§3.4).
+        // Zmena adresy pošle e-mail, najviac raz za určený interval.
         var ip = DeviceTokens.ClientIp(ctx);
         var newAddress = ip != null && session.LastSeenIp != null && ip != session.LastSeenIp;
         var addressMail = newAddress && (session.AddressMailSentAt is null

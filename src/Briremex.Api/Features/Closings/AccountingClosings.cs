@@ -16,7 +16,6 @@ namespace Briremex.Api.Features.Closings;
 /// recording the closing (the accounting-year close is the separate <c>Year</c>
 /// concern). Two aspects of one thing – the lock stops entries/documents from
 /// being edited or posted retroactively.
-/// — processes.md §10.
 /// </summary>
 public static class AccountingClosings
 {
@@ -50,7 +49,7 @@ public static class AccountingClosings
     /// <summary>
     /// Closing of the accounting (uzávierka účtovníctva) upon a new date: locks
     /// non-locked entries up to the date, records the closing. Throws Conflict if
-    /// it is not after lockedThrough. — processes.md §10.
+    /// it is not after lockedThrough.
     /// </summary>
     public static async Task<AccountingClosing> CreateAsync(AppDbContext db, Guid companyId,
         AccountingClosingInput input, string? closedBy)
@@ -66,7 +65,6 @@ public static class AccountingClosings
                 $"Účtovníctvo je už uzavreté do {done:d. M. yyyy}.");
         if (input.ClosedThrough > DateOnly.FromDateTime(DateTime.Today))
             throw ApiException.BadRequest("Dátum uzávierky účtovníctva nemôže byť v budúcnosti.");
-        // — processes.md §6
         var fy = await FiscalYears.ForDateAsync(db, companyId, input.ClosedThrough)
             ?? throw ApiException.BadRequest($"Dátum {input.ClosedThrough:d. M. yyyy} nepatrí do žiadneho založeného účtovného roka.");
         if (fy.IsClosed)
@@ -84,7 +82,6 @@ public static class AccountingClosings
                 throw ApiException.Conflict(string.Join(" ", cash.Warnings), "cash_journal_incomplete");
             count += cash.Rows.Count;
         }
-        // — side3.md L/3
         var c = new AccountingClosing
         {
             CompanyId = companyId,
@@ -106,7 +103,7 @@ public static class AccountingClosings
     /// Cancellation of the closing of the accounting (uzávierka účtovníctva): only the
     /// latest active closing can be cancelled; lockedThrough falls back to the previous
     /// closing and the entries in its range are unlocked, except those that lie in a
-    /// closed accounting year. — processes.md §10, side3.md L/3
+    /// closed accounting year.
     /// </summary>
     public static async Task<AccountingClosing> CancelAsync(AppDbContext db, Guid companyId, Guid id)
     {

@@ -5,7 +5,7 @@ namespace Briremex.Api.Features.Documents;
 public record StockMovementBrief(Guid Id, string Number, StockMovementType Type, DateOnly Date, int Lines);
 
 /// <summary>
-/// Cross-document links (PLAN §3p): which document this derives from / converts to / is
+/// Cross-document links: which document this derives from / converts to / is
 /// credited by / pays for / deducts, plus its stock movements and journal entry. Read-only.
 /// </summary>
 public record DocumentLinksDto(
@@ -20,7 +20,7 @@ public record DocumentLinksDto(
     List<StockMovementBrief> StockMovements,
     Guid? JournalEntryId,
     /// Sales with stock lines that haven't been issued — drive the Izdaj / Storniraj izdatnico
-    /// actions the same way Confirm/Cancel work (PLAN: edit/cancel via action endpoints).
+    /// actions the same way Confirm/Cancel work.
     bool CanStockIssue,
     /// A cancelled sales invoice can put its still-issued stock back at the customer location.
     bool CanStockReceipt

@@ -11,8 +11,8 @@ using Briremex.Api.Infrastructure;
 namespace Briremex.Api.Features.Support;
 
 /// <summary>
-/// Support requests from signed-in users (В1 §7.8), the tickets and their conversation (email replies land in
-/// the same thread), the requester notification mails, and the superadmin's inbox in the admin (§4.3).
+/// Support requests from signed-in users, the tickets and their conversation (email replies land in
+/// the same thread), the requester notification mails, and the superadmin's inbox in the admin.
 /// </summary>
 public static class SupportEndpoints
 {
@@ -134,14 +134,13 @@ public static class SupportEndpoints
         group.MapPost("/tickets/{id:guid}/reply", async (Guid id, TicketReplyInput input, AppDbContext db, ClaimsPrincipal me, SupportOptions options) =>
         {
             var t = await LoadAsync(db, id);
-            // An e-mail ticket marked do-not-contact, or whose sender cannot be replied to, gets no reply by mail
-            // (solution.md §7.8).
+            // An e-mail ticket marked do-not-contact, or whose sender cannot be replied to, gets no reply by mail.
             if (t.Source == "email" && (t.DoNotContact || !await InboundSupportMail.CanReplyAsync(db, t.Id)))
                 throw ApiException.Conflict("Odosielateľa tejto správy sa nepodarilo overiť alebo ide o automatickú správu. Odpoveď e-mailom je zablokovaná.", "support_unverified_sender");
             RequireEditableDelivery(t);
             var body = (input.Body ?? t.DraftBody ?? "").Trim();
             if (body.Length == 0) throw ApiException.BadRequest("Napíšte odpoveď alebo najprv uložte návrh.");
-            // No sendAt schedules it after the undo window — the grace period before it mails (В1 §5.10.5).
+            // No sendAt schedules it after the undo window — the grace period before it mails.
             var now = DateTime.UtcNow;
             var when = input.SendAt is { } s ? DateTime.SpecifyKind(s.Kind == DateTimeKind.Unspecified ? s : s.ToUniversalTime(), DateTimeKind.Utc) : now.AddSeconds(options.UndoSeconds);
             t.ScheduledBody = body;
@@ -288,7 +287,7 @@ public static class SupportEndpoints
         var companyName = t.CompanyId is { } cid ? await db.Companies
             .IgnoreQueryFilters().Where(c => c.Id == cid).Select(c => c.Name).FirstOrDefaultAsync() : null;
         var draft = internalToo && t.DraftBody != null ? new TicketDraftDto(t.DraftBody, t.DraftAuthor, t.DraftUpdatedAt) : null;
-        // Including "who schedules it" and "in how long" lets the staff show the count of the elapsing undo window (В1 §5.10.5).
+        // Including "who schedules it" and "in how long" lets the staff show the count of the elapsing undo window.
         var scheduled = internalToo && t.ScheduledSendAt is { } at
             ? new TicketScheduledDto(t.ScheduledBody ?? "", t.ScheduledAuthor, at, t.ScheduledCreatedAt ?? at,
                 (int)Math.Max(0, (at - DateTime.UtcNow).TotalSeconds), IsSending(t))
@@ -319,7 +318,7 @@ public static class SupportEndpoints
     }
 
     /// <summary>Back to the requester, from the right address: the inbox it came from (so an answer by mail goes
-    ///     into the ticket), or the app's own noreply for those who wrote in the app (В1 §5.10.5). scheduled = the
+    ///     into the ticket), or the app's own noreply for those who wrote in the app. scheduled = the
     ///     pending reply is the one being sent and is cleared.</summary>
     public static async Task<SupportMessage> SendToRequesterAsync(IServiceProvider sp, SupportOptions options, ILoggerFactory logs, SupportTicket t, string body, string author, CancellationToken ct, bool scheduled = false, bool markAnswered = true)
     {
