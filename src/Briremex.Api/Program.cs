@@ -61,7 +61,7 @@ public partial class Program
             c.Timeout = TimeSpan.FromSeconds(10);
             c.DefaultRequestHeaders.UserAgent.ParseAdd("briremex.si/1.0");
         });
-        builder.Services.AddHttpClient("kauzis", client =>
+        builder.Services.AddHttpClient(KauzisClient.HttpClientName, client =>
         {
             client.BaseAddress = new Uri(builder.Configuration["Kauzis:BaseUrl"] ?? KauzisClient.BaseUrl);
             client.Timeout = TimeSpan.FromSeconds(8);
@@ -83,7 +83,7 @@ public partial class Program
             ?? new FakturujOptions();
         builder.Services.AddSingleton(fakturuj);
         builder.Services.AddTransient<FakturujReadOnlyHandler>();
-        builder.Services.AddHttpClient("fakturuj", c =>
+        builder.Services.AddHttpClient(FakturujClient.HttpClientName, c =>
             {
                 c.Timeout = TimeSpan.FromSeconds(60);
                 c.DefaultRequestHeaders.UserAgent.ParseAdd("briremex.si/1.0 (fakturuj-sync)");
@@ -95,7 +95,7 @@ public partial class Program
 
         var mail = builder.Configuration.GetSection("Mail").Get<MailOptions>() ?? new MailOptions();
         builder.Services.AddSingleton(mail);
-        builder.Services.AddHttpClient("brevo", c => c.Timeout = TimeSpan.FromSeconds(30));
+        builder.Services.AddHttpClient(BrevoMailSender.HttpClientName, c => c.Timeout = TimeSpan.FromSeconds(30));
         if (mail.IsBrevo)
             builder.Services.AddScoped<BrevoMailSender>();
         else
@@ -126,7 +126,7 @@ public partial class Program
         builder.Services.AddSingleton(clientOptions);
         // The Android release manifest is read through one bounded, shared
         // outbound client.
-        builder.Services.AddHttpClient("shell-manifest", c =>
+        builder.Services.AddHttpClient(ShellReleaseManifest.HttpClientName, c =>
         {
             c.Timeout = ShellReleaseManifest.Timeout;
             c.MaxResponseContentBufferSize = 1 << 20;
@@ -200,7 +200,7 @@ public partial class Program
         builder.Services.AddSingleton<SignInGuard>();
         builder.Services.AddSingleton<DatabaseHealthProbe>();
         builder.Services.AddSingleton<BackupState>();
-        builder.Services.AddHttpClient("spaces", c => c.Timeout = TimeSpan.FromMinutes(30)); // pre-signed object transfers
+        builder.Services.AddHttpClient(SpacesStore.HttpClientName, c => c.Timeout = TimeSpan.FromMinutes(30)); // pre-signed object transfers
         builder.Services.AddSingleton<IBackupStore>(sp => new SpacesStore(backup.Spaces,
             sp.GetRequiredService<IHttpClientFactory>(), sp.GetRequiredService<TimeProvider>()));
         builder.Services.AddSingleton<IDumpProducer>(sp => new PgDumpProducer(backup,
@@ -231,7 +231,7 @@ public partial class Program
                     : ctx.HttpContext.Request.Path.StartsWithSegments("/api/client-errors", StringComparison.OrdinalIgnoreCase) ? "client_errors"
                     : "ip");
                 RequestLogging.SetCode(ctx.HttpContext, "rate_limited");
-                await ctx.HttpContext.Response.WriteAsJsonAsync(new ApiError("Príliš veľa pokusov", 429, "rate_limited",
+                await ctx.HttpContext.Response.WriteAsJsonAsync(new ApiError("Príliš veľa pokusov", StatusCodes.Status429TooManyRequests, "rate_limited",
                     ctx.HttpContext.TraceIdentifier,
                     apiKeyRequest ? $"Príliš veľa požiadaviek s týmto API kľúčom – limit je {hosting.ApiKeyRequestsPerMinute} za minútu, skúste to o chvíľu."
                     : loginPath ? "Príliš veľa pokusov o prihlásenie z tejto adresy, skúste to o minútu."
@@ -300,7 +300,7 @@ public partial class Program
         });
         builder.Services.AddExceptionHandler<ApiExceptionHandler>();
         builder.Services.AddProblemDetails();
-        builder.Services.AddOutputCache(o => o.AddPolicy("openapi", p => p.Expire(TimeSpan.FromHours(12)).Tag("openapi")));
+        builder.Services.AddOutputCache(o => o.AddPolicy(OpenApiDocumentation.CachePolicy, p => p.Expire(TimeSpan.FromHours(12)).Tag("openapi")));
         builder.Services.AddOpenApi(o =>
         {
             o.AddDocumentTransformer<OpenApiDocumentation>();
@@ -330,11 +330,11 @@ public partial class Program
             .PersistKeysToDbContext<AppDbContext>();
 
         builder.Services
-            .AddAuthentication("BearerOrApiKey")
-            .AddPolicyScheme("BearerOrApiKey", "JWT alebo API kľúč", o =>
+            .AddAuthentication(ApiKeyAuthenticationHandler.PolicyScheme)
+            .AddPolicyScheme(ApiKeyAuthenticationHandler.PolicyScheme, "JWT alebo API kľúč", o =>
                 o.ForwardDefaultSelector = ApiKeyAuthenticationHandler.Select)
             .AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, ApiKeyAuthenticationHandler>(
-                "ApiKey", "API kľúč", _ => { })
+                ApiKeyAuthenticationHandler.Scheme, "API kľúč", _ => { })
             .AddJwtBearer(o => o.TokenValidationParameters = new Microsoft.IdentityModel.Tokens.TokenValidationParameters
             {
                 ValidateIssuer = true,
@@ -421,14 +421,14 @@ public partial class Program
 
         app.UseOutputCache();
         app.MapOpenApi("/openapi/{documentName}.json")
-            .CacheOutput("openapi");
+            .CacheOutput(OpenApiDocumentation.CachePolicy);
 
         app.MapScalarApiReference("/api/docs", o =>
         {
             // The head script carries the site's stored theme over to the
             // reference page.
             o.WithTitle("briremex.si API")
-                .AddPreferredSecuritySchemes("Bearer")
+                .AddPreferredSecuritySchemes(OpenApiDocumentation.BearerScheme)
                 .WithDefaultHttpClient(ScalarTarget.Http, ScalarClient.HttpClient)
                 .AddHeadContent("<script>try{var t=localStorage.getItem('briremex.theme');if(t==='light'||t==='dark'){localStorage.setItem('colorMode',t);}}catch(e){}</script>");
         });

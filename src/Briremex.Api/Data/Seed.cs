@@ -32,7 +32,7 @@ public static class Seed
     {
         var pending = (await db.Database.GetPendingMigrationsAsync()).ToList();
 
-        // Baseline for an existing database created by the EnsureCreated era – checkpoint 16A. If there are tables but no history
+        // Baseline for an existing database created by the EnsureCreated era. If there are tables but no history
         // the add-column migrations were not yet recorded in the database, and a naive MigrateAsync would wreck it with
         // "column already exists". EnsureColumnsAsync therefore only adds the columns that were really missing.
         var added = await MigrateOrBaselineAsync(db);
@@ -50,7 +50,7 @@ public static class Seed
                     $"UPDATE \"Accounts\" SET \"{column}\" = 1 WHERE " +
                     string.Join(" OR ", prefixes.Select(p => $"\"Number\" LIKE '{p}%'")));
 
-        // Checkpoint 18: company settings for an existing DB – the newly added columns land at 0 / '' / false, so they get
+        // Company settings for an existing DB – the newly added columns land at 0 / '' / false, so they get
         // the UI defaults (calendar year 1, accounting unit 1, legal entity, currency EUR, 3 digits, due date 14, FX diff toggle on).
         // Only when the columns were newly added: the migration has no SQL default, and a re-run wouldn't disturb already set values.
         if (added.Contains("Companies.LegalForm"))
@@ -59,13 +59,13 @@ public static class Seed
                 "\"VatPeriod\" = 0, \"VatCoefficient\" = '1.0', \"Currency\" = 'EUR', \"AnalyticDigits\" = 3, " +
                 "\"ReceivedInvoiceDueDays\" = 14, \"FxDiffInTaxBase\" = 1");
 
-        // Checkpoint 19: BankAccounts.IsActive for an existing DB – the migration has no SQL default, so the NOT NULL column
+        // BankAccounts.IsActive for an existing DB – the migration has no SQL default, so the NOT NULL column
         // would stay at 0 (false) and every back-filled account would drop out of the pickers (GetBankAccounts filters by IsActive).
         if (added.Contains("BankAccounts.IsActive"))
             await db.Database.ExecuteSqlRawAsync("UPDATE \"BankAccounts\" SET \"IsActive\" = 1");
 
-        // Checkpoint 25: Code+IsDefault+IsActive for an existing DB – the migration has no SQL default, the columns landed at
-        // '' / 0, so the back-filled series dropped out of posting for every pre-checkpoint-25 company.
+        // Code+IsDefault+IsActive for an existing DB – the migration has no SQL default, the columns landed at
+        // '' / 0, so the back-filled series dropped out of posting for every company created before these columns.
         // The code mirrors the prefix for an existing series.
         if (added.Contains("NumberSeries.Code"))
         {
@@ -76,35 +76,35 @@ public static class Seed
             await db.SaveChangesAsync();
         }
 
-        // Checkpoint 46: bank-account display order for an existing DB – the migration has no SQL default, so SequenceNo was back-filled 0 and the list
+        // Bank-account display order for an existing DB – the migration has no SQL default, so SequenceNo was back-filled 0 and the list
         // must still make sense: per-company counter, the default account first, otherwise by name. Only in the add branch – a re-run wouldn't
         // disturb an already-set order, and any account that somehow kept SequenceNo 0 gets a one-off assignment instead of a shared 0.
         if (added.Contains("BankAccounts.SequenceNo") || added.Contains("BankAccounts.BankCode"))
         {
             var rows = await db.BankAccounts.IgnoreQueryFilters()
                 .OrderByDescending(b => b.IsDefault).ThenBy(b => b.Name).ToListAsync();
-            foreach (var company in rows.GroupBy(b => b.CompanyId))
+            foreach (var companyAccounts in rows.GroupBy(b => b.CompanyId))
             {
                 var seq = 0;
-                foreach (var b in company)
+                foreach (var b in companyAccounts)
                 {
                     if (b.SequenceNo == 0) b.SequenceNo = ++seq; else seq = Math.Max(seq, b.SequenceNo);
-                    SkBanks.FillFromIban(b);   // checkpoint 28: backfill the bank code from the IBAN
+                    SkBanks.FillFromIban(b);   // backfill the bank code from the IBAN
                 }
             }
             await db.SaveChangesAsync();
         }
 
-        // Checkpoint 34: travel-order rates for the companies that were seeded before the rate table existed.
+        // Travel-order rates for the companies that were seeded before the rate table existed.
         if (pending.Any(m => m.EndsWith("_TravelRatePeriods2025", StringComparison.Ordinal)))
             await TravelRates.UpgradeCompanyTablesAsync(db);
 
-        // Checkpoint 34d: the December 2026 periods. It MUST be an append, not another UpgradeCompanyTablesAsync –
+        // The December 2026 periods. It MUST be an append, not another UpgradeCompanyTablesAsync –
         // that would reset changed values and the period history would be lost.
         if (pending.Any(m => m.EndsWith("_TravelRatePeriods2026Dec", StringComparison.Ordinal)))
             await TravelRates.AddNewPeriodsAsync(db, TravelRates.December2026);
 
-        // Checkpoint 43: historical VAT rates for already seeded companies – idempotent, only the missing codes are added.
+        // Historical VAT rates for already seeded companies – idempotent, only the missing codes are added.
         if (added.Contains(HistoricalVatRatesMarker))
             await EnsureHistoricalVatRatesAsync(db);
 
@@ -163,13 +163,13 @@ public static class Seed
                 await db.Database.ExecuteSqlRawAsync(history.GetInsertScript(new HistoryRow(migration, version)));
         }
 
-        // Checkpoint 43 – a pending historical-VAT-rates migration is reported through the marker so the rates get seeded.
-        if (pending.Any(m => m.EndsWith("_HistoricalVatRates", StringComparison.Ordinal)))
+        // A pending historical-VAT-rates migration is reported through the marker so the rates get seeded.
+        if (pending.Any(m => m.EndsWith("_" + HistoricalVatRatesMigration, StringComparison.Ordinal)))
             added.Add(HistoricalVatRatesMarker);
 
         await db.Database.MigrateAsync();
 
-        // Existing development databases from the pre-migrations era (checkpoint 22+). Final schema catch-up on SQLite:
+        // Existing development databases from the pre-migrations era. Final schema catch-up on SQLite:
         // only the columns added by the model after the last migration, brought up to date by a restart.
         if (db.Database.IsSqlite()
             && db.Database.HasPendingModelChanges())
@@ -182,7 +182,7 @@ public static class Seed
         db.GetService<Microsoft.EntityFrameworkCore.Storage.IRelationalDatabaseCreator>().HasTablesAsync();
 
     /// <summary>
-    /// Adds to an existing SQLite database that came from EnsureCreated the columns/tables introduced by newer checkpoints (the model carries them
+    /// Adds to an existing SQLite database that came from EnsureCreated the columns/tables introduced by newer migrations (the model carries them
     /// already, but the table was laid down in the older shape). Idempotent - reads the real table shape from the database.
     /// A missing table gets its CREATE TABLE and index statements from the create script; a missing column is added with ALTER TABLE.
     /// Other databases are left alone.
@@ -193,8 +193,8 @@ public static class Seed
         if (!db.Database.IsSqlite()) return added;
 
         var conn = db.Database.GetDbConnection();
-        var opened = conn.State != ConnectionState.Open;
-        if (opened) await conn.OpenAsync();
+        var mustOpen = conn.State != ConnectionState.Open;
+        if (mustOpen) await conn.OpenAsync();
         try
         {
             string? script = null;
@@ -253,7 +253,7 @@ public static class Seed
         }
         finally
         {
-            if (opened) await conn.CloseAsync();
+            if (mustOpen) await conn.CloseAsync();
         }
         return added;
     }
@@ -296,11 +296,11 @@ public static class Seed
         if (!await db.Warehouses.IgnoreQueryFilters().AnyAsync(a => a.CompanyId == companyId))
             db.Warehouses.Add(new Warehouse { CompanyId = companyId, Code = "HS", Name = "Hlavný sklad", StockAccount = "132.000", IsDefault = true });
 
-        // checkpoint 19 – the company's default main account; payment modules read the default account
+        // The company's default main account; payment modules read the default account
         // from here instead of hardcoding an IBAN. Account "221.000" is laid down by the chart of accounts.
         if (!await db.BankAccounts.IgnoreQueryFilters().AnyAsync(a => a.CompanyId == companyId))
         {
-            // checkpoint 28 – the bank code comes from the IBAN.
+            // The bank code comes from the IBAN.
             var company = await db.Companies.FindAsync(companyId);
             var bank = new BankAccount
             {
@@ -412,7 +412,7 @@ public static class Seed
     /// <summary>SK chart of accounts. Only (no, name, type); the caller creates them as analytic accounts.</summary>
     public static IEnumerable<(string no, string name, AccountType type)> ChartOfAccountsSk()
     {
-        const AccountType fixedA = AccountType.Asset;
+        const AccountType asset = AccountType.Asset;
         const AccountType liab = AccountType.Liability;
         const AccountType equity = AccountType.Equity;
         const AccountType cost = AccountType.Expense;
@@ -422,37 +422,37 @@ public static class Seed
         return
         [
             // 01x intangible fixed assets
-            ("012", "Aktivované náklady na vývoj", fixedA),
-            ("013", "Softvér", fixedA),
-            ("014", "Oceniteľné práva", fixedA),
-            ("019", "Ostatný dlhodobý nehmotný majetok", fixedA),
+            ("012", "Aktivované náklady na vývoj", asset),
+            ("013", "Softvér", asset),
+            ("014", "Oceniteľné práva", asset),
+            ("019", "Ostatný dlhodobý nehmotný majetok", asset),
             // 02x tangible fixed assets
-            ("021", "Stavby", fixedA),
-            ("022", "Samostatné hnuteľné veci a súbory hnuteľných vecí", fixedA),
-            ("023", "Dopravné prostriedky", fixedA),
-            ("029", "Ostatný dlhodobý hmotný majetok", fixedA),
-            ("031", "Pozemky", fixedA),
-            ("041", "Obstaranie dlhodobého nehmotného majetku", fixedA),
-            ("042", "Obstaranie dlhodobého hmotného majetku", fixedA),
-            ("073", "Oprávky k softvéru", fixedA),
-            ("081", "Oprávky k stavbám", fixedA),
-            ("082", "Oprávky k samostatným hnuteľným veciam", fixedA),
-            ("083", "Oprávky k dopravným prostriedkom", fixedA),
+            ("021", "Stavby", asset),
+            ("022", "Samostatné hnuteľné veci a súbory hnuteľných vecí", asset),
+            ("023", "Dopravné prostriedky", asset),
+            ("029", "Ostatný dlhodobý hmotný majetok", asset),
+            ("031", "Pozemky", asset),
+            ("041", "Obstaranie dlhodobého nehmotného majetku", asset),
+            ("042", "Obstaranie dlhodobého hmotného majetku", asset),
+            ("073", "Oprávky k softvéru", asset),
+            ("081", "Oprávky k stavbám", asset),
+            ("082", "Oprávky k samostatným hnuteľným veciam", asset),
+            ("083", "Oprávky k dopravným prostriedkom", asset),
             // 11x materiál, 13x tovar
-            ("111", "Obstaranie materiálu", fixedA),
-            ("112", "Materiál na sklade", fixedA),
-            ("131", "Obstaranie tovaru", fixedA),
-            ("132", "Tovar na sklade a v predajniach", fixedA),
+            ("111", "Obstaranie materiálu", asset),
+            ("112", "Materiál na sklade", asset),
+            ("131", "Obstaranie tovaru", asset),
+            ("132", "Tovar na sklade a v predajniach", asset),
             // 21x peniaze, 22x bankové účty
-            ("211", "Pokladnica", fixedA),
-            ("213", "Ceniny", fixedA),
-            ("221", "Bankové účty", fixedA),
+            ("211", "Pokladnica", asset),
+            ("213", "Ceniny", asset),
+            ("221", "Bankové účty", asset),
             ("231", "Krátkodobé bankové úvery", liab),
-            ("261", "Peniaze na ceste", fixedA),
+            ("261", "Peniaze na ceste", asset),
             // 3xx receivables / settlements / accruals
-            ("311", "Odberatelia", fixedA),
-            ("314", "Poskytnuté preddavky", fixedA),
-            ("315", "Ostatné pohľadávky", fixedA),
+            ("311", "Odberatelia", asset),
+            ("314", "Poskytnuté preddavky", asset),
+            ("315", "Ostatné pohľadávky", asset),
             ("321", "Dodávatelia", liab),
             ("323", "Krátkodobé rezervy", liab),
             ("324", "Prijaté preddavky", liab),
@@ -463,15 +463,15 @@ public static class Seed
             ("342", "Ostatné priame dane", liab),
             ("343", "Daň z pridanej hodnoty", liab),
             ("345", "Ostatné dane a poplatky", liab),
-            ("353", "Pohľadávky za upísané vlastné imanie", fixedA),
+            ("353", "Pohľadávky za upísané vlastné imanie", asset),
             ("365", "Ostatné záväzky voči spoločníkom a členom", liab),
             ("379", "Iné záväzky", liab),
-            ("381", "Náklady budúcich období", fixedA),
+            ("381", "Náklady budúcich období", asset),
             ("383", "Výdavky budúcich období", liab),
             ("384", "Výnosy budúcich období", liab),
-            ("385", "Príjmy budúcich období", fixedA),
-            ("391", "Opravné položky k pohľadávkam", fixedA),
-            ("395", "Vnútorné zúčtovanie", fixedA),
+            ("385", "Príjmy budúcich období", asset),
+            ("391", "Opravné položky k pohľadávkam", asset),
+            ("395", "Vnútorné zúčtovanie", asset),
             // 4xx equity / reserve funds / accumulated results (passive)
             ("411", "Základné imanie", equity),
             ("413", "Ostatné kapitálové fondy", equity),

@@ -24,7 +24,7 @@ public class ApiExceptionHandler(IHostEnvironment env, ILogger<ApiExceptionHandl
         // response usually cannot be delivered at all at that point).
         if (ex is OperationCanceledException && ctx.RequestAborted.IsCancellationRequested)
         {
-            ctx.Response.StatusCode = 499;
+            ctx.Response.StatusCode = StatusCodes.Status499ClientClosedRequest;
             RequestLogging.SetCode(ctx, "client_disconnected");
             return true;
         }

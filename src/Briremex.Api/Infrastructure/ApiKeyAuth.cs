@@ -74,7 +74,7 @@ public sealed class ApiKeyAuthenticationHandler : AuthenticationHandler<Authenti
         return Response.WriteAsJsonAsync(new
         {
             title = "Prístup zamietnutý",
-            status = 401,
+            status = StatusCodes.Status401Unauthorized,
             detail = "API kľúč je neplatný, zneplatnený alebo expirovaný.",
             code = ApiKeyAuthenticationHandler.InvalidCode,
             requestId = Context.TraceIdentifier,
@@ -87,7 +87,7 @@ public sealed class ApiKeyAuthenticationHandler : AuthenticationHandler<Authenti
         return Response.WriteAsJsonAsync(new
         {
             title = "Prístup zamietnutý",
-            status = 403,
+            status = StatusCodes.Status403Forbidden,
             detail = "Táto operácia nie je API kľúčom dostupná.",
             code = "api_key_scope",
             requestId = Context.TraceIdentifier,

@@ -4,7 +4,7 @@ using Briremex.Api.Infrastructure.Hosting;
 
 namespace Briremex.Api.Infrastructure;
 
-/// <summary>API keys of a company (K17): <c>usk_</c> + 40 random characters, presented in the
+/// <summary>API keys of a company: <c>usk_</c> + 40 random characters, presented in the
 /// <c>X-Api-Key</c> header or as <c>Authorization: ApiKey usk_…</c>; only the SHA-256 hash is stored.</summary>
 public static class ApiKeySecrets
 {

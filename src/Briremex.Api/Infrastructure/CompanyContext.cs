@@ -42,7 +42,7 @@ public static class ChangeAuthor
     public static string? Of(System.Security.Claims.ClaimsPrincipal? u)
     {
         if (u is null || u.Identity?.IsAuthenticated != true) return null;
-        if (ApiKeyPrincipal.AuthorOf(u) is { } opened) return opened;
+        if (ApiKeyPrincipal.AuthorOf(u) is { } author) return author;
         var who = u.FindFirst(ClaimTypes.Email)?.Value
             ?? u.FindFirst("email")?.Value
             ?? u.FindFirst(ClaimTypes.NameIdentifier)?.Value
@@ -53,7 +53,7 @@ public static class ChangeAuthor
     /// <summary>A jumped session reads «impersonator (ako X)», so audit entries say support acted.</summary>
     public static string? Impersonated(System.Security.Claims.ClaimsPrincipal u, string? who)
     {
-        var impersonator = u.FindFirst("impersonator")?.Value;
+        var impersonator = u.FindFirst(TokenService.ImpersonatorClaim)?.Value;
         return impersonator is { Length: > 0 } ? $"{impersonator} (ako {who})" : who;
     }
 }

@@ -113,7 +113,7 @@ public static class FiscalYears
         // Accounting years run whole calendar months.
         if (from.Day != 1 || to != new DateOnly(to.Year, to.Month, DateTime.DaysInMonth(to.Year, to.Month)))
             return "Účtovný rok musí začínať prvým a končiť posledným dňom mesiaca.";
-        var filled = others.FirstOrDefault(o => from <= o.To && o.From <= to);
-        return filled is null ? null : $"Obdobie sa prekrýva s účtovným rokom {Label(filled)}.";
+        var overlapping = others.FirstOrDefault(o => from <= o.To && o.From <= to);
+        return overlapping is null ? null : $"Obdobie sa prekrýva s účtovným rokom {Label(overlapping)}.";
     }
 }

@@ -18,7 +18,7 @@ public sealed class OpenApiDocumentation : IOpenApiDocumentTransformer
     /// <summary>Security scheme id; endpoints reference it by name.</summary>
     public const string BearerScheme = "Bearer";
 
-    /// <summary>Security scheme id for the K17 API key (<c>usk_…</c> in the <c>X-Api-Key</c> header); endpoints reference it by name.</summary>
+    /// <summary>Security scheme id for the API key (<c>usk_…</c> in the <c>X-Api-Key</c> header); endpoints reference it by name.</summary>
     public const string ApiKeyScheme = "ApiKey";
 
     /// <summary>Repository-relative path of the authoritative, human-readable contract.</summary>
@@ -96,7 +96,7 @@ public sealed class OpenApiDocumentation : IOpenApiDocumentTransformer
         {
             Type = SecuritySchemeType.ApiKey,
             In = ParameterLocation.Header,
-            Name = "X-Api-Key",
+            Name = ApiKeySecrets.Header,
             Description = "API kľúč firmy (K17) `usk_…` z Firma → Integrácie / API kľúče (`POST /api/api-keys`; tajomstvo sa zobrazí iba raz) v hlavičke `X-Api-Key` (alternatíva `Authorization: ApiKey usk_…`). Kľúč patrí jednej firme – `X-Company-Id` netreba "
                 + "(pri nezhode 403 `api_key_company_mismatch`) – a má rozsah Read (iba GET, inak 403 `api_key_read_only`), Bookkeeper alebo Full "
                 + "(mimo rozsahu 403 `api_key_scope`). Zneplatnený, expirovaný alebo neznámy kľúč = 401 `api_key_invalid`; limit 600 požiadaviek za minútu na kľúč (429 `rate_limited`). "

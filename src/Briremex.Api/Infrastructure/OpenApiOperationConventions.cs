@@ -9,7 +9,7 @@ using Microsoft.OpenApi;
 
 namespace Briremex.Api.Infrastructure;
 
-// K17: popis odpovedí OpenAPI na jednom mieste. Konvencia berie údaje zo
+// Popis odpovedí OpenAPI na jednom mieste. Konvencia berie údaje zo
 // samotnej definície: autorizácia (IAuthorizeData aj politika s rolami) určí
 // status 401/403 a role v popise, firemné cesty dostanú hlavičku X-Company-Id,
 // anonymné operácie s telom status 400.
@@ -35,8 +35,8 @@ public sealed class OpenApiOperationConventions : IOpenApiOperationTransformer
 
         // Prázdne summary doplní katalóg podľa ID operácie; zadané autorom zostáva.
         if (string.IsNullOrWhiteSpace(operation.Summary)
-            && OpenApiSummaries.For(operation.OperationId) is { } matrixSummary)
-            operation.Summary = matrixSummary;
+            && OpenApiSummaries.For(operation.OperationId) is { } catalogueSummary)
+            operation.Summary = catalogueSummary;
 
         var anonymous = Permissions.IsAnonymousEndpoint(metadata, template);
         operation.Responses ??= new OpenApiResponses();
@@ -58,13 +58,13 @@ public sealed class OpenApiOperationConventions : IOpenApiOperationTransformer
         [
             new OpenApiSecurityRequirement
             {
-                [new OpenApiSecuritySchemeReference("Bearer", document)] = new List<string>()
+                [new OpenApiSecuritySchemeReference(OpenApiDocumentation.BearerScheme, document)] = new List<string>()
             }
         ];
         if (apiKeyCallable)
             operation.Security.Add(new OpenApiSecurityRequirement
             {
-                [new OpenApiSecuritySchemeReference("ApiKey", document)] = new List<string>()
+                [new OpenApiSecuritySchemeReference(OpenApiDocumentation.ApiKeyScheme, document)] = new List<string>()
             });
 
         var idempotent = metadata.OfType<IdempotentMetadata>().Any();
@@ -72,23 +72,23 @@ public sealed class OpenApiOperationConventions : IOpenApiOperationTransformer
         if (OpenApiTags.IsCompanyScoped(shortTemplate))
         {
             operation.Parameters ??= [];
-            if (!operation.Parameters.Any(p => string.Equals(p.Name, "X-Company-Id", StringComparison.OrdinalIgnoreCase)))
-                operation.Parameters.Add(new OpenApiParameterReference("CompanyId", document));
+            if (!operation.Parameters.Any(p => string.Equals(p.Name, OpenApiDocumentation.CompanyHeader, StringComparison.OrdinalIgnoreCase)))
+                operation.Parameters.Add(new OpenApiParameterReference(OpenApiDocumentation.CompanyHeaderParameter, document));
         }
 
-        if (metadata.OfType<OfflineDocumentEndpoint>().Any())   // K19
+        if (metadata.OfType<OfflineDocumentEndpoint>().Any())
         {
             operation.Parameters ??= [];
             operation.Parameters.Add(new OpenApiParameter
             {
-                Name = "X-Briremex-Offline", In = ParameterLocation.Header,
+                Name = OfflineReplay.Header, In = ParameterLocation.Header,
                 Description = "K19: iba pri prehratí z desktopu s device JWT. Tvar seq=<n>;lease=<guid>;at=<UTC>;schema=documents-v1. "
                     + "Vyžaduje aj Idempotency-Key.",
                 Schema = new OpenApiSchema { Type = JsonSchemaType.String }
             });
             operation.Parameters.Add(new OpenApiParameter
             {
-                Name = "X-Briremex-Base", In = ParameterLocation.Header,
+                Name = DocumentCommand.BaseHeader, In = ParameterLocation.Header,
                 Description = "K19: odtlačok snímky pri prvej zmene existujúceho dokladu vo výpožičke "
                     + "(vrátane položiek a úhrad).",
                 Schema = new OpenApiSchema
@@ -100,7 +100,7 @@ public sealed class OpenApiOperationConventions : IOpenApiOperationTransformer
             if (!idempotent)
                 operation.Parameters.Add(new OpenApiParameter
                 {
-                    Name = "Idempotency-Key", In = ParameterLocation.Header,
+                    Name = IdempotencyFilter.Header, In = ParameterLocation.Header,
                     Description = "Identifikátor príkazu desktopu pri použití X-Briremex-Offline.",
                     Schema = new OpenApiSchema { Type = JsonSchemaType.String, Format = "uuid" }
                 });
@@ -114,12 +114,12 @@ public sealed class OpenApiOperationConventions : IOpenApiOperationTransformer
             operation.Parameters ??= [];
             operation.Parameters.Add(new OpenApiParameter
             {
-                Name = "Idempotency-Key", In = ParameterLocation.Header, Required = false,
+                Name = IdempotencyFilter.Header, In = ParameterLocation.Header, Required = false,
                 Description = "K17: voliteľný kľúč idempotencie (najviac 128 znakov, jedinečný v rámci firmy, napr. UUID). "
                     + "Opakovanie s tým istým kľúčom a rovnakým telom "
                     + "do 24 h vráti uloženú odpoveď (hlavička `Idempotent-Replayed: true`) bez ďalšieho účinku; "
                     + "iné telo pod tým istým kľúčom → 409 `idempotency_key_reused`.",
-                Schema = new OpenApiSchema { Type = JsonSchemaType.String, MaxLength = 128 }
+                Schema = new OpenApiSchema { Type = JsonSchemaType.String, MaxLength = IdempotencyFilter.MaxKeyLength }
             });
         }
 
@@ -197,7 +197,7 @@ public sealed class OpenApiOperationConventions : IOpenApiOperationTransformer
             {
                 ["application/json"] = new()
                 {
-                    Schema = new OpenApiSchemaReference("ProblemDetails", document)
+                    Schema = new OpenApiSchemaReference(OpenApiDocumentation.ProblemSchema, document)
                 }
             }
         };

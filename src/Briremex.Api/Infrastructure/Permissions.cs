@@ -317,7 +317,7 @@ public static class Permissions
             return;
         }
 
-        var deviceClaim = ctx.User.FindFirst("device")?.Value;
+        var deviceClaim = ctx.User.FindFirst(DeviceTokens.Claim)?.Value;
         if (deviceClaim != null && !await GuardDeviceAsync(ctx, db, deviceClaim)) return;
 
         // Živý stav účtu, skupiny a zvolenej firmy jedným dotazom – platnosť tokenu sama nestačí.
@@ -392,7 +392,7 @@ public static class Permissions
         var u = ctx.User;
         if (u.Identity?.IsAuthenticated != true || ApiKeyPrincipal.IsApiKey(u) || !u.IsInRole("Admin")) return false;
         if (!Guid.TryParse(u.FindFirstValue(ClaimTypes.NameIdentifier) ?? u.FindFirstValue("sub"), out var userId)) return false;
-        var device = u.FindFirst("device")?.Value;
+        var device = u.FindFirst(DeviceTokens.Claim)?.Value;
         if (device != null)
         {
             var now = ctx.RequestServices.GetRequiredService<TimeProvider>().GetUtcNow().UtcDateTime;

@@ -111,7 +111,7 @@ public static class RequestLogging
         if (userId != null)
         {
             // An impersonated id is the target's; the admin behind it is named so admin-side activity can be told apart at a glance.
-            var impersonator = ctx.User.FindFirst("impersonator_id")?.Value;
+            var impersonator = ctx.User.FindFirst(TokenService.ImpersonatorIdClaim)?.Value;
             if (impersonator is { Length: > 0 })
             {
                 userId = $"{userId} (impersonated by admin {impersonator})";
@@ -260,7 +260,7 @@ public static class SecurityEvents
     public static void PasswordHashUpgraded(HttpContext ctx, Guid userId, bool stored) =>
         Log(ctx).LogInformation(
             "Password hash upgraded to {Scheme} with {Iterations} iterations: user {UserId}, stored {Stored}, request {RequestId}",
-            "pbkdf2-sha256", 600000, userId, stored, ctx.TraceIdentifier);
+            PasswordHasher.Scheme, PasswordHasher.Iterations, userId, stored, ctx.TraceIdentifier);
 }
 
 /// <summary>

@@ -60,7 +60,7 @@ public sealed class SignInGuard
     public TimeSpan? RetryAfter(string address) => RetryAfter(_byAddress, address, Limit, Window);
 
     /// <summary>Counts a failure; true when the address is at its limit after this failure.</summary>
-    public bool Failed(string address) => Failed(_byAddress, address, Limit, Window);
+    public bool Failed(string address) => Record(_byAddress, address, Limit, Window);
 
     /// <summary>A successful sign-in clears the address - someone who remembered the code is not locked out by old failures.</summary>
     public void Succeeded(string address) => _byAddress.TryRemove(address, out _);
@@ -72,7 +72,7 @@ public sealed class SignInGuard
         RetryAfter(_byIp, ClientAddress.Key(clientIp), IpLimit, IpWindow);
 
     public bool FailedIp(string clientIp) =>
-        Failed(_byIp, ClientAddress.Key(clientIp), IpLimit, IpWindow);
+        Record(_byIp, ClientAddress.Key(clientIp), IpLimit, IpWindow);
 
     // Access codes and OTPs - mail-sending, so rationed separately: without a ration one address is a mail cannon.
     int LinkLimit => options.LinkMailsPerAddress;
@@ -92,8 +92,8 @@ public sealed class SignInGuard
     /// </summary>
     public bool LinkRequested(string address, string clientIp)
     {
-        var overAddress = Failed(_linksByAddress, address, LinkLimit, LinkWindow);
-        var overIp = Failed(_linksByIp, ClientAddress.Key(clientIp), LinkIpLimit, LinkIpWindow);
+        var overAddress = Record(_linksByAddress, address, LinkLimit, LinkWindow);
+        var overIp = Record(_linksByIp, ClientAddress.Key(clientIp), LinkIpLimit, LinkIpWindow);
         return overAddress || overIp;
     }
 
@@ -138,7 +138,7 @@ public sealed class SignInGuard
     }
 
     /// Returns true when the key is at the configured limit after this failure - see <see cref="Failed(string)"/>.
-    bool Failed(ConcurrentDictionary<string, Failures> counts, string key, int limit, TimeSpan window)
+    bool Record(ConcurrentDictionary<string, Failures> counts, string key, int limit, TimeSpan window)
     {
         if (limit <= 0)
         {

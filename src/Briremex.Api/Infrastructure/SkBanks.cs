@@ -37,19 +37,19 @@ public static class SkBanks
     public static string? NameOf(string? code) => Find(code)?.Name;
 
     /// <summary>Splits a Slovak IBAN into its 4-digit bank code, 6-digit prefix, 10-digit account number and display form.</summary>
-    public static (string Bic, string BbanBank, string BbanNumber, string Number)? SplitSkIban(string? iban)
+    public static (string BankCode, string PrefixDigits, string AccountDigits, string Number)? SplitSkIban(string? iban)
     {
         if (string.IsNullOrWhiteSpace(iban)) return null;
         var compact = iban.Replace(" ", "").ToUpperInvariant();
         if (compact.Length != 24 || !compact.StartsWith("SK") || !compact.Skip(2).All(char.IsDigit)) return null;
-        var bic = compact[4..8];
-        var bankId = compact[8..14];
-        var accountId = compact[14..];
-        var prefix = bankId.TrimStart('0');
-        var number = accountId.TrimStart('0');
+        var bankCode = compact[4..8];
+        var prefixDigits = compact[8..14];
+        var accountDigits = compact[14..];
+        var prefix = prefixDigits.TrimStart('0');
+        var number = accountDigits.TrimStart('0');
         if (number.Length == 0) number = "0";
         var display = prefix.Length > 0 ? prefix + "-" + number : number;
-        return (bic, bankId, accountId, display);
+        return (bankCode, prefixDigits, accountDigits, display);
     }
 
     /// <summary>Fills the derived SK bank fields of a persisted account from its IBAN.</summary>
@@ -57,7 +57,7 @@ public static class SkBanks
     {
         var parts = SplitSkIban(x.Iban);
         if (parts is null) return;
-        if (string.IsNullOrWhiteSpace(x.BankCode)) x.BankCode = parts.Value.Bic;
+        if (string.IsNullOrWhiteSpace(x.BankCode)) x.BankCode = parts.Value.BankCode;
         if (string.IsNullOrWhiteSpace(x.AccountNumberLegacy)) x.AccountNumberLegacy = parts.Value.Number;
         var bank = Find(x.BankCode);
         if (bank is null) return;

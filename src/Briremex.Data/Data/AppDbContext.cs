@@ -238,8 +238,8 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
             else
             {
                 var ownProp = e.Metadata.FindProperty("CompanyId");
-                var own = ownProp == null ? null : e.Property(ownProp.Name).CurrentValue as Guid?;
-                companyId = own is { } ow && ow != Guid.Empty ? ow : companyContext.CompanyId == Guid.Empty ? null : companyContext.CompanyId;
+                var rowCompanyId = ownProp == null ? null : e.Property(ownProp.Name).CurrentValue as Guid?;
+                companyId = rowCompanyId is { } id && id != Guid.Empty ? id : companyContext.CompanyId == Guid.Empty ? null : companyContext.CompanyId;
             }
             list.Add(new AuditEntry
             {
@@ -253,8 +253,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
                 Changes = JsonSerializer.Serialize(changes),
             });
         }
-        var actor = OfflineActor;
-        if (actor is { } a)
+        if (OfflineActor is { } a)
         {
             foreach (var entry in list)
             {
@@ -387,7 +386,7 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
         {
             return Masked;
         }
-        string? formatted = v switch
+        return v switch
         {
             DateTime d => d.ToString("o", System.Globalization.CultureInfo.InvariantCulture),
             DateOnly d => d.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
@@ -397,6 +396,5 @@ public partial class AppDbContext : DbContext, IDataProtectionKeyContext
             byte[] b => $"{b.Length} B",
             _ => v.ToString(),
         };
-        return formatted;
     }
 }

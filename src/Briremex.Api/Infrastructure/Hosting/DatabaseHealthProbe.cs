@@ -17,10 +17,10 @@ public sealed class DatabaseHealthProbe
     /// <summary>
     /// The clock the last result is stamped against and the TTL is measured with.
     /// </summary>
-    private TimeProvider Now;
+    private TimeProvider _clock;
 
     /// <summary><paramref name="clock"/> stamps and ages the last result against; in production, the system clock.</summary>
-    public DatabaseHealthProbe(TimeProvider clock) => Now = clock;
+    public DatabaseHealthProbe(TimeProvider clock) => _clock = clock;
 
     /// <returns>Whether the database is up. A check that fails says so rather than throwing.</returns>
     /// <param name="probe">This one check, and only it.</param>
@@ -54,7 +54,7 @@ public sealed class DatabaseHealthProbe
             // A caller that gave up records nothing: its probe may have been cut short.
             if (!ct.IsCancellationRequested)
             {
-                _last = new Result(up, Now.GetUtcNow());
+                _last = new Result(up, _clock.GetUtcNow());
             }
             return up;
         }
@@ -70,7 +70,7 @@ public sealed class DatabaseHealthProbe
         {
             return null;
         }
-        var age = Now.GetUtcNow() - last.At;
+        var age = _clock.GetUtcNow() - last.At;
         return age >= TimeSpan.Zero && age < Ttl ? last.Ok : null;
     }
 

@@ -11,7 +11,7 @@ public static class ShellVersion
     public static string Clean(string version) =>
         version.Trim().TrimStart('v', 'V');
 
-    public static bool TryParse(string? version, out (long A, long B, long C, long D) parsed)
+    public static bool TryParse(string? version, out (long Major, long Minor, long Patch, long Build) parsed)
     {
         parsed = default;
         if (string.IsNullOrWhiteSpace(version))
@@ -36,11 +36,11 @@ public static class ShellVersion
         return true;
     }
 
-    public static int Compare((long A, long B, long C, long D) a, (long A, long B, long C, long D) b) =>
-        a.A != b.A ? a.A.CompareTo(b.A)
-        : a.B != b.B ? a.B.CompareTo(b.B)
-        : a.C != b.C ? a.C.CompareTo(b.C)
-        : a.D.CompareTo(b.D);
+    public static int Compare((long Major, long Minor, long Patch, long Build) a, (long Major, long Minor, long Patch, long Build) b) =>
+        a.Major != b.Major ? a.Major.CompareTo(b.Major)
+        : a.Minor != b.Minor ? a.Minor.CompareTo(b.Minor)
+        : a.Patch != b.Patch ? a.Patch.CompareTo(b.Patch)
+        : a.Build.CompareTo(b.Build);
 
     /// <summary>
     /// Whichever version to judge installations by; a published version that wins is

@@ -77,14 +77,13 @@ public static class SiteHosting
 
         if (hosting.SecurityHeaders)
         {
-            string sitePolicy = "default-src 'self'; script-src 'self'; style-src 'self'; font-src 'self'; img-src 'self' data:; connect-src 'self'; object-src 'none'; base-uri 'self'; form-action 'self'; frame-ancestors 'none'";
             app.Use((HttpContext ctx, Func<Task> next) =>
             {
                 SecurityHeaders.Apply(ctx, c =>
                 {
                     if (!InApp(c, pathBase))
                     {
-                        return sitePolicy;
+                        return SecurityHeaders.SitePolicy;
                     }
 
                     IReadOnlyList<string> hashes = spaIndex.Exists ? spaIndex.InlineScriptHashes : [];

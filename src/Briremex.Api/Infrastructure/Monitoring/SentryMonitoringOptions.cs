@@ -2,7 +2,7 @@ using Briremex.Api.Infrastructure.Hosting;
 
 namespace Briremex.Api.Infrastructure.Monitoring;
 
-/// <summary>Sentry settings of the backend (<c>Monitoring:Sentry</c>).</summary>
+/// <summary>Sentry settings of the backend (<c>Sentry</c>).</summary>
 public sealed class SentryMonitoringOptions
 {
     public string? Dsn { get; set; }
