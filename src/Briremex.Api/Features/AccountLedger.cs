@@ -183,15 +183,15 @@ public static class AccountLedger
             entry.Lines.Add(line);
             db.JournalLines.Add(line);
         }
-        var protiza = Money.R2(entry.Lines.Sum(l => l.Debit - l.Credit));
-        if (protiza != 0)
+        var counterBalance = Money.R2(entry.Lines.Sum(l => l.Debit - l.Credit));
+        if (counterBalance != 0)
         {
             var line = new JournalLine
             {
                 JournalEntryId = entry.Id,
                 AccountNumber = opening,
-                Debit = protiza < 0 ? -protiza : 0m,
-                Credit = protiza > 0 ? protiza : 0m,
+                Debit = counterBalance < 0 ? -counterBalance : 0m,
+                Credit = counterBalance > 0 ? counterBalance : 0m,
                 Text = "Začiatočný účet súvahový",
             };
             entry.Lines.Add(line);

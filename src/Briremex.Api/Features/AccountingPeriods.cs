@@ -19,13 +19,13 @@ public static class AccountingPeriods
 
     public static async Task<DateOnly?> BalanceStartAsync(AppDbContext db, int fyYear, DateOnly fyStart)
     {
-        int? boFy = await db.JournalEntries.Where(e => e.FiscalYear <= fyYear && e.Period == JournalPeriod.Opening).MaxAsync(e => (int?)e.FiscalYear);
-        if (boFy == null)
+        int? openingYear = await db.JournalEntries.Where(e => e.FiscalYear <= fyYear && e.Period == JournalPeriod.Opening).MaxAsync(e => (int?)e.FiscalYear);
+        if (openingYear == null)
         {
             return null;
         }
 
-        return boFy == fyYear ? fyStart : (await FiscalYears.RangeForAsync(db, db.CurrentCompanyId, boFy.Value)).From;
+        return openingYear == fyYear ? fyStart : (await FiscalYears.RangeForAsync(db, db.CurrentCompanyId, openingYear.Value)).From;
     }
 
     public static async Task<List<LedgerLine>> BalanceLinesAsync(AppDbContext db, DateOnly asOf)
@@ -33,7 +33,7 @@ public static class AccountingPeriods
         var (fyYear, fyStart, _) = await FiscalYears.RangeForDateAsync(db, db.CurrentCompanyId, asOf);
         DateOnly? s = await BalanceStartAsync(db, fyYear, fyStart);
         var q = db.JournalLines.Join(db.JournalEntries, l => l.JournalEntryId, e => e.Id, (l, e) => new { l.AccountNumber, l.Debit, l.Credit, e.Date, e.Period })
-            .Where(x => x.Date <= asOf && (int)x.Period != (int)JournalPeriod.Closing);
+            .Where(x => x.Date <= asOf && x.Period != JournalPeriod.Closing);
         if (s != null)
         {
             DateOnly start = s.Value;

@@ -31,7 +31,7 @@ public static partial class ArchiveEndpoints
                 throw ApiException.Conflict("Archivovať možno iba otvorenú firmu.");
             var co = await db.Companies.Include(x => x.FiscalYears).FirstOrDefaultAsync(x => x.Id == id)
                 ?? throw ApiException.NotFound("Firma");
-            var mayReadPayroll = (int)await Permissions.LevelAsync(me, db, "mzdy") >= 1;
+            var mayReadPayroll = await Permissions.LevelAsync(me, db, "mzdy") >= AccessLevel.Read;
             var bytes = await ExportArchiveAsync(db, co, mayReadPayroll);
             var slug = string.Concat((string.IsNullOrWhiteSpace(co.Ico) ? co.Name : co.Ico).Where(char.IsLetterOrDigit));
             return Results.File(bytes, "application/zip", $"briremex-archiv-{slug}-{DateTime.Today:yyyyMMdd}.zip");

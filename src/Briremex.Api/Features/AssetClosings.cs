@@ -188,7 +188,7 @@ public static class AssetClosings
             ?? throw ApiException.NotFound("Uzávierka dlhodobého majetku");
         if (c.CancelledAt is not null) throw ApiException.Conflict("Uzávierka je už zrušená.");
         if (await db.AssetClosings.AnyAsync(x => x.CancelledAt == null
-            && (int)x.Kind == (int)c.Kind && x.ClosedThrough > c.ClosedThrough))
+            && x.Kind == c.Kind && x.ClosedThrough > c.ClosedThrough))
             throw ApiException.Conflict("Zrušiť možno iba poslednú uzávierku daného druhu.");
         // Zmaže hromadný doklad odpisov a vráti zaúčtované sumy v odpisovom pláne
         if (c.JournalEntryId is { } jid)

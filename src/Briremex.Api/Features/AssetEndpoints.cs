@@ -394,9 +394,8 @@ public static class AssetEndpoints
             }
             else // zrýchlené odpisovanie
             {
-                int yearsFormula = x.TaxYears;
                 int coefficient = x.TaxYears + 1;
-                decimal first = Money.R2((acquisitionPrice / yearsFormula) * monthsFirstYear / 12);
+                decimal first = Money.R2((acquisitionPrice / x.TaxYears) * monthsFirstYear / 12);
                 taxAmounts.Add(first);
                 decimal rest = acquisitionPrice - first;
                 int used = 1;
@@ -673,9 +672,9 @@ public static class AssetEndpoints
 
     private static async Task<string> NextInventoryNumber(AppDbContext db)
     {
-        var numbers = (await db.Assets.Select(x => x.InventoryNumber).ToListAsync())
+        var next = (await db.Assets.Select(x => x.InventoryNumber).ToListAsync())
             .Select(s => int.TryParse(s, out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1;
-        return numbers.ToString("0000");
+        return next.ToString("0000");
     }
 
     private static void Validate(AssetInput i)

@@ -92,7 +92,7 @@ public static class AuthEndpoints
             MailOptions mailOptions, ILoggerFactory logs, IHostEnvironment env,
             IConfiguration config, SignInGuard guard, CancellationToken ct) =>
         {
-            if (req.PresentedTermsVersion is not null && req.PresentedTermsVersion != "1.0")
+            if (req.PresentedTermsVersion is not null && req.PresentedTermsVersion != Registration.AgreementVersion)
                 throw ApiException.Conflict("Obnovte registračnú stránku a skontrolujte aktuálnu verziu podmienok.", "terms_version_changed");
 
             var email = Registration.NormalizeEmail(req.Email);
@@ -179,7 +179,7 @@ public static class AuthEndpoints
             if (!needsAcceptance && (Registration.NeedsAgreement(user) || !user.EmailConfirmedAt.HasValue &&
                     await db.LoginTokens.AnyAsync(x => x.UserId == user.Id && x.Purpose == LoginTokenPurpose.Register)))
                 throw ApiException.Conflict("Vyžiadajte si nový registračný odkaz a potvrďte aktuálne podmienky služby.", "terms_acceptance_required");
-            if (needsAcceptance && (req.AcceptedTermsVersion != "1.0" ||
+            if (needsAcceptance && (req.AcceptedTermsVersion != Registration.AgreementVersion ||
                 !req.Token.Trim().StartsWith("register.1.0.", StringComparison.Ordinal)))
                 throw ApiException.Conflict("Skontrolujte aktuálne podmienky na registračnej stránke a potvrďte ich prijatie. Pri zmene verzie si vyžiadajte nový odkaz.", "terms_acceptance_required");
 
@@ -198,8 +198,8 @@ public static class AuthEndpoints
                 .ExecuteUpdateAsync(s => s.SetProperty(x => x.EmailConfirmedAt, now)) == 1;
             await db.Entry(user).ReloadAsync();
             if (needsAcceptance && firstAcceptance && user.Role == UserRole.Dispatcher)
-                db.AuditEntries.Add(new AuditEntry { At = now, User = user.Id.ToString(), Entity = "RegistrationAgreement", EntityId = user.Id.ToString(), Action = "Accepted", Label = "VOP a sprostredkovateľská zmluva", Changes = System.Text.Json.JsonSerializer.Serialize(new {
-                    Versions = new[] { "1.0" }, Organizations = new[] { user.OrganizationId.ToString() }
+                db.AuditEntries.Add(new AuditEntry { At = now, User = user.Id.ToString(), Entity = Registration.AgreementEntity, EntityId = user.Id.ToString(), Action = "Accepted", Label = "VOP a sprostredkovateľská zmluva", Changes = System.Text.Json.JsonSerializer.Serialize(new {
+                    Versions = new[] { Registration.AgreementVersion }, Organizations = new[] { user.OrganizationId.ToString() }
                 }) });
             user.LastLoginAt = now;
             await db.SaveChangesAsync();
@@ -278,10 +278,10 @@ public static class AuthEndpoints
         ILoggerFactory logs, bool linksWithoutMail, User user, LoginTokenPurpose purpose, CancellationToken ct)
     {
         var newAccount = db.Entry(user).State == EntityState.Added;
-        var issuesWindow = purpose == LoginTokenPurpose.Confirm && (Registration.NeedsAgreement(user) ||
+        var needsRegistrationLink = purpose == LoginTokenPurpose.Confirm && (Registration.NeedsAgreement(user) ||
             !user.EmailConfirmedAt.HasValue &&
                 await db.LoginTokens.AnyAsync(x => x.UserId == user.Id && x.Purpose == LoginTokenPurpose.Register, ct));
-        if (issuesWindow) purpose = LoginTokenPurpose.Register;
+        if (needsRegistrationLink) purpose = LoginTokenPurpose.Register;
         var (raw, token) = Registration.CreateToken(user, purpose);
         db.LoginTokens.Add(token);
         await db.SaveChangesAsync();

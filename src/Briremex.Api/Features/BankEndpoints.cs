@@ -339,20 +339,19 @@ public static class BankEndpoints
         var lines = st.Lines
             .Where(l => l.Status != BankLineStatus.Posted && (onlyLine is null || l.Id == onlyLine))
             .OrderBy(l => l.LineNo).ToList();
-        var processed = lines;
-        var pending = processed.Where(l => l.MatchedDocumentId is null && l.AccountNumber is null)
+        var pending = lines.Where(l => l.MatchedDocumentId is null && l.AccountNumber is null)
             .Select(l => l.LineNo).ToList();
         if (pending.Count > 0)
             throw ApiException.BadRequest($"Riadky {string.Join(", ", pending)} nemajú spárovaný doklad ani protiúčet.");
         // chýbajúci EUR obraz riadku sa dopočíta z kurzu; účet v cudzej mene bez kurzu nemožno zaúčtovať
-        foreach (var l in processed.Where(l => l.AmountEur is null))
+        foreach (var l in lines.Where(l => l.AmountEur is null))
             await Briremex.Api.Features.Bank.BankLineRates.ApplyAsync(db, acc, l, null);
-        var missing = processed.Where(l => l.AmountEur is null).Select(l => l.LineNo).ToList();
+        var missing = lines.Where(l => l.AmountEur is null).Select(l => l.LineNo).ToList();
         if (acc.Currency != "EUR" && missing.Count > 0)
             throw ApiException.BadRequest(
                 $"Riadky {string.Join(", ", missing)}: chýba kurz {acc.Currency} k dátumu riadku – " +
                 "doplňte kurzový lístok (Číselník → Kurzový lístok) alebo zadajte kurz na riadku.");
-        foreach (var line in processed)
+        foreach (var line in lines)
         {
             var lineEurAbs = Math.Abs(Briremex.Api.Features.Bank.BankLineRates.EurOf(acc, line));
             if (line.MatchedDocumentId is { } did)
@@ -584,19 +583,19 @@ public static class BankEndpoints
         var numbers = accounts.Select(a => a.AccountNumber).Distinct().ToList();
         var (year, s, _) = await Briremex.Api.Infrastructure.FiscalYears.RangeForDateAsync(db, db.CurrentCompanyId, asOfDate);
         var balanceStart = await AccountingPeriods.BalanceStartAsync(db, year, s);
-        var debitByAccount = await db.JournalLines.Where(l => numbers.Contains(l.AccountNumber))
+        var ledgerRows = await db.JournalLines.Where(l => numbers.Contains(l.AccountNumber))
             .Join(db.JournalEntries, l => l.JournalEntryId, e => e.Id,
                 (l, e) => new { l.AccountNumber, l.Debit, l.Credit, e.Date, e.Period })
             .Where(x => x.Period != JournalPeriod.Opening)
             .Where(x => balanceStart == null || x.Date >= balanceStart.Value)
             .ToListAsync();
-        var debitAll = debitByAccount.GroupBy(x => x.AccountNumber)
+        var balanceByAccount = ledgerRows.GroupBy(x => x.AccountNumber)
             .ToDictionary(g => g.Key, g => g.Sum(x => x.Debit - x.Credit));
 
         var rows = new List<BankBalanceRow>();
         foreach (var acc in accounts)
         {
-            var sum = Money.R2(debitAll.GetValueOrDefault(acc.AccountNumber));
+            var sum = Money.R2(balanceByAccount.GetValueOrDefault(acc.AccountNumber));
             var statementBalance = Money.R2(await LastClosing(db, acc, DateOnly.MaxValue));
             rows.Add(new BankBalanceRow(acc.Id, acc.Name, acc.Iban, sum, statementBalance));
         }

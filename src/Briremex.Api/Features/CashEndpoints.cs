@@ -15,8 +15,8 @@ public static class CashEndpoints
         // pokladne ako riadky s priebežným zostatkom.
         g.MapGet("/cash/book", async (HttpRequest req, AppDbContext db, ICompanyContext cc) =>
         {
-            var company = cc.RequireCompany();
-            var single = await db.Companies.AnyAsync(c => c.Id == company && c.AccountingSystem == AccountingSystem.SingleEntry);
+            var companyId = cc.RequireCompany();
+            var single = await db.Companies.AnyAsync(c => c.Id == companyId && c.AccountingSystem == AccountingSystem.SingleEntry);
 
             var today = DateOnly.FromDateTime(DateTime.Today);
             var from = DateOnly.TryParse(req.Query["from"], out var f) ? f : new DateOnly(today.Year, today.Month, 1);
@@ -61,8 +61,8 @@ public static class CashEndpoints
                     c.FxEvidenceJson != null && c.To <= to && (regId == null || c.CashRegisterId == regId)).ToListAsync();
                 foreach (var closing in closings)
                 {
-                    var fxReg = registers.First(r => r.Id == closing.CashRegisterId).Name;
-                    foreach (var row in RegisterFx.Rows(closing, fxReg))
+                    var registerName = registers.First(r => r.Id == closing.CashRegisterId).Name;
+                    foreach (var row in RegisterFx.Rows(closing, registerName))
                         events.Add(new BookEvent(row.Date, row.Id, row.Number, row.Source, null,
                             row.Description, Math.Max(row.AmountEur!.Value, 0), Math.Max(-row.AmountEur!.Value, 0)));
                 }
@@ -70,12 +70,12 @@ public static class CashEndpoints
 
             var openingBalance = events.Where(e => e.Date < from).Sum(e => e.Income - e.Expense);
             // V rámci dňa idú najprv počiatočné stavy, kurzové rozdiely na koniec.
-            var total = events.Where(e => e.Date >= from)
+            var periodEvents = events.Where(e => e.Date >= from)
                 .OrderBy(e => e.Date).ThenByDescending(e => e.Opening).ThenBy(e => e.Type == "CashFx").ThenBy(e => e.Number, StringComparer.Ordinal).ThenBy(e => e.Id)
                 .ToList();
             var running = openingBalance;
             var rows = new List<object>();
-            foreach (var e in total)
+            foreach (var e in periodEvents)
             {
                 running += e.Income - e.Expense;
                 rows.Add(new { e.Date, e.Id, e.Number, e.Type, e.Partner, e.Description, e.Income, e.Expense, Balance = running });
@@ -90,8 +90,8 @@ public static class CashEndpoints
                 currency = foreign ? reg!.Currency : "EUR",
                 registerId = regId,
                 // Počiatočné stavy sa do príjmov nezapočítavajú.
-                totalIncome = total.Where(e => !e.Opening).Sum(e => e.Income),
-                totalExpense = total.Sum(e => e.Expense)
+                totalIncome = periodEvents.Where(e => !e.Opening).Sum(e => e.Income),
+                totalExpense = periodEvents.Sum(e => e.Expense)
             });
         });
     }

@@ -188,18 +188,18 @@ public static class CompanyCopy
                 };
                 foreach (var item in tpl.Items.OrderBy(i => i.SequenceNo))
                 {
-                    var ctx = new SzcpTemplateItem
+                    var itemCopy = new SzcpTemplateItem
                     {
                         SzcpTemplateId = copy.Id,
                         SequenceNo = item.SequenceNo,
                         Type = item.Type,
                         Value = item.Value,
-                        CostCenterId = item.CostCenterId.HasValue && costCenterMap.TryGetValue(item.CostCenterId.Value, out var cc) ? cc : null,
+                        CostCenterId = item.CostCenterId.HasValue && costCenterMap.TryGetValue(item.CostCenterId.Value, out var costCenterId) ? costCenterId : null,
                         ProjectId = item.ProjectId.HasValue && projectMap.TryGetValue(item.ProjectId.Value, out var pr) ? pr : null,
                         ActivityId = item.ActivityId.HasValue && activityMap.TryGetValue(item.ActivityId.Value, out var ac) ? ac : null,
                         EmployeeId = item.EmployeeId.HasValue && employeeMap.TryGetValue(item.EmployeeId.Value, out var em) ? em : null,
                     };
-                    copy.Items.Add(ctx);
+                    copy.Items.Add(itemCopy);
                 }
                 szcpCopies.Add(copy);
             }

@@ -71,7 +71,7 @@ public static class CompanyEndpoints
         {
             Validate(input);
             var co = await LoadAsync(db, me, id, fiscalYears: true);
-            // #128 – zmena účtovnej sústavy sa robí len vo firme bez zápisov.
+            // Zmena účtovnej sústavy sa robí len vo firme bez zápisov.
             await using var systemChange = input.AccountingSystem.HasValue && db.Database.CurrentTransaction == null
                 ? await db.Database.BeginTransactionAsync()
                 : null;
@@ -84,7 +84,7 @@ public static class CompanyEndpoints
             if (input.ImportEnabled is { } wantsImport && wantsImport != co.ImportEnabled)
                 LegacyImportEndpoints.RequireImportRole(me);
             if (input.PayrollEnabled is { } wantsPay && wantsPay != co.PayrollEnabled)
-                RequireModuleRole(me); // #185 – moduly zapínajú len vlastník/správca
+                RequireModuleRole(me); // Moduly zapínajú len vlastník/správca
             Apply(co, input);
             await ApplyDefaultPriceLevelAsync(co, input.DefaultPriceLevelId, db);
             await db.SaveChangesAsync();
@@ -233,7 +233,7 @@ public static class CompanyEndpoints
             await LoadAsync(db, me, id);
             var fy = await db.FiscalYears.FirstOrDefaultAsync(f => f.Id == fyId && f.CompanyId == id)
                 ?? throw ApiException.NotFound("Účtovný rok");
-            await using var tx = await db.GuardClosing(id);  // F5 – uzávierka roka v zámku firmy + transakcii
+            await using var tx = await db.GuardClosing(id);  // Uzávierka roka v zámku firmy + transakcii
             var single = await db.Companies.AnyAsync(c => c.Id == id && c.AccountingSystem == AccountingSystem.SingleEntry);
             IDbContextTransaction? cashTx = null;
             try
@@ -249,7 +249,7 @@ public static class CompanyEndpoints
                 }
 
             fy.IsClosed = true;
-            // #131 – zámok na všetky zápisy roka.
+            // Zámok na všetky zápisy roka.
             var locked = await db.JournalEntries.IgnoreQueryFilters()
                 .Where(j => j.CompanyId == id && j.FiscalYear == fy.Year)
                 .ExecuteUpdateAsync(s => s.SetProperty(j => j.IsLocked, true));
@@ -305,8 +305,8 @@ public static class CompanyEndpoints
         if (i.IncomeTaxRatePercent is < 0 or > 100) errors["incomeTaxRatePercent"] = ["Sadzba dane z príjmov musí byť 0 až 100 %."];
         if (!string.IsNullOrWhiteSpace(i.TaxOfficeCode))
         {
-            var co = i.TaxOfficeCode.Trim();
-            if (co.Length > 10 || !co.All(char.IsDigit))
+            var taxOfficeCode = i.TaxOfficeCode.Trim();
+            if (taxOfficeCode.Length > 10 || !taxOfficeCode.All(char.IsDigit))
                 errors["taxOfficeCode"] = ["Kód daňového úradu musí byť číselný (max. 10 číslic)."];
         }
         if (!string.IsNullOrWhiteSpace(i.VatRegistration)
@@ -322,7 +322,7 @@ public static class CompanyEndpoints
         if (errors.Count > 0) throw ApiException.Validation(errors);
     }
 
-    /// <summary>Moduly firmy (Import, Personalistika a mzdy) zapína len vlastník alebo správca (#185).</summary>
+    /// <summary>Moduly firmy (Import, Personalistika a mzdy) zapína len vlastník alebo správca.</summary>
     public static void RequireModuleRole(ClaimsPrincipal me)
     {
         var role = me.FindFirst(ClaimTypes.Role)?.Value;
@@ -361,7 +361,7 @@ public static class CompanyEndpoints
         var q = db.Companies
             .Include(x => x.FiscalYears.OrderBy(f => f.Year))
             .Where(x => x.IsDemo == isDemo);
-        var current = await UserEndpoints.CurrentAsync(me, db); // F1a: výber organizácie nevidí firmy cudzej organizácie
+        var current = await UserEndpoints.CurrentAsync(me, db); // Výber organizácie nevidí firmy cudzej organizácie
         return await q.ReachableBy(current, db).OrderBy(x => x.Name).ToListAsync();
     }
 
@@ -489,7 +489,7 @@ public static class CompanyEndpoints
         if (i.IntrastatArrivalThreshold is { } inThr) c.IntrastatArrivalThreshold = Math.Max(0m, Money.R2(inThr));
         if (i.IntrastatDispatchThreshold is { } outThr) c.IntrastatDispatchThreshold = Math.Max(0m, Money.R2(outThr));
         if (i.AccountingSystem is { } accSystem) c.AccountingSystem = accSystem;
-        // #185 – rola pre zmenu sa overuje v endpointe (RequireModuleRole).
+        // Rola pre zmenu sa overuje v endpointe (RequireModuleRole).
         if (i.PayrollEnabled is { } wantsPayroll) c.PayrollEnabled = wantsPayroll;
         // PEPPOL ID – normalizuj alebo odmietni.
         if (i.PeppolId is not null)

@@ -54,7 +54,7 @@ public sealed partial class CompanyPurgeJob : BackgroundService
         try
         {
             // One instance per database: this job deletes.
-            await using var single = await InstanceLock.TryAcquireAsync(sp.GetRequiredService<IServiceScopeFactory>(), 3, ct);
+            await using var single = await InstanceLock.TryAcquireAsync(sp.GetRequiredService<IServiceScopeFactory>(), InstanceLock.CompanyPurge, ct);
             if (single == null)
             {
                 log.LogInformation("Company purge: another instance is running it right now – this run is skipped");

@@ -60,7 +60,7 @@ public static partial class Ekasa
 
     public static EkasaRegisterDto ToDto(EkasaRegister x, int receiptCount, IReadOnlyDictionary<Guid, string> cashCodes) => new(
         x.Id, x.Code, x.Name, x.Kind, x.CashRegisterId,
-        x.CashRegisterId is { } cid && cashCodes.TryGetValue(cid, out var cc) ? cc : null,
+        x.CashRegisterId is { } cid && cashCodes.TryGetValue(cid, out var cashRegisterCode) ? cashRegisterCode : null,
         x.Location, x.IsActive, x.Note, receiptCount, receiptCount > 0);
 
     public static async Task<Dictionary<Guid, int>> ReceiptCountsAsync(AppDbContext db) =>
@@ -158,7 +158,7 @@ public static partial class Ekasa
                 c.Number, c.TypeName, Date(c.IssueDate), c.PartnerName ?? "", PaymentLabels.GetValueOrDefault(c.PaymentMethod, c.PaymentMethod.ToString()),
                 Num(c.TotalNet), Num(c.TotalVat), Num(c.TotalGross), c.Currency, StatusLabels.GetValueOrDefault(c.Status, c.Status.ToString()),
                 c.EkasaRegisterCode ?? "", c.EkasaRegisterName ?? "", c.EkasaReceiptId ?? "",
-                c.EkasaPaidBy is { } by ? PaidByLabels[by] : "", c.EkasaSentAt is { } st ? DateTime(st) : "", c.IsEkasaSummary ? "áno" : "",
+                c.EkasaPaidBy is { } by ? PaidByLabels[by] : "", c.EkasaSentAt is { } st ? FormatDateTime(st) : "", c.IsEkasaSummary ? "áno" : "",
             };
             sb.Append(string.Join(';', cells.Select(Cell))).Append("\r\n");
         }
@@ -166,7 +166,7 @@ public static partial class Ekasa
     }
 
     private static string Date(DateOnly d) => $"{d.Day}. {d.Month}. {d.Year}";
-    private static string DateTime(DateTime utc)
+    private static string FormatDateTime(DateTime utc)
     {
         var local = TimeZoneInfo.ConvertTimeFromUtc(System.DateTime.SpecifyKind(utc, DateTimeKind.Utc), Bratislava);
         return $"{local.Day}. {local.Month}. {local.Year} {local:HH:mm}";

@@ -52,8 +52,8 @@ public sealed class EkasaModule : IEndpointModule
                 throw ApiException.Conflict($"Pokladnica e-kasa s kódom {code} už existuje.", "ekasa_register_code_exists");
             Ekasa.Apply(reg, input);
             await db.SaveChangesAsync();
-            var counts = await db.Documents.CountAsync(d => d.EkasaRegisterId == id);
-            return Results.Ok(Ekasa.ToDto(reg, counts, await Ekasa.CashRegisterCodesAsync(db, [reg])));
+            var receiptCount = await db.Documents.CountAsync(d => d.EkasaRegisterId == id);
+            return Results.Ok(Ekasa.ToDto(reg, receiptCount, await Ekasa.CashRegisterCodesAsync(db, [reg])));
         }).Produces<EkasaRegisterDto>();
 
         // Vymazanie je povolené len pre registračné pokladnice bez dokladov (aby sa
@@ -141,7 +141,7 @@ public sealed class EkasaModule : IEndpointModule
             cc.RequireCompany();
             var items = await Ekasa.Filter(db.Documents.AsNoTracking(), req)
                 .OrderBy(x => x.IssueDate).ThenBy(x => x.Number)
-                .Take(10_000)
+                .Take(Ekasa.ExportLimit)
                 .ToListAsync();
             var registers = await Ekasa.RegistersOfAsync(db, items);
             var dtos = items.Select(d => Ekasa.ToReceipt(d, registers));

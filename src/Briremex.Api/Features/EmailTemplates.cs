@@ -2,7 +2,6 @@ using System.Globalization;
 using Briremex.Api.Domain;
 using Briremex.Api.Features.Documents;
 using Briremex.Api.Infrastructure;
-using C = Briremex.Api.Domain.DocumentType;
 
 namespace Briremex.Api.Features;
 
@@ -30,9 +29,9 @@ public static class EmailTemplates
 
     public static string TypeName(DocumentType t) => t switch
     {
-        C.Quote => "Cenová ponuka",
-        C.OrderIssued or C.OrderReceived => "Objednávka",
-        C.DeliveryNote => "Dodací list",
+        DocumentType.Quote => "Cenová ponuka",
+        DocumentType.OrderIssued or DocumentType.OrderReceived => "Objednávka",
+        DocumentType.DeliveryNote => "Dodací list",
         _ => DocumentService.TypeName(t),
     };
 
@@ -58,7 +57,7 @@ public static class EmailTemplates
             $"v prílohe Vám zasielame doklad {TypeName(d.Type)} č. {d.Number} zo dňa {D(d.IssueDate)}.",
         };
         var total = Money.R2(d.TotalGross + d.Rounding);
-        if (d.Type is C.IssuedInvoice or C.IssuedProforma)
+        if (d.Type is DocumentType.IssuedInvoice or DocumentType.IssuedProforma)
         {
             var toPay = Money.R2(total - d.PaidAmount);
             string line = "Suma na úhradu: " + M(toPay > 0 ? toPay : total, d.Currency);
@@ -76,8 +75,8 @@ public static class EmailTemplates
             {
                 string dueLabel = d.Type switch
                 {
-                    C.Quote => "platnosť do",
-                    C.OrderIssued or C.OrderReceived or C.DeliveryNote => "termín dodania",
+                    DocumentType.Quote => "platnosť do",
+                    DocumentType.OrderIssued or DocumentType.OrderReceived or DocumentType.DeliveryNote => "termín dodania",
                     _ => "splatnosť",
                 };
                 line += ", " + dueLabel + " " + D(date);

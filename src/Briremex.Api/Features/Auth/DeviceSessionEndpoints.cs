@@ -181,7 +181,7 @@ public static class DeviceSessionEndpoints
         if (addressMail) session.AddressMailSentAt = now;
 
         var shell = (req.ShellVersion ?? "").Trim();
-        if (shell.Length is > 0 and <= 32) session.ShellVersion = shell;
+        if (shell.Length is > 0 and <= DeviceTokens.MaxShellVersionLength) session.ShellVersion = shell;
         await db.SaveChangesAsync(ct);
         if (addressMail)
             await DeviceMails.SendAsync(mail, mailOptions, log, DeviceMailKind.NewAddress, user.Email, session, now, ct);
@@ -264,7 +264,7 @@ public static class DeviceSessionEndpoints
 
         var device = (req.DeviceName ?? "").Trim();
         if (device.Length == 0) errors["deviceName"] = ["Zadajte názov zariadenia."];
-        else if (device.Length > 80) errors["deviceName"] = ["Názov zariadenia má najviac 80 znakov."];
+        else if (device.Length > DeviceTokens.MaxNameLength) errors["deviceName"] = ["Názov zariadenia má najviac 80 znakov."];
 
         var platform = (req.Platform ?? "").Trim().ToLowerInvariant();
         if (!DevicePlatforms.IsKnown(platform))
@@ -272,7 +272,7 @@ public static class DeviceSessionEndpoints
 
         var shell = (req.ShellVersion ?? "").Trim();
         if (shell.Length == 0) errors["shellVersion"] = ["Chýba verzia aplikácie."];
-        else if (shell.Length > 32) errors["shellVersion"] = ["Verzia aplikácie má najviac 32 znakov."];
+        else if (shell.Length > DeviceTokens.MaxShellVersionLength) errors["shellVersion"] = ["Verzia aplikácie má najviac 32 znakov."];
 
         if (errors.Count > 0) throw ApiException.Validation(errors);
         return (email, device, platform, shell);

@@ -94,7 +94,7 @@ public sealed class EcbRateJob(
                 ExchangeRateEndpoints.DailyUrl(cfg)));
 
             await using var mine = await InstanceLock.TryAcquireAsync(sp.GetRequiredService<IServiceScopeFactory>(),
-                job: 2, ct: ct);
+                job: InstanceLock.EcbRates, ct: ct);
             if (mine is null)
             {
                 log.LogInformation("ECB rates: another instance is importing them right now – this run is skipped");

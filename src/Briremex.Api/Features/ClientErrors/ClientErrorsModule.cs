@@ -12,7 +12,7 @@ using Briremex.Api.Infrastructure.Monitoring;
 namespace Briremex.Api.Features.ClientErrors;
 
 /// <summary>
-/// Klientské <b>JS chyby</b> z webu (K11). Endpoint je prístupný aj bez
+/// Klientské <b>JS chyby</b> z webu. Endpoint je prístupný aj bez
 /// prihlásenia – chyba môže nastať pred prihlásením – ale <b>s rate-limitom</b>
 /// (<see cref="RateLimitPolicy"/>). Hlásenie sa spracuje iba so súhlasom
 /// s diagnostikou (<see cref="ConsentHeader"/> = <c>1</c>); bez neho endpoint

@@ -16,10 +16,10 @@ public static class YearEndChecks
     public static async Task<YearEndChecksResult> RunAsync(AppDbContext db, Guid companyId, int? yearArg)
     {
         var years = await db.FiscalYears.Where(f => f.CompanyId == companyId).OrderBy(f => f.Year).ToListAsync();
-        var today = DateTime.Today.Year;
+        var currentYear = DateTime.Today.Year;
         var year = yearArg
-            ?? (years.Any(f => f.Year == today) ? today : years.Where(f => f.Year <= today).Select(f => (int?)f.Year).Max()
-                ?? (years.Count > 0 ? years.Min(f => f.Year) : today));
+            ?? (years.Any(f => f.Year == currentYear) ? currentYear : years.Where(f => f.Year <= currentYear).Select(f => (int?)f.Year).Max()
+                ?? (years.Count > 0 ? years.Min(f => f.Year) : currentYear));
         var fy = years.FirstOrDefault(f => f.Year == year)
             ?? throw ApiException.NotFound($"Účtovný rok {year}");
 

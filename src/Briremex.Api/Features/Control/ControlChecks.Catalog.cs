@@ -10,39 +10,39 @@ public static partial class ControlChecks
 {
     public static readonly IReadOnlyList<ControlCheckInfo> Catalog =
     [
-        new("JE_UNBALANCED", "Nevyvážené účtovné zápisy (Σ MD ≠ Σ D)", "EUD", false, new[] { "JE_UNBALANCED" }, UnbalancedEntries),
-        new("JE_ACCOUNT_MISSING", "Zápisy na účet mimo účtového rozvrhu", "EUD", false, new[] { "JE_ACCOUNT_MISSING" }, EntriesWithUnknownAccounts),
-        new("JE_OUTSIDE_FISCAL_YEAR", "Zápisy mimo založeného účtovného roka", "EUD", false, new[] { "JE_OUTSIDE_FISCAL_YEAR" }, EntriesOutsideFiscalYear),
-        new("ACC_701_NOT_ZERO", "Začiatočný účet súvahový 701 nie je nulový", "EUD", false, new[] { "ACC_701_NOT_ZERO" }, OpeningAccountNotZero),
-        new("SALDO_MISMATCH", "Saldokonto 311/321 oproti otvoreným dokladom", "EUD", false, new[] { "SALDO_RECEIVABLES_MISMATCH", "SALDO_PAYABLES_MISMATCH" }, SaldoReconciliation),
-        new("DOC_UNPOSTED", "Nezaúčtované vystavené doklady a staré rozpracované doklady", "EUD", true, new[] { "DOC_UNPOSTED", "DOC_DRAFT_OLD" }, UnpostedDocuments),
-        new("DOC_ENTRY_TOTAL_MISMATCH", "Suma zaúčtovania sa líši od dokladu", "EUD", true, new[] { "DOC_ENTRY_TOTAL_MISMATCH" }, PostedTotalMismatch),
-        new("DOC_VAT_LINE_MISSING", "Zaúčtovaná faktúra s DPH bez riadku 343", "EUD", false, new[] { "DOC_VAT_LINE_MISSING" }, PostedInvoicesWithoutVatLine),
-        new("CASH_NEGATIVE_BALANCE", "Záporný zostatok pokladnice", "EUD", false, new[] { "CASH_NEGATIVE_BALANCE" }, CashBookFindings),
-        new("DOC_NUMBER_GAP", "Medzery v číslovaní dokladov", "Fakturácia", false, new[] { "DOC_NUMBER_GAP" }, NumberingGaps),
-        new("DOC_DUPLICATE_VS", "Rovnaký variabilný symbol na viacerých otvorených faktúrach", "Fakturácia", false, new[] { "DOC_DUPLICATE_VS" }, DuplicateVariableSymbols),
-        new("DOC_PARTNER_NO_ICO", "Faktúra pre firmu bez IČO", "Fakturácia", false, new[] { "DOC_PARTNER_NO_ICO" }, InvoicesWithPartnerWithoutIco),
-        new("DOC_DUE_BEFORE_ISSUE", "Splatnosť pred dátumom vystavenia", "Fakturácia", true, new[] { "DOC_DUE_BEFORE_ISSUE" }, DueBeforeIssue),
-        new("DOC_NO_EXTERNAL_NUMBER", "Došlá faktúra bez čísla dodávateľa", "Fakturácia", false, new[] { "DOC_NO_EXTERNAL_NUMBER" }, ReceivedWithoutExternalNumber),
-        new("DOC_OVERDUE_NO_REMINDER", "Faktúra dlho po splatnosti bez upomienky", "Fakturácia", false, new[] { "DOC_OVERDUE_NO_REMINDER" }, OverdueWithoutReminder),
-        new("DOC_ITEM_VAT_MISMATCH", "DPH položky nesedí so základom a sadzbou", "Fakturácia", false, new[] { "DOC_ITEM_VAT_MISMATCH" }, ItemVatMismatch),
-        new("DOC_LINKED_QTY_MISMATCH", "Množstvá prepojených dokladov a výdajok", "Fakturácia", false, new[] { "DOC_LINKED_QTY_MISMATCH", "STOCK_ISSUE_QTY_MISMATCH" }, LinkedQuantities),
-        new("STOCK_NEGATIVE_QTY", "Záporný stav skladovej karty", "Sklad", false, new[] { "STOCK_NEGATIVE_QTY" }, NegativeStock),
-        new("STOCK_ZERO_AVG_PRICE", "Zásoba bez ocenenia", "Sklad", true, new[] { "STOCK_ZERO_AVG_PRICE" }, StockWithoutAvgPrice),
-        new("STOCK_MOVEMENT_EMPTY", "Skladový pohyb bez položiek", "Sklad", false, new[] { "STOCK_MOVEMENT_EMPTY" }, MovementsWithoutLines),
-        new("ASSET_DEPRECIATION_MISSING", "Majetok v užívaní bez zaúčtovaných odpisov", "Majetok", false, new[] { "ASSET_DEPRECIATION_MISSING" }, AssetsWithoutDepreciation),
-        new("ASSET_PRICE_INVALID", "Majetok s nekladnou obstarávacou cenou", "Majetok", false, new[] { "ASSET_PRICE_INVALID" }, AssetsWithInvalidPrice),
-        new("PARTNER_DUPLICATE_ICO", "Viac aktívnych partnerov s rovnakým IČO", "Číselníky", false, new[] { "PARTNER_DUPLICATE_ICO" }, PartnersWithDuplicateIco),
-        new("PARTNER_INVALID_IBAN", "Partner s neplatným IBAN", "Číselníky", false, new[] { "PARTNER_INVALID_IBAN" }, PartnersWithInvalidIban),
-        new("ACCOUNT_INACTIVE_USED", "Neaktívny účet so zápismi", "Číselníky", true, new[] { "ACCOUNT_INACTIVE_USED" }, InactiveAccountsInUse),
-        new("VAT_DOC_IN_CLOSED_PERIOD", "Doklad v uzavretom období DPH", "DPH", false, new[] { "VAT_DOC_IN_CLOSED_PERIOD" }, DocumentsInClosedVatPeriod),
-        new("ACC_431_NOT_DISTRIBUTED", "Nerozdelený výsledok hospodárenia (431)", "EUD", false, new[] { "ACC_431_NOT_DISTRIBUTED" }, ResultNotDistributed),
-        new("FX_DIFF_ACCOUNT_TAX_FLAG", "Kurzové rozdiely na účte s nesprávnym daňovým príznakom", "EUD", false, new[] { "FX_DIFF_ACCOUNT_TAX_FLAG" }, FxDifferenceAccounts),
-        new("VAT_343_MISMATCH", "Zostatok účtov 343 oproti priznaniu DPH", "DPH", false, new[] { "VAT_343_MISMATCH" }, VatAccountVsReturn),
-        new("VAT_69_12_LIMIT", "Prenos daňovej povinnosti pri mobilných telefónoch a integrovaných obvodoch – limit 5 000 €", "DPH", false, new[] { "VAT_69_12_LIMIT" }, ReverseChargeLimit),
-        new("VAT_EU_REGIME", "Plnenie do EÚ bez IČ DPH odberateľa", "DPH", false, new[] { "VAT_EU_NO_VATID", "VAT_EU_CODE_NOT_EU" }, EuSupplyWithoutVatId),
-        new("VAT_THIRD_SERVICE_SK_VAT", "Služba firme z tretieho štátu so slovenskou DPH", "DPH", false, new[] { "VAT_THIRD_SERVICE_SK_VAT" }, ThirdCountryServiceWithSkVat),
-        new("VAT_OSS_THRESHOLD", "Predaj zákazníkom bez IČ DPH v iných štátoch EÚ nad 10 000 € (OSS)", "DPH", false, new[] { "VAT_OSS_THRESHOLD" }, OssThreshold),
+        new("JE_UNBALANCED", "Nevyvážené účtovné zápisy (Σ MD ≠ Σ D)", ControlAreas.Eud, false, new[] { "JE_UNBALANCED" }, UnbalancedEntries),
+        new("JE_ACCOUNT_MISSING", "Zápisy na účet mimo účtového rozvrhu", ControlAreas.Eud, false, new[] { "JE_ACCOUNT_MISSING" }, EntriesWithUnknownAccounts),
+        new("JE_OUTSIDE_FISCAL_YEAR", "Zápisy mimo založeného účtovného roka", ControlAreas.Eud, false, new[] { "JE_OUTSIDE_FISCAL_YEAR" }, EntriesOutsideFiscalYear),
+        new("ACC_701_NOT_ZERO", "Začiatočný účet súvahový 701 nie je nulový", ControlAreas.Eud, false, new[] { "ACC_701_NOT_ZERO" }, OpeningAccountNotZero),
+        new("SALDO_MISMATCH", "Saldokonto 311/321 oproti otvoreným dokladom", ControlAreas.Eud, false, new[] { "SALDO_RECEIVABLES_MISMATCH", "SALDO_PAYABLES_MISMATCH" }, SaldoReconciliation),
+        new("DOC_UNPOSTED", "Nezaúčtované vystavené doklady a staré rozpracované doklady", ControlAreas.Eud, true, new[] { "DOC_UNPOSTED", "DOC_DRAFT_OLD" }, UnpostedDocuments),
+        new("DOC_ENTRY_TOTAL_MISMATCH", "Suma zaúčtovania sa líši od dokladu", ControlAreas.Eud, true, new[] { "DOC_ENTRY_TOTAL_MISMATCH" }, PostedTotalMismatch),
+        new("DOC_VAT_LINE_MISSING", "Zaúčtovaná faktúra s DPH bez riadku 343", ControlAreas.Eud, false, new[] { "DOC_VAT_LINE_MISSING" }, PostedInvoicesWithoutVatLine),
+        new("CASH_NEGATIVE_BALANCE", "Záporný zostatok pokladnice", ControlAreas.Eud, false, new[] { "CASH_NEGATIVE_BALANCE" }, CashBookFindings),
+        new("DOC_NUMBER_GAP", "Medzery v číslovaní dokladov", ControlAreas.Invoicing, false, new[] { "DOC_NUMBER_GAP" }, NumberingGaps),
+        new("DOC_DUPLICATE_VS", "Rovnaký variabilný symbol na viacerých otvorených faktúrach", ControlAreas.Invoicing, false, new[] { "DOC_DUPLICATE_VS" }, DuplicateVariableSymbols),
+        new("DOC_PARTNER_NO_ICO", "Faktúra pre firmu bez IČO", ControlAreas.Invoicing, false, new[] { "DOC_PARTNER_NO_ICO" }, InvoicesWithPartnerWithoutIco),
+        new("DOC_DUE_BEFORE_ISSUE", "Splatnosť pred dátumom vystavenia", ControlAreas.Invoicing, true, new[] { "DOC_DUE_BEFORE_ISSUE" }, DueBeforeIssue),
+        new("DOC_NO_EXTERNAL_NUMBER", "Došlá faktúra bez čísla dodávateľa", ControlAreas.Invoicing, false, new[] { "DOC_NO_EXTERNAL_NUMBER" }, ReceivedWithoutExternalNumber),
+        new("DOC_OVERDUE_NO_REMINDER", "Faktúra dlho po splatnosti bez upomienky", ControlAreas.Invoicing, false, new[] { "DOC_OVERDUE_NO_REMINDER" }, OverdueWithoutReminder),
+        new("DOC_ITEM_VAT_MISMATCH", "DPH položky nesedí so základom a sadzbou", ControlAreas.Invoicing, false, new[] { "DOC_ITEM_VAT_MISMATCH" }, ItemVatMismatch),
+        new("DOC_LINKED_QTY_MISMATCH", "Množstvá prepojených dokladov a výdajok", ControlAreas.Invoicing, false, new[] { "DOC_LINKED_QTY_MISMATCH", "STOCK_ISSUE_QTY_MISMATCH" }, LinkedQuantities),
+        new("STOCK_NEGATIVE_QTY", "Záporný stav skladovej karty", ControlAreas.Stock, false, new[] { "STOCK_NEGATIVE_QTY" }, NegativeStock),
+        new("STOCK_ZERO_AVG_PRICE", "Zásoba bez ocenenia", ControlAreas.Stock, true, new[] { "STOCK_ZERO_AVG_PRICE" }, StockWithoutAvgPrice),
+        new("STOCK_MOVEMENT_EMPTY", "Skladový pohyb bez položiek", ControlAreas.Stock, false, new[] { "STOCK_MOVEMENT_EMPTY" }, MovementsWithoutLines),
+        new("ASSET_DEPRECIATION_MISSING", "Majetok v užívaní bez zaúčtovaných odpisov", ControlAreas.Assets, false, new[] { "ASSET_DEPRECIATION_MISSING" }, AssetsWithoutDepreciation),
+        new("ASSET_PRICE_INVALID", "Majetok s nekladnou obstarávacou cenou", ControlAreas.Assets, false, new[] { "ASSET_PRICE_INVALID" }, AssetsWithInvalidPrice),
+        new("PARTNER_DUPLICATE_ICO", "Viac aktívnych partnerov s rovnakým IČO", ControlAreas.Registers, false, new[] { "PARTNER_DUPLICATE_ICO" }, PartnersWithDuplicateIco),
+        new("PARTNER_INVALID_IBAN", "Partner s neplatným IBAN", ControlAreas.Registers, false, new[] { "PARTNER_INVALID_IBAN" }, PartnersWithInvalidIban),
+        new("ACCOUNT_INACTIVE_USED", "Neaktívny účet so zápismi", ControlAreas.Registers, true, new[] { "ACCOUNT_INACTIVE_USED" }, InactiveAccountsInUse),
+        new("VAT_DOC_IN_CLOSED_PERIOD", "Doklad v uzavretom období DPH", ControlAreas.Vat, false, new[] { "VAT_DOC_IN_CLOSED_PERIOD" }, DocumentsInClosedVatPeriod),
+        new("ACC_431_NOT_DISTRIBUTED", "Nerozdelený výsledok hospodárenia (431)", ControlAreas.Eud, false, new[] { "ACC_431_NOT_DISTRIBUTED" }, ResultNotDistributed),
+        new("FX_DIFF_ACCOUNT_TAX_FLAG", "Kurzové rozdiely na účte s nesprávnym daňovým príznakom", ControlAreas.Eud, false, new[] { "FX_DIFF_ACCOUNT_TAX_FLAG" }, FxDifferenceAccounts),
+        new("VAT_343_MISMATCH", "Zostatok účtov 343 oproti priznaniu DPH", ControlAreas.Vat, false, new[] { "VAT_343_MISMATCH" }, VatAccountVsReturn),
+        new("VAT_69_12_LIMIT", "Prenos daňovej povinnosti pri mobilných telefónoch a integrovaných obvodoch – limit 5 000 €", ControlAreas.Vat, false, new[] { "VAT_69_12_LIMIT" }, ReverseChargeLimit),
+        new("VAT_EU_REGIME", "Plnenie do EÚ bez IČ DPH odberateľa", ControlAreas.Vat, false, new[] { "VAT_EU_NO_VATID", "VAT_EU_CODE_NOT_EU" }, EuSupplyWithoutVatId),
+        new("VAT_THIRD_SERVICE_SK_VAT", "Služba firme z tretieho štátu so slovenskou DPH", ControlAreas.Vat, false, new[] { "VAT_THIRD_SERVICE_SK_VAT" }, ThirdCountryServiceWithSkVat),
+        new("VAT_OSS_THRESHOLD", "Predaj zákazníkom bez IČ DPH v iných štátoch EÚ nad 10 000 € (OSS)", ControlAreas.Vat, false, new[] { "VAT_OSS_THRESHOLD" }, OssThreshold),
     ];
 
     public const decimal OssLimit = 10000m;
@@ -62,7 +62,7 @@ public static partial class ControlChecks
             var vatDate = doc.VatApplyDate ?? doc.TaxDate;
             var closing = closings.FirstOrDefault(c => vatDate >= c.PeriodFrom && vatDate <= c.PeriodTo);
             if (closing is null) continue;
-            yield return F("VAT_DOC_IN_CLOSED_PERIOD", ControlSeverity.Warning, "DPH",
+            yield return F("VAT_DOC_IN_CLOSED_PERIOD", ControlSeverity.Warning, ControlAreas.Vat,
                 "Document", doc.Id, doc.Number,
                 "Doklad v uzavretom období DPH",
                 $"{TypeName(doc.Type)} {doc.Number} má dátum DPH {D(doc.TaxDate)} v období uzávierky DPH " +
@@ -105,7 +105,7 @@ public static partial class ControlChecks
                 .Select(SelfAssessment.LimitedGoodsName));
             var issued = doc.Type == DocumentType.IssuedInvoice;
             var lines = string.Join(", ", wrong.Select(p => p.Item.LineNo).OrderBy(n => n).Select(n => $"r. {n}"));
-            yield return F("VAT_69_12_LIMIT", ControlSeverity.Error, "DPH", "Document", doc.Id, doc.Number,
+            yield return F("VAT_69_12_LIMIT", ControlSeverity.Error, ControlAreas.Vat, "Document", doc.Id, doc.Number,
                 over ? "Chýba prenos daňovej povinnosti – mobilné telefóny / integrované obvody nad 5 000 €"
                      : "Prenos daňovej povinnosti pod limitom 5 000 €",
                 $"{TypeName(doc.Type)} {doc.Number}: základ dane z dodania {kinds} je {M(total)} " +
@@ -144,7 +144,7 @@ public static partial class ControlChecks
             var overdue = today > fy.To;
             yield return F("ACC_431_NOT_DISTRIBUTED",
                 overdue ? ControlSeverity.Error : ControlSeverity.Warning,
-                "EUD", "FiscalYear", fy.Id, fy.Year.ToString(),
+                ControlAreas.Eud, "FiscalYear", fy.Id, fy.Year.ToString(),
                 "Výsledok hospodárenia v schvaľovaní nie je rozúčtovaný",
                 $"Účet 431 má v roku {fy.Year} zostatok {M(Math.Abs(balance))} ({(balance > 0 ? "zisk" : "strata")} minulého roka prevedený otvorením účtovných kníh).",
                 overdue
@@ -190,7 +190,7 @@ public static partial class ControlChecks
                     .Sum(l => l.Credit - l.Debit));
             var difference = Money.R2(journal - diff);
             if (Math.Abs(difference) <= 0.05m) continue;
-            yield return F("VAT_343_MISMATCH", ControlSeverity.Warning, "DPH",
+            yield return F("VAT_343_MISMATCH", ControlSeverity.Warning, ControlAreas.Vat,
                 "VatClosing", c.Id, c.SequenceNo.ToString(),
                 "Zostatok účtu 343 nesúhlasí s priznaním DPH",
                 $"Uzávierka DPH č. {c.SequenceNo} ({D(c.PeriodFrom)} – {D(c.PeriodTo)}): priznanie vykazuje daň {M(diff)}, " +

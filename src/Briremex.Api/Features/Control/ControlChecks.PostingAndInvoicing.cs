@@ -20,7 +20,7 @@ public static partial class ControlChecks
             List<string> missing = [.. e.Lines.Select(l => l.AccountNumber).Where(a => !chart.Contains(a)).Distinct().OrderBy(a => a)];
             if (missing.Count == 0) continue;
             yield return F(
-                "JE_ACCOUNT_MISSING", ControlSeverity.Warning, "EUD", "JournalEntry", e.Id,
+                "JE_ACCOUNT_MISSING", ControlSeverity.Warning, ControlAreas.Eud, "JournalEntry", e.Id,
                 EntryLabel(e), "Účet nie je v účtovom rozvrhu",
                 $"Zápis používa účet {string.Join(", ", missing)}, ktorý v účtovom rozvrhu neexistuje.",
                 "Obraty účtu chýbajú v hlavnej knihe a vo výkazoch; účet sa nedá vybrať v editore.",
@@ -37,7 +37,7 @@ public static partial class ControlChecks
         {
             if (d.FiscalYears.Any(f => e.Date >= f.From && e.Date <= f.To)) continue;
             yield return F(
-                "JE_OUTSIDE_FISCAL_YEAR", ControlSeverity.Info, "EUD", "JournalEntry", e.Id,
+                "JE_OUTSIDE_FISCAL_YEAR", ControlSeverity.Info, ControlAreas.Eud, "JournalEntry", e.Id,
                 EntryLabel(e), "Doklad mimo účtovného roka",
                 $"Dátum zápisu {D(e.Date)} nepatrí do žiadneho účtovného roka firmy.",
                 "Zápis sa nezobrazí v prehľadoch za účtovný rok a neprejde do závierky.",
@@ -58,7 +58,7 @@ public static partial class ControlChecks
             // means a failed posting. One-sided bookkeeping posts only on "Účtuj" by design.
             if (x.Status == DocumentStatus.Issued && age > 30 && !singleEntry)
                 yield return F(
-                    "DOC_UNPOSTED", ControlSeverity.Warning, "EUD", "Document", x.Id,
+                    "DOC_UNPOSTED", ControlSeverity.Warning, ControlAreas.Eud, "Document", x.Id,
                     x.Number, "Nezaúčtovaný doklad",
                     $"{TypeName(x.Type)} {x.Number} z {D(x.IssueDate)} je {age} dní vystavená, ale nie je zaúčtovaná.",
                     "Doklad chýba v účtovnom denníku, v saldokonte a v priznaní DPH.",
@@ -66,7 +66,7 @@ public static partial class ControlChecks
                     DocRoute(x));
             else if (x.Status == DocumentStatus.Draft && age > 60)
                 yield return F(
-                    "DOC_DRAFT_OLD", ControlSeverity.Info, "EUD", "Document", x.Id,
+                    "DOC_DRAFT_OLD", ControlSeverity.Info, ControlAreas.Eud, "Document", x.Id,
                     x.Number, "Starý rozpracovaný doklad",
                     $"{TypeName(x.Type)} {x.Number} z {D(x.IssueDate)} je {age} dní rozpracovaná.",
                     "Rozpracovaný doklad nie je v účtovníctve, ale blokuje číslo v číselnom rade.",
@@ -90,7 +90,7 @@ public static partial class ControlChecks
                 continue;
             decimal actual = e.Lines.Sum(l => l.Debit - l.Credit);
             yield return F(
-                "DOC_ENTRY_TOTAL_MISMATCH", ControlSeverity.Warning, "EUD", "Document", x.Id,
+                "DOC_ENTRY_TOTAL_MISMATCH", ControlSeverity.Warning, ControlAreas.Eud, "Document", x.Id,
                 x.Number, "Zaúčtovaná suma nesúhlasí s dokladom",
                 $"Doklad {x.Number} má celkom {M(expected)}, účtovný zápis {EntryLabel(e)} je na {M(actual)} a sumu dokladu nemá na pohľadávke, záväzku ani v pokladnici.",
                 "Saldokonto partnera a obraty účtov nesúhlasia s knihou faktúr.",
@@ -107,7 +107,7 @@ public static partial class ControlChecks
             if (!entries.TryGetValue(x.JournalEntryId!.Value, out JournalEntry? e)) continue;
             if (e.Lines.Any(l => Accounts.Synthetic(l.AccountNumber) == Accounts.VatPayable)) continue;
             yield return F(
-                "DOC_VAT_LINE_MISSING", ControlSeverity.Warning, "EUD", "Document", x.Id,
+                "DOC_VAT_LINE_MISSING", ControlSeverity.Warning, ControlAreas.Eud, "Document", x.Id,
                 x.Number, "Chýba zaúčtovanie DPH",
                 $"Doklad {x.Number} má DPH {M(x.TotalVat)}, ale účtovný zápis {EntryLabel(e)} nemá riadok na účte 343.",
                 "DPH chýba v obratoch účtu 343 a priznanie DPH nesúhlasí s hlavnou knihou.",
@@ -152,8 +152,8 @@ public static partial class ControlChecks
                 long count = n - gapStart.Value;
                 string range = count == 1 ? from : $"{from} – {to}";
                 yield return F(
-                    "DOC_NUMBER_GAP", ControlSeverity.Info, "Fakturácia", "NumberSeries",
-                    StableId("DOC_NUMBER_GAP", group.Key.Item1.ToString(), from),
+                    "DOC_NUMBER_GAP", ControlSeverity.Info, ControlAreas.Invoicing, "NumberSeries",
+                    StableId("DOC_NUMBER_GAP", group.Key.Type.ToString(), from),
                     range, "Chybné číslo dokladu",
                     count == 1
                         ? $"V číselnom rade {TypeName(group.Key.Type).ToLowerInvariant()} ({group.Key.Year}) chýba doklad číslo {from}."
@@ -207,7 +207,7 @@ public static partial class ControlChecks
         foreach (Document x in d.Documents.Where(x => x.Type == DocumentType.ReceivedInvoice && x.Status != DocumentStatus.Cancelled
             && string.IsNullOrWhiteSpace(x.ExternalNumber)))
             yield return F(
-                "DOC_NO_EXTERNAL_NUMBER", ControlSeverity.Info, "Fakturácia", "Document", x.Id,
+                "DOC_NO_EXTERNAL_NUMBER", ControlSeverity.Info, ControlAreas.Invoicing, "Document", x.Id,
                 x.Number, "Došlá faktúra bez externého čísla",
                 $"Došlá faktúra {x.Number} nemá vyplnené číslo faktúry dodávateľa.",
                 "V kontrolnom výkaze DPH chýba pôvodné číslo faktúry; príkaz na úhradu nemá správny variabilný symbol.",
@@ -226,7 +226,7 @@ public static partial class ControlChecks
             {
                 string others = string.Join(", ", g.Where(o => o.Id != x.Id).Select(o => o.Number));
                 yield return F(
-                    "DOC_DUPLICATE_VS", ControlSeverity.Info, "Fakturácia", "Document", x.Id,
+                    "DOC_DUPLICATE_VS", ControlSeverity.Info, ControlAreas.Invoicing, "Document", x.Id,
                     x.Number, "Duplicitný variabilný symbol",
                     $"Faktúra {x.Number} má variabilný symbol {g.Key} rovnaký ako {others}.",
                     "Úhrada z bankového výpisu sa spáruje s nesprávnou faktúrou.",
@@ -247,7 +247,7 @@ public static partial class ControlChecks
                     string.IsNullOrWhiteSpace(x.PartnerIcDph) ? p.IcDph : x.PartnerIcDph)
                 != PartnerArea.Domestic) continue;
             yield return F(
-                "DOC_PARTNER_NO_ICO", ControlSeverity.Info, "Fakturácia", "Document", x.Id,
+                "DOC_PARTNER_NO_ICO", ControlSeverity.Info, ControlAreas.Invoicing, "Document", x.Id,
                 x.Number, "Partner bez IČO",
                 $"{TypeName(x.Type)} {x.Number}: partner {p.Name} nemá vyplnené IČO.",
                 "Doklad bez IČO odberateľa/dodávateľa sa v kontrolnom výkaze DPH vykáže neúplne.",
@@ -262,7 +262,7 @@ public static partial class ControlChecks
         foreach (Document x in d.Documents.Where(x => x.Status != DocumentStatus.Cancelled
             && x.DueDate is not null && x.DueDate < x.IssueDate))
             yield return F(
-                "DOC_DUE_BEFORE_ISSUE", ControlSeverity.Warning, "Fakturácia", "Document", x.Id,
+                "DOC_DUE_BEFORE_ISSUE", ControlSeverity.Warning, ControlAreas.Invoicing, "Document", x.Id,
                 x.Number, "Splatnosť pred dátumom vystavenia",
                 $"{TypeName(x.Type)} {x.Number}: splatnosť {D(x.DueDate!.Value)} je pred vystavením {D(x.IssueDate)}.",
                 "Doklad je po splatnosti už v deň vystavenia; upomienky a penále sa počítajú nesprávne.",

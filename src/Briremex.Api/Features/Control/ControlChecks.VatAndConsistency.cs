@@ -40,7 +40,7 @@ public static partial class ControlChecks
             var previous = byYear.TryGetValue(year - 1, out var p) ? p.Sum(s => s.Net) : 0m;
             var current = docs.Sum(s => s.Net);
             Document? crossing = null;
-            if (previous > 10000m)
+            if (previous > OssLimit)
             {
                 crossing = docs[0].Doc; // limit already exceeded in the previous year
             }
@@ -50,7 +50,7 @@ public static partial class ControlChecks
                 foreach (var s in docs)
                 {
                     sum += s.Net;
-                    if (sum > 10000m) { crossing = s.Doc; break; }
+                    if (sum > OssLimit) { crossing = s.Doc; break; }
                 }
             }
             if (crossing is null)
@@ -58,9 +58,9 @@ public static partial class ControlChecks
                 continue;
             }
             var countries = string.Join(", ", docs.Select(s => s.Doc.PartnerCountry.Trim().ToUpperInvariant()).Where(c => c.Length > 0).Distinct().OrderBy(c => c, StringComparer.Ordinal));
-            yield return F("VAT_OSS_THRESHOLD", ControlSeverity.Warning, "DPH", "Company", StableId("VAT_OSS_THRESHOLD", year.ToString(CultureInfo.InvariantCulture)), year.ToString(CultureInfo.InvariantCulture),
+            yield return F("VAT_OSS_THRESHOLD", ControlSeverity.Warning, ControlAreas.Vat, "Company", StableId("VAT_OSS_THRESHOLD", year.ToString(CultureInfo.InvariantCulture)), year.ToString(CultureInfo.InvariantCulture),
                 $"Predaj zákazníkom bez IČ DPH v iných štátoch EÚ nad 10 000 € ({year})",
-                previous > 10000m
+                previous > OssLimit
                     ? $"Predaj so slovenskou DPH zákazníkom bez IČ DPH v iných štátoch EÚ ({countries}) bol v roku {year - 1} {M(previous)} a v roku {year} je {M(current)} – limit 10 000 € bol prekročený už v predchádzajúcom roku."
                     : $"Predaj so slovenskou DPH zákazníkom bez IČ DPH v iných štátoch EÚ ({countries}) je v roku {year} {M(current)}; limit 10 000 € prekročil doklad {crossing.Number} ({D(crossing.TaxDate)}).",
                 "Pri elektronických, telekomunikačných a vysielacích službách a pri predaji tovaru na diaľku zákazníkom v EÚ sa nad limitom uplatňuje DPH štátu zákazníka (osobitná úprava OSS, § 68a – 68c ZDPH) – slovenská DPH je potom nesprávna.",
@@ -82,7 +82,7 @@ public static partial class ControlChecks
                 continue;
             }
             var sample = string.Join("; ", off.Take(3).Select(i => $"r. {i.LineNo} {i.Description}: základ {M(i.Net)}, sadzba {i.VatRate.ToString("0.##", Sk)} %, DPH {M(i.Vat)} (správne {M(Money.R2(i.Net * i.VatRate / 100m))})"));
-            yield return F("DOC_ITEM_VAT_MISMATCH", ControlSeverity.Error, "Fakturácia", "Document", doc.Id, doc.Number,
+            yield return F("DOC_ITEM_VAT_MISMATCH", ControlSeverity.Error, ControlAreas.Invoicing, "Document", doc.Id, doc.Number,
                 "DPH položky nesedí so základom a sadzbou",
                 $"{TypeName(doc.Type)} {doc.Number}: {off.Count} položiek – {sample}{(off.Count > 3 ? " …" : "")}.",
                 "Súčet dokladu, priznanie DPH a kontrolný výkaz nesúhlasia s tým, čo je na položkách.",
@@ -121,7 +121,7 @@ public static partial class ControlChecks
             }
             var names = d.StockItems.ToDictionary(s => s.Id, s => s.Name);
             var sample = string.Join("; ", keys.Take(3).Select(k => $"{(names.TryGetValue(k, out var n) ? n : "–")} (podklad {Q(have.GetValueOrDefault(k))}, doklad {Q(want.GetValueOrDefault(k))})"));
-            yield return F("DOC_LINKED_QTY_MISMATCH", ControlSeverity.Warning, "Fakturácia", "Document", target.Id, target.Number,
+            yield return F("DOC_LINKED_QTY_MISMATCH", ControlSeverity.Warning, ControlAreas.Invoicing, "Document", target.Id, target.Number,
                 "Množstvá prepojených dokladov nesúhlasia",
                 $"{TypeName(target.Type)} {target.Number} vznikla z dokladu {TypeName(source.Type)} {source.Number}, no množstvá kariet sa líšia: {sample}{(keys.Count > 3 ? " …" : "")}.",
                 "Fakturuje sa iné množstvo, než bolo dodané alebo objednané.",
@@ -149,7 +149,7 @@ public static partial class ControlChecks
             }
             var names = d.StockItems.ToDictionary(s => s.Id, s => s.Name);
             var sample = string.Join("; ", keys.Take(3).Select(k => $"{(names.TryGetValue(k, out var n) ? n : "–")} (faktúra {Q(soldQty.GetValueOrDefault(k))}, výdajky {Q(moved.GetValueOrDefault(k))})"));
-            yield return F("STOCK_ISSUE_QTY_MISMATCH", ControlSeverity.Warning, "Sklad", "Document", sold.Id, sold.Number,
+            yield return F("STOCK_ISSUE_QTY_MISMATCH", ControlSeverity.Warning, ControlAreas.Stock, "Document", sold.Id, sold.Number,
                 "Výdajka nesúhlasí s faktúrou",
                 $"{TypeName(sold.Type)} {sold.Number} má výdajky ({string.Join(", ", group.Select(m => m.Number))}) s inými množstvami: {sample}{(keys.Count > 3 ? " …" : "")}.",
                 "Stav skladu a náklad na predaný tovar nesúhlasia s fakturáciou.",
@@ -177,7 +177,7 @@ public static partial class ControlChecks
             {
                 continue;
             }
-            yield return F("FX_DIFF_ACCOUNT_TAX_FLAG", ControlSeverity.Warning, "EUD", "JournalEntry", entry.Id, entry.DocumentNumber,
+            yield return F("FX_DIFF_ACCOUNT_TAX_FLAG", ControlSeverity.Warning, ControlAreas.Eud, "JournalEntry", entry.Id, entry.DocumentNumber,
                 "Kurzový rozdiel na účte s nesprávnym daňovým príznakom",
                 d.FxDiffInTaxBase
                     ? $"Zápis {EntryLabel(entry)} účtuje kurzový rozdiel na nedaňový účet {string.Join(", ", wrong)}, firma má kurzové rozdiely v základe dane."
@@ -201,7 +201,7 @@ public static partial class ControlChecks
             {
                 continue;
             }
-            yield return F("JE_UNBALANCED", ControlSeverity.Error, "EUD", "JournalEntry", entry.Id, EntryLabel(entry),
+            yield return F("JE_UNBALANCED", ControlSeverity.Error, ControlAreas.Eud, "JournalEntry", entry.Id, EntryLabel(entry),
                 "Nevyrovnaný účtovný zápis",
                 $"Strana MD {M(debit)} sa nerovná strane D {M(credit)} (rozdiel {M(debit - credit)}).",
                 "Obratová predvaha a hlavná kniha nesedia, súvaha nemá vyrovnané aktíva a pasíva.",

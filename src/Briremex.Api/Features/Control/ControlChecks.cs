@@ -138,13 +138,13 @@ public static partial class ControlChecks
                 .Select(i => (Item: i, Type: VatSumTypes.EffectiveOf(x, i,
                     i.StockItemId is { } sid && stock.TryGetValue(sid, out var s) ? s : null, d.Vat)))
                 .ToList();
-            var plenie = pairs.Where(p => p.Type?.Regime is SumTypeRegime.IntraCommunitySupply
+            var euSupplyItems = pairs.Where(p => p.Type?.Regime is SumTypeRegime.IntraCommunitySupply
                 or SumTypeRegime.EuService).ToList();
-            if (plenie.Count > 0 && (noId || area != PartnerArea.Eu))
+            if (euSupplyItems.Count > 0 && (noId || area != PartnerArea.Eu))
             {
-                var druhy = string.Join(", ", plenie.Select(p => p.Type!.Code).Distinct().OrderBy(c => c, StringComparer.Ordinal));
+                var druhy = string.Join(", ", euSupplyItems.Select(p => p.Type!.Code).Distinct().OrderBy(c => c, StringComparer.Ordinal));
                 yield return noId
-                    ? F("VAT_EU_NO_VATID", ControlSeverity.Error, "DPH", "Document", x.Id, x.Number,
+                    ? F("VAT_EU_NO_VATID", ControlSeverity.Error, ControlAreas.Vat, "Document", x.Id, x.Number,
                         "Plnenie do EÚ bez IČ DPH odberateľa",
                         $"{TypeName(x.Type)} {x.Number}: položky s typom sumy {druhy} (dodanie tovaru do EÚ § 43 / " +
                         $"služba s prenesením daňovej povinnosti § 15 ods. 1 ZDPH), odberateľ {x.PartnerName} však na doklade nemá IČ DPH.",
@@ -152,7 +152,7 @@ public static partial class ControlChecks
                         "ani prenesenie daňovej povinnosti nie je preukázané.",
                         "Doplňte IČ DPH odberateľa (partner aj doklad, overte ho vo VIES); ak odberateľ nie je platiteľom DPH " +
                         "v inom štáte EÚ, vystavte doklad so slovenskou DPH.", DocRoute(x))
-                    : F("VAT_EU_CODE_NOT_EU", ControlSeverity.Error, "DPH", "Document", x.Id, x.Number,
+                    : F("VAT_EU_CODE_NOT_EU", ControlSeverity.Error, ControlAreas.Vat, "Document", x.Id, x.Number,
                         "Typ sumy pre EÚ pri odberateľovi mimo EÚ",
                         $"{TypeName(x.Type)} {x.Number}: položky s typom sumy {druhy} patria odberateľovi s IČ DPH iného členského " +
                         $"štátu, {x.PartnerName} má IČ DPH {x.PartnerIcDph} ({AreaLabel(area)}).",
@@ -170,7 +170,7 @@ public static partial class ControlChecks
                 {
                     var natural = partners.TryGetValue(x.PartnerId ?? Guid.Empty, out var partner) && partner.IsNaturalPerson;
                     var netVat = Money.R2(Money.ToEur(zlehka.Sum(q => q.Item.Net), x.Currency, x.ExchangeRate));
-                    yield return F("VAT_EU_NO_VATID", natural ? ControlSeverity.Warning : ControlSeverity.Error, "DPH", "Document", x.Id, x.Number,
+                    yield return F("VAT_EU_NO_VATID", natural ? ControlSeverity.Warning : ControlSeverity.Error, ControlAreas.Vat, "Document", x.Id, x.Number,
                         "0 % DPH pre odberateľa z EÚ bez IČ DPH",
                         $"{TypeName(x.Type)} {x.Number}: základ {M(netVat)} bez DPH pre {x.PartnerName} ({x.PartnerCountry}) bez IČ DPH " +
                         "– priznanie ho vykáže ako oslobodené plnenie (r. 13).",
@@ -206,7 +206,7 @@ public static partial class ControlChecks
                 !VatSumTypes.IsGoods(i.StockItemId is { } sid && stock.TryGetValue(sid, out var s) ? s : null)).ToList();
             if (svc.Count == 0) continue;
             var vat = Money.R2(Money.ToEur(svc.Sum(i => i.Vat), x.Currency, x.ExchangeRate));
-            yield return F("VAT_THIRD_SERVICE_SK_VAT", ControlSeverity.Warning, "DPH", "Document", x.Id, x.Number,
+            yield return F("VAT_THIRD_SERVICE_SK_VAT", ControlSeverity.Warning, ControlAreas.Vat, "Document", x.Id, x.Number,
                 "Služba firme z tretieho štátu so slovenskou DPH",
                 $"{TypeName(x.Type)} {x.Number}: {x.PartnerName} ({x.PartnerCountry}) – na službách je " +
                 $"slovenská DPH {M(vat)}.",

@@ -47,10 +47,10 @@ public sealed class ControlData
             ? allDocs.Where(d => (!from.HasValue || d.IssueDate >= from)
                 && (!to.HasValue || d.IssueDate <= to)).ToList()
             : allDocs);
-        var docs = await db.JournalEntries.AsNoTracking()
+        var entries = await db.JournalEntries.AsNoTracking()
             .Include(e => e.Lines).ToListAsync();
         bool inPeriod(DateOnly d) => (!from.HasValue || d >= from) && (!to.HasValue || d <= to);
-        data.Entries = docs.Where(e => !periodic || inPeriod(e.Date)).ToList();
+        data.Entries = entries.Where(e => !periodic || inPeriod(e.Date)).ToList();
         data.Accounts = await db.Accounts.AsNoTracking().ToListAsync();
         data.Partners = await db.Partners.AsNoTracking().ToListAsync();
         data.StockItems = await db.StockItems.AsNoTracking().ToListAsync();

@@ -86,7 +86,7 @@ public static class DemoAccountsSeeder
     private static async Task<IAsyncDisposable?> HoldAsync(IServiceScopeFactory scopes, ILogger log,
         CancellationToken ct)
     {
-        var hold = await InstanceLock.TryAcquireAsync(scopes, 1, ct);
+        var hold = await InstanceLock.TryAcquireAsync(scopes, InstanceLock.DemoAccounts, ct);
         if (hold != null) return hold;
 
         Status.Skipped();
@@ -186,11 +186,11 @@ public static class DemoAccountsSeeder
 
     private static (AppDbContext Db, DemoRealisticSeeder Seeder) Open(IServiceScope scope)
     {
-        var scope2 = new DemoCompanyScope();
+        var companyScope = new DemoCompanyScope();
         var db = new AppDbContext(
             scope.ServiceProvider.GetRequiredService<Microsoft.EntityFrameworkCore.DbContextOptions<AppDbContext>>(),
-            scope2, null, null);
-        var seeder = new DemoRealisticSeeder(db, new Briremex.Api.Features.Documents.DocumentService(db, scope2), scope2);
+            companyScope, null, null);
+        var seeder = new DemoRealisticSeeder(db, new Briremex.Api.Features.Documents.DocumentService(db, companyScope), companyScope);
         return (db, seeder);
     }
 

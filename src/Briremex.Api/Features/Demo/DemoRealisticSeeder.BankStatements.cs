@@ -24,30 +24,30 @@ public sealed partial class DemoRealisticSeeder
             if (m == Months && statementEnd.Day < 3 && monthLines.Count == 0)
                 return;
 
-            foreach (var def in profile.BankIncomes)
+            foreach (var income in profile.BankIncomes)
             {
-                for (var i = 0; i < def.PerMonth; i++)
+                for (var i = 0; i < income.PerMonth; i++)
                 {
-                    if (def.Text.Contains("{Q}") && m % 3 != 1)
+                    if (income.Text.Contains("{Q}") && m % 3 != 1)
                         continue;
-                    if (def.Text.Contains("2 %") && m != 7)
+                    if (income.Text.Contains("2 %") && m != 7)
                         continue;
-                    if (!Chance(def.Chance))
+                    if (!Chance(income.Chance))
                         continue;
                     var date = Day(m, 1, 31);
                     if (date is null)
                         continue;
                     monthLines.Add(new PendingLine(
                         date.Value,
-                        Amount(def.Min, def.Max, 5m),
-                        def.Text.Contains("Dar")
+                        Amount(income.Min, income.Max, 5m),
+                        income.Text.Contains("Dar")
                             ? Pick(DonorNames)
-                            : def.Text.Contains("2 %") ? "Finančné riaditeľstvo SR"
+                            : income.Text.Contains("2 %") ? "Finančné riaditeľstvo SR"
                                 : "Mesto " + this.def.City,
                         null,
                         null,
-                        Text(def.Text, m),
-                        doubleEntry ? def.Account : null,
+                        Text(income.Text, m),
+                        doubleEntry ? income.Account : null,
                         null));
                 }
             }

@@ -70,7 +70,7 @@ public sealed partial class DemoRealisticSeeder
 
         private async Task CashAsync(int m)
         {
-            var weight = 1;
+            var rate = 1;
             var count = rnd.Next(profile.CashSalesPerMonth.Item1, profile.CashSalesPerMonth.Item2 + 1);
             var days = new SortedSet<int>();
             while (days.Count < count) days.Add(rnd.Next(1, 29));               // náhodné, navzájom rôzne dni predaja
@@ -83,7 +83,7 @@ public sealed partial class DemoRealisticSeeder
                     null, null, null, VatSumType: s.Account == "648.000" ? "V" : null)).ToList();
                 if (profile.CashSales.Count > 1 && Chance(0.3)) items.RemoveAt(items.Count - 1);   // mix sortimentu (niektorý deň posledná položka chýba)
                 var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashReceipt, null, null, date, null, date,
-                    date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash, items,
+                    date, "EUR", rate, null, null, null, null, null, null, null, PaymentMethod.Cash, items,
                     null, null, null, false, null, null, null, null, null, false, false, null, null, profile.EkasaCashSales));
                 if (doubleEntry) await documents.PostAsync(doc, false); else await documents.IssueAsync(doc);
                 cash += doc.TotalGross;
@@ -93,11 +93,11 @@ public sealed partial class DemoRealisticSeeder
         /// <summary>Pokladničný výdavok dodávateľovi. Pri nedostatku hotovosti v pokladni sa preskakuje.</summary>
         private async Task CashExpenseAsync(DateOnly date, Partner supplier, string text, decimal amount, string vat, string account)
         {
-            var weight = 1;
+            var rate = 1;
             var gross = Money.R2(amount * (1 + VatPercent(vat) / 100m));
             if (cash - gross < 30) return;
             var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, supplier.Id, date, null, date,
-                date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash,
+                date, "EUR", rate, null, null, null, null, null, null, null, PaymentMethod.Cash,
                 [new DocumentItemDto(null, 1, text, 1, "ks", amount, vat, 0, account, null, null, null)]));
             try
             {
@@ -118,14 +118,14 @@ public sealed partial class DemoRealisticSeeder
         /// pri poklese zostatku – inak hrozí schodok a žiadne pokladničné výdavky.</summary>
         private async Task CashOpeningAsync(int m)
         {
-            var weight = 1;
+            var rate = 1;
             var amount = m == 1 ? profile.OpeningCash
                 : cash < 150 ? Math.Max(profile.OpeningCash, 300m) : 0m;
             if (amount <= 0m) return;
             var date = D(m, m == 1 ? 2 : rnd.Next(1, 5));
             if (date > today) return;
             var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashReceipt, null, null, date, null, date,
-                date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash,
+                date, "EUR", rate, null, null, null, null, null, null, null, PaymentMethod.Cash,
                 [new DocumentItemDto(null, 1, "Dotácia pokladnice z bankového účtu", 1, "ks", amount, "0", 0, "261.000", null, null, null, VatSumType: "V")]));
             if (doubleEntry) await documents.PostAsync(doc, false); else await documents.IssueAsync(doc);
             cash += amount;
@@ -135,7 +135,7 @@ public sealed partial class DemoRealisticSeeder
         /// <summary>Odvod prebytočnej hotovosti na bankový účet výpisom z banky.</summary>
         private async Task CashDepositAsync(int m)
         {
-            var weight = 1;
+            var rate = 1;
             if (cash <= profile.CashDepositAbove) return;
             var date = MonthEnd(m);
             if (date > today) date = today;
@@ -143,7 +143,7 @@ public sealed partial class DemoRealisticSeeder
             var amount = Money.R2(Math.Floor((cash - profile.CashDepositAbove / 2) / 10) * 10);
             if (amount < 100) return;
             var doc = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, null, date, null, date,
-                date, "EUR", weight, null, null, null, null, null, null, null, PaymentMethod.Cash,
+                date, "EUR", rate, null, null, null, null, null, null, null, PaymentMethod.Cash,
                 [new DocumentItemDto(null, 1, "Odvod hotovosti na bankový účet", 1, "ks", amount, "0", 0, "261.000", null, null, null, VatSumType: "V")]));
             try
             {
@@ -158,7 +158,7 @@ public sealed partial class DemoRealisticSeeder
         /// <summary>Dobropis na časť dodávky z nedávnej tuzemskej faktúry (reklamácia / vrátený tovar).</summary>
         private async Task CreditNoteAsync(int m)
         {
-            var weight = 1;
+            var rate = 1;
             var date = Day(m, 2, 20);
             if (date is null) return;
             var candidates = await db.Documents.Include(d => d.Items)
@@ -171,7 +171,7 @@ public sealed partial class DemoRealisticSeeder
             var item = inv.Items.OrderBy(i => i.LineNo).First();
             var qty = Math.Max(1m, Math.Floor(item.Quantity * 0.25m));
             var cn = await documents.CreateAsync(new DocumentInput(DocumentType.CreditNote, null, inv.PartnerId,
-                date.Value, date.Value.AddDays(14), date.Value, date.Value, "EUR", weight, null, "0308", null, null,
+                date.Value, date.Value.AddDays(14), date.Value, date.Value, "EUR", rate, null, "0308", null, null,
                 $"Dobropis k faktúre č. {inv.Number} – reklamácia / vrátené množstvo.", null, null, PaymentMethod.Transfer,
                 [new DocumentItemDto(null, 1, $"{item.Description} – dobropis", qty, item.Unit, item.UnitPrice, item.VatRateCode, 0, item.AccountNumber, null, null, null)]));
             cn.CreditedDocumentId = inv.Id; cn.CreditedDocumentNumber = inv.Number;

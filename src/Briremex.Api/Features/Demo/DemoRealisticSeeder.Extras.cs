@@ -64,8 +64,8 @@ public sealed partial class DemoRealisticSeeder
                 foreach (var grp in groups.Take(doubleEntry ? 3 : 2))
                 {
                     var first = grp.First();
-                    var closed = grp.Where(d => d.DueDate is { } due && today.DayNumber - due.DayNumber > 45).ToList();
-                    var level = closed.Count > 0 ? 2 : 1;
+                    var longOverdue = grp.Where(d => d.DueDate is { } due && today.DayNumber - due.DayNumber > 45).ToList();
+                    var level = longOverdue.Count > 0 ? 2 : 1;
                     var reminder = new Reminder
                     {
                         CompanyId = def.Id, PartnerId = first.PartnerId!.Value,

@@ -18,14 +18,14 @@ public sealed partial class DemoRealisticSeeder
     {
         private async Task ProformaAsync(int m)
         {
-            int ms = 1;
+            int rate = 1;
             var date = Day(m, 1, 8); if (date is null) return;
             int cIdx = profile.Customers.FindIndex(c => c.Country == "SK" && c.Pay != DemoPayStyle.Cash); if (cIdx < 0) cIdx = 0;
             // Prvá BEZ skladovej separácie (≥300 €), aby nevznikol skladový prevod.
             var r = profile.Revenues.First(x => x.Stock is null);
             decimal bigAmount = Amount(Math.Max(300, r.PriceMin*r.QtyMin), Math.Max(800, r.PriceMax*Math.Min(r.QtyMax,10)), 10);
             var pf = await documents.CreateAsync(new DocumentInput(DocumentType.IssuedProforma, null, customers[cIdx].Id, date.Value, date.Value.AddDays(10),
-                date.Value, date.Value, "EUR", ms, null, "0308", null, null, $"Záloha 50 % podľa objednávky.", null,
+                date.Value, date.Value, "EUR", rate, null, "0308", null, null, $"Záloha 50 % podľa objednávky.", null,
                 "Preddavková faktúra nie je daňovým dokladom.", PaymentMethod.Transfer,
                 [new(null, 1, $"Záloha – {Text(r.Text, m)}", 1, "ks", bigAmount, Vat(r.Vat, vatPayer), 0, "324.000", null, null, null, null, null)]));
             await documents.IssueAsync(pf);
@@ -37,7 +37,7 @@ public sealed partial class DemoRealisticSeeder
 
         private async Task FinalInvoiceAsync(int m)
         {
-            int o = 1;
+            int rate = 1;
             if (proformaId is not { } pid) return;
             var pd = await db.Documents.Include(d => d.Items).Include(d => d.Payments).FirstOrDefaultAsync(d => d.Id == pid); if (pd is null || pd.PaidAmount <= 0) return;
             var date = Day(m, 5, 20); if (date is null) return;
@@ -46,7 +46,7 @@ public sealed partial class DemoRealisticSeeder
             items.AddRange(DocumentService.AdvanceDeductionLines(pd, pd.PaidAmount, 2));
             var cdef = profile.Customers[customers.FindIndex(c => c.Id == pd.PartnerId)];
             Document fin;
-            try { fin = await documents.CreateAsync(new DocumentInput(DocumentType.IssuedInvoice, null, pd.PartnerId, date.Value, date.Value.AddDays(cdef.DueDays), date.Value, date.Value, "EUR", o, null, "0308", null, null, null,
+            try { fin = await documents.CreateAsync(new DocumentInput(DocumentType.IssuedInvoice, null, pd.PartnerId, date.Value, date.Value.AddDays(cdef.DueDays), date.Value, date.Value, "EUR", rate, null, "0308", null, null, null,
                 $"Vyúčtovanie preddavkovej faktúry č. {pd.Number}", profile.TextBelow, PaymentMethod.Transfer, items)); }
             catch (ApiException ex) { logger?.LogWarning("Demo {Key}: konečná faktúra – {Error}", def.Key, ex.Message); return; }
             await documents.IssueAsync(fin);
@@ -57,42 +57,42 @@ public sealed partial class DemoRealisticSeeder
 
         private async Task PayrollAsync(int m)
         {
-            const int o = 1;
-            DateOnly me = MonthEnd(m); if (me > today) me = today;
+            const int rate = 1;
+            DateOnly monthEnd = MonthEnd(m); if (monthEnd > today) monthEnd = today;
             DateOnly payDay = m == 12 ? today : D(m + 1, 10);
-            var dc = new List<JournalLine>();
+            var lines = new List<JournalLine>();
             decimal gross=0, employer=0, employee=0, tax=0, net=0; var netLines = new List<(string Name,decimal Net)>();
             foreach (var e in profile.Employees)
             {
                 decimal g = e.Gross;
-                decimal se = Money.R2(g*0.134m), az = Money.R2(g*0.362m);
-                decimal za = Money.R2(Math.Max(0, g - se - 497.23m)*0.19m); // hrubé mzdy nezdaniteľné časti vo forme hrubej mzdy; zjednodušenie
-                decimal nx = Money.R2(g - se - za);
-                gross+=g; employer+=az; employee+=se; tax+=za; net+=nx; netLines.Add((e.Name, nx));
+                decimal employeeInsurance = Money.R2(g*0.134m), employerInsurance = Money.R2(g*0.362m);
+                decimal incomeTaxAdvance = Money.R2(Math.Max(0, g - employeeInsurance - 497.23m)*0.19m); // hrubé mzdy nezdaniteľné časti vo forme hrubej mzdy; zjednodušenie
+                decimal netWage = Money.R2(g - employeeInsurance - incomeTaxAdvance);
+                gross+=g; employer+=employerInsurance; employee+=employeeInsurance; tax+=incomeTaxAdvance; net+=netWage; netLines.Add((e.Name, netWage));
             }
             if (!doubleEntry)
             {
                 if (payDay > today) return;
-                foreach (var (nm, nx) in netLines)
+                foreach (var (nm, netWage) in netLines)
                 {
-                    if (cash - nx < 30) break;
-                    var r = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, null, payDay, null, payDay, payDay, "EUR", o, null, null, null, null, null, null, null, PaymentMethod.Cash,
-                        [new(null, 1, $"Výplata mzdy {m:00}/{year} – {nm}", 1, "ks", nx, "0", 0, "521.000", null, null, null, null, null, "V")]));
+                    if (cash - netWage < 30) break;
+                    var r = await documents.CreateAsync(new DocumentInput(DocumentType.CashExpense, null, null, payDay, null, payDay, payDay, "EUR", rate, null, null, null, null, null, null, null, PaymentMethod.Cash,
+                        [new(null, 1, $"Výplata mzdy {m:00}/{year} – {nm}", 1, "ks", netWage, "0", 0, "521.000", null, null, null, null, null, "V")]));
                     await documents.IssueAsync(r);
-                    cash -= nx;
+                    cash -= netWage;
                 }
                 pending.Add(new(payDay, -(employee+employer), "Sociálna a zdravotná poisťovňa", null, null, $"Odvody za {m:00}/{year}"));
                 pending.Add(new(payDay, -tax, "Daňový úrad", null, null, $"Preddavok na daň zo závislej činnosti {m:00}/{year}"));
                 return;
             }
-            dc.Add(DocumentService.Line("521.000", gross, 0, null, $"Hrubé mzdy {m:00}/{year} – {profile.Employees.Count} zamestnancov"));
-            dc.Add(DocumentService.Line("524.000", employer, 0, null, $"Poistné zamestnávateľa {m:00}/{year}"));
-            foreach (var (nm, nx) in netLines) dc.Add(DocumentService.Line("331.000", 0, nx, null, $"Čistá mzda – {nm}"));
-            dc.Add(DocumentService.Line("336.000", 0, employee+employer, null, $"Sociálne a zdravotné poistenie {m:00}/{year}"));
-            dc.Add(DocumentService.Line("342.000", 0, tax, null, $"Preddavok na daň zo závislej činnosti {m:00}/{year}"));
-            await documents.CreateEntryAsync(me, $"Mzdy {m:00}/{year}", dc, null, "mzdy");
+            lines.Add(DocumentService.Line("521.000", gross, 0, null, $"Hrubé mzdy {m:00}/{year} – {profile.Employees.Count} zamestnancov"));
+            lines.Add(DocumentService.Line("524.000", employer, 0, null, $"Poistné zamestnávateľa {m:00}/{year}"));
+            foreach (var (nm, netWage) in netLines) lines.Add(DocumentService.Line("331.000", 0, netWage, null, $"Čistá mzda – {nm}"));
+            lines.Add(DocumentService.Line("336.000", 0, employee+employer, null, $"Sociálne a zdravotné poistenie {m:00}/{year}"));
+            lines.Add(DocumentService.Line("342.000", 0, tax, null, $"Preddavok na daň zo závislej činnosti {m:00}/{year}"));
+            await documents.CreateEntryAsync(monthEnd, $"Mzdy {m:00}/{year}", lines, null, "mzdy");
             if (payDay > today) return;
-            foreach (var (nm, nx) in netLines) pending.Add(new(payDay, -nx, nm, null, null, $"Mzda {m:00}/{year}", "331.000"));
+            foreach (var (nm, netWage) in netLines) pending.Add(new(payDay, -netWage, nm, null, null, $"Mzda {m:00}/{year}", "331.000"));
             pending.Add(new(payDay, -(Money.R2((employee+employer)*0.74m)), "Sociálna poisťovňa", "SK1181800000007000014580", null, $"Sociálne poistenie {m:00}/{year}", "336.000"));
             pending.Add(new(payDay, -(Money.R2(employee+employer - Money.R2((employee+employer)*0.74m))), "Zdravotná poisťovňa", "SK3781800000007000015231", null, $"Zdravotné poistenie {m:00}/{year}", "336.000"));
             pending.Add(new(payDay, -tax, "Daňový úrad", "SK4081800000007000014123", null, $"Daň zo závislej činnosti {m:00}/{year}", "342.000"));

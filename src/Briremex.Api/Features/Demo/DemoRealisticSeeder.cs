@@ -306,16 +306,16 @@ public sealed partial class DemoRealisticSeeder
             if (profile.CostCenters.Length == 0) return;
             try
             {
-                var groups = profile.CostCenters.Select(NewCostCenter).ToList();
+                var costCenters = profile.CostCenters.Select(NewCostCenter).ToList();
                 var projects = profile.Projects.Select((z, i) => NewProject(z, i)).ToList();
-                db.CostCenters.AddRange(groups);
+                db.CostCenters.AddRange(costCenters);
                 db.Projects.AddRange(projects);
                 var byPartner = projects.GroupBy(z => z.PartnerId!.Value).ToDictionary(g => g.Key, g => g.First().Id);
                 var partnerOfDoc = await db.Documents.Where(d => d.PartnerId != null)
                     .Select(d => new { d.Id, d.PartnerId }).ToDictionaryAsync(d => d.Id, d => d.PartnerId!.Value);
-                var first = groups[0].Id;
-                var last = groups[^1].Id;
-                var second = groups.Count > 1 ? groups[1].Id : first;
+                var first = costCenters[0].Id;
+                var last = costCenters[^1].Id;
+                var second = costCenters.Count > 1 ? costCenters[1].Id : first;
                 foreach (var e in await db.JournalEntries.Include(e => e.Lines).ToListAsync())
                 {
                     Guid? projectId = e.DocumentId is { } id && partnerOfDoc.TryGetValue(id, out var partner)

@@ -18,8 +18,8 @@ public class DemoResetService(IServiceProvider sp, IConfiguration cfg, ILogger<D
             try
             {
                 using var scope = sp.CreateScope();
-                var co = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-                var demo = await co.Companies.AnyAsync(c => c.IsDemo, ct);
+                var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+                var demo = await db.Companies.AnyAsync(c => c.IsDemo, ct);
                 if (demo) { await DemoEndpoints.RunSeeder(sp, true); log.LogInformation("Demo sandbox rebuilt"); }
             }
             catch (Exception ex) { log.LogError(ex, "Demo reset failed"); }

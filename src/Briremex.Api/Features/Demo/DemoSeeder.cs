@@ -74,7 +74,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             await db.SaveChangesAsync();
         }
 
-        (int partner, int month, int day, string title, decimal qty, decimal price, string rate, string acct)[] docsX =
+        (int partner, int month, int day, string title, decimal qty, decimal price, string rate, string acct)[] receivedInvoices =
         [
             (7, 1, 12, $"Telekomunikačné služby 01/{year}", 1, 48.90m, "23", "518.000"),
             (9, 1, 15, "Hosting a doména", 1, 29.00m, "23", "518.000"),
@@ -83,7 +83,7 @@ public partial class DemoSeeder(AppDbContext db, DemoCompanyScope scope, Documen
             (6, 3, 8, "Oprava brány skladu", 1, 380.00m, "23", "511.000"),
             (9, 4, 15, "Hosting a doména", 1, 29.00m, "23", "518.000")
         ];
-        foreach (var (partner, month, day, title, qty, price, rate, acct) in docsX)
+        foreach (var (partner, month, day, title, qty, price, rate, acct) in receivedInvoices)
         {
             var date = F(month, day);
             var received = await docs.CreateAsync(new DocumentInput(DocumentType.ReceivedInvoice, null,

@@ -35,16 +35,16 @@ public static class DocumentEndpoints
             if (DateOnly.TryParse((string?)req.Query["to"], out var dt)) toFilter = dt;
 
             var query = db.Documents.AsQueryable();
-            if (typeFilter is not null) query = query.Where(x => (int)x.Type == (int)typeFilter);
+            if (typeFilter is not null) query = query.Where(x => x.Type == typeFilter);
             if (statusFilter is not null)
             {
                 var statusTypeOk = Enum.TryParse<DocumentType>((string?)req.Query["type"], true, out var forStatus) && DocumentService.IsProforma(forStatus);
                 if (statusTypeOk && statusFilter is DocumentStatus.Paid)
-                    query = query.Where(x => (int)x.Status == (int)DocumentStatus.Issued && x.TotalGross > 0 && x.PaidAmount >= x.TotalGross);
+                    query = query.Where(x => x.Status == DocumentStatus.Issued && x.TotalGross > 0 && x.PaidAmount >= x.TotalGross);
                 // Vystavená nezaplatená = ešte sa nedá proformovať (uhradená už áno).
                 else if (statusTypeOk && statusFilter is DocumentStatus.Issued)
-                    query = query.Where(x => (int)x.Status == (int)DocumentStatus.Issued && !(x.TotalGross > 0 && x.PaidAmount >= x.TotalGross));
-                else query = query.Where(x => (int)x.Status == (int)statusFilter);
+                    query = query.Where(x => x.Status == DocumentStatus.Issued && !(x.TotalGross > 0 && x.PaidAmount >= x.TotalGross));
+                else query = query.Where(x => x.Status == statusFilter);
             }
             if (partnerFilter is not null) query = query.Where(x => x.PartnerId == partnerFilter);
             if (openingFilter is not null) query = query.Where(x => x.IsOpeningItem == openingFilter);
@@ -235,10 +235,10 @@ public static class DocumentEndpoints
                 && (x.Type is DocumentType.ReceivedInvoice or DocumentType.ReceivedDeliveryNote);
             return Results.Ok(new DocumentLinksDto(
                 convertedFrom is null ? null : Brief(convertedFrom),
-                (object?)convertedTo is null ? null : Brief(convertedTo),
-                (object?)credited is null ? null : Brief(credited),
+                convertedTo is null ? null : Brief(convertedTo),
+                credited is null ? null : Brief(credited),
                 creditNotes.Select(Brief).ToList(),
-                (object?)paysDoc is null ? null : Brief(paysDoc),
+                paysDoc is null ? null : Brief(paysDoc),
                 paidBy.Select(Brief).ToList(),
                 deductedAdvances.Select(Brief).ToList(),
                 deductedBy.Select(Brief).ToList(),

@@ -16,8 +16,8 @@ public static class DocumentFunctions
         if (DocumentService.IsProforma(d.Type))
         {
             var deducted = await DocumentService.DeductingDocumentsAsync(db, d.Id);
-            decimal? paid = Money.R2(deducted.Sum(x => x.Amount));
-            return DocumentMapping.ToDto(d, true, paid, null, deducted);
+            decimal? deductedAmount = Money.R2(deducted.Sum(x => x.Amount));
+            return DocumentMapping.ToDto(d, true, deductedAmount, null, deducted);
         }
         var deductions = d.Items.Any(i => i.AdvanceDocumentId != null) ? await DocumentService.DeductedAdvancesAsync(db, d) : null;
         return DocumentMapping.ToDto(d, deductedAdvances: deductions);
@@ -222,26 +222,26 @@ public static class DocumentFunctions
                                            && i.AdvanceDocumentId == null && i.Quantity != 0).OrderBy(i => i.LineNo).ToList();
             if (lines.Count == 0) { result.Skipped.Add(new BulkRowResult(d.Id, d.Number, "doklad nemá položky so skladovou kartou")); continue; }
 
-            var money = MoneyIn(d.Type);
+            var moneyIn = MoneyIn(d.Type);
             var m = new StockMovement
             {
-                CompanyId = companyId, Type = money ? StockMovementType.Issue : StockMovementType.Receipt,
+                CompanyId = companyId, Type = moneyIn ? StockMovementType.Issue : StockMovementType.Receipt,
                 WarehouseId = wh.Id, Date = d.DeliveryDate ?? d.IssueDate, PartnerId = d.PartnerId, PartnerName = d.PartnerName,
-                DocumentId = d.Id, DocumentNumber = d.Number, Note = money ? "Vyskladnenie k dokladu " + d.Number : "Príjem k dokladu " + d.Number,
-                InvoiceNumber = money ? null : (d.ExternalNumber ?? d.Number),
+                DocumentId = d.Id, DocumentNumber = d.Number, Note = moneyIn ? "Vyskladnenie k dokladu " + d.Number : "Príjem k dokladu " + d.Number,
+                InvoiceNumber = moneyIn ? null : (d.ExternalNumber ?? d.Number),
             };
             var lineNo = 0;
             foreach (var l in lines)
             {
                 var qty = Math.Abs(l.Quantity);
                 // výdaj a príjem k vystavenému dobropisu idú v priemernej skladovej cene, ostatný príjem v cene z dokladu prepočítanej do EUR.
-                var unit = money || d.Type == DocumentType.IssuedCreditNote ? cards[l.StockItemId!.Value].AvgPrice
+                var unit = moneyIn || d.Type == DocumentType.IssuedCreditNote ? cards[l.StockItemId!.Value].AvgPrice
                     : Math.Round(Money.ToEur(Math.Abs(l.Net), d.Currency, d.ExchangeRate) / qty, 4);
                 m.Lines.Add(new StockMovementLine { StockMovementId = m.Id, LineNo = ++lineNo, StockItemId = l.StockItemId!.Value, Quantity = qty, UnitPrice = unit });
             }
             try
             {
-                m.Number = await svc.NextNumberAsync(money ? DocumentType.StockIssue : DocumentType.StockReceipt, m.Date.Year);
+                m.Number = await svc.NextNumberAsync(moneyIn ? DocumentType.StockIssue : DocumentType.StockReceipt, m.Date.Year);
                 db.StockMovements.Add(m);
                 await StockEndpoints.PostMovement(m, db, svc);
                 await db.SaveChangesAsync();

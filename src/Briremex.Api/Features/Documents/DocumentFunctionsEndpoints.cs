@@ -12,10 +12,10 @@ public static class DocumentFunctionsEndpoints
 {
     public static void MapDocumentFunctions(this RouteGroupBuilder g)
     {
-        var g1 = g.MapGroup("/documents");
+        var group = g.MapGroup("/documents");
 
         // POST /api/documents/{id}/pay-by-cash
-        g1.MapPost("/{id:guid}/pay-by-cash", async (Guid id, PayByCashInput input, AppDbContext db, DocumentService svc) =>
+        group.MapPost("/{id:guid}/pay-by-cash", async (Guid id, PayByCashInput input, AppDbContext db, DocumentService svc) =>
         {
             var invoice = await DocumentFunctions.LoadAsync(db, id);
             var receipt = await DocumentFunctions.PayByCashAsync(db, svc, invoice, input);
@@ -27,7 +27,7 @@ public static class DocumentFunctionsEndpoints
         }).Produces<PayByCashResult>(201);
 
         // POST /api/documents/{id}/pay-by-bank-line
-        g1.MapPost("/{id:guid}/pay-by-bank-line", async (Guid id, PayByBankLineInput input, AppDbContext db, DocumentService svc, ICompanyContext cc) =>
+        group.MapPost("/{id:guid}/pay-by-bank-line", async (Guid id, PayByBankLineInput input, AppDbContext db, DocumentService svc, ICompanyContext cc) =>
         {
             var companyId = cc.RequireCompany();
             var invoice = await DocumentFunctions.LoadAsync(db, id);
@@ -42,21 +42,21 @@ public static class DocumentFunctionsEndpoints
         }).Produces<PayByBankLineResult>(201);
 
         // POST /api/documents/bulk-post
-        g1.MapPost("/bulk-post", async (BulkIdsInput input, AppDbContext db, DocumentService svc) =>
+        group.MapPost("/bulk-post", async (BulkIdsInput input, AppDbContext db, DocumentService svc) =>
         {
             var result = await DocumentFunctions.BulkPostAsync(db, svc, input.Ids);
             return Results.Ok(result);
         }).Produces<BulkPostResult>();
 
         // POST /api/documents/stock-movements
-        g1.MapPost("/stock-movements", async (BulkIdsInput input, AppDbContext db, DocumentService svc, ICompanyContext cc) =>
+        group.MapPost("/stock-movements", async (BulkIdsInput input, AppDbContext db, DocumentService svc, ICompanyContext cc) =>
         {
             var result = await DocumentFunctions.CreateStockMovementsAsync(db, svc, input.Ids, cc.RequireCompany());
             return Results.Ok(result);
         }).Produces<BulkStockMovementResult>();
 
         // POST /api/documents/copy-last
-        g1.MapPost("/copy-last", async (CopyLastInput input, AppDbContext db, DocumentService svc) =>
+        group.MapPost("/copy-last", async (CopyLastInput input, AppDbContext db, DocumentService svc) =>
         {
             var copy = await DocumentFunctions.CopyLastAsync(db, svc, input.Type, input.SeriesCode);
 
@@ -66,7 +66,7 @@ public static class DocumentFunctionsEndpoints
         }).Produces<DocumentDto>(201);
 
         // POST /api/documents/{id}/copy-for-partners
-        g1.MapPost("/{id:guid}/copy-for-partners", async (Guid id, CopyForPartnersInput input, AppDbContext db, DocumentService svc) =>
+        group.MapPost("/{id:guid}/copy-for-partners", async (Guid id, CopyForPartnersInput input, AppDbContext db, DocumentService svc) =>
         {
             var source = await DocumentFunctions.LoadAsync(db, id);
             var result = await DocumentFunctions.CopyForPartnersAsync(db, svc, source, input);
@@ -74,7 +74,7 @@ public static class DocumentFunctionsEndpoints
         }).Produces<CopyForPartnersResult>();
 
         // DELETE /api/documents/{id}/payments/{paymentId}
-        g1.MapDelete("/{id:guid}/payments/{paymentId:guid}",
+        group.MapDelete("/{id:guid}/payments/{paymentId:guid}",
             async (Guid id, Guid paymentId, HttpRequest req, AppDbContext db, DocumentService svc) =>
             {
                 var dateRaw = (string?)req.Query["date"];

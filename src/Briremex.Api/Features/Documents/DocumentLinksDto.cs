@@ -19,9 +19,10 @@ public record DocumentLinksDto(
     List<DocumentLinkBrief> DeductedBy,
     List<StockMovementBrief> StockMovements,
     Guid? JournalEntryId,
-    /// Sales with stock lines that haven't been issued — drive the Izdaj / Storniraj izdatnico
-    /// actions the same way Confirm/Cancel work.
+    /// A sales invoice or delivery note (not draft, not cancelled) with stock lines and no stock
+    /// movement yet: a stock issue can be created for it.
     bool CanStockIssue,
-    /// A cancelled sales invoice can put its still-issued stock back at the customer location.
+    /// A received invoice or delivery note (not draft, not cancelled) with stock lines and no stock
+    /// movement yet: a stock receipt can be created for it.
     bool CanStockReceipt
 );

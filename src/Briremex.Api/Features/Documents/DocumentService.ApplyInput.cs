@@ -102,7 +102,7 @@ public partial class DocumentService
         var allRates = await VatRates.AllAsync(db);
         var rates = VatRates.At(allRates, input.TaxDate);   // sadzby sa viažu na dátum dodania, nie na dátum vystavenia
         decimal RateOf(DocumentItemDto i) => rates.GetValueOrDefault(i.VatRateCode)?.Rate ?? 0m;
-        var rule = await db.PostingRules.FirstOrDefaultAsync(r => (int)r.DocumentType == (int)d.Type);
+        var rule = await db.PostingRules.FirstOrDefaultAsync(r => r.DocumentType == d.Type);
         var stockIds = input.Items.Where(it => it.StockItemId is not null).Select(it => it.StockItemId!.Value).Distinct().ToList();
         var stockById = stockIds.Count == 0 ? new() : await db.StockItems.Where(x => stockIds.Contains(x.Id)).ToDictionaryAsync(x => x.Id);
         var sumTypes = VatSumTypes.NormalizeItems(input.Items, d.Type, RateOf);
@@ -131,11 +131,11 @@ public partial class DocumentService
             var deducted = await DeductedAmountsAsync(db, advanceIds, d.Id);
             foreach (var adv in advances)
             {
-                var old = input.Items.Where(i => i.AdvanceDocumentId == adv.Id).Select(i => (i.Quantity, i.UnitPrice)).ToList();
-                if (old.Any(t => t.UnitPrice >= 0)) throw ApiException.BadRequest($"Odpočet preddavku č. {adv.Number} musí byť záporná položka.");
+                var deductionLines = input.Items.Where(i => i.AdvanceDocumentId == adv.Id).Select(i => (i.Quantity, i.UnitPrice)).ToList();
+                if (deductionLines.Any(t => t.UnitPrice >= 0)) throw ApiException.BadRequest($"Odpočet preddavku č. {adv.Number} musí byť záporná položka.");
                 if (adv.PaidAmount <= 0) throw ApiException.BadRequest($"Preddavková faktúra č. {adv.Number} nie je uhradená, nie je čo odpočítať.");
                 var remaining = Money.R2(adv.PaidAmount - deducted.GetValueOrDefault(adv.Id));
-                var deducting = Money.R2(-old.Sum(t => t.Quantity * t.UnitPrice));
+                var deducting = Money.R2(-deductionLines.Sum(t => t.Quantity * t.UnitPrice));
                 if (deducting > remaining + 0.01m) throw ApiException.BadRequest($"Odpočet preddavku č. {adv.Number} ({deducting:0.00}) presahuje neodpočítanú uhradenú sumu ({remaining:0.00}).");
             }
             advancesUsed = advances;

@@ -81,7 +81,6 @@ public partial class DocumentService
 
     public async Task<JournalEntry> CreateEntryAsync(DateOnly date, string description, List<JournalLine> lines, Document? source = null, string? extraSearch = null, bool isSystem = false, bool checkTotal = true)
     {
-        var d = source;
         var companyId = company.RequireCompany();
         var md = lines.Sum(l => l.Debit);
         var cr = lines.Sum(l => l.Credit);
@@ -91,8 +90,8 @@ public partial class DocumentService
         var entry = new JournalEntry
         {
             Id = DocumentCommand.NextId("JournalEntry"), CreatedAt = DocumentCommand.Now, CompanyId = companyId, Number = next, Date = date, Description = description,
-            DocumentId = d?.Id, DocumentNumber = d?.Number, FiscalYear = fyYear, IsSystem = isSystem,
-            SearchKey = SearchText.Key(description, d?.Number, d?.PartnerName, extraSearch)
+            DocumentId = source?.Id, DocumentNumber = source?.Number, FiscalYear = fyYear, IsSystem = isSystem,
+            SearchKey = SearchText.Key(description, source?.Number, source?.PartnerName, extraSearch)
         };
         int lineNo = 1;
         foreach (var l in lines.Where(l => l.Debit != 0 || l.Credit != 0))

@@ -11,12 +11,12 @@ public partial class DocumentService
     public static async Task<Dictionary<Guid, decimal>> AlreadySettledAmounts(
         IReadOnlyCollection<Guid> proformaIds, AppDbContext db)
     {
-        var invoiceIds = await db.Documents
+        var settledProformaIds = await db.Documents
             .Where(x => proformaIds.Contains(x.Id) && x.ConvertedToId != null)
             .Select(x => x.Id).ToListAsync();
-        if (invoiceIds.Count == 0) return new Dictionary<Guid, decimal>();
+        if (settledProformaIds.Count == 0) return new Dictionary<Guid, decimal>();
 
-        var origins = invoiceIds.Select(AdvanceSettlementOrigin).ToList();
+        var origins = settledProformaIds.Select(AdvanceSettlementOrigin).ToList();
         var rows = await db.DocumentPayments
             .Where(p => p.Method == PaymentMethod.Offset && p.JournalEntryId != null)
             .Join(db.JournalEntries.Where(e => e.Origin != null && origins.Contains(e.Origin!)),
@@ -34,7 +34,7 @@ public partial class DocumentService
         var docs = await VatClosingEndpoints.InReturn(db.Documents
             .Include(d => d.Items)
             .Include(d => d.Payments)
-            .Where(d => d.VatOnPayment && (int)d.Type == (int)DocumentType.Invoice
+            .Where(d => d.VatOnPayment && d.Type == DocumentType.Invoice
                         && !d.IsOpeningItem && !d.VatNotApplied
                         && d.TotalGross != 0
                         && d.Payments.Any(p => p.Date >= from && p.Date <= to)), singleEntry)

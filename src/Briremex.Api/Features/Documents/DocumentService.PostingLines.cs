@@ -34,7 +34,7 @@ public partial class DocumentService
             d.ExchangeRate = await CashValuations.RateForExpenseAsync(db, register, d);
 
         // protiúčet: z dokladu, inak účet pravidla podľa typu dokladu
-        var f = d.CounterAccount ?? d.Type switch
+        var counterAccount = d.CounterAccount ?? d.Type switch
         {
             DocType.IssuedInvoice or DocType.CreditNote => rule.ReceivableAccount,
             DocType.ReceivedInvoice or DocType.ReceivedCreditNote => rule.PayableAccount,
@@ -43,7 +43,7 @@ public partial class DocumentService
             _ => rule.ReceivableAccount
         };
         var total = Round(d.TotalGross) * sign;
-        lines.Add(Line(f, issued ? total : 0, issued ? 0 : total, d.PartnerId, $"{d.Number} {d.PartnerName}".Trim()));
+        lines.Add(Line(counterAccount, issued ? total : 0, issued ? 0 : total, d.PartnerId, $"{d.Number} {d.PartnerName}".Trim()));
 
         var items = d.Items.Where(i => i.AdvanceDocumentId == null).ToList();
 
@@ -68,15 +68,15 @@ public partial class DocumentService
             ? new Dictionary<Guid, StockItem>()
             : await db.StockItems.Where(x => defaultCardIds.Contains(x.Id)).ToDictionaryAsync(i => i.Id);
 
-        var bar = items.Select(i => (i, s: VatSumTypes.For(i, d, defaultCards)));
+        var itemSumTypes = items.Select(i => (i, s: VatSumTypes.For(i, d, defaultCards)));
 
         // samozdanenie: odpočítanie aj daňová povinnosť podľa typu sumy
-        foreach (var g in bar.Where(x => SelfAssessment.IsSelfAssessed(x.s)).GroupBy(x => x.s.Code, x => x.i))
+        foreach (var g in itemSumTypes.Where(x => SelfAssessment.IsSelfAssessed(x.s)).GroupBy(x => x.s.Code, x => x.i))
         {
             var st = SumTypeCatalog.Find(g.Key);
             var pct = st.RatePercent ?? 0m;
             if (pct <= 0) continue;
-            var (road, ravd) = SelfAssessment.TaxCodes(st);
+            var (outputCode, deductionCode) = SelfAssessment.TaxCodes(st);
             var rate = ratesByCode.Values.FirstOrDefault(r => r.Rate == pct)
                        ?? allRates.Where(r => r.Rate == pct).OrderByDescending(r => r.ValidFrom).FirstOrDefault();
             var rc = rate?.Code ?? pct.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
@@ -89,7 +89,7 @@ public partial class DocumentService
             {
                 v = DefaultRowValue(g);
                 if (v == 0) continue;
-                lines.Add(Line(VatRates.VatAccount(rate, rule, false, false), v, 0m, d.PartnerId, $"DPH – odpočítanie, {label}", rc, ravd.Code, ravd.KvSection));
+                lines.Add(Line(VatRates.VatAccount(rate, rule, false, false), v, 0m, d.PartnerId, $"DPH – odpočítanie, {label}", rc, deductionCode.Code, deductionCode.KvSection));
             }
             else
             {
@@ -101,7 +101,7 @@ public partial class DocumentService
                 foreach (var (acc, av) in ownTax)
                     lines.Add(Line(acc, av, 0, d.PartnerId, $"DPH bez nároku na odpočítanie (§ 49 ods. 1), {label}", rc));
             }
-            lines.Add(Line(VatRates.VatAccount(rate, rule, true, false), 0, v, d.PartnerId, $"DPH – daňová povinnosť, {label}", rc, road.Code, road.KvSection));
+            lines.Add(Line(VatRates.VatAccount(rate, rule, true, false), 0, v, d.PartnerId, $"DPH – daňová povinnosť, {label}", rc, outputCode.Code, outputCode.KvSection));
         }
 
         // preddavky – účet preddavku a DPH z preddavku

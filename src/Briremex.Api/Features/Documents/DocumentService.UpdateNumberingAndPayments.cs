@@ -171,8 +171,8 @@ public partial class DocumentService
             if (openingCounter is { Length: > 0 } and not ['5' or '6', ..]) counter = openingCounter;
         }
         var debit = IsIssued(d.Type) == (d.Type is not (DocumentType.IssuedCreditNote or DocumentType.ReceivedCreditNote));
-        var contractCur = EffectiveRate(d, pay.Date);
-        var contract = Money.ToEur(pay.Amount, d.Currency, contractCur);
+        var contractRate = EffectiveRate(d, pay.Date);
+        var contract = Money.ToEur(pay.Amount, d.Currency, contractRate);
         var actual = d.Currency != "EUR" ? Money.R2(amountEur ?? (exchangeRate is > 0 ? Money.ToEur(pay.Amount, d.Currency, exchangeRate.Value) : contract)) : contract;
         var diff = Money.R2(actual - contract);
         int sign = Math.Sign(pay.Amount);

@@ -26,9 +26,9 @@ public partial class DocumentService(
             .Where(c => c.Id == company.RequireCompany())
             .Select(c => new { c.AutoStockIssueOnIssue, c.AutoPostOnIssue, c.AccountingSystem })
             .FirstOrDefaultAsync();
-        var invoice = settings != null && d.Type == DocumentType.Invoice;
+        var isInvoice = settings != null && d.Type == DocumentType.Invoice;
 
-        if (DocumentCommand.Current != null && invoice && settings!.AutoStockIssueOnIssue
+        if (DocumentCommand.Current != null && isInvoice && settings!.AutoStockIssueOnIssue
             && d.Items.Any(i => i.StockItemId != null))
             throw DocumentCommand.Unavailable();
 
@@ -41,14 +41,14 @@ public partial class DocumentService(
 
         d.Status = DocumentStatus.Issued;
         d.UpdatedAt = DocumentCommand.Now;
-        if (invoice && settings!.AutoStockIssueOnIssue && d.Items.Any(i => i.StockItemId != null)
+        if (isInvoice && settings!.AutoStockIssueOnIssue && d.Items.Any(i => i.StockItemId != null)
             && !await db.StockMovements.AnyAsync(m => m.DocumentId == d.Id))
             await StockEndpoints.CreateIssueFromDocumentAsync(db, this, company.RequireCompany(), d, null);
         await db.SaveChangesAsync();
         if (transaction != null)
             await transaction.CommitAsync();
 
-        if (invoice && settings!.AutoPostOnIssue == 2 && settings.AccountingSystem != AccountingSystem.SingleEntry)
+        if (isInvoice && settings!.AutoPostOnIssue == 2 && settings.AccountingSystem != AccountingSystem.SingleEntry)
             await PostAsync(d, false);
         return d;
     }

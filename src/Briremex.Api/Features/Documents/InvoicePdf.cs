@@ -163,12 +163,12 @@ public static class InvoicePdf
                                 h.Cell().AlignRight().Text("DPH").FontSize(8);
                                 h.Cell().AlignRight().Text("Spolu").FontSize(8);
                             });
-                            foreach (var s2 in DocumentMapping.VatSummary(doc))
+                            foreach (var vatLine in DocumentMapping.VatSummary(doc))
                             {
-                                t.Cell().Text($"{s2.Rate:0} %");
-                                t.Cell().AlignRight().Text(s2.Net.ToString("N2", Sk));
-                                t.Cell().AlignRight().Text(s2.Vat.ToString("N2", Sk));
-                                t.Cell().AlignRight().Text(s2.Gross.ToString("N2", Sk));
+                                t.Cell().Text($"{vatLine.Rate:0} %");
+                                t.Cell().AlignRight().Text(vatLine.Net.ToString("N2", Sk));
+                                t.Cell().AlignRight().Text(vatLine.Vat.ToString("N2", Sk));
+                                t.Cell().AlignRight().Text(vatLine.Gross.ToString("N2", Sk));
                             }
                         });
                     });
@@ -215,12 +215,12 @@ public static class InvoicePdf
                                 h.Cell().AlignRight().Text("Uhradené").FontSize(8);
                                 h.Cell().AlignRight().Text("Odpočítané").FontSize(8);
                             });
-                            foreach (var a2 in advances)
+                            foreach (var advance in advances)
                             {
-                                t.Cell().Text($"č. {a2.Number}");
-                                t.Cell().AlignRight().Text(D(a2.IssueDate));
-                                t.Cell().AlignRight().Text(M(a2.PaidAmount, doc.Currency));
-                                t.Cell().AlignRight().Text("−" + M(a2.Amount, doc.Currency));
+                                t.Cell().Text($"č. {advance.Number}");
+                                t.Cell().AlignRight().Text(D(advance.IssueDate));
+                                t.Cell().AlignRight().Text(M(advance.PaidAmount, doc.Currency));
+                                t.Cell().AlignRight().Text("−" + M(advance.Amount, doc.Currency));
                             }
                         });
                         a.Item().PaddingTop(4).Text("Zostáva uhradiť: " +

@@ -5,7 +5,7 @@ namespace Briremex.Api.Features.Documents;
 
 /// <summary>
 /// Zjednodušená faktúra: dobropis a opravná faktúra sa za ňu považujú vždy;
-/// pri <see cref="DocumentType.ProFormaRegisterCashReceipt"/> a <see cref="DocumentType.RegisterCashReceipt"/>
+/// pri <see cref="DocumentType.CashReceipt"/>
 /// do <see cref="InvoiceLimit"/> vždy, do <see cref="CashRegisterLimit"/> len pri platbe v hotovosti alebo kartou;
 /// ostatné typy sa nikdy neodvodzujú.
 /// </summary>

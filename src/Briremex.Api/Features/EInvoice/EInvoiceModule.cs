@@ -111,15 +111,15 @@ public sealed class EInvoiceModule : IEndpointModule
             ? (await DocumentService.DeductedAdvancesAsync(db, doc)).Select(a => a.Number).ToList()
             : new List<string>();
 
-        var ic = UblExport.Build(new UblExportInput(doc, company, VatPolicy.Of(company),
+        var export = UblExport.Build(new UblExportInput(doc, company, VatPolicy.Of(company),
             bank?.Iban ?? company.Iban, bank?.Bic,
             PeppolIds.Effective(partner?.PeppolId, doc.PartnerCountry, doc.PartnerDic),
             stock, advances));
-        if (ic.Xml == null) return ic;
+        if (export.Xml == null) return export;
 
         // celá norma: doklad, ktorý pravidlá zamietnu, sa ako e-faktúra nevydá
-        var violations = UblRules.Check(ic.Xml, true);
-        return violations.Count == 0 ? ic
+        var violations = UblRules.Check(export.Xml, true);
+        return violations.Count == 0 ? export
             : new UblExportResult(null, violations.Select(v => $"pravidlo e-faktúry {v.Rule}: {v.Message}").ToList());
     }
 }

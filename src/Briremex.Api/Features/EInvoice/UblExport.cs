@@ -103,7 +103,7 @@ public static class UblExport
         // v zmiešanom doklade sa také položky vykážu ako oslobodené („E“).
         if (categories.Any(x => x.Code == "O") && categories.Any(x => x.Code != "O"))
             built = built.Select(l => l.Category.Code == "O"
-                ? (l.Item, new UblVatCategory("E", 0m, null, "Plnenie mimo predmetu dane (outside the scope of tax)"), l.Qty, l.Price)
+                ? (l.Item, new UblVatCategory("E", 0m, null, UblCodes.OutsideScopeText), l.Qty, l.Price)
                 : l).ToList();
         var outside = built.Count > 0 && built.All(l => l.Category.Code == "O");
 
@@ -260,8 +260,8 @@ public static class UblExport
         {
             new XAttribute(XNamespace.Xmlns + "cac", UblCodes.Cac),
             new XAttribute(XNamespace.Xmlns + "cbc", UblCodes.Cbc),
-            new XElement(UblCodes.Cbc + "CustomizationID", "urn:cen.eu:en16931:2017#compliant#urn:fdc:peppol.eu:2017:poacc:billing:3.0"),
-            new XElement(UblCodes.Cbc + "ProfileID", "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0"),
+            new XElement(UblCodes.Cbc + "CustomizationID", UblCodes.CustomizationId),
+            new XElement(UblCodes.Cbc + "ProfileID", UblCodes.ProfileId),
             new XElement(UblCodes.Cbc + "ID", o.Number.Trim()),
             new XElement(UblCodes.Cbc + "IssueDate", UblCodes.Date(o.IssueDate)),
         };
@@ -270,7 +270,7 @@ public static class UblExport
             header.AddRange(new object?[]
             {
                 separateTaxPoint,
-                new XElement(UblCodes.Cbc + "CreditNoteTypeCode", "381"),
+                new XElement(UblCodes.Cbc + "CreditNoteTypeCode", UblCodes.CreditNoteTypeCode),
                 Opt("Note", noteParts)
             });
         }
@@ -279,7 +279,7 @@ public static class UblExport
             header.AddRange(new object?[]
             {
                 new XElement(UblCodes.Cbc + "DueDate", UblCodes.Date(o.DueDate!.Value)),
-                new XElement(UblCodes.Cbc + "InvoiceTypeCode", "380"),
+                new XElement(UblCodes.Cbc + "InvoiceTypeCode", UblCodes.InvoiceTypeCode),
                 Opt("Note", noteParts),
                 separateTaxPoint
             });

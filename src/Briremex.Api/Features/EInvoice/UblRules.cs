@@ -58,7 +58,7 @@ public static class UblRules
         {
             Add("BR-01", "Chýba identifikátor špecifikácie (BT-24).");
         }
-        else if (!customizationId.StartsWith("urn:cen.eu:en16931:2017#compliant#urn:fdc:peppol.eu:2017:poacc:billing:3.0", StringComparison.Ordinal))
+        else if (!customizationId.StartsWith(UblCodes.CustomizationId, StringComparison.Ordinal))
         {
             Add("PEPPOL-EN16931-R004", "Identifikátor špecifikácie nie je Peppol BIS Billing 3.0.");
         }
@@ -228,13 +228,13 @@ public static class UblRules
             var lineCharges = line.Elements(UblCodes.Cac + "AllowanceCharge")
                 .Where(a => a.Element(UblCodes.Cbc + "ChargeIndicator")?.Value.Trim() == "true")
                 .Sum(a => Number(a.Element(UblCodes.Cbc + "Amount")) ?? 0);
-            var lineExtras = line.Elements(UblCodes.Cac + "AllowanceCharge")
+            var lineAllowances = line.Elements(UblCodes.Cac + "AllowanceCharge")
                 .Where(a => a.Element(UblCodes.Cbc + "ChargeIndicator")?.Value.Trim() == "false")
                 .Sum(a => Number(a.Element(UblCodes.Cbc + "Amount")) ?? 0);
 
             if (lineNet.HasValue && unitPrice.HasValue && Number(quantityElement) is { } quantityValue)
             {
-                var expected = quantityValue * (unitPrice.Value / baseQuantity) + lineCharges - lineExtras;
+                var expected = quantityValue * (unitPrice.Value / baseQuantity) + lineCharges - lineAllowances;
                 if (Math.Abs(lineNet.Value - expected) > 0.02m)
                 {
                     Add("PEPPOL-EN16931-R120", $"Riadok {id}: suma riadku sa nerovná množstvo × cena + prirážky − zľavy.");
@@ -321,8 +321,7 @@ public static class UblRules
 
         if (lineSum.HasValue)
         {
-            var lineSum2 = lineSum.Value;
-            if (lineSum2 != Math.Round(lineCategories.Sum(x => x.Amount), 2, MidpointRounding.AwayFromZero))
+            if (lineSum.Value != Math.Round(lineCategories.Sum(x => x.Amount), 2, MidpointRounding.AwayFromZero))
             {
                 Add("BR-CO-10", "Súčet riadkov (BT-106) sa nerovná súčtu súm riadkov (BT-131).");
             }
@@ -475,8 +474,7 @@ public static class UblRules
 
         if (taxTotalAmount.HasValue)
         {
-            var taxTotalAmount2 = taxTotalAmount.Value;
-            if (taxTotalAmount2 != subtotalElements.Sum(s => Number(s.Element(UblCodes.Cbc + "TaxAmount")) ?? 0))
+            if (taxTotalAmount.Value != subtotalElements.Sum(s => Number(s.Element(UblCodes.Cbc + "TaxAmount")) ?? 0))
             {
                 Add("BR-CO-14", "Suma DPH (BT-110) sa nerovná súčtu daní z rozpisu (BT-117).");
             }
@@ -485,14 +483,11 @@ public static class UblRules
         // BR-CO-15 a BR-CO-16.
         if (netSum.HasValue)
         {
-            var netSum2 = netSum.Value;
             if (grossSum.HasValue)
             {
-                var grossSum2 = grossSum.Value;
                 if (taxTotalAmount.HasValue)
                 {
-                    var taxTotalAmount3 = taxTotalAmount.Value;
-                    if (grossSum2 != Math.Round(netSum2 + taxTotalAmount3, 2, MidpointRounding.AwayFromZero))
+                    if (grossSum.Value != Math.Round(netSum.Value + taxTotalAmount.Value, 2, MidpointRounding.AwayFromZero))
                     {
                         Add("BR-CO-15", "Suma s DPH (BT-112) sa nerovná sume bez DPH + DPH.");
                     }
@@ -504,11 +499,9 @@ public static class UblRules
         var rounding = Number(monetary?.Element(UblCodes.Cbc + "PayableRoundingAmount")) ?? 0;
         if (grossSum.HasValue)
         {
-            var grossSum3 = grossSum.Value;
             if (payable.HasValue)
             {
-                var payable2 = payable.Value;
-                if (Math.Round(payable2 - rounding, 2, MidpointRounding.AwayFromZero) != Math.Round(grossSum3 - prepaid, 2, MidpointRounding.AwayFromZero))
+                if (Math.Round(payable.Value - rounding, 2, MidpointRounding.AwayFromZero) != Math.Round(grossSum.Value - prepaid, 2, MidpointRounding.AwayFromZero))
                 {
                     Add("BR-CO-16", "Suma na úhradu (BT-115) sa nerovná sume s DPH − zaplatené + zaokrúhlenie.");
                 }

@@ -102,24 +102,24 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
             .ToHashSet());
 
         var touched = new HashSet<Guid>();
-        var priorFrom = new Dictionary<Guid, DateOnly>();
+        var rechainFrom = new Dictionary<Guid, DateOnly>();
         foreach (var dayGroup in lines.Where(l => accounts.ContainsKey(l.AccountIban))
                      .GroupBy(l => (acc: accounts[l.AccountIban], day: l.Date))
                      .OrderBy(g => g.Key.day).ThenBy(g => g.Key.acc))
         {
             try
             {
-                var before = new HashSet<Guid>();
+                var dayStatementIds = new HashSet<Guid>();
                 var imported = await ImportDayAsync(
-                    source, dayGroup.Key.acc, dayGroup.Key.day, dayGroup.ToList(), before, messages, state, ct);
+                    source, dayGroup.Key.acc, dayGroup.Key.day, dayGroup.ToList(), dayStatementIds, messages, state, ct);
                 await db.SaveChangesAsync(ct);
-                touched.UnionWith(before);
+                touched.UnionWith(dayStatementIds);
                 if (imported)
                 {
-                    var since = (await db.BankStatements.Where(s => before.Contains(s.Id))
+                    var since = (await db.BankStatements.Where(s => dayStatementIds.Contains(s.Id))
                         .Select(s => s.StatementDate).ToListAsync(ct)).Append(dayGroup.Key.day).Min();
-                    if (!priorFrom.TryGetValue(dayGroup.Key.acc, out var earliest) || since < earliest)
-                        priorFrom[dayGroup.Key.acc] = since;
+                    if (!rechainFrom.TryGetValue(dayGroup.Key.acc, out var earliest) || since < earliest)
+                        rechainFrom[dayGroup.Key.acc] = since;
                 }
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
@@ -133,7 +133,7 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
 
         // The balance chain is rebuilt from the earliest day that changed through every
         // statement after it.
-        foreach (var (id, day) in priorFrom)
+        foreach (var (id, day) in rechainFrom)
         {
             try
             {
@@ -153,7 +153,7 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
             var partialCount = 0;
             var partialLines = 0;
             var postErrors = 0;
-            var deposedLines = new List<string>();
+            var paidDocumentLines = new List<string>();
             foreach (var id in touched)
             {
                 var st = await db.BankStatements.AsNoTracking()
@@ -161,13 +161,13 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                     .FirstOrDefaultAsync(s => s.Id == id, ct);
                 if (st is null || st.Status == BankStatementStatus.Posted || st.Lines.Count == 0)
                     continue;
-                var mater = st.Lines.Where(l => l.Status != BankLineStatus.Posted
+                var linesToPost = st.Lines.Where(l => l.Status != BankLineStatus.Posted
                     && (l.MatchedDocumentId != null || l.AccountNumber != null))
                     .OrderBy(l => l.LineNo).ToList();
-                if (mater.Count == 0) continue;
+                if (linesToPost.Count == 0) continue;
                 var partiallyDone = 0;
                 var done = false;
-                foreach (var line in mater)
+                foreach (var line in linesToPost)
                 {
                     // A line matched to a document that is already paid is left unposted:
                     // posting it would pay the document twice. It stays on the bank line
@@ -181,7 +181,7 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                     if (lineDoc is not null
                         && lineDoc.TotalGross - lineDoc.PaidAmount <= 0.004m)
                     {
-                        deposedLines.Add($"{st.Number} r. {line.LineNo} ({lineDoc.Number})");
+                        paidDocumentLines.Add($"{st.Number} r. {line.LineNo} ({lineDoc.Number})");
                         continue;
                     }
                     try
@@ -222,10 +222,10 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                     + "príčinu ukáže „Zaúčtovať výpis“ v knihe účtov v banke");
             // Lines matched to an already paid document stay unposted and are dealt with
             // by hand.
-            if (deposedLines.Count > 0)
+            if (paidDocumentLines.Count > 0)
             {
-                messages.Add($"Riadky spárované s dokladom, ktorý je už uhradený, ostávajú nezaúčtované ({deposedLines.Count}): " +
-                             $"{string.Join(", ", deposedLines.Take(5))}{(deposedLines.Count > 5 ? ", …" : "")} – rozhodnite v knihe účtov v banke (preplatok alebo iný doklad)");
+                messages.Add($"Riadky spárované s dokladom, ktorý je už uhradený, ostávajú nezaúčtované ({paidDocumentLines.Count}): " +
+                             $"{string.Join(", ", paidDocumentLines.Take(5))}{(paidDocumentLines.Count > 5 ? ", …" : "")} – rozhodnite v knihe účtov v banke (preplatok alebo iný doklad)");
             }
             if (partialCount > 0)
                 // Counted per statement, rather than one message per line.
@@ -233,10 +233,10 @@ public sealed partial class BankFeedImporter(AppDbContext db, DocumentService do
                              "ostatné riadky čakajú na dorovnanie)");
         }
 
-        var (total, fresh) = await CountAsync(touched,
+        var (total, matched) = await CountAsync(touched,
             lines.Select(l => l.ExternalId).ToHashSet(StringComparer.Ordinal), ct);
-        return new BankFeedImportResult(touched.Count, total, fresh,
-            total - fresh, posted, errors, messages, state.Adopted);
+        return new BankFeedImportResult(touched.Count, total, matched,
+            total - matched, posted, errors, messages, state.Adopted);
     }
 
     // The bank account with this IBAN; otherwise an active placeholder without an IBAN in

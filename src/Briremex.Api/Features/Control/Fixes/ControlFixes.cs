@@ -144,11 +144,11 @@ public static class ControlFixes
 					: $"účtovný zápis č. {old.Number} na {M(old.Lines.Sum(l => l.Debit))}";
 				await docs.UnpostAsync(d);
 				await docs.PostAsync(d, false);
-				var ne = await db.JournalEntries.Include(e => e.Lines)
+				var newEntry = await db.JournalEntries.Include(e => e.Lines)
 					.FirstAsync(e => e.Id == d.JournalEntryId);
-				var after = $"nový účtovný zápis č. {ne.Number} na {M(ne.Lines.Sum(l => l.Debit))}"
+				var after = $"nový účtovný zápis č. {newEntry.Number} na {M(newEntry.Lines.Sum(l => l.Debit))}"
 					+ $" (doklad {M(Math.Abs(Money.ToEur(d.TotalGross, d.Currency, d.ExchangeRate)))})";
-				return (before, after, ne.Id);
+				return (before, after, newEntry.Id);
 			}
 			case "DOC_DUE_BEFORE_ISSUE":
 			{

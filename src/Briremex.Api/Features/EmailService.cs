@@ -25,7 +25,7 @@ public class EmailService(AppDbContext db, ICompanyContext cc, MailOptions optio
             throw ApiException.BadRequest("E-mail nie je nastavený.");
 
         var to = MailAddresses.Parse(input.To, "to", required: true);
-        var cc2 = MailAddresses.Parse(input.Cc, "cc", required: false);
+        var ccAddresses = MailAddresses.Parse(input.Cc, "cc", required: false);
 
         var log = new DocumentEmailLog
         {
@@ -34,7 +34,7 @@ public class EmailService(AppDbContext db, ICompanyContext cc, MailOptions optio
             Kind = kind,
             SentAt = DateTime.UtcNow,
             To = string.Join("; ", to),
-            Cc = cc2.Count > 0 ? string.Join("; ", cc2) : null,
+            Cc = ccAddresses.Count > 0 ? string.Join("; ", ccAddresses) : null,
             Subject = subject,
             AttachmentName = attachmentName,
         };
@@ -45,7 +45,7 @@ public class EmailService(AppDbContext db, ICompanyContext cc, MailOptions optio
 
         try
         {
-            await sender.SendAsync(new MailMessageData(to, cc2, subject, body,
+            await sender.SendAsync(new MailMessageData(to, ccAddresses, subject, body,
                 new MailAttachment(attachmentName, pdf, "application/pdf"), "doklad", from, SenderName: fromName), ct);
             log.Status = "Sent";
         }
