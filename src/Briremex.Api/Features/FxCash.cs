@@ -73,7 +73,7 @@ public static class FxCash
             return r;
         }
         var ledger = await AccountingPeriods.BalanceLinesAsync(db, asOf);
-        decimal Mine(string account) => Money.R2(ledger.Where(l => l.AccountNumber == account && (l.Date >= fy.From || l.AccountNumber[0] is >= '0' and <= '4')).Sum(l => l.Debit - l.Credit));
+        decimal BookBalance(string account) => Money.R2(ledger.Where(l => l.AccountNumber == account && (l.Date >= fy.From || l.AccountNumber[0] is >= '0' and <= '4')).Sum(l => l.Debit - l.Credit));
         var items = new List<FxCashItem>();
         var cashRegs = await db.CashRegisters
             .Where(r => r.IsActive && r.Currency != "EUR")
@@ -82,12 +82,12 @@ public static class FxCash
         foreach (var r in cashRegs)
         {
             var fb = await CashValuations.ForeignBalanceAsync(db, r.Id, asOf);
-            var mine = Mine(r.AccountNumber);
-            if (fb == 0 && mine == 0) continue;
+            var bookEur = BookBalance(r.AccountNumber);
+            if (fb == 0 && bookEur == 0) continue;
             var rate = await RateAsync(r.Currency);
             var expected = rate is > 0 ? Money.R2(fb / rate.Value) : (decimal?)null;
-            items.Add(new FxCashItem("cash", r.Id, r.Code, r.Name, r.Currency, r.AccountNumber, fb, mine, rate, expected,
-                expected is null ? null : Money.R2(expected.Value - mine), null));
+            items.Add(new FxCashItem("cash", r.Id, r.Code, r.Name, r.Currency, r.AccountNumber, fb, bookEur, rate, expected,
+                expected is null ? null : Money.R2(expected.Value - bookEur), null));
         }
         var banks = await db.BankAccounts
             .Where(a => a.IsActive && a.Currency != "EUR")
@@ -99,20 +99,20 @@ public static class FxCash
                 .Where(s => s.BankAccountId == acc.Id && s.StatementDate <= asOf)
                 .OrderByDescending(s => s.StatementDate).ThenByDescending(s => s.Number)
                 .FirstOrDefaultAsync();
-            var mine = Mine(acc.AccountNumber);
+            var bookEur = BookBalance(acc.AccountNumber);
             if (stmt is null)
             {
-                if (mine != 0)
+                if (bookEur != 0)
                     items.Add(new FxCashItem("bank", acc.Id, acc.Code ?? acc.Name, acc.Name, acc.Currency, acc.AccountNumber,
-                        0, mine, await RateAsync(acc.Currency), null, null, "Účet nemá importovaný výpis k dátumu – zostatok v cudzej mene nie je známy, precenenie sa preskočí."));
+                        0, bookEur, await RateAsync(acc.Currency), null, null, "Účet nemá importovaný výpis k dátumu – zostatok v cudzej mene nie je známy, precenenie sa preskočí."));
                 continue;
             }
             var closing = Money.R2(stmt.ClosingBalance);
-            if (closing == 0 && mine == 0) continue;
+            if (closing == 0 && bookEur == 0) continue;
             var rate = await RateAsync(acc.Currency);
             var expectedb = rate is > 0 ? Money.R2(closing / rate.Value) : (decimal?)null;
-            items.Add(new FxCashItem("bank", acc.Id, acc.Code ?? acc.Name, acc.Name, acc.Currency, acc.AccountNumber, closing, mine, rate, expectedb,
-                expectedb is null ? null : Money.R2(expectedb.Value - mine), null));
+            items.Add(new FxCashItem("bank", acc.Id, acc.Code ?? acc.Name, acc.Name, acc.Currency, acc.AccountNumber, closing, bookEur, rate, expectedb,
+                expectedb is null ? null : Money.R2(expectedb.Value - bookEur), null));
         }
         return items;
     }

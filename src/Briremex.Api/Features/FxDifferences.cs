@@ -141,17 +141,16 @@ public static class FxDifferences
                 var partnerId = docs.First(d => d.Id == i.DocumentId).PartnerId;
                 var memo = $"Kurzový rozdiel {i.Number} ({i.Remaining:0.00} {i.Currency})";
                 bool debitIsFx = i.Type == DocumentType.IssuedInvoice ? diff > 0 : diff < 0;
-                bool debitGain = i.Type == DocumentType.IssuedInvoice ? diff > 0 : diff < 0;
                 je.Lines.Add(new JournalLine
                 {
                     JournalEntryId = je.Id, LineNo = lineNo++,
-                    AccountNumber = debitIsFx ? i.Account : (debitGain ? gainAcct : lossAcct),
+                    AccountNumber = debitIsFx ? i.Account : (debitIsFx ? gainAcct : lossAcct),
                     Debit = abs, Credit = 0, PartnerId = partnerId, Text = memo
                 });
                 je.Lines.Add(new JournalLine
                 {
                     JournalEntryId = je.Id, LineNo = lineNo++,
-                    AccountNumber = debitIsFx ? (debitGain ? gainAcct : lossAcct) : i.Account,
+                    AccountNumber = debitIsFx ? (debitIsFx ? gainAcct : lossAcct) : i.Account,
                     Debit = 0, Credit = abs, PartnerId = partnerId, Text = memo
                 });
             }

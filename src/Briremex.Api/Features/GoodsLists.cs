@@ -61,7 +61,7 @@ public static class GoodsLists
                 await db.SaveChangesAsync();
                 return;
             }
-            catch (DbUpdateException ex) when (attempt < 10 && IsSequenceConflict(ex))
+            catch (DbUpdateException ex) when (attempt < SequenceRetry.Attempts && IsSequenceConflict(ex))
             {
                 await SequenceRetry.BackoffAsync(attempt + 1, default);
             }

@@ -275,7 +275,7 @@ public static class IncomeTax
     {
         var c = await db.Companies.IgnoreQueryFilters().Where(c => c.Id == companyId).Select(c => new { c.LegalForm, c.AccountingSystem }).FirstOrDefaultAsync();
         if (c is null) return;
-        if (c.LegalForm == "Fyzická osoba – podnikateľ")
+        if (c.LegalForm == LegalForms.Person)
             throw ApiException.Conflict("Firma je fyzická osoba – podnikateľ. Tento prehľad počíta daň z príjmov právnických osôb; pre živnosť v jednoduchom účtovníctve je za rok 2025 k dispozícii čiastočne predvyplnené DPFO typu B.", IncomeTax.NotApplicableCode);
         if (c.AccountingSystem == AccountingSystem.SingleEntry)
             throw ApiException.Conflict("Firma vedie jednoduché účtovníctvo. Prehľad dane z príjmov vychádza z podvojných účtov; pre jednoduché účtovníctvo ho pripravujeme.", IncomeTax.NotApplicableCode);

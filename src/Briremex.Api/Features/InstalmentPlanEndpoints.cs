@@ -29,9 +29,9 @@ public static class InstalmentPlanEndpoints
 
             IQueryable<InstalmentPlan> query = db.InstalmentPlans.Include(p => p.Instalments);
             if (Enum.TryParse<InstalmentPlanStatus>(req.Query["status"], true, out var status))
-                query = query.Where(p => (int)p.Status == (int)status);
+                query = query.Where(p => p.Status == status);
             if (Enum.TryParse<InstalmentKind>(req.Query["kind"], true, out var kind))
-                query = query.Where(p => (int)p.Kind == (int)kind);
+                query = query.Where(p => p.Kind == kind);
             if (!string.IsNullOrWhiteSpace(q.Search))
             {
                 var s = q.Search.Trim();
@@ -81,10 +81,10 @@ public static class InstalmentPlanEndpoints
             await Validate(db, input, id);
 
             var touched = plan.Instalments.Any(i => i.IsPosted || i.IsPaid);
-            var kind = string.IsNullOrWhiteSpace(input.Account) ? DefaultAccount(input.Kind) : input.Account.Trim();
+            var account = string.IsNullOrWhiteSpace(input.Account) ? DefaultAccount(input.Kind) : input.Account.Trim();
             var changed = plan.TotalPrincipal != Money.R2(input.TotalPrincipal)
                 || plan.InterestTotal != Money.R2(input.InterestTotal) || plan.VatTotal != Money.R2(input.VatTotal)
-                || plan.StartDate != input.StartDate || plan.Count != input.Count || plan.Frequency != input.Frequency || plan.Account != kind;
+                || plan.StartDate != input.StartDate || plan.Count != input.Count || plan.Frequency != input.Frequency || plan.Account != account;
             if (touched && changed)
                 throw ApiException.Conflict("Kalendár má zaúčtované alebo uhradené splátky – sumy, počet splátok, dátumy a účet už nemožno meniť.");
 

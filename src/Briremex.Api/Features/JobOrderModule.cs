@@ -16,8 +16,6 @@ namespace Briremex.Api.Features;
 /// </summary>
 public sealed class JobOrderModule : IEndpointModule
 {
-    private const int MaxResolutionLength = 4000;
-
     public string Prefix => "/job-orders";
     public string? PermissionModule => "fakturacia";
 
@@ -124,10 +122,10 @@ public sealed class JobOrderModule : IEndpointModule
         {
             cc.RequireCompany();
             var order = await JobOrders.LoadAsync(db, id, update: true);
-            if ((input.Resolution?.Trim().Length ?? 0) > MaxResolutionLength)
+            if ((input.Resolution?.Trim().Length ?? 0) > JobOrders.MaxResolutionLength)
                 throw ApiException.Validation(new Dictionary<string, string[]>
                 {
-                    ["resolution"] = [$"Výsledok opravy má najviac {MaxResolutionLength} znakov."],
+                    ["resolution"] = [$"Výsledok opravy má najviac {JobOrders.MaxResolutionLength} znakov."],
                 });
             var invoiced = await JobOrders.IsInvoicedAsync(db, order);
             JobOrders.ApplyStatus(order, input.Status,
@@ -190,8 +188,8 @@ public sealed class JobOrderModule : IEndpointModule
                 ?? throw ApiException.NotFound("Firma");
             var partner = await db.Partners.AsNoTracking()
                 .FirstOrDefaultAsync(p => p.Id == order.PartnerId);
-            var stream = JobOrderPdf.RenderOrder(order, company, partner);
-            return Results.File(stream, "application/pdf",
+            var pdf = JobOrderPdf.RenderOrder(order, company, partner);
+            return Results.File(pdf, "application/pdf",
                 "zakazkovy-list-" + JobOrders.FileSafe(order.Number) + ".pdf");
         })
         .Produces<Stream>(contentType: "application/pdf");
@@ -205,8 +203,8 @@ public sealed class JobOrderModule : IEndpointModule
                 ?? throw ApiException.NotFound("Firma");
             var partner = await db.Partners.AsNoTracking()
                 .FirstOrDefaultAsync(p => p.Id == order.PartnerId);
-            var stream = JobOrderPdf.RenderSettlement(order, company, partner);
-            return Results.File(stream, "application/pdf",
+            var pdf = JobOrderPdf.RenderSettlement(order, company, partner);
+            return Results.File(pdf, "application/pdf",
                 "likvidacny-list-" + JobOrders.FileSafe(order.Number) + ".pdf");
         })
         .Produces<Stream>(contentType: "application/pdf");

@@ -96,7 +96,7 @@ public static class JobOrderPdf
                         {
                             var cellHeader = h.Cell().BorderBottom(1)
                                 .PaddingVertical(3);
-                            (right ? cellHeader.AlignRight() : cellHeader as IContainer)
+                            (right ? cellHeader.AlignRight() : cellHeader)
                                 .Text(head).FontSize(8.5f).SemiBold();
                         }
                     });

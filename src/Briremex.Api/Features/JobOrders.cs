@@ -99,7 +99,7 @@ public static class JobOrders
                 await db.SaveChangesAsync();
                 return;
             }
-            catch (DbUpdateException ex) when (attempt < 10 && IsSequenceConflict(ex))
+            catch (DbUpdateException ex) when (attempt < SequenceRetry.Attempts && IsSequenceConflict(ex))
             {
                 await SequenceRetry.BackoffAsync(attempt + 1);
             }

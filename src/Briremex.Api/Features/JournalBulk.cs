@@ -10,7 +10,7 @@ namespace Briremex.Api.Features;
 
 /// <summary>
 /// Bulk operácie nad viacerými zápismi denníka – doklady sa „označia“ v zozname/rešerši,
-/// a operácia sa uplatní naraz. Zápisy v uzavretom období (DxLock) alebo doklady v uzavretom
+/// a operácia sa uplatní naraz. Zápisy v uzavretom období (IsLocked) alebo doklady v uzavretom
 /// období DPH (VatLocked) sa <i>preskočia</i> – v každom prípade sa vrátia v Skipped s dôvodom,
 /// nech používateľ vie, prečo sa zmena netýka aj jeho označených zápisov v tile uzavretých.
 /// </summary>

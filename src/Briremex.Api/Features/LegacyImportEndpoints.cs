@@ -336,35 +336,34 @@ public static class LegacyImportEndpoints
                     var acquired = Dt(r[2], r[3], r[4]);
                     if (acquired == null) { warnings.Add($"Majetok {inv}: chýba dátum zaradenia."); continue; }
 
-                    var existed = existingAssets.TryGetValue(inv, out var a);
-                    if (a != null && a.Plan.Any(p => p.Posted)) continue; // majetok s účtovanými odpismi nemeníme
-                    a ??= new Domain.Asset { CompanyId = companyId, InventoryNumber = inv };
-                    var fresh = a;
-                    if (!existed) db.Assets.Add(fresh);
+                    var existed = existingAssets.TryGetValue(inv, out var asset);
+                    if (asset != null && asset.Plan.Any(p => p.Posted)) continue; // majetok s účtovanými odpismi nemeníme
+                    asset ??= new Domain.Asset { CompanyId = companyId, InventoryNumber = inv };
+                    if (!existed) db.Assets.Add(asset);
                     else
                     {
-                        db.DepreciationRows.RemoveRange(fresh.Plan);
-                        fresh.Plan.Clear();
+                        db.DepreciationRows.RemoveRange(asset.Plan);
+                        asset.Plan.Clear();
                     }
-                    fresh.Name = name;
-                    fresh.AcquisitionDate = acquired.Value;
-                    fresh.InServiceDate = acquired.Value;
-                    fresh.AcquisitionPrice = r[5] is DBNull ? 0m : Math.Abs(Convert.ToDecimal(r[5]));
+                    asset.Name = name;
+                    asset.AcquisitionDate = acquired.Value;
+                    asset.InServiceDate = acquired.Value;
+                    asset.AcquisitionPrice = r[5] is DBNull ? 0m : Math.Abs(Convert.ToDecimal(r[5]));
                     var groupRaw = r[6] is DBNull ? 1 : Convert.ToInt32(r[6]);
-                    fresh.Group = groupRaw is >= 0 and <= 6 ? groupRaw : 1;
-                    fresh.Method = (r[7] is DBNull ? 1 : Convert.ToInt32(r[7])) == 2 ? DepreciationMethod.Straight : DepreciationMethod.Accelerated;
-                    fresh.ExpenseAccount = string.IsNullOrWhiteSpace(S(r[11])) ? "551.000" : S(r[11]) + "." + (string.IsNullOrWhiteSpace(S(r[12])) ? "000" : S(r[12]).PadLeft(3, '0'));
-                    fresh.DepreciationAccount = string.IsNullOrWhiteSpace(S(r[13])) ? "082.000" : S(r[13]) + "." + (string.IsNullOrWhiteSpace(S(r[14])) ? "000" : S(r[14]).PadLeft(3, '0'));
-                    fresh.AssetAccount = fresh.DepreciationAccount.StartsWith("08") ? "02" + fresh.DepreciationAccount[2..] : fresh.DepreciationAccount.StartsWith("07") ? "01" + fresh.DepreciationAccount[2..] : "022.000";
-                    fresh.Note = NN(Fix(S(r[15])));
-                    fresh.AccountingYears = 0;
+                    asset.Group = groupRaw is >= 0 and <= 6 ? groupRaw : 1;
+                    asset.Method = (r[7] is DBNull ? 1 : Convert.ToInt32(r[7])) == 2 ? DepreciationMethod.Straight : DepreciationMethod.Accelerated;
+                    asset.ExpenseAccount = string.IsNullOrWhiteSpace(S(r[11])) ? "551.000" : S(r[11]) + "." + (string.IsNullOrWhiteSpace(S(r[12])) ? "000" : S(r[12]).PadLeft(3, '0'));
+                    asset.DepreciationAccount = string.IsNullOrWhiteSpace(S(r[13])) ? "082.000" : S(r[13]) + "." + (string.IsNullOrWhiteSpace(S(r[14])) ? "000" : S(r[14]).PadLeft(3, '0'));
+                    asset.AssetAccount = asset.DepreciationAccount.StartsWith("08") ? "02" + asset.DepreciationAccount[2..] : asset.DepreciationAccount.StartsWith("07") ? "01" + asset.DepreciationAccount[2..] : "022.000";
+                    asset.Note = NN(Fix(S(r[15])));
+                    asset.AccountingYears = 0;
                     var disposal = Dt(r[8], r[9], r[10]);
-                    fresh.Status = disposal == null ? AssetStatus.InService : AssetStatus.Disposed;
-                    fresh.DisposalDate = disposal;
+                    asset.Status = disposal == null ? AssetStatus.InService : AssetStatus.Disposed;
+                    asset.DisposalDate = disposal;
 
-                    if (fresh.AcquisitionPrice <= 0) { warnings.Add($"Majetok {inv}: nulová obstarávacia cena, preskočený."); if (!existed) db.Assets.Remove(fresh); continue; }
-                    AssetEndpoints.RebuildPlan(fresh);
-                    foreach (var p in fresh.Plan)
+                    if (asset.AcquisitionPrice <= 0) { warnings.Add($"Majetok {inv}: nulová obstarávacia cena, preskočený."); if (!existed) db.Assets.Remove(asset); continue; }
+                    AssetEndpoints.RebuildPlan(asset);
+                    foreach (var p in asset.Plan)
                     {
                         if (existed) db.Entry(p).State = EntityState.Added;
                         if (p.Year < DateTime.Today.Year) p.Posted = true; // staré roky sú už zaúčtované v referenčnom programe

@@ -80,8 +80,8 @@ public static class LegacyImportPolicy
             throw ApiException.BadRequest(
                 "Súbor musí byť v povolenom adresári servera (Import:AllowedRoot); absolútne cesty a „..“ sa neprijímajú.",
                 "import_path_not_allowed");
-        var target = Path.GetExtension(full);
-        if (!AllowedExtensions.Contains(target, StringComparer.OrdinalIgnoreCase))
+        var extension = Path.GetExtension(full);
+        if (!AllowedExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
             throw ApiException.BadRequest(
                 "Import číta len databázy Access (.mdb, .accdb).",
                 "import_unsupported_file");

@@ -18,22 +18,22 @@ public static class MoreReportEndpoints
             var cur = await YearFigures(db, year);
             var prev = await YearFigures(db, year - 1);
             List<StatementRow> rows = [];
-            void Hist(string code, string label, decimal c, decimal p, int level = 2, bool total = false)
+            void AddRow(string code, string label, decimal c, decimal p, int level = 2, bool total = false)
                 => rows.Add(new StatementRow(code, label, Money.R2(c), Money.R2(p), level, total));
-            Hist("A.", "Peňažné toky z prevádzkovej činnosti", cur.OpCash, prev.OpCash, 1);
-            Hist("A.1.", "Výsledok hospodárenia pred zdanením", cur.Profit, prev.Profit);
-            Hist("A.2.", "Odpisy dlhodobého majetku", cur.Depreciation, prev.Depreciation);
-            Hist("A.3.", "Zmena stavu pohľadávok (− nárast)", -cur.DeltaReceivables, -prev.DeltaReceivables);
-            Hist("A.4.", "Zmena stavu záväzkov (+ nárast)", cur.DeltaPayables, prev.DeltaPayables);
-            Hist("A.5.", "Zmena stavu zásob (− nárast)", -cur.DeltaStock, -prev.DeltaStock);
-            Hist("B.", "Peňažné toky z investičnej činnosti", -cur.Investments, -prev.Investments, 1);
-            Hist("B.1.", "Obstaranie dlhodobého majetku", -cur.Investments, -prev.Investments);
-            Hist("C.", "Peňažné toky z finančnej činnosti", cur.Financing, prev.Financing, 1);
-            Hist("C.1.", "Zmena vlastného imania (vklady) a úverov", cur.Financing, prev.Financing);
-            Hist("D.", "Čisté zvýšenie / zníženie peňažných prostriedkov",
+            AddRow("A.", "Peňažné toky z prevádzkovej činnosti", cur.OpCash, prev.OpCash, 1);
+            AddRow("A.1.", "Výsledok hospodárenia pred zdanením", cur.Profit, prev.Profit);
+            AddRow("A.2.", "Odpisy dlhodobého majetku", cur.Depreciation, prev.Depreciation);
+            AddRow("A.3.", "Zmena stavu pohľadávok (− nárast)", -cur.DeltaReceivables, -prev.DeltaReceivables);
+            AddRow("A.4.", "Zmena stavu záväzkov (+ nárast)", cur.DeltaPayables, prev.DeltaPayables);
+            AddRow("A.5.", "Zmena stavu zásob (− nárast)", -cur.DeltaStock, -prev.DeltaStock);
+            AddRow("B.", "Peňažné toky z investičnej činnosti", -cur.Investments, -prev.Investments, 1);
+            AddRow("B.1.", "Obstaranie dlhodobého majetku", -cur.Investments, -prev.Investments);
+            AddRow("C.", "Peňažné toky z finančnej činnosti", cur.Financing, prev.Financing, 1);
+            AddRow("C.1.", "Zmena vlastného imania (vklady) a úverov", cur.Financing, prev.Financing);
+            AddRow("D.", "Čisté zvýšenie / zníženie peňažných prostriedkov",
                 cur.OpCash - cur.Investments + cur.Financing, prev.OpCash - prev.Investments + prev.Financing, 0, true);
-            Hist("E.", "Peňažné prostriedky na začiatku obdobia", cur.CashOpen, prev.CashOpen, 1);
-            Hist("F.", "Peňažné prostriedky na konci obdobia", cur.CashClose, prev.CashClose, 0, true);
+            AddRow("E.", "Peňažné prostriedky na začiatku obdobia", cur.CashOpen, prev.CashOpen, 1);
+            AddRow("F.", "Peňažné prostriedky na konci obdobia", cur.CashClose, prev.CashClose, 0, true);
             bool closes = Math.Abs(cur.CashOpen + cur.OpCash - cur.Investments + cur.Financing - cur.CashClose) < 1m;
             return Results.Ok(new { year, rows, closes });
         });

@@ -58,21 +58,21 @@ public static class NumberSeriesEndpoints
 
     private static async Task ApplyAsync(NumberSeries x, NumberSeriesInput i, AppDbContext db)
     {
-        var f = new Dictionary<string, string[]>();
+        var errors = new Dictionary<string, string[]>();
         var prefix = (i.Prefix ?? "").Trim().ToUpperInvariant();
         var code = string.IsNullOrWhiteSpace(i.Code) ? prefix : i.Code.Trim().ToUpperInvariant();
-        if (code.Length is 0 or > 10) f["code"] = ["Kód radu má 1 až 10 znakov."];
-        if (i.Year is < 2000 or > 2100) f["year"] = ["Rok musí byť v rozsahu 2000 až 2100."];
-        if (i.NextNumber < 1) f["nextNumber"] = ["Ďalšie číslo musí byť aspoň 1."];
+        if (code.Length is 0 or > 10) errors["code"] = ["Kód radu má 1 až 10 znakov."];
+        if (i.Year is < 2000 or > 2100) errors["year"] = ["Rok musí byť v rozsahu 2000 až 2100."];
+        if (i.NextNumber < 1) errors["nextNumber"] = ["Ďalšie číslo musí byť aspoň 1."];
         var format = string.IsNullOrWhiteSpace(i.Format) ? "{prefix}{year}{number:0000}" : i.Format.Trim();
         if (!format.Contains("{number"))
-            f["format"] = ["Vzor musí obsahovať bunku Počítadlo ({number} alebo {number:0000})."];
+            errors["format"] = ["Vzor musí obsahovať bunku Počítadlo ({number} alebo {number:0000})."];
         if (i.ResetMonthly && !format.Contains("{month") && !format.Contains("{m}"))
-            f["format"] = ["Pri mesačnej periodicite musí vzor obsahovať bunku Mesiac ({month}), inak sa čísla opakujú."];
+            errors["format"] = ["Pri mesačnej periodicite musí vzor obsahovať bunku Mesiac ({month}), inak sa čísla opakujú."];
         var account = string.IsNullOrWhiteSpace(i.AccountNumber) ? null : i.AccountNumber.Trim();
         if (account != null && !Regex.IsMatch(account, @"^\d{3}(\.\d{1,3})?$"))
-            f["accountNumber"] = ["Účet musí mať tvar 311 alebo 311.000."];
-        if (f.Count > 0) throw ApiException.Validation(f);
+            errors["accountNumber"] = ["Účet musí mať tvar 311 alebo 311.000."];
+        if (errors.Count > 0) throw ApiException.Validation(errors);
         // Unikát je per rok a druh dokladu; rad s prázdnym kódom sa porovnáva podľa prefixu.
         if (await db.NumberSeries.AnyAsync(o => o.DocumentType == i.DocumentType && o.Year == i.Year && o.Id != x.Id
             && (o.Code == code || (o.Code == "" && o.Prefix == code))))

@@ -29,7 +29,7 @@ public static class OffsetAgreementEndpoints
         DocumentType.ReceivedCreditNote, // pohľadávka
     ];
 
-    /// <summary><c>Debit</c> pri pohľadávke, <c>Credit</c> pri záväzku, <c>null</c> ak do dohody nepatrí.</summary>
+    /// <summary><c>Receivable</c> pri pohľadávke, <c>Payable</c> pri záväzku, <c>null</c> ak do dohody nepatrí.</summary>
     public static OffsetSide? SideOf(DocumentType t) => t switch
     {
         DocumentType.Invoice or DocumentType.ReceivedCreditNote => OffsetSide.Receivable,
@@ -272,9 +272,9 @@ public static class OffsetAgreementEndpoints
     /// </summary>
     public static decimal Allocate(List<OffsetAgreementLine> lines)
     {
-        var debit = lines.Where(l => l.Side == OffsetSide.Receivable).Sum(l => l.Amount);
-        var credit = lines.Where(l => l.Side == OffsetSide.Payable).Sum(l => l.Amount);
-        var total = Money.R2(Math.Min(debit, credit));
+        var receivables = lines.Where(l => l.Side == OffsetSide.Receivable).Sum(l => l.Amount);
+        var payables = lines.Where(l => l.Side == OffsetSide.Payable).Sum(l => l.Amount);
+        var total = Money.R2(Math.Min(receivables, payables));
 
         foreach (var side in new[] { OffsetSide.Receivable, OffsetSide.Payable })
         {

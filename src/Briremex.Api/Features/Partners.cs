@@ -32,13 +32,13 @@ public static class PartnerEndpoints
                     a.PropertyId == property && a.TargetId == x.Id));
 
             var total = await q.CountAsync();
-            var dir = q0.Dir.Equals("desc", StringComparison.OrdinalIgnoreCase);
+            var desc = q0.Dir.Equals("desc", StringComparison.OrdinalIgnoreCase);
             q = (q0.Sort?.ToLower()) switch
             {
-                "code" => dir ? q.OrderByDescending(x => x.Code) : q.OrderBy(x => x.Code),
-                "city" => dir ? q.OrderByDescending(x => x.City) : q.OrderBy(x => x.City),
-                "ico" => dir ? q.OrderByDescending(x => x.Ico) : q.OrderBy(x => x.Ico),
-                _ => dir ? q.OrderByDescending(x => x.Name) : q.OrderBy(x => x.Name)
+                "code" => desc ? q.OrderByDescending(x => x.Code) : q.OrderBy(x => x.Code),
+                "city" => desc ? q.OrderByDescending(x => x.City) : q.OrderBy(x => x.City),
+                "ico" => desc ? q.OrderByDescending(x => x.Ico) : q.OrderBy(x => x.Ico),
+                _ => desc ? q.OrderByDescending(x => x.Name) : q.OrderBy(x => x.Name)
             };
             var items = await q.Skip(q0.Skip).Take(q0.Take).ToListAsync();
             return Results.Ok(new Paged<Partner>(items, total, q0.Page, q0.Take));

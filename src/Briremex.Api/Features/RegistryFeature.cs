@@ -77,7 +77,7 @@ public static class Registry
                 await db.SaveChangesAsync();
                 return;
             }
-            catch (DbUpdateException ex) when (attempt < 10 && IsSequenceConflict(ex))
+            catch (DbUpdateException ex) when (attempt < SequenceRetry.Attempts && IsSequenceConflict(ex))
             {
                 await SequenceRetry.BackoffAsync(attempt + 1);
             }
@@ -127,13 +127,11 @@ public static class Registry
     // Number/Year/Sequence nastavuje server.
     public static async Task ApplyAsync(AppDbContext db, RegistryRecord x, RegistryRecordInput i)
     {
-        Guid pid = default;
         var errors = new Dictionary<string, string[]>();
         Partner? partner = null;
         if (i.PartnerId is { } partnerId)
         {
-            pid = partnerId;
-            partner = await db.Partners.AsNoTracking().FirstOrDefaultAsync(p => p.Id == pid);
+            partner = await db.Partners.AsNoTracking().FirstOrDefaultAsync(p => p.Id == partnerId);
             if (partner is null) errors["partnerId"] = new[] { "Partner neexistuje." };
         }
         if (i.DocumentId is { } d && !await db.Documents.AnyAsync(d2 => d2.Id == d))
@@ -167,9 +165,9 @@ public static class Registry
         if (int.TryParse(req.Query["year"], out var year))
             query = query.Where(x => x.Year == year);
         if (Enum.TryParse(req.Query["direction"], true, out RegistryDirection direction))
-            query = query.Where(x => (int)x.Direction == (int)direction);
+            query = query.Where(x => x.Direction == direction);
         if (Enum.TryParse(req.Query["status"], true, out RegistryStatus status))
-            query = query.Where(x => (int)x.Status == (int)status);
+            query = query.Where(x => x.Status == status);
         if (Guid.TryParse(req.Query["documentId"], out var documentId))
             query = query.Where(x => x.DocumentId == documentId);
         if (Guid.TryParse(req.Query["partnerId"], out var partnerId))

@@ -45,7 +45,7 @@ public sealed class RegistryModule : IEndpointModule
             cc.RequireCompany();
             var items = await Registry.Filter(db.RegistryRecords.AsNoTracking(), req)
                 .OrderBy(x => x.Year).ThenBy(x => x.Sequence)
-                .Take(100000)
+                .Take(Registry.ExportLimit)
                 .ToListAsync();
             var numbers = await Registry.DocumentNumbersAsync(db, items);
             var year = int.TryParse(req.Query["year"], out var y) ? y.ToString(System.Globalization.CultureInfo.InvariantCulture) : "vsetko";

@@ -42,8 +42,8 @@ public static partial class ReportEndpoints
         {
             var companyId = cc.RequireCompany();
             var (from, to) = Range(req);
-            var status = await VatPolicy.OfAsync(db, companyId);
-            var docs = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
+            var vatPolicy = await VatPolicy.OfAsync(db, companyId);
+            var docs = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, vatPolicy.SingleEntry)
                 .ToListAsync();
             var rows = docs
                 .OrderBy(d => d.VatApplyDate ?? d.TaxDate).ThenBy(d => d.Number)

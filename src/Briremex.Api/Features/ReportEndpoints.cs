@@ -24,7 +24,7 @@ public static partial class ReportEndpoints
             var includeClosing = req.Query["includeClosing"] == "true";
             var ccId = Guid.TryParse(req.Query["costCenterId"], out var c) ? c : (Guid?)null;
             var prId = Guid.TryParse(req.Query["projectId"], out var p) ? p : (Guid?)null;
-            var dims = await db.Accounts.ToDictionaryAsync(a => a.Number, a => a.Name);
+            var accountNames = await db.Accounts.ToDictionaryAsync(a => a.Number, a => a.Name);
 
             var linesFlat = await (db.JournalLines.Join(db.JournalEntries,
                 l => l.JournalEntryId, e => e.Id, (l, e) => new { l, e })
@@ -44,7 +44,7 @@ public static partial class ReportEndpoints
             {
                 if (cur != l.AccountNumber) { cur = l.AccountNumber; run = 0; }
                 run += l.Debit - l.Credit;
-                rows.Add(new { date = l.Date, number = l.Number, documentNumber = l.DocumentNumber, description = l.Text ?? l.Description, account = l.AccountNumber, accountName = dims.GetValueOrDefault(l.AccountNumber), debit = l.Debit, credit = l.Credit, balance = run });
+                rows.Add(new { date = l.Date, number = l.Number, documentNumber = l.DocumentNumber, description = l.Text ?? l.Description, account = l.AccountNumber, accountName = accountNames.GetValueOrDefault(l.AccountNumber), debit = l.Debit, credit = l.Credit, balance = run });
             }
 
             return Results.Ok(new { rows, from, to });
@@ -78,10 +78,10 @@ public static partial class ReportEndpoints
         {
             cc.RequireCompany();
             var (from, to) = Range(req);
-            var status = await VatPolicy.OfAsync(db, cc.RequireCompany());
-            var docs = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
+            var vatPolicy = await VatPolicy.OfAsync(db, cc.RequireCompany());
+            var docs = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, vatPolicy.SingleEntry)
                 .Where(d => !d.VatOnPayment).ToListAsync();
-            var advances = await DocumentService.VatOnPaymentAsync(db, from, to, status.SingleEntry);
+            var advances = await DocumentService.VatOnPaymentAsync(db, from, to, vatPolicy.SingleEntry);
             var output = VatLines(docs.Where(d => DocumentService.IsIssued(d.Type)));
             foreach (var grp in advances
                 .GroupBy(r => new { r.VatRateCode, r.Rate }))
@@ -191,7 +191,7 @@ public static partial class ReportEndpoints
         var result = ComputeResult(results.Select(x => (x.AccountNumber, x.Debit, x.Credit)), nonTaxAccounts, today.Year);
 
         var cash = (await CashBalances.ForDashboardAsync(db, today, moneyLines))
-            .Select(r => new { id = r.Id, name = r.Name, code = r.Code, account = r.Account, currency = r.Currency, balance = r.Balance, foreignBalance = (decimal?)r.ForeignBalance, rate = (decimal?)r.Rate, valuation = (CashValuation?)r.Valuation }).ToList();
+            .Select(r => new { id = r.Id, name = r.Name, code = r.Code, account = r.Account, currency = r.Currency, balance = r.Balance, foreignBalance = r.ForeignBalance, rate = r.Rate, valuation = r.Valuation }).ToList();
 
         // Rovnaké radenie ako v číselníku peňažných účtov.
         var bankAccounts = await db.BankAccounts.Where(b => b.IsActive).OrderByDescending(b => b.IsDefault)
@@ -223,14 +223,14 @@ public static partial class ReportEndpoints
         // DPH priznanie za aktuálne obdobie.
         var period = await VatPeriods.OfCompanyAsync(db, cc.RequireCompany());
         var (vFrom, vTo) = VatPeriods.RangeFor(period, today);
-        var vatStatus = await VatPolicy.OfAsync(db, cc.RequireCompany());
-        VatReturn? vat = vatStatus.FilesReturn
+        var vatPolicy = await VatPolicy.OfAsync(db, cc.RequireCompany());
+        VatReturn? vat = vatPolicy.FilesReturn
             ? await VatReturnEndpoints.Compute(vFrom, vTo, db, cc) : null;
 
         // Doklady s DPH za predchádzajúce obdobie.
         var (prevFrom, prevTo) = VatPeriods.Previous(period, today);
         var hasPrevVat = docs.Any(d =>
-            VatClosingEndpoints.IsInReturn(d, vatStatus.SingleEntry) && d.TaxDate >= prevFrom && d.TaxDate <= prevTo && d.TotalVat != 0);
+            VatClosingEndpoints.IsInReturn(d, vatPolicy.SingleEntry) && d.TaxDate >= prevFrom && d.TaxDate <= prevTo && d.TotalVat != 0);
 
         var month12 = Enumerable.Range(0, 12).Select(k =>
         {

@@ -9,7 +9,7 @@ using Briremex.Api.Infrastructure;
 
 namespace Briremex.Api.Features;
 
-// Retail (FEA-007) – predaj na pokladnici (predajky).
+// Retail – predaj na pokladnici (predajky).
 
 public static class Retail
 {

@@ -6,7 +6,7 @@ using RF = Briremex.Api.Features.Reports.FinancialStatements;
 
 namespace Briremex.Api.Features.Filing;
 
-/// <summary>Podania FS SR (K9): zoznam XSD schém, validácia XML podania voči XSD a export XML + PDF tlačív.
+/// <summary>Podania FS SR: zoznam XSD schém, validácia XML podania voči XSD a export XML + PDF tlačív.
 /// Katalóg XSD: <see cref="XsdCatalog"/>.</summary>
 public sealed class FilingModule : IEndpointModule
 {
@@ -35,13 +35,13 @@ public sealed class FilingModule : IEndpointModule
             var kind = req.Query["kind"].FirstOrDefault();
             var (xml, fileName) = typ.ToLowerInvariant() switch
             {
-                "dph-dp" => await FilingXmlVatReturn.ForIdAsync(db, cc, id, kind, req.Query["found"].FirstOrDefault()),
-                "dph-kv" => await FilingXmlControlStatement.ForIdAsync(db, cc, id, kind),
-                "dph-sv" => await FilingXmlSummaryStatement.ForIdAsync(db, cc, id, kind),
-                "uz-fo" => (Features.SingleEntry.SingleEntryXml.Render(await Features.SingleEntry.SingleEntryStatementsModule.ForExportAsync(db, cc.RequireCompany(), RF.FinancialStatementsEndpoints.ParseYear(id))), $"UZFOv14-{id.Trim()}.xml"),
-                "uz-pod" or "uz-muj" => RF.FinancialStatementsXml.Validated(await RF.FinancialStatementsEndpoints.ForFilingAsync(db, cc, typ, id), DateOnly.FromDateTime(DateTime.Today)),
-                "dppo" => await FilingXmlCorporateIncomeTax.ForIdAsync(db, cc, id, kind),
-                "dmv" => await FilingXmlVehicleTax.ForIdAsync(db, cc, id, req.Query["paid"].FirstOrDefault(), DateOnly.FromDateTime(DateTime.Today)),
+                FilingXmlVatReturn.Typ => await FilingXmlVatReturn.ForIdAsync(db, cc, id, kind, req.Query["found"].FirstOrDefault()),
+                FilingXmlControlStatement.Typ => await FilingXmlControlStatement.ForIdAsync(db, cc, id, kind),
+                FilingXmlSummaryStatement.Typ => await FilingXmlSummaryStatement.ForIdAsync(db, cc, id, kind),
+                XsdCatalog.UzFo => (Features.SingleEntry.SingleEntryXml.Render(await Features.SingleEntry.SingleEntryStatementsModule.ForExportAsync(db, cc.RequireCompany(), RF.FinancialStatementsEndpoints.ParseYear(id))), $"UZFOv14-{id.Trim()}.xml"),
+                XsdCatalog.UzPod or XsdCatalog.UzMuj => RF.FinancialStatementsXml.Validated(await RF.FinancialStatementsEndpoints.ForFilingAsync(db, cc, typ, id), DateOnly.FromDateTime(DateTime.Today)),
+                FilingXmlCorporateIncomeTax.Typ => await FilingXmlCorporateIncomeTax.ForIdAsync(db, cc, id, kind),
+                FilingXmlVehicleTax.Typ => await FilingXmlVehicleTax.ForIdAsync(db, cc, id, req.Query["paid"].FirstOrDefault(), DateOnly.FromDateTime(DateTime.Today)),
                 _ => throw ApiException.BadRequest($"XML podania typu {typ} zatiaľ nie je k dispozícii – pripravuje sa (K9).")
             };
             return Results.File(System.Text.Encoding.UTF8.GetBytes(xml), "application/xml", fileName);
@@ -53,27 +53,27 @@ public sealed class FilingModule : IEndpointModule
             var kind = req.Query["kind"].FirstOrDefault();
             switch (typ.ToLowerInvariant())
             {
-                case "uz-fo":
+                case XsdCatalog.UzFo:
                     {
                         var dto = await Features.SingleEntry.SingleEntryStatementsModule.ForExportAsync(db, cc.RequireCompany(), RF.FinancialStatementsEndpoints.ParseYear(id));
                         return Results.File(Features.SingleEntry.SingleEntryStatementsPdf.Render(dto), "application/pdf", $"UZFOv14-{dto.Year}.pdf");
                     }
-                case "dph-dp":
+                case FilingXmlVatReturn.Typ:
                     {
                         var (form, fileName) = await FilingXmlVatReturn.FormForIdAsync(db, cc, id, kind, req.Query["found"].FirstOrDefault());
                         return Results.File(VatReturnFormPdf.Render(form), "application/pdf", $"{fileName}.pdf");
                     }
-                case "dph-kv":
+                case FilingXmlControlStatement.Typ:
                     {
                         var (stmt, company) = await FilingXmlControlStatement.StatementForIdAsync(db, cc, id, kind);
                         return Results.File(ControlStatementPdf.Render(stmt, company), "application/pdf", $"{FilingXmlControlStatement.FileName(stmt)}.pdf");
                     }
-                case "dph-sv":
+                case FilingXmlSummaryStatement.Typ:
                     {
                         var (stmt, company) = await FilingXmlSummaryStatement.StatementForIdAsync(db, cc, id, kind);
                         return Results.File(SummaryStatementPdf.Render(stmt, company), "application/pdf", $"{FilingXmlSummaryStatement.FileName(stmt)}.pdf");
                     }
-                case "uz-pod" or "uz-muj":
+                case XsdCatalog.UzPod or XsdCatalog.UzMuj:
                     {
                         var fs = await RF.FinancialStatementsEndpoints.ForFilingAsync(db, cc, typ, id);
                         return Results.File(RF.FinancialStatementsPdf.Render(fs, DateOnly.FromDateTime(DateTime.Today)), "application/pdf", $"{RF.FinancialStatementsXml.FileName(fs)}.pdf");

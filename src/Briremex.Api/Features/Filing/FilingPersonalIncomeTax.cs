@@ -49,7 +49,7 @@ public static class FilingPersonalIncomeTax
 
         var company = await db.Companies.AsNoTracking().SingleOrDefaultAsync(c => c.Id == companyId)
             ?? throw ApiException.NotFound("Firma");
-        var scopeOk = company.AccountingSystem == AccountingSystem.SingleEntry && company.LegalForm == "Fyzická osoba – podnikateľ" && company.Country == "SK";
+        var scopeOk = company.AccountingSystem == AccountingSystem.SingleEntry && company.LegalForm == LegalForms.Person && company.Country == "SK";
         if (!scopeOk || !await db.FiscalYears.AnyAsync(f => f.CompanyId == companyId && f.Year == year && f.From == From && f.To == To))
             throw ApiException.Conflict("Vyberte slovenskú fyzickú osobu – podnikateľa s jednoduchým účtovníctvom a účtovným obdobím od 1. 1. do 31. 12. 2025.", "dpfo_scope");
 

@@ -160,12 +160,12 @@ public static class FilingXmlControlStatement
         // A2 = dodanie s prenosom daňovej povinnosti.
         foreach (var r in s.A2)
         {
-            var (line, letter, months, st) = VatControlStatement.A2Fields(r);
+            var (commodity, goodsKind, quantity, unit) = VatControlStatement.A2Fields(r);
             transakcie.Add(new XElement(Ns + "A2",
                 new XAttribute("Odb", Ic(r.PartnerIcDph)), new XAttribute("F", InvoiceNumber(r.DocumentNumber)),
                 new XAttribute("Den", D(r.Date)), new XAttribute("Z", N(r.Base)),
-                OptionalAttribute("TK", line), OptionalAttribute("TD", letter), months is { } mn ? new XAttribute("Mn", N(mn)) : null,
-                OptionalAttribute("MJ", st)));
+                OptionalAttribute("TK", commodity), OptionalAttribute("TD", goodsKind), quantity is { } mn ? new XAttribute("Mn", N(mn)) : null,
+                OptionalAttribute("MJ", unit)));
         }
         // B1 = prijaté plnenia.
         foreach (var r in s.B1)
@@ -174,15 +174,15 @@ public static class FilingXmlControlStatement
                 new XAttribute("F", InvoiceNumber(r.DocumentNumber)), new XAttribute("Den", D(r.Date)),
                 new XAttribute("Z", N(r.Base)), new XAttribute("D", N(r.Tax)), new XAttribute("S", S(r.Rate)),
                 new XAttribute("O", N(r.Tax))));
-        var bTax = s.B31.Base;
-        var bDeduction = s.B31.Tax;
+        var b31Base = s.B31.Base;
+        var b31Tax = s.B31.Tax;
         // B2 len so slovenským IČ DPH dodávateľa; ostatné sa pripočítajú do B31.
         foreach (var r in s.B2)
         {
             if (!IsSkVatNumber(Ic(r.PartnerIcDph)))
             {
-                bTax += r.Base;
-                bDeduction += r.Tax;
+                b31Base += r.Base;
+                b31Tax += r.Tax;
             }
             else
                 transakcie.Add(new XElement(Ns + "B2",
@@ -200,17 +200,17 @@ public static class FilingXmlControlStatement
             var dod = IsSkVatNumber(ic) ? ic : Regex.IsMatch(ic, @"^\d{10}$") ? ic : Regex.IsMatch(dic, @"^\d{10}$") ? dic : null;
             if (dod is null)
             {
-                bTax += r.Base;
-                bDeduction += r.Tax;
+                b31Base += r.Base;
+                b31Tax += r.Tax;
             }
             else
                 skB32.Add(new XElement(Ns + "B32", new XAttribute("Dod", dod),
                     new XAttribute("Z", N(r.Base)), new XAttribute("D", N(r.Tax)), new XAttribute("O", N(r.Tax))));
         }
-        if (bTax != 0 || bDeduction != 0) // prázdny B31 sa nevypisuje
+        if (b31Base != 0 || b31Tax != 0) // prázdny B31 sa nevypisuje
             transakcie.Add(new XElement(Ns + "B31",
-                new XAttribute("Z", N(Money.R2(bTax))),
-                new XAttribute("D", N(Money.R2(bDeduction))), new XAttribute("O", N(Money.R2(bDeduction)))));
+                new XAttribute("Z", N(Money.R2(b31Base))),
+                new XAttribute("D", N(Money.R2(b31Tax))), new XAttribute("O", N(Money.R2(b31Tax)))));
         transakcie.Add(skB32);
         // C1 = opravné doklady vystavené, C2 = opravné doklady prijaté.
         foreach (var r in s.C1)

@@ -27,7 +27,7 @@ public static class FilingXmlCorporateIncomeTax
         var c = await db.Companies.AsNoTracking().FirstOrDefaultAsync(x => x.Id == companyId)
             ?? throw Infrastructure.ApiException.NotFound("Firma");
         var fiscal = await db.FiscalYears.AsNoTracking().FirstOrDefaultAsync(y => y.CompanyId == companyId && y.Year == year);
-        if (c.AccountingSystem != Domain.AccountingSystem.DoubleEntry || c.LegalForm != "Podnikateľský subjekt" || c.Country != "SK" ||
+        if (c.AccountingSystem != Domain.AccountingSystem.DoubleEntry || c.LegalForm != LegalForms.Business || c.Country != "SK" ||
             fiscal?.From != new DateOnly(year, 1, 1) || fiscal.To != new DateOnly(year, 12, 31))
         {
             throw Infrastructure.ApiException.Conflict("Pre tento export musí byť v nastaveniach slovenskej podnikateľskej právnickej osoby vedený celý kalendárny rok v podvojnom účtovníctve.", "dppo_form_scope");
@@ -35,7 +35,7 @@ public static class FilingXmlCorporateIncomeTax
         var report = await IncomeTax.ReportAsync(db, companyId, year);
         var hasTurnover = await db.JournalLines.Join(db.JournalEntries,
             l => l.JournalEntryId, e => e.Id, (l, e) => new { l.AccountNumber, e.Date, e.Period })
-            .AnyAsync(x => x.Date >= fiscal.From && x.Date <= fiscal.To && (int)x.Period != 2 &&
+            .AnyAsync(x => x.Date >= fiscal.From && x.Date <= fiscal.To && x.Period != Domain.JournalPeriod.Closing &&
                 (x.AccountNumber.StartsWith("6") || (x.AccountNumber.StartsWith("5") && !x.AccountNumber.StartsWith("59"))));
 
         var xml = Render(report, c, hasTurnover);

@@ -91,7 +91,7 @@ public static partial class FilingXmlVatReturn
 
         // Odpočet podľa sadzby, obmedzený daňou riadka – len ak rozpis obsahuje r21.
         var hasDeduction = r.Lines.Any(l => l.Code == "r21");
-        decimal Diff(string code) => (decimal?)r.Differences?.FirstOrDefault(x => x.Code == code)?.Tax ?? 0m;
+        decimal Diff(string code) => r.Differences?.FirstOrDefault(x => x.Code == code)?.Tax ?? 0m;
         foreach (var (line, cap, row, orig, adj) in new[] { ("18", "20", "22", "r20", "r22"), ("18a", "20a", "22a", "r20a", "r22a"),
                                                             ("19", "21", "23", "r21", "r23") })
         {

@@ -82,27 +82,27 @@ public static class FilingXmlVehicleTax
             var a = parts.ElementAtOrDefault(0);
             var b = parts.ElementAtOrDefault(1);
             var category = v == null ? "" : Category(v);
-            var trailer = category is "N3";
-            var taggedTrailer = category is "M3" or "N3";
+            var isN3 = category is "N3";
+            var suspensionRow = category is "M3" or "N3";
             var body = v == null ? null : VehicleTax.NormalizedBodyCode(v.BodyCode);
             var electric = v != null && VehicleTax.IsZeroRateElectric(v);
             var passenger = v != null && VehicleTax.IsPassenger(v);
-            var sprung = v != null && (category is "M2" or "M3" or "N1" or "N2" or "N3");
+            var weighedByAxles = v != null && (category is "M2" or "M3" or "N1" or "N2" or "N3");
             var alternative = v != null && VehicleTax.AlternativeFuelReductionApplies(v, r.Year);
             return new XElement(name,
                 new XElement("r01", FormatDate(v?.FirstRegistration)),
                 new XElement("r02vzniku", FormatDate(row?.LiabilityFrom)),
                 new XElement("r02zaniku", FormatDate(row?.LiabilityTo)),
                 new XElement("r03Kategoria", category),
-                new XElement("r04KodDruhuBA-BB", Flag(trailer && body is "BA" or "BB")),
-                new XElement("r04KodDruhuBC-BD", Flag(trailer && body is "BC" or "BD")),
-                new XElement("r05VzduchovePruzenie", Flag(taggedTrailer && v!.AirSuspension)),
-                new XElement("r05IneSystemy", Flag(taggedTrailer && !v!.AirSuspension)),
+                new XElement("r04KodDruhuBA-BB", Flag(isN3 && body is "BA" or "BB")),
+                new XElement("r04KodDruhuBC-BD", Flag(isN3 && body is "BC" or "BD")),
+                new XElement("r05VzduchovePruzenie", Flag(suspensionRow && v!.AirSuspension)),
+                new XElement("r05IneSystemy", Flag(suspensionRow && !v!.AirSuspension)),
                 new XElement("r06-EVC", v?.Plate ?? ""),
                 new XElement("r07-ObjemValcov", passenger && !electric ? v!.EngineCm3?.ToString(inv) ?? "" : ""),
                 new XElement("r08-VykonMotora", electric ? v!.PowerKw?.ToString("0.##", inv) ?? "" : ""),
-                new XElement("r09Hmotnost", sprung ? v!.MaxWeightTons?.ToString("0.##", inv) ?? "" : ""),
-                new XElement("r10PocetNaprav", sprung ? v!.Axles?.ToString(inv) ?? "" : ""),
+                new XElement("r09Hmotnost", weighedByAxles ? v!.MaxWeightTons?.ToString("0.##", inv) ?? "" : ""),
+                new XElement("r10PocetNaprav", weighedByAxles ? v!.Axles?.ToString(inv) ?? "" : ""),
                 new XElement("r11pism", row == null ? "" : "a"),
                 new XElement("r12pism", ""),
                 new XElement("r12oslobodene", "0"),

@@ -23,7 +23,7 @@ public static class EudDocumentMapper
         return plans;
     }
 
-    /// <summary>Typ dokladu podľa okruhu dokladu (6.6.2): 100–150 vystavené, 300–350 prijaté; ostatné sa nemapujú.</summary>
+    /// <summary>Typ dokladu podľa okruhu dokladu: 100–150 vystavené, 300–350 prijaté; ostatné sa nemapujú.</summary>
     public static DocumentType? TypeOf(EudDocumentKind? kind) => kind?.Code switch
     {
         100 or 300 => DocumentType.IssuedInvoice,
@@ -87,11 +87,11 @@ public static class EudDocumentMapper
         var dic = h.PartnerDic is { Length: > 2 } d && char.IsLetter(d[0]) && char.IsLetter(d[1]) ? null : h.PartnerDic;
 
         // suma spolu = riadky typu S
-        var snetLines = doc.PostingLines.Where(l => l.SumTypeCode == "S").ToList();
-        var snet = snetLines.Sum(l => received ? -l.SignedAmount : l.SignedAmount);
-        var counterAccount = snetLines.Select(l => l.DebitAccount ?? l.CreditAccount).FirstOrDefault(a => a != null);
-        var gross = Math.Abs(snetLines.Count > 0 ? snet : h.TotalDomestic ?? 0m);
-        if (snetLines.Count == 0 && !isAdvance && doc.PostingLines.Count > 0)
+        var totalLines = doc.PostingLines.Where(l => l.SumTypeCode == "S").ToList();
+        var total = totalLines.Sum(l => received ? -l.SignedAmount : l.SignedAmount);
+        var counterAccount = totalLines.Select(l => l.DebitAccount ?? l.CreditAccount).FirstOrDefault(a => a != null);
+        var gross = Math.Abs(totalLines.Count > 0 ? total : h.TotalDomestic ?? 0m);
+        if (totalLines.Count == 0 && !isAdvance && doc.PostingLines.Count > 0)
             issues.Add(Issue(doc, doc.LineNo, EudIssueSeverity.Warning, "import_total_line_missing",
                 "doklad nemá riadok S (suma spolu) – suma spolu sa berie z hlavičky (pole 20)."));
 
@@ -140,7 +140,7 @@ public static class EudDocumentMapper
         }
 
         // dobropisy majú sumy s opačným znamienkom
-        var signSNet = isCredit ? -1m : 1m;
+        var creditSign = isCredit ? -1m : 1m;
 
         // riadky S (suma spolu) a P (zápočet preddavku) sa do položiek nemapujú
         foreach (var line in doc.PostingLines)
@@ -148,7 +148,7 @@ public static class EudDocumentMapper
             var code = line.SumTypeCode;
             if (code is "S" or "P") continue;
 
-            var signed = -LineAmount(line) * signSNet;
+            var signed = -LineAmount(line) * creditSign;
             // účet položky: prijatý doklad na strane MD, vystavený na strane Dal; inak druhá strana
             var account = (received ? line.DebitAccount : line.CreditAccount) ?? (received ? line.CreditAccount : line.DebitAccount);
             if (account == null)
@@ -168,7 +168,7 @@ public static class EudDocumentMapper
                 continue;
             }
 
-            var adv = new EudItemPlan
+            var item = new EudItemPlan
             {
                 LineNo = line.LineNo,
                 Description = line.Text ?? h.HeaderText ?? $"Položka {line.LineNo}",
@@ -184,7 +184,7 @@ public static class EudDocumentMapper
                 DeductedDocumentRecordId = line.DeductedDocumentRecordId,
                 Szcp = line.Szcp,
             };
-            plan.Items.Add(adv);
+            plan.Items.Add(item);
             if (sumType == null && line.SumTypeCode != null)
                 plan.Issues.Add(Issue(doc, line.LineNo, EudIssueSeverity.Warning, "import_sum_type_as_zero",
                     $"neznámy typ sumy „{line.SumTypeCode}“ – položka sa importuje so sadzbou 0 % a kód ostáva uložený na položke."));
@@ -219,7 +219,7 @@ public static class EudDocumentMapper
         // DPH podľa sadzby
         var leftoverByRate = new Dictionary<decimal, decimal>();
         foreach (var t in plan.TaxLines)
-            leftoverByRate[ksi(t.Vat)] = leftoverByRate.GetValueOrDefault(ksi(t.Vat)) + t.Amount;
+            leftoverByRate[ksi(t.RatePercent)] = leftoverByRate.GetValueOrDefault(ksi(t.RatePercent)) + t.Amount;
 
         foreach (var group in plan.Items.GroupBy(i => ksi(i.RatePercent)).ToList())
         {
@@ -253,7 +253,7 @@ public static class EudDocumentMapper
         foreach (var (key, tax) in leftoverByRate.Where(p => p.Value != 0m).ToList())
         {
             var rate = key < 0 ? (decimal?)null : key;
-            var t = plan.TaxLines.First(x => ksi(x.Vat) == key);
+            var t = plan.TaxLines.First(x => ksi(x.RatePercent) == key);
             plan.Items.Add(new EudItemPlan
             {
                 LineNo = doc.LineNo,

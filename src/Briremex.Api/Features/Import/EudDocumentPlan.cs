@@ -57,7 +57,7 @@ public sealed class EudDocumentPlan
 
     public List<EudItemPlan> Items { get; } = [];
     /// <summary>Riadky dane: sadzba (null = bez sadzby), účet, suma a kód typu sumy.</summary>
-    public List<(decimal? Vat, string Account, decimal Amount, string SumTypeCode)> TaxLines { get; } = [];
+    public List<(decimal? RatePercent, string Account, decimal Amount, string SumTypeCode)> TaxLines { get; } = [];
     public List<EudPaymentPlan> Payments { get; } = [];
     public List<EudIssue> Issues { get; } = [];
 

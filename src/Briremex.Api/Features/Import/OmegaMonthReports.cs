@@ -255,7 +255,7 @@ public static class OmegaMonthReports
         {
             section.Issues.Add("Firma má štvrťročné obdobie DPH. Jediný mesiac nemožno porovnávať so štvrťročným priznaním.");
         }
-        else if (XsdCatalog.Resolve("dph-dp", null, from).Version != "dph2025")
+        else if (XsdCatalog.Resolve(FilingXmlVatReturn.Typ, null, from).Version != FilingXmlVatReturn.SchemaVersion)
         {
             section.Issues.Add("Pre tento mesiac sa používa starší formulár DPH. Porovnanie podporuje riadne priznanie DPHv25.");
         }

@@ -47,14 +47,14 @@ public static class TextImportAnalyzer
         // — návrh prepisu účtov DPH podľa účtov, na ktoré idú riadky dane v súbore
         var vatProposals = new List<VatAccountProposal>();
         var vatProposalRates = new List<VatRate>();
-        foreach (var g in plans.SelectMany(p => p.TaxLines.Where(t => t.Vat is > 0).Select(t => (t.Vat!.Value, Account: t.Account, Date: p.TaxDate ?? DateOnly.FromDateTime(DateTime.Today), Received: DocumentService.IsReceivedSide(p.Type))))
+        foreach (var g in plans.SelectMany(p => p.TaxLines.Where(t => t.RatePercent is > 0).Select(t => (t.RatePercent!.Value, Account: t.Account, Date: p.TaxDate ?? DateOnly.FromDateTime(DateTime.Today), Received: DocumentService.IsReceivedSide(p.Type))))
                      .GroupBy(t => (t.Value, t.Received)))
         {
-            var accounts2 = g.Select(t => t.Account).Distinct().ToList();
-            if (accounts2.Count != 1)
+            var taxAccounts = g.Select(t => t.Account).Distinct().ToList();
+            if (taxAccounts.Count != 1)
             {
                 issues.Add(new ImportIssue("warning", "import_vat_account_mixed",
-                    $"riadky dane sadzby {g.Key.Value.ToString("0.##", CultureInfo.InvariantCulture)} % {(g.Key.Received ? "na vstupe" : "na výstupe")} idú v súbore na rôzne účty ({string.Join(", ", accounts2)}) – analytiku 343 nastavte ručne."));
+                    $"riadky dane sadzby {g.Key.Value.ToString("0.##", CultureInfo.InvariantCulture)} % {(g.Key.Received ? "na vstupe" : "na výstupe")} idú v súbore na rôzne účty ({string.Join(", ", taxAccounts)}) – analytiku 343 nastavte ručne."));
                 continue;
             }
             var code = VatRates.CodeFor(allRates, g.Key.Value, g.First().Date);
@@ -63,15 +63,15 @@ public static class TextImportAnalyzer
                 .FirstOrDefault();
             if (rate is null) continue;
             var target = g.Key.Received ? rate.InputAccount : rate.OutputAccount;
-            if (target == accounts2[0]) continue;
+            if (target == taxAccounts[0]) continue;
             var applied = false;
             if (options.ApplyVatAccounts)
             {
-                if (g.Key.Received) rate.InputAccount = accounts2[0]; else rate.OutputAccount = accounts2[0];
+                if (g.Key.Received) rate.InputAccount = taxAccounts[0]; else rate.OutputAccount = taxAccounts[0];
                 if (!vatProposalRates.Contains(rate)) vatProposalRates.Add(rate);
                 applied = true;
             }
-            vatProposals.Add(new VatAccountProposal(rate.Code, rate.Rate, accounts2[0], applied ? null : target, applied, g.Key.Received ? "input" : "output"));
+            vatProposals.Add(new VatAccountProposal(rate.Code, rate.Rate, taxAccounts[0], applied ? null : target, applied, g.Key.Received ? "input" : "output"));
         }
 
         var outputs = new List<PreparedDocument>();
@@ -175,8 +175,8 @@ public static class TextImportAnalyzer
             issues.Add(new("info", "import_account_missing", $"Účet {a.Number} ({a.Name}) sa založí ako analytika."));
         var createdAccounts = newAccounts.Select(a => a.Number).ToHashSet(StringComparer.Ordinal);
 
-        var payables = outputs.Where(p => p.Document is not null && p.Status is "new" or "blocked");
-        foreach (var pd in payables)
+        var toCompare = outputs.Where(p => p.Document is not null && p.Status is "new" or "blocked");
+        foreach (var pd in toCompare)
             await FidelityAsync(svc, pd, createdAccounts, booksVat);
         foreach (var pd in outputs.Where(p => p.Status == "new" && p.HasErrors)) pd.Status = "blocked";
 

@@ -211,7 +211,7 @@ public static class TextImportRunner
         }
 
         // Ostatné úhrady sa zaevidujú na svojom doklade.
-        var advanceKeys = order.Where(p => p.Plan.IsProforma).Select(p => p.Document).ToList();
+        var advances = order.Where(p => p.Plan.IsProforma).Select(p => p.Document).ToList();
         foreach (var pd in order)
         {
             var doc = pd.Document;
@@ -224,7 +224,7 @@ public static class TextImportRunner
                     if (p.Source == EudPaymentSource.OffsetAdvance)
                     {
                         // Zápočet zálohy: preddavková faktúra sa hľadá v súbore, potom v databáze.
-                        var hasAdvance = advanceKeys.Any(x => (x.ImportKey != null && x.ImportKey == p.AdvanceRecordId) || x.Number == p.Number)
+                        var hasAdvance = advances.Any(x => (x.ImportKey != null && x.ImportKey == p.AdvanceRecordId) || x.Number == p.Number)
                             || await db.Documents.AnyAsync(x =>
                                    (p.AdvanceRecordId != null && x.ImportKey == p.AdvanceRecordId)
                                 || (p.Number != null && x.Number == p.Number

@@ -131,9 +131,9 @@ public static class NotesFill
         var curMoves = await Moves(db, from, to);
         var prevMoves = await Moves(db, new DateOnly(year - 1, 1, 1), prevTo);
 
-        Row P(string label, Func<string, bool> pick)
+        Row DebitRow(string label, Func<string, bool> pick)
             => new(label, BalanceSum(cur, pick, false), BalanceSum(prev, pick, false));
-        Row Pll(string label, Func<string, bool> pick)
+        Row CreditRow(string label, Func<string, bool> pick)
             => new(label, BalanceSum(cur, pick, true), BalanceSum(prev, pick, true));
         Row Flow(string label, Func<string, bool> pick, bool credit = false)
             => new(label, TurnoverSum(curMoves, pick, credit), TurnoverSum(prevMoves, pick, credit));
@@ -167,23 +167,23 @@ public static class NotesFill
             }); return;
             case "dfm": rows = new List<Row>
             {
-                P("Podielové cenné papiere a podiely v dcérskej účtovnej jednotke", Prefix("061")),
-                P("Podielové cenné papiere a podiely v spoločnosti s podstatným vplyvom", Prefix("062")),
-                P("Realizovateľné cenné papiere a podiely", Prefix("063")),
-                P("Dlhové cenné papiere držané do splatnosti", Prefix("065")),
-                P("Pôžičky prepojeným účtovným jednotkám", Prefix("066")),
-                P("Ostatné pôžičky", Prefix("067")),
-                P("Ostatný dlhodobý finančný majetok", Prefix("069")),
-                P("Obstarávaný dlhodobý finančný majetok", Prefix("043")),
+                DebitRow("Podielové cenné papiere a podiely v dcérskej účtovnej jednotke", Prefix("061")),
+                DebitRow("Podielové cenné papiere a podiely v spoločnosti s podstatným vplyvom", Prefix("062")),
+                DebitRow("Realizovateľné cenné papiere a podiely", Prefix("063")),
+                DebitRow("Dlhové cenné papiere držané do splatnosti", Prefix("065")),
+                DebitRow("Pôžičky prepojeným účtovným jednotkám", Prefix("066")),
+                DebitRow("Ostatné pôžičky", Prefix("067")),
+                DebitRow("Ostatný dlhodobý finančný majetok", Prefix("069")),
+                DebitRow("Obstarávaný dlhodobý finančný majetok", Prefix("043")),
             }; break;
             case "stock": rows = new List<Row>
             {
-                P("Materiál", Prefix("111", "112", "119")),
-                P("Nedokončená výroba a polotovary", Prefix("121", "122")),
-                P("Výrobky", Prefix("123")),
-                P("Zvieratá", Prefix("124")),
-                P("Tovar", Prefix("131", "132", "139")),
-                P("Poskytnuté preddavky na zásoby", Prefix("314.1", "314.9")),
+                DebitRow("Materiál", Prefix("111", "112", "119")),
+                DebitRow("Nedokončená výroba a polotovary", Prefix("121", "122")),
+                DebitRow("Výrobky", Prefix("123")),
+                DebitRow("Zvieratá", Prefix("124")),
+                DebitRow("Tovar", Prefix("131", "132", "139")),
+                DebitRow("Poskytnuté preddavky na zásoby", Prefix("314.1", "314.9")),
             }; break;
             case "receivables":
             {
@@ -193,10 +193,10 @@ public static class NotesFill
                 {
                     new("Pohľadávky z obchodného styku do lehoty splatnosti", docNotDue, docNotDueP),
                     new("Pohľadávky z obchodného styku po lehote splatnosti", docOverdue, docOverdueP),
-                    P("Poskytnuté preddavky", Prefix("314")),
-                    P("Pohľadávky voči zamestnancom a spoločníkom", Prefix("335", "355")),
+                    DebitRow("Poskytnuté preddavky", Prefix("314")),
+                    DebitRow("Pohľadávky voči zamestnancom a spoločníkom", Prefix("335", "355")),
                     new("Daňové pohľadávky a dotácie", BalanceSum(cur, TaxReceivable(cur), false), BalanceSum(prev, TaxReceivable(prev), false)),
-                    P("Iné pohľadávky", Prefix("315", "378")),
+                    DebitRow("Iné pohľadávky", Prefix("315", "378")),
                 };
                 break;
             }
@@ -210,20 +210,20 @@ public static class NotesFill
             case "cash":
                 rows = new List<Row>
                 {
-                    P("Pokladnica", Prefix("211")),
-                    P("Ceniny", Prefix("213")),
-                    P("Bankové účty", Prefix("221")),
-                    P("Peniaze na ceste", Prefix("261")),
-                    P("Krátkodobý finančný majetok", Prefix("25")),
+                    DebitRow("Pokladnica", Prefix("211")),
+                    DebitRow("Ceniny", Prefix("213")),
+                    DebitRow("Bankové účty", Prefix("221")),
+                    DebitRow("Peniaze na ceste", Prefix("261")),
+                    DebitRow("Krátkodobý finančný majetok", Prefix("25")),
                 }; break;
             case "equity_changes":
                 SetEquityChanges(it, tpl, prev, cur, curMoves); return;
             case "accruals_assets":
                 rows = new List<Row>
                 {
-                    P("Náklady budúcich období", Prefix("381")),
-                    P("Komplexné náklady budúcich období", Prefix("382")),
-                    P("Príjmy budúcich období", Prefix("385")),
+                    DebitRow("Náklady budúcich období", Prefix("381")),
+                    DebitRow("Komplexné náklady budúcich období", Prefix("382")),
+                    DebitRow("Príjmy budúcich období", Prefix("385")),
                 }; break;
             case "equity":
             {
@@ -231,14 +231,14 @@ public static class NotesFill
                 var profitPrev = Profit(prev);
                 rows = new List<Row>
                 {
-                    Pll("Základné imanie", Prefix("411")),
-                    Pll("Emisné ážio", Prefix("412")),
-                    Pll("Ostatné kapitálové fondy", Prefix("413")),
-                    Pll("Zákonné rezervné fondy", Prefix("417", "418", "421", "422")),
-                    Pll("Štatutárne a ostatné fondy", Prefix("423", "427")),
-                    Pll("Nerozdelený zisk minulých rokov", Prefix("428")),
-                    Pll("Neuhradená strata minulých rokov", Prefix("429")),
-                    Pll("Výsledok hospodárenia v schvaľovaní", Prefix("431")),
+                    CreditRow("Základné imanie", Prefix("411")),
+                    CreditRow("Emisné ážio", Prefix("412")),
+                    CreditRow("Ostatné kapitálové fondy", Prefix("413")),
+                    CreditRow("Zákonné rezervné fondy", Prefix("417", "418", "421", "422")),
+                    CreditRow("Štatutárne a ostatné fondy", Prefix("423", "427")),
+                    CreditRow("Nerozdelený zisk minulých rokov", Prefix("428")),
+                    CreditRow("Neuhradená strata minulých rokov", Prefix("429")),
+                    CreditRow("Výsledok hospodárenia v schvaľovaní", Prefix("431")),
                     new("Výsledok hospodárenia za účtovné obdobie", profit, profitPrev),
                 };
                 break;
@@ -262,15 +262,15 @@ public static class NotesFill
                 {
                     new("Záväzky z obchodného styku do lehoty splatnosti", docNotDue, docNotDueP),
                     new("Záväzky z obchodného styku po lehote splatnosti", docOverdue, docOverdueP),
-                    Pll("Prijaté preddavky", Prefix("324", "475")),
-                    Pll("Záväzky voči zamestnancom", Prefix("331", "333")),
-                    Pll("Záväzky zo sociálneho poistenia", Prefix("336")),
+                    CreditRow("Prijaté preddavky", Prefix("324", "475")),
+                    CreditRow("Záväzky voči zamestnancom", Prefix("331", "333")),
+                    CreditRow("Záväzky zo sociálneho poistenia", Prefix("336")),
                     new("Daňové záväzky", BalanceSum(cur, TaxPayable(cur), true), BalanceSum(prev, TaxPayable(prev), true)),
-                    Pll("Záväzky voči spoločníkom", Prefix("365", "366", "367")),
-                    Pll("Iné záväzky", Prefix("325", "379", "479")),
+                    CreditRow("Záväzky voči spoločníkom", Prefix("365", "366", "367")),
+                    CreditRow("Iné záväzky", Prefix("325", "379", "479")),
                 };
                 if (tpl.Title.Contains("bankové úvery", StringComparison.OrdinalIgnoreCase))
-                    rows.Add(Pll("Bankové úvery a pôžičky", Prefix("231", "232", "461", "249")));
+                    rows.Add(CreditRow("Bankové úvery a pôžičky", Prefix("231", "232", "461", "249")));
             }
             break;
             case "deferred_tax_liability":
@@ -283,17 +283,17 @@ public static class NotesFill
             case "loans":
                 rows = new List<Row>
                 {
-                    Pll("Krátkodobé bankové úvery", Prefix("231")),
-                    Pll("Bežné bankové úvery", Prefix("232")),
-                    Pll("Dlhodobé bankové úvery", Prefix("461")),
-                    Pll("Ostatné krátkodobé finančné výpomoci", Prefix("249")),
-                    Pll("Ostatné dlhodobé záväzky (pôžičky)", Prefix("479")),
+                    CreditRow("Krátkodobé bankové úvery", Prefix("231")),
+                    CreditRow("Bežné bankové úvery", Prefix("232")),
+                    CreditRow("Dlhodobé bankové úvery", Prefix("461")),
+                    CreditRow("Ostatné krátkodobé finančné výpomoci", Prefix("249")),
+                    CreditRow("Ostatné dlhodobé záväzky (pôžičky)", Prefix("479")),
                 }; break;
             case "accruals_liabilities":
                 rows = new List<Row>
                 {
-                    Pll("Výdavky budúcich období", Prefix("383")),
-                    Pll("Výnosy budúcich období", Prefix("384")),
+                    CreditRow("Výdavky budúcich období", Prefix("383")),
+                    CreditRow("Výnosy budúcich období", Prefix("384")),
                 }; break;
             case "revenue":
             {

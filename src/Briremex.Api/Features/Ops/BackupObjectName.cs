@@ -39,5 +39,5 @@ public static partial class BackupObjectName
 public sealed record BackupObjectInfo(string Key, DateTimeOffset Timestamp, bool Encrypted, bool IsChecksum)
 {
     /// <summary>Kľúč zodpovedajúceho <c>.dump</c>/<c>.dump.age</c> (alebo samotný kľúč, ak nejde o <c>.sha256</c>).</summary>
-    public string DumpKey => IsChecksum ? Key[..^".sha256".Length] : Key;
+    public string DumpKey => IsChecksum ? Key[..^BackupObjectName.ChecksumSuffix.Length] : Key;
 }

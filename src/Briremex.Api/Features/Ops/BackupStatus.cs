@@ -3,7 +3,7 @@ using System.Globalization;
 namespace Briremex.Api.Features.Ops;
 
 /// <summary>
-/// Implements: FEAT-admin-ops — evaluace zdraví stavu záloh (čistá logika nad seznamem objektů).
+/// Evaluace zdraví stavu záloh (čistá logika nad seznamem objektů).
 /// </summary>
 public static class BackupStatus
 {

@@ -11,7 +11,7 @@ public sealed record HealthDto(
     ClientHealthDto? Client,
     JobsHealthDto? Jobs = null);
 
-/// <summary>Stav pozadí prací pro health (ADR-0047).</summary>
+/// <summary>Stav pozadí prací pro health.</summary>
 public sealed record JobsHealthDto(JobHealthDto DemoReset, JobHealthDto FakturujDaily);
 
 /// <summary>Detail zálohy pro kontrolu zdraví.</summary>

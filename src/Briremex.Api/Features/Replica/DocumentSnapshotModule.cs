@@ -55,11 +55,9 @@ public sealed class DocumentSnapshotModule : IEndpointModule
             return Results.Forbid();
         }
 
-        IResult result;
         if (http.Request.Headers["X-Briremex-Snapshot-Mode"].ToString() == "access-v1")
         {
-            result = Results.NoContent();
-            return result;
+            return Results.NoContent();
         }
 
         var company = await db.Companies.AsNoTracking().SingleAsync(x => x.Id == cid, ct);
@@ -81,8 +79,7 @@ public sealed class DocumentSnapshotModule : IEndpointModule
             await db.SaveChangesAsync(ct);
             await transaction.CommitAsync(ct);
             http.Response.Headers.CacheControl = "no-store";
-            result = Results.Ok(new DocumentSnapshot("documents-v1", device, dto with { InviteLink = null, CompanyIds = [cid] }, cid, catalog));
-            return result;
+            return Results.Ok(new DocumentSnapshot("documents-v1", device, dto with { InviteLink = null, CompanyIds = [cid] }, cid, catalog));
         }
 
         var tables = await ArchiveEndpoints.ExportTablesAsync(db, cid, Ledger);
@@ -104,10 +101,8 @@ public sealed class DocumentSnapshotModule : IEndpointModule
         await transaction.CommitAsync(ct);
         http.Response.Headers.CacheControl = "no-store";
 
-        result = Results.Ok(new DocumentSnapshot("documents-v1", device,
+        return Results.Ok(new DocumentSnapshot("documents-v1", device,
             dto with { InviteLink = null, CompanyIds = [cid] }, cid, wire));
-
-        return result;
     }
 
     internal static async Task InstallAsync(AppDbContext db, DocumentSnapshot snapshot, CancellationToken ct)
@@ -129,8 +124,8 @@ public sealed class DocumentSnapshotModule : IEndpointModule
             await clear.ExecuteNonQueryAsync(ct);
         }
         var json = ArchiveEndpoints.JsonFor(db);
-        var header = JsonSerializer.Deserialize<Company>(snapshot.Tables["Company"].EnumerateArray().Single(), json);
-        if (header?.Id != snapshot.CompanyId || (snapshot.User.OrganizationId is Guid snapshotOrg && snapshotOrg != header.OrganizationId))
+        var company = JsonSerializer.Deserialize<Company>(snapshot.Tables["Company"].EnumerateArray().Single(), json);
+        if (company?.Id != snapshot.CompanyId || (snapshot.User.OrganizationId is Guid snapshotOrg && snapshotOrg != company.OrganizationId))
             throw new InvalidDataException("Snímka nezodpovedá otvorenej firme.");
         foreach (var entity in metadata)
         {
@@ -145,7 +140,7 @@ public sealed class DocumentSnapshotModule : IEndpointModule
             {
                 object value = JsonSerializer.Deserialize(row, entity.ClrType, json) ?? throw new InvalidDataException("Prázdny riadok snímky.");
                 if (entity.FindProperty("CompanyId")?.PropertyInfo?.GetValue(value) is Guid rowCompany && rowCompany != snapshot.CompanyId ||
-                    value is Organization rowOrg && rowOrg.Id != header.OrganizationId)
+                    value is Organization rowOrg && rowOrg.Id != company.OrganizationId)
                     throw new InvalidDataException("Snímka obsahuje údaje inej firmy.");
                 insert.Parameters.Clear();
                 for (int i = 0; i < properties.Length; i++)

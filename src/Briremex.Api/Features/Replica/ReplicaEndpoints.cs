@@ -20,7 +20,7 @@ internal sealed class ReplicaRuntime
     internal sealed record NativeRequest(string CloudToken, Guid? UserId, Guid? CompanyId,
         Guid? DeviceId, long? Seq = null);
 
-    byte[] khu;
+    byte[] shellSecret;
     volatile bool pauseRequested;
     readonly SemaphoreSlim gate;
     readonly HttpClient cloud;
@@ -96,7 +96,7 @@ internal sealed class ReplicaRuntime
                 throw ApiException.Conflict("Výpožička firmy už nie je platná.", "lease_invalid");
             if (state.SyncEnabled || await local.Outbox.AnyAsync(x => x.Conflict != null, ct))
                 throw ApiException.Conflict("Najprv dokončite synchronizáciu alebo vyriešte konflikt.", "replica_read_only");
-            if (http.Request.Headers.ContainsKey("X-Briremex-Offline")
+            if (http.Request.Headers.ContainsKey(OfflineReplay.Header)
                 || http.Request.Headers.ContainsKey("Idempotency-Key"))
                 throw ApiException.BadRequest("Identifikátor offline operácie prideľuje lokálna aplikácia.");
             var bytes = await ReadRequest(http, ct);
@@ -142,14 +142,14 @@ internal sealed class ReplicaRuntime
     }
     static async Task<byte[]> ReadRequest(HttpContext http, CancellationToken ct)
     {
-        if (http.Request.ContentLength > 4 * 1024 * 1024)
+        if (http.Request.ContentLength > OfflineReplay.MaxBytes)
             throw new ApiException(413, "Doklad je príliš veľký.");
         using var body = new MemoryStream();
         var buffer = new byte[8192];
         int n;
         while ((n = await http.Request.Body.ReadAsync(buffer, ct)) > 0)
         {
-            if (body.Length + n > 4 * 1024 * 1024)
+            if (body.Length + n > OfflineReplay.MaxBytes)
                 throw new ApiException(413, "Doklad je príliš veľký.");
             body.Write(buffer, 0, n);
         }
@@ -180,7 +180,7 @@ internal sealed class ReplicaRuntime
             var request = BuildRequest(new HttpMethod(entry.Method), entry.Path, token, state.CompanyId);
             request.Headers.Add("Idempotency-Key", entry.CommandId.ToString());
             if (entry.BaseVersion is not null) request.Headers.Add("X-Briremex-Base", entry.BaseVersion);
-            request.Headers.Add("X-Briremex-Offline",
+            request.Headers.Add(OfflineReplay.Header,
                 FormattableString.Invariant($"seq={entry.Seq};lease={state.LeaseId};at={DateTime.SpecifyKind(entry.OccurredAt, DateTimeKind.Utc):O};schema=documents-v1"));
             if (entry.Body.Length > 0)
                 request.Content = new ByteArrayContent(entry.Body)
@@ -240,7 +240,7 @@ internal sealed class ReplicaRuntime
 
     public ReplicaRuntime(byte[] secret, Uri origin)
     {
-        khu = secret;
+        shellSecret = secret;
         gate = new SemaphoreSlim(1, 1);
         cloud = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false, UseCookies = false, AutomaticDecompression = DecompressionMethods.All }) { BaseAddress = origin, Timeout = TimeSpan.FromSeconds(90), MaxResponseContentBufferSize = 128 * 1024 * 1024 };
     }
@@ -308,7 +308,7 @@ internal sealed class ReplicaRuntime
             {
                 var supplied = Encoding.ASCII.GetBytes(
                     ctx.Request.Headers["X-Briremex-Shell"].ToString().ToLowerInvariant());
-                var expected = Encoding.ASCII.GetBytes(Convert.ToHexStringLower(khu));
+                var expected = Encoding.ASCII.GetBytes(Convert.ToHexStringLower(shellSecret));
                 if (!CryptographicOperations.FixedTimeEquals(supplied, expected))
                 {
                     ctx.Response.StatusCode = 403;
@@ -323,7 +323,7 @@ internal sealed class ReplicaRuntime
             if (nonce.Length != 64 || !nonce.All(Uri.IsHexDigit))
                 return Results.BadRequest();
             return Results.Ok(new { proof = Convert.ToHexStringLower(
-                HMACSHA256.HashData(khu, Encoding.ASCII.GetBytes(nonce))) });
+                HMACSHA256.HashData(shellSecret, Encoding.ASCII.GetBytes(nonce))) });
         }).ExcludeFromDescription();
     }
 

@@ -31,25 +31,25 @@ public static class KauzisReceivables
             .Select(d => new { Document = d, Ico = d.PartnerIco, d.Number,
                 Paid = d.Payments.Where(p => p.Date <= asOf).Select(p => p.Amount).ToList() })
             .ToListAsync(ct);
-        var byIco2 = candidates.ToLookup(x => x.Ico);
+        var invoicesByIco = candidates.ToLookup(x => x.Ico);
 
         foreach (var ico in icos)
         {
             var latest = byIco[ico].OrderByDescending(e => e.Date).ThenByDescending(e => e.Id).First();
-            var header = new List<KauzisExposedInvoice>();
-            foreach (var x in byIco2[ico])
+            var invoices = new List<KauzisExposedInvoice>();
+            foreach (var x in invoicesByIco[ico])
             {
                 var outstanding = x.Document.TotalGross - x.Paid.Sum();
                 if (outstanding <= 0)
                 {
                     continue;
                 }
-                header.Add(new KauzisExposedInvoice(x.Document.Id, x.Number, x.Document.Currency, outstanding,
+                invoices.Add(new KauzisExposedInvoice(x.Document.Id, x.Number, x.Document.Currency, outstanding,
                     Money.ToEur(outstanding, x.Document.Currency, x.Document.ExchangeRate)));
             }
-            if (header.Count == 0) continue;
+            if (invoices.Count == 0) continue;
             partners.Add(new KauzisPartnerExposure(
-                ico, latest.Label, byIco[ico].OrderBy(e => e.Date).ThenBy(e => e.Id).ToList(), header, header.Sum(d => d.OutstandingEur)));
+                ico, latest.Label, byIco[ico].OrderBy(e => e.Date).ThenBy(e => e.Id).ToList(), invoices, invoices.Sum(d => d.OutstandingEur)));
         }
         return new KauzisExposureReport(snapshot.From, snapshot.SourceAsOf,
             snapshot.Complete && candidates.Count > 0, partners.OrderByDescending(p => p.TotalEur).ToList());

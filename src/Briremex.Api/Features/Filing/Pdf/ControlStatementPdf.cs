@@ -94,7 +94,7 @@ public static class ControlStatementPdf
                     if (s.B2.Count == 0) Empty(col);
                     else Table(col, cols, s.B2.Select(r => Row(r, true)), Totals(s.B2, true), widths);
 
-                    bool supplierList = Money.R2(s.B31.Tax + s.B32.Sum(x => x.Tax)) >= 3000;
+                    bool supplierList = Money.R2(s.B31.Tax + s.B32.Sum(x => x.Tax)) >= VatControlStatement.B32Threshold;
                     Heading("B.3.1. Údaje z prijatých zjednodušených faktúr (§ 74 ods. 3), z ktorých príjemca uplatňuje odpočítanie dane – celková suma základov dane, dane a odpočítanej dane" +
                         (supplierList
                             ? " (odpočítaná daň zo zjednodušených faktúr za obdobie je 3 000 € a viac – tu len doklady bez IČ DPH / DIČ dodávateľa)"

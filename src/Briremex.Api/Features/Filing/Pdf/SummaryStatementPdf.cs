@@ -20,8 +20,8 @@ public static class SummaryStatementPdf
     public static byte[] Render(SummaryStatement s, Company company)
     {
         var sk = CultureInfo.GetCultureInfo("sk-SK");
-        var (year, quarter) = FilingXmlVatReturn.PeriodOf(s.From, s.To);
-        var period = quarter is { } q ? $"{q}. štvrťrok {s.From.Year}" : $"{year:00}/{s.From.Year}";
+        var (month, quarter) = FilingXmlVatReturn.PeriodOf(s.From, s.To);
+        var period = quarter is { } q ? $"{q}. štvrťrok {s.From.Year}" : $"{month:00}/{s.From.Year}";
         var kind = s.Kind switch { "opravny" => "opravný", "dodatocny" => "dodatočný", _ => "riadny" };
 
         string Mon(decimal v) => v.ToString("N2", sk);

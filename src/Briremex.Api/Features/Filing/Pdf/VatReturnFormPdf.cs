@@ -33,23 +33,23 @@ public static class VatReturnFormPdf
                         Field(c, "Identifikačné číslo pre daň z pridanej hodnoty", h.CountryCode + h.VatNumber);
                         Field(c, "Daňové identifikačné číslo / Rodné číslo", h.Dic);
                         Field(c, "Daňový úrad", h.TaxOffice);
-                        c.Item().PaddingTop(4).Text($"{Lbk(h.NoLiability)} V zdaňovacom období nevznikla daňová povinnosť ani nárok na odpočítanie dane").FontSize(8.5f);
+                        c.Item().PaddingTop(4).Text($"{Checkbox(h.NoLiability)} V zdaňovacom období nevznikla daňová povinnosť ani nárok na odpočítanie dane").FontSize(8.5f);
                     });
                     row.ConstantItem(16);
                     row.RelativeItem().Column(c =>
                     {
                         c.Item().Text("Druh priznania").FontSize(7.5f).FontColor(Colors.Grey.Darken1);
-                        c.Item().Text($"{Lbk(h.Kind == VatReturnKind.Riadne)} riadne   {Lbk(h.Kind == VatReturnKind.Opravne)} opravné   {Lbk(h.Kind == VatReturnKind.Dodatocne)} dodatočné");
+                        c.Item().Text($"{Checkbox(h.Kind == VatReturnKind.Riadne)} riadne   {Checkbox(h.Kind == VatReturnKind.Opravne)} opravné   {Checkbox(h.Kind == VatReturnKind.Dodatocne)} dodatočné");
                         c.Item().PaddingBottom(5).Text("Dátum zistenia skutočnosti na podanie dodatočného daňového priznania: " + date(h.DdpFoundOn, sk)).FontSize(8.5f);
                         c.Item().Text("Zdaňovacie obdobie").FontSize(7.5f).FontColor(Colors.Grey.Darken1);
                         c.Item().PaddingBottom(5).Text($"Mesiac: {h.Month?.ToString("00") ?? "–"}   Štvrťrok: {(h.Quarter?.ToString() ?? "–")}   Rok: {h.Year}");
                         c.Item().Text("Osoba podávajúca priznanie (vyznačí sa x)").FontSize(7.5f).FontColor(Colors.Grey.Darken1);
-                        c.Item().Text($"{Lbk(h.Person == VatReturnPerson.Platitel)} Platiteľ dane").FontSize(8.5f);
-                        c.Item().Text($"{Lbk(h.Person == VatReturnPerson.Registrovana)} Iná osoba registrovaná pre daň").FontSize(8.5f);
-                        c.Item().Text($"{Lbk(h.Person == VatReturnPerson.InaPovinna)} Osoba povinná podať daňové priznanie podľa § 78 ods. 3 a 4 zákona").FontSize(8.5f);
-                        c.Item().Text($"{Lbk(h.Person == VatReturnPerson.Zdanitelna)} Zdaniteľná osoba podľa § 3 ods. 5 zákona uplatňujúca odpočítanie dane").FontSize(8.5f);
-                        c.Item().Text($"{Lbk(h.Person == VatReturnPerson.Zastupca)} Daňový zástupca podľa § 69a zákona").FontSize(8.5f);
-                        c.Item().Text($"{Lbk(h.Person == VatReturnPerson.Zastupca69aa)} Daňový zástupca podľa § 69aa zákona").FontSize(8.5f);
+                        c.Item().Text($"{Checkbox(h.Person == VatReturnPerson.Platitel)} Platiteľ dane").FontSize(8.5f);
+                        c.Item().Text($"{Checkbox(h.Person == VatReturnPerson.Registrovana)} Iná osoba registrovaná pre daň").FontSize(8.5f);
+                        c.Item().Text($"{Checkbox(h.Person == VatReturnPerson.InaPovinna)} Osoba povinná podať daňové priznanie podľa § 78 ods. 3 a 4 zákona").FontSize(8.5f);
+                        c.Item().Text($"{Checkbox(h.Person == VatReturnPerson.Zdanitelna)} Zdaniteľná osoba podľa § 3 ods. 5 zákona uplatňujúca odpočítanie dane").FontSize(8.5f);
+                        c.Item().Text($"{Checkbox(h.Person == VatReturnPerson.Zastupca)} Daňový zástupca podľa § 69a zákona").FontSize(8.5f);
+                        c.Item().Text($"{Checkbox(h.Person == VatReturnPerson.Zastupca69aa)} Daňový zástupca podľa § 69aa zákona").FontSize(8.5f);
                     });
                 });
                 col.Item().PaddingTop(8);
@@ -100,7 +100,7 @@ public static class VatReturnFormPdf
                 page.Content().PaddingTop(10).Column(col =>
                 {
                     Section(col, VatReturnFormLayout.Page3);
-                    col.Item().PaddingTop(6).Text(Lbk(f.ConditionsMet) + " Splnenie podmienok podľa § 79 ods. 2 zákona (k r. 33)").FontSize(8.5f);
+                    col.Item().PaddingTop(6).Text(Checkbox(f.ConditionsMet) + " Splnenie podmienok podľa § 79 ods. 2 zákona (k r. 33)").FontSize(8.5f);
                     if (h.Kind == VatReturnKind.Dodatocne)
                     { col.Item().PaddingTop(10); Section(col, VatReturnFormLayout.Supplementary, withBase: false); }
                 });
@@ -157,14 +157,14 @@ public static class VatReturnFormPdf
                 static IContainer Cell(ref TableDescriptor t) => t.Cell().BorderBottom(0.25f).BorderColor(Colors.Grey.Lighten2).PaddingVertical(2.5f).PaddingHorizontal(4);
                 foreach (var sec in sections)
                 {
-                    var classic = sec.Rows.Count == 1 && sec.Rows[0].Label.Length == 0;
-                    if (!classic)
+                    var titleOnly = sec.Rows.Count == 1 && sec.Rows[0].Label.Length == 0;
+                    if (!titleOnly)
                         t.Cell().ColumnSpan(5).Background(Colors.Grey.Lighten4).BorderBottom(0.25f).BorderColor(Colors.Grey.Lighten2).PaddingVertical(3).PaddingHorizontal(4)
                             .Text(sec.Title).SemiBold().FontSize(8.5f);
                     foreach (var r in sec.Rows)
                     {
-                        var lab = Cell(ref t).PaddingLeft(r.SubRow ? 14 : 4).Text(classic ? sec.Title : (r.Label.Length == 0 ? " " : r.Label)).FontSize(8.5f);
-                        if (r.Bold || classic) lab.SemiBold();
+                        var lab = Cell(ref t).PaddingLeft(r.SubRow ? 14 : 4).Text(titleOnly ? sec.Title : (r.Label.Length == 0 ? " " : r.Label)).FontSize(8.5f);
+                        if (r.Bold || titleOnly) lab.SemiBold();
                         Cell(ref t).AlignCenter().Text(r.BaseCode ?? "").FontSize(8).FontColor(Colors.Grey.Darken2);
                         var bv = Cell(ref t).AlignRight().Text(r.BaseCode == null ? "" : cell(f.Row(r.BaseCode), sk));
                         if (r.Bold) bv.Bold();
@@ -176,7 +176,7 @@ public static class VatReturnFormPdf
             });
         }
 
-        static string Lbk(bool on) => on ? "[X]" : "[ ]";
+        static string Checkbox(bool on) => on ? "[X]" : "[ ]";
 
         static void Field(ColumnDescriptor col, string label, string value)
         {

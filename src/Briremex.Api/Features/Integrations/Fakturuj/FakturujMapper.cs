@@ -146,22 +146,22 @@ public static partial class FakturujMapper
     static List<DocumentItemDto> IssuedItems(JsonElement d, Func<JsonElement, string?>? itemAccount)
     {
         var dto = new List<DocumentItemDto>();
-        var parts = new List<(string Rate, string? Fksk, decimal Net)>();
+        var parts = new List<(string Rate, string? Account, decimal Net)>();
         var line = 1;
-        var kept = CentTotals(d);
+        var centTotals = CentTotals(d);
 
         foreach (var item in Fk.Arr(d, "items"))
         {
             var quantity = Fk.Dec(item, "quantity") ?? 1m;
             var price = Fk.Dec(item, "price") ?? 0m;
             var rate = RateCode(Fk.Dec(item, "vatRate"));
-            var fksk = itemAccount?.Invoke(item);
-            var amountOff = Fk.Str(item, "discountType") == "AMOUNT" && !IsGrossFirst(item, kept)
+            var account = itemAccount?.Invoke(item);
+            var amountOff = Fk.Str(item, "discountType") == "AMOUNT" && !IsGrossFirst(item, centTotals)
                 ? Math.Max(0m, Money.R2(Fk.Dec(item, "discountValue") ?? 0m)) : 0m;
             var percentOff = amountOff > 0 ? 0m : Math.Clamp(Fk.Dec(item, "discount") ?? 0m, 0m, 100m);
 
             dto.Add(new DocumentItemDto(null, line++, Description(item), quantity, Fk.Str(item, "unit") ?? "ks",
-                price, rate, percentOff, fksk, null, null, null));
+                price, rate, percentOff, account, null, null, null));
 
             var net = Money.R2(quantity * price * (1 - percentOff / 100m));
             if (amountOff > 0 && net != 0)
@@ -169,13 +169,13 @@ public static partial class FakturujMapper
                 // Zľava sumou na položku ide samostatným záporným riadkom, najviac do výšky riadku.
                 var cut = Math.Min(amountOff, Math.Abs(net)) * Math.Sign(net);
                 dto.Add(new DocumentItemDto(null, line++, "Zľava – " + Description(item), 1m, "ks", -cut,
-                    rate, 0m, fksk, null, null, null));
+                    rate, 0m, account, null, null, null));
                 net -= cut;
             }
 
-            var index = parts.FindIndex(p => p.Rate == rate && p.Fksk == fksk);
-            if (index < 0) parts.Add((rate, fksk, net));
-            else parts[index] = (rate, fksk, parts[index].Net + net);
+            var index = parts.FindIndex(p => p.Rate == rate && p.Account == account);
+            if (index < 0) parts.Add((rate, account, net));
+            else parts[index] = (rate, account, parts[index].Net + net);
         }
 
         var afterLines = parts.Sum(p => p.Net);
@@ -200,8 +200,8 @@ public static partial class FakturujMapper
             for (var j = 0; j < cuts.Count; j++)
             {
                 if (cuts[j] == 0) continue;
-                var fksk = groups[i].Parts[j].Fksk;
-                dto.Add(new DocumentItemDto(null, line++, reason, 1m, "ks", -cuts[j], groups[i].Rate, 0m, fksk, null, null, null));
+                var account = groups[i].Parts[j].Account;
+                dto.Add(new DocumentItemDto(null, line++, reason, 1m, "ks", -cuts[j], groups[i].Rate, 0m, account, null, null, null));
             }
         }
         return dto;
@@ -235,10 +235,10 @@ public static partial class FakturujMapper
             var rate = RateCode(Fk.Dec(item, "vatRate"));
             var vat = decimal.Parse(rate, CultureInfo.InvariantCulture);
             if (vat == 0) continue;
-            var net = Money.R2((Fk.Dec(item, "priceWithVat") ?? 0m) * (Fk.Dec(item, "quantity") ?? 1m)
+            var gross = Money.R2((Fk.Dec(item, "priceWithVat") ?? 0m) * (Fk.Dec(item, "quantity") ?? 1m)
                 * (1 - Math.Clamp(Fk.Dec(item, "discount") ?? 0m, 0m, 100m) / 100m));
-            var withVat = Money.R2(net / (1 + vat / 100m));
-            var computed = net - withVat - Money.R2(withVat * vat / 100m);
+            var net = Money.R2(gross / (1 + vat / 100m));
+            var computed = gross - net - Money.R2(net * vat / 100m);
             if (computed != 0)
                 corrections[rate] = corrections.GetValueOrDefault(rate) + computed;
         }
@@ -298,7 +298,7 @@ public static partial class FakturujMapper
     }
 
     /// <summary>Suma a DPH výdavku zaokrúhlené na centy.</summary>
-    public static (decimal? Net, decimal? Vat) ExpenseTotals(JsonElement e) =>
+    public static (decimal? Gross, decimal? Vat) ExpenseTotals(JsonElement e) =>
         (Fk.Dec(e, "price") is { } p ? Money.R2(p) : null, Fk.Dec(e, "vatAmount") is { } v ? Money.R2(v) : null);
 
     /// <summary>Upozornenie, keď DPH výdavku bez položiek a rozpisu nezodpovedá jednej sadzbe.</summary>

@@ -51,7 +51,7 @@ public sealed class FakturujModule : IEndpointModule
             FakturujClient client, IDataProtectionProvider dp, FakturujOptions options, CancellationToken ct) =>
         {
             var companyId = cc.RequireCompany();
-            var conn = await db.IntegrationConnections.FirstOrDefaultAsync(c => c.CompanyId == companyId && c.Provider == "fakturuj", ct);
+            var conn = await db.IntegrationConnections.FirstOrDefaultAsync(c => c.CompanyId == companyId && c.Provider == FakturujSyncService.Provider, ct);
             var key = string.IsNullOrWhiteSpace(input.ApiKey) ? null : Key(input.ApiKey);
             if (key is null && conn is null) throw ApiException.BadRequest("Zadajte API kľúč fakturuj.si.");
             var protector = dp.CreateProtector(ProtectorPurpose);
@@ -70,7 +70,7 @@ public sealed class FakturujModule : IEndpointModule
             conn ??= db.IntegrationConnections.Add(new IntegrationConnection
             {
                 CompanyId = companyId,
-                Provider = "fakturuj",
+                Provider = FakturujSyncService.Provider,
                 CreatedByUserId = Guid.TryParse(me.FindFirstValue(ClaimTypes.NameIdentifier) ?? me.FindFirstValue("sub"), out var uid) ? uid : null,
                 SyncFrom = new DateOnly(DateTime.Today.Year, 1, 1),
             }).Entity;
@@ -95,7 +95,7 @@ public sealed class FakturujModule : IEndpointModule
         {
             var companyId = cc.RequireCompany();
             var trigger = full ? "manual-full" : "manual";
-            if (!await db.IntegrationConnections.AnyAsync(c => c.CompanyId == companyId && c.Provider == "fakturuj", default))
+            if (!await db.IntegrationConnections.AnyAsync(c => c.CompanyId == companyId && c.Provider == FakturujSyncService.Provider, default))
                 throw ApiException.NotFound("Napojenie na fakturuj.si");
             if (FakturujSyncRunner.IsRunning(companyId))
                 throw ApiException.Conflict("Synchronizácia s fakturuj.si práve beží.", "fakturuj_sync_running");
@@ -114,9 +114,9 @@ public sealed class FakturujModule : IEndpointModule
             IServiceScopeFactory scopes, ILoggerFactory logs, FakturujOptions options, bool apply = false) =>
         {
             var companyId = cc.RequireCompany();
-            var trigger = apply ? "repair" : "repair-preview";
+            var trigger = apply ? FakturujSyncService.RepairTrigger : FakturujSyncService.RepairPreviewTrigger;
             var requestedBy = cc.UserEmail;
-            if (!await db.IntegrationConnections.AnyAsync(c => c.CompanyId == companyId && c.Provider == "fakturuj", default))
+            if (!await db.IntegrationConnections.AnyAsync(c => c.CompanyId == companyId && c.Provider == FakturujSyncService.Provider, default))
                 throw ApiException.NotFound("Napojenie na fakturuj.si");
             if (FakturujSyncRunner.IsRunning(companyId))
                 throw ApiException.Conflict("Synchronizácia s fakturuj.si práve beží.", "fakturuj_sync_running");
@@ -140,10 +140,10 @@ public sealed class FakturujModule : IEndpointModule
 
     public static async Task DisconnectAsync(AppDbContext db, Guid companyId)
     {
-        var conn = await db.IntegrationConnections.AsNoTracking().FirstOrDefaultAsync(c => c.CompanyId == companyId && c.Provider == "fakturuj");
-        var runs = await db.IntegrationSyncRuns.Where(r => r.CompanyId == companyId && r.Provider == "fakturuj")
+        var conn = await db.IntegrationConnections.AsNoTracking().FirstOrDefaultAsync(c => c.CompanyId == companyId && c.Provider == FakturujSyncService.Provider);
+        var runs = await db.IntegrationSyncRuns.Where(r => r.CompanyId == companyId && r.Provider == FakturujSyncService.Provider)
             .ExecuteDeleteAsync();
-        var deleted = await db.IntegrationConnections.Where(c => c.CompanyId == companyId && c.Provider == "fakturuj")
+        var deleted = await db.IntegrationConnections.Where(c => c.CompanyId == companyId && c.Provider == FakturujSyncService.Provider)
             .ExecuteDeleteAsync();
         if (deleted == 0 || conn is null) return;
         if (db.Audit("Disconnect", nameof(IntegrationConnection), conn.Id.ToString(), "fakturuj.si – " + conn.ExternalCompanyName,
@@ -168,17 +168,17 @@ public sealed class FakturujModule : IEndpointModule
     private static async Task<FakturujStatusDto> StatusAsync(AppDbContext db, Guid companyId, ClaimsPrincipal me, FakturujOptions options)
     {
         var conn = await db.IntegrationConnections.AsNoTracking()
-            .FirstOrDefaultAsync(c => c.CompanyId == companyId && c.Provider == "fakturuj");
+            .FirstOrDefaultAsync(c => c.CompanyId == companyId && c.Provider == FakturujSyncService.Provider);
         var runs = await db.IntegrationSyncRuns.AsNoTracking()
-            .Where(r => r.CompanyId == companyId && r.Provider == "fakturuj")
+            .Where(r => r.CompanyId == companyId && r.Provider == FakturujSyncService.Provider)
             .OrderByDescending(r => r.StartedAt).Take(10)
             .Select(r => new FakturujRunDto(r.StartedAt, r.FinishedAt, r.Ok, r.Trigger, r.Partners, r.Created, r.Updated, r.Skipped, r.Posted, r.Errors, r.Message,
                 r.BankStatements, r.BankLines, r.BankMatched, r.BankUnmatched, r.BankPosted))
             .ToListAsync();
-        var legacyImportVisible = LegacyImportEndpoints.ImportRoles.Contains(me.FindFirstValue(ClaimTypes.Role));
+        var canManage = LegacyImportEndpoints.ImportRoles.Contains(me.FindFirstValue(ClaimTypes.Role));
         return new FakturujStatusDto(conn is not null, conn?.ExternalCompanyId, conn?.ExternalCompanyName, conn?.ApiKeyPrefix,
             conn?.AutoPost ?? false, conn?.SyncFrom, conn?.LastSyncAt, conn?.LastStatus, conn?.LastError,
-            FakturujSyncRunner.IsRunning(companyId), legacyImportVisible, runs,
+            FakturujSyncRunner.IsRunning(companyId), canManage, runs,
             FakturujSyncJob.DailyTime(options)?.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture), FakturujSyncJob.NextDailyRunAt,
             Math.Max(0, options.SyncEveryMinutes));
     }

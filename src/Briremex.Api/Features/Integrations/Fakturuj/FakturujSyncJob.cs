@@ -97,7 +97,7 @@ public sealed class FakturujSyncJob(
             var dbOptions = scope.ServiceProvider.GetRequiredService<DbContextOptions<AppDbContext>>();
             await using var db = new AppDbContext(dbOptions, new SyncCompanyScope(Guid.Empty));
             companies = await db.IntegrationConnections.AsNoTracking().IgnoreQueryFilters()
-                .Where(c => c.Provider == "fakturuj")
+                .Where(c => c.Provider == FakturujSyncService.Provider)
                 .Select(c => c.CompanyId).Distinct().ToListAsync(ct);
         }
 

@@ -104,9 +104,9 @@ public sealed partial class FakturujSyncService
         await documents.UpdateAsync(doc, SameHeader(doc, doc.PartnerId, items));
         (doc.PartnerCode, doc.PartnerName, doc.PartnerIco, doc.PartnerDic, doc.PartnerIcDph, doc.PartnerStreet, doc.PartnerCity, doc.PartnerZip, doc.PartnerCountry) = partner;
         doc.SearchKey = SearchText.Key(doc.Number, doc.PartnerName, doc.PartnerIco, doc.VariableSymbol, doc.OrderNumber, doc.ExternalNumber);
-        var reconciled = Reconcile(doc, FakturujMapper.SourceGross(json), null, FakturujMapper.IssuedVatCorrections(json));
-        if (reconciled is not null)
-            throw ApiException.Conflict("ani po oprave nesedí so zdrojom: " + reconciled);
+        var mismatch = Reconcile(doc, FakturujMapper.SourceGross(json), null, FakturujMapper.IssuedVatCorrections(json));
+        if (mismatch is not null)
+            throw ApiException.Conflict("ani po oprave nesedí so zdrojom: " + mismatch);
         await db.SaveChangesAsync(ct);
         if (wasPosted) await documents.PostAsync(doc, false);
     }

@@ -242,7 +242,7 @@ public static class FinancialStatementsBuilder
     /// riadku pasív (mimo výsledku hospodárenia) s najväčšou absolútnou hodnotou a hodnoty
     /// sa prepočítajú. Vráti riadok a vyrovnaný rozdiel, alebo null, ak nie je čo vyrovnať.
     /// </summary>
-    private static (string Account, decimal Delta)? SettleRounding(FsTemplate t, Values leaves, ref Values values)
+    private static (string Row, decimal Delta)? SettleRounding(FsTemplate t, Values leaves, ref Values values)
     {
         var diff = values[(FsPart.Assets, t.TotalAssetsRow)].Net
                    - values[(FsPart.Liabilities, t.TotalLiabilitiesRow)].Net;
@@ -321,7 +321,7 @@ public static class FinancialStatementsBuilder
 
         // Pri celých eurách sa položky zaokrúhlia a rozdiel aktív a pasív sa vyrovná
         // v pasívach – len ak je závierka v centoch konzistentná.
-        (string Account, decimal Delta)? rounding = null;
+        (string Row, decimal Delta)? rounding = null;
         var wholeDiffLeft = 0m;
         if (whole)
         {
@@ -343,9 +343,9 @@ public static class FinancialStatementsBuilder
             {
                 var l = cur[(part, r.Number)];
                 var p = prev[(part, r.Number)];
-                var wholePast = part == FsPart.Assets && set == StatementSet.POD;
+                var showGrossColumns = part == FsPart.Assets && set == StatementSet.POD;
                 return new FsRowValue(r.Number, r.Mark, r.Label, r.Level, r.IsSum,
-                    wholePast ? l.Gross : null, wholePast ? l.Correction : null, l.Net, p.Net);
+                    showGrossColumns ? l.Gross : null, showGrossColumns ? l.Correction : null, l.Net, p.Net);
             })
             .ToList();
         var assetRows = RowsFor(FsPart.Assets);
@@ -392,9 +392,9 @@ public static class FinancialStatementsBuilder
                 "a účty bez priradeného riadku."));
         if (rounding is { } r0)
         {
-            var rowDesc = t.Row(FsPart.Liabilities, r0.Account);
+            var rowDesc = t.Row(FsPart.Liabilities, r0.Row);
             checks.Add(new FsCheck("ROUNDING", "info",
-                $"Rozdiel {money(r0.Delta)} € zo zaokrúhlenia položiek na celé eurá je vyrovnaný v r. {r0.Account} " +
+                $"Rozdiel {money(r0.Delta)} € zo zaokrúhlenia položiek na celé eurá je vyrovnaný v r. {r0.Row} " +
                 $"({rowDesc.Mark} {rowDesc.Label}) na strane pasív; " +
                 $"výsledok hospodárenia {money(incomeRow)} € je prevzatý z výkazu ziskov a strát."));
         }
@@ -416,7 +416,7 @@ public static class FinancialStatementsBuilder
                 "nie sú zápisy – stĺpec predchádzajúceho obdobia je nulový."));
 
         var legalForm = company.LegalForm;
-        if (legalForm is "Nezisková organizácia" or "Rozpočtová organizácia")
+        if (legalForm is LegalForms.NonProfit or "Rozpočtová organizácia")
             checks.Add(new FsCheck("NUJ", "warning",
                 "Nezisková účtovná jednotka zostavuje závierku Úč NUJ 1-01 / 2-01 " +
                 "(opatrenie MF SR č. MF/17616/2011-74 v zn. n. p.) – vzor Úč POD / MÚJ je len orientačný; " +

@@ -20,8 +20,8 @@ public static class FinancialStatementsEndpoints
         grp.MapGet("", async (HttpRequest req, AppDbContext db, ICompanyContext cc) =>
         {
             var (company, year, set) = await ArgsAsync(req, db, cc);
-            var whole = (req.Query["rounding"].FirstOrDefault() ?? "cents")
-                .Equals("whole", StringComparison.OrdinalIgnoreCase);
+            var whole = (req.Query["rounding"].FirstOrDefault() ?? FinancialStatementsBuilder.RoundingCents)
+                .Equals(FinancialStatementsBuilder.RoundingWhole, StringComparison.OrdinalIgnoreCase);
             return Results.Ok(await FinancialStatementsBuilder.BuildAsync(db, company, year, set, whole));
         }).WithName("get_financial_statements").WithSummary("Účtovná závierka – súvaha a VZaS v štruktúre Úč POD / Úč MÚJ");
 
@@ -69,7 +69,7 @@ public static class FinancialStatementsEndpoints
     {
         var company = await FinancialStatementsBuilder.RequireDoubleEntryAsync(db, cc.RequireCompany());
         var year = ParseYear(id);
-        StatementSet set = typ.Equals("uz-muj", StringComparison.OrdinalIgnoreCase)
+        StatementSet set = typ.Equals(Filing.XsdCatalog.UzMuj, StringComparison.OrdinalIgnoreCase)
             ? StatementSet.MUJ : StatementSet.POD;
         return await FinancialStatementsBuilder.BuildAsync(db, company, year, set, true);
     }

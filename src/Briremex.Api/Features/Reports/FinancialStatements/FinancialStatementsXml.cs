@@ -15,10 +15,10 @@ public static class FinancialStatementsXml
     public static string ToXml(FinancialStatements fs, DateOnly today)
     {
         // Prázdna bunka namiesto nuly, inak celé číslo v invariantnej kultúre.
-        static string N(decimal co) => co == 0 ? "" : co.ToString("0", CultureInfo.InvariantCulture);
-        static string B(bool cs) => cs ? "1" : "0";
+        static string N(decimal value) => value == 0 ? "" : value.ToString("0", CultureInfo.InvariantCulture);
+        static string B(bool flag) => flag ? "1" : "0";
 
-        if (fs.Rounding != "whole") throw new InvalidOperationException("XML závierky sa zostavuje z výkazov v celých eurách.");
+        if (fs.Rounding != FinancialStatementsBuilder.RoundingWhole) throw new InvalidOperationException("XML závierky sa zostavuje z výkazov v celých eurách.");
         var pod = fs.Set == "POD";
         var c = fs.Company;
         var (street, number) = FilingXmlVatReturn.SplitStreet(c.Street);
@@ -57,19 +57,19 @@ public static class FinancialStatementsXml
 
         // Bunka položky: aktíva POD 4-stĺpcovo (s1 brutto, s2 korekcia, s3 súčasné, s4 minulé),
         // ostatné 2-stĺpcovo s1 (súčasné) a s2 (minulé), pri POD a 3-ciferných riadkoch s5 a s6.
-        XElement Row(string prefix, FsRowValue ct, bool assetsPod) =>
-            new XElement(prefix + ct.Number, assetsPod
-                ? [new XElement("s1", N(ct.Gross ?? 0)), new XElement("s2", N(ct.Correction ?? 0)),
-                   new XElement("s3", N(ct.Current)), new XElement("s4", N(ct.Previous))]
-                : [new XElement(pod && prefix == "r" && ct.Number.Length == 3 ? "s5" : "s1", N(ct.Current)),
-                   new XElement(pod && prefix == "r" && ct.Number.Length == 3 ? "s6" : "s2", N(ct.Previous))]);
+        XElement Row(string prefix, FsRowValue row, bool assetsPod) =>
+            new XElement(prefix + row.Number, assetsPod
+                ? [new XElement("s1", N(row.Gross ?? 0)), new XElement("s2", N(row.Correction ?? 0)),
+                   new XElement("s3", N(row.Current)), new XElement("s4", N(row.Previous))]
+                : [new XElement(pod && prefix == "r" && row.Number.Length == 3 ? "s5" : "s1", N(row.Current)),
+                   new XElement(pod && prefix == "r" && row.Number.Length == 3 ? "s6" : "s2", N(row.Previous))]);
 
         var suvaha = new XElement(pod ? "ucPod1Suvaha" : "ucMuj1Suvaha");
-        foreach (var ct in fs.Assets) suvaha.Add(Row("r", ct, pod));
-        foreach (var ct in fs.Liabilities) suvaha.Add(Row("r", ct, false));
+        foreach (var row in fs.Assets) suvaha.Add(Row("r", row, pod));
+        foreach (var row in fs.Liabilities) suvaha.Add(Row("r", row, false));
 
         var vzs = new XElement(pod ? "ucPod2VykazZS" : "ucMuj2VykazZS");
-        foreach (var ct in fs.Income) vzs.Add(Row("r", ct, false));
+        foreach (var row in fs.Income) vzs.Add(Row("r", row, false));
 
         var doc = new XDocument(new XDeclaration("1.0", "UTF-8", null),
             new XElement("dokument", hlavicka, new XElement("telo", suvaha, vzs)));
