@@ -144,9 +144,9 @@ public static class StatementEndpoints
             Sum(prev, n => ovr.TryGetValue(n, out var x) ? x == r.Key : !ovr.ContainsKey(n) && r.Pick(n, null), r.Credit), r.Level, false);
 
         var rows = new List<StatementRow>();
-        string[] costGroups = ["I.", "II.", "III.", "A.", "B.", "C.", "D.", "E.", "F."];
+        string[] operatingRows = ["I.", "II.", "III.", "A.", "B.", "C.", "D.", "E.", "F."];
 
-        foreach (var code in costGroups)
+        foreach (var code in operatingRows)
             rows.Add(Row(Def(code)));
         rows.Add(new StatementRow("*", "Výsledok hospodárenia z hospodárskej činnosti",
             rows.Where(r => r.Code is "I." or "II." or "III.").Sum(r => r.Current)

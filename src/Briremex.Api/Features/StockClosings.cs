@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Briremex.Api.Features;
 
-/// <summary>Uzávierky skladu (príručka 6-17): pre dátumy ≤ dňa uzávierky nie je možné zadávať, meniť ani
+/// <summary>Uzávierky skladu: pre dátumy ≤ dňa uzávierky nie je možné zadávať, meniť ani
 /// mazať pohyby. Platí posledná vykonaná (nezrušená) uzávierka; zrušiť možno iba poslednú. Uzávierku možno
 /// vykonať iba vtedy, keď je sklad v poriadku: žiadny záporný stav a žiadny nezaúčtovaný pohyb do dňa
 /// uzávierky.</summary>
@@ -110,10 +110,10 @@ public static class StockClosings
             var q = await StockEndpoints.QuantitiesAsOfAsync(db, through, w.Id);
             negative.AddRange(q.Where(kv => kv.Value < 0)
                 .Select(kv => new StockNegativeRow(w.Code, codes.GetValueOrDefault(kv.Key, "?"), kv.Value)));
-            var ow = q.Sum(kv => kv.Value * avg.GetValueOrDefault(kv.Key));
+            var stockValue = q.Sum(kv => kv.Value * avg.GetValueOrDefault(kv.Key));
             var ledger = await LedgerBalanceAsync(db, w.StockAccount, through);
             rows.Add(new StockClosingWarehouseRow(w.Id, w.Code, w.Name, w.StockAccount,
-                posted.Count(m => m.WarehouseId == w.Id), Money.R2(ow), ledger));
+                posted.Count(m => m.WarehouseId == w.Id), Money.R2(stockValue), ledger));
         }
 
         return new StockClosingPreviewDto(through,

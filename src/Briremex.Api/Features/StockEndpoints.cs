@@ -574,7 +574,7 @@ public static class StockEndpoints
     /// sa berie z ceny príjemky.
     public static async Task<Dictionary<Guid, decimal>> AvgPricesAsOfAsync(AppDbContext db, DateOnly? asOf)
     {
-        var items = await db.StockItems.ToDictionaryAsync(i => i.Id, i => i.PurchasePrice);
+        var avgPrices = await db.StockItems.ToDictionaryAsync(i => i.Id, i => i.PurchasePrice);
         var moves = db.StockMovements.Where(m => m.Status == StockMovementStatus.Posted);
         if (asOf is { } d) moves = moves.Where(m => m.Date <= d);
         var lines = await db.StockMovementLines
@@ -586,12 +586,12 @@ public static class StockEndpoints
         foreach (var l in lines)
         {
             var q = qty.GetValueOrDefault(l.StockItemId);
-            var avg = items.GetValueOrDefault(l.StockItemId);
+            var avg = avgPrices.GetValueOrDefault(l.StockItemId);
             switch (l.Type)
             {
                 case StockMovementType.Receipt:
                     var newQ = q + l.Quantity;
-                    items[l.StockItemId] = newQ > 0
+                    avgPrices[l.StockItemId] = newQ > 0
                         ? Math.Round((q * avg + l.Value) / newQ, 4)
                         : Math.Round(l.Quantity != 0 ? l.Value / l.Quantity : l.UnitPrice, 4);
                     qty[l.StockItemId] = newQ;
@@ -601,12 +601,12 @@ public static class StockEndpoints
                     break;
                 default: // inventúra
                     var after = q + l.Quantity;
-                    if (l.Quantity > 0 && after > 0) items[l.StockItemId] = Math.Round((q * avg + l.Quantity * l.UnitPrice) / after, 4);
+                    if (l.Quantity > 0 && after > 0) avgPrices[l.StockItemId] = Math.Round((q * avg + l.Quantity * l.UnitPrice) / after, 4);
                     qty[l.StockItemId] = after;
                     break;
             }
         }
-        return items;
+        return avgPrices;
     }
 
     /// Stav skladu k dátumu, bez ceny. Pre sklad sa sčítajú jeho zaúčtované

@@ -275,10 +275,10 @@ public static class StockSerials
                 Return(s);
             }
             var itemIds = linesWithSerials.Select(l => l.StockItemId).Distinct().ToList();
-            var locked = itemIds.Count == 0
+            var issuable = itemIds.Count == 0
                 ? []
                 : await db.StockSerials.Where(s => itemIds.Contains(s.StockItemId) && (s.IssuedAt == null || s.IssuedMovementId == m.Id)).ToListAsync();
-            var candidates = locked.Concat(old).DistinctBy(s => s.Id).ToList();
+            var candidates = issuable.Concat(old).DistinctBy(s => s.Id).ToList();
             foreach (var l in linesWithSerials)
             {
                 var it = items[l.StockItemId];

@@ -50,7 +50,7 @@ public static class SzcpEndpoints
                 var lines = (await (
                         from l in db.JournalLines
                         join e in db.JournalEntries on l.JournalEntryId equals e.Id
-                        where e.Date >= @from && e.Date <= to && (int)e.Period != 2
+                        where e.Date >= @from && e.Date <= to && e.Period != JournalPeriod.Closing
                               && (l.AccountNumber.StartsWith("5") || l.AccountNumber.StartsWith("6"))
                               && (kind == SzcpKind.CostCenter ? l.CostCenterId == id
                                   : kind == SzcpKind.Project ? l.ProjectId == id
@@ -84,7 +84,7 @@ public static class SzcpEndpoints
             var raw = await (
                 from l in db.JournalLines
                 join e in db.JournalEntries on l.JournalEntryId equals e.Id
-                where e.Date >= @from && e.Date <= to && (int)e.Period != 2
+                where e.Date >= @from && e.Date <= to && e.Period != JournalPeriod.Closing
                       && (l.AccountNumber.StartsWith("5") || l.AccountNumber.StartsWith("6"))
                 select new
                 {

@@ -8,10 +8,10 @@ public static class SzcpReport
 
     public static List<SzcpReportRow> Aggregate(
         IEnumerable<Line> lines,
-        IReadOnlyDictionary<Guid, (string Number, string Name, bool IsUnderConstruction)> names)
+        IReadOnlyDictionary<Guid, (string Code, string Name, bool IsActive)> names)
     {
-        var cols = new Dictionary<Guid, (decimal ziskyKc, decimal stratyKc)>();
-        var undefined = (ziskyKc: 0m, stratyKc: 0m);
+        var cols = new Dictionary<Guid, (decimal costs, decimal revenue)>();
+        var undefined = (costs: 0m, revenue: 0m);
 
         foreach (var l in lines)
         {
@@ -22,8 +22,8 @@ public static class SzcpReport
                 ? cols.GetValueOrDefault(id)
                 : undefined;
 
-            if (l.AccountNumber[0] == '5') col.ziskyKc += (l.Debit - l.Credit);
-            else col.stratyKc += (l.Credit - l.Debit);
+            if (l.AccountNumber[0] == '5') col.costs += (l.Debit - l.Credit);
+            else col.revenue += (l.Credit - l.Debit);
 
             if (l.DimensionId is { } id2)
                 cols[id2] = col;
@@ -32,17 +32,17 @@ public static class SzcpReport
         }
 
         var rows = new List<SzcpReportRow>();
-        foreach (var (id, name) in names.OrderBy(x => x.Value.Number, StringComparer.OrdinalIgnoreCase))
+        foreach (var (id, name) in names.OrderBy(x => x.Value.Code, StringComparer.OrdinalIgnoreCase))
         {
             cols.TryGetValue(id, out var c);
-            if (name.IsUnderConstruction || c.ziskyKc != 0m || c.stratyKc != 0m)
-                rows.Add(new SzcpReportRow(id, name.Number, name.Name,
-                    Money.R2(c.ziskyKc), Money.R2(c.stratyKc), Money.R2(c.stratyKc - c.ziskyKc)));
+            if (name.IsActive || c.costs != 0m || c.revenue != 0m)
+                rows.Add(new SzcpReportRow(id, name.Code, name.Name,
+                    Money.R2(c.costs), Money.R2(c.revenue), Money.R2(c.revenue - c.costs)));
         }
-        if (undefined.ziskyKc != 0m || undefined.stratyKc != 0m)
+        if (undefined.costs != 0m || undefined.revenue != 0m)
             rows.Add(new SzcpReportRow(null, null, "(Nedefinované)",
-                Money.R2(undefined.ziskyKc), Money.R2(undefined.stratyKc),
-                Money.R2(undefined.stratyKc - undefined.ziskyKc)));
+                Money.R2(undefined.costs), Money.R2(undefined.revenue),
+                Money.R2(undefined.revenue - undefined.costs)));
 
         return rows;
     }

@@ -37,13 +37,13 @@ public static class TravelEndpoints
 
         v.MapPost("", async (VehicleInput input, AppDbContext db, ICompanyContext cc) =>
         {
-            var please = cc.RequireCompany();
+            var companyId = cc.RequireCompany();
             ValidateVehicle(input);
             var plate = NormalizePlate(input.Plate);
             if (await db.Vehicles.AnyAsync(x => x.Plate == plate))
                 throw ApiException.Conflict($"Vozidlo s ŠPZ {plate} už existuje.");
 
-            var x = new Vehicle { CompanyId = please };
+            var x = new Vehicle { CompanyId = companyId };
             ApplyVehicle(x, input);
             db.Vehicles.Add(x);
             await db.SaveChangesAsync();
@@ -266,17 +266,17 @@ public static class TravelEndpoints
     /// alebo z posledného konca knihy jázd.</summary>
     private static async Task ApplyTripAsync(AppDbContext db, TripLog x, TripLogInput i, Vehicle v)
     {
-        var last = i.OdometerStart ?? (x.OdometerEnd > 0 || x.OdometerStart > 0 ? x.OdometerStart : (decimal?)null);
+        var requestedStart = i.OdometerStart ?? (x.OdometerEnd > 0 || x.OdometerStart > 0 ? x.OdometerStart : (decimal?)null);
         var previous = db.TripLogs.Where(t => t.VehicleId == v.Id && t.Id != x.Id && t.Date <= i.Date);
-        if (last is { } lastStart)
+        if (requestedStart is { } lastStart)
             previous = previous.Where(t => t.Date < i.Date || t.OdometerEnd <= lastStart);
         var prevEnd = await previous
             .OrderByDescending(t => t.Date).ThenByDescending(t => t.OdometerEnd)
             .Select(t => (decimal?)t.OdometerEnd)
             .FirstOrDefaultAsync() ?? v.OdometerStart;
-        var start2 = i.OdometerStart ?? prevEnd;
-        var end = i.OdometerEnd ?? start2 + i.DistanceKm;
-        var problem = TravelCalculator.CheckOdometer(prevEnd, start2, end, i.DistanceKm);
+        var start = i.OdometerStart ?? prevEnd;
+        var end = i.OdometerEnd ?? start + i.DistanceKm;
+        var problem = TravelCalculator.CheckOdometer(prevEnd, start, end, i.DistanceKm);
         if (problem != null)
             throw ApiException.Validation(new Dictionary<string, string[]> { ["odometerStart"] = [problem] });
 
@@ -286,7 +286,7 @@ public static class TravelEndpoints
         x.ToPlace = i.ToPlace.Trim();
         x.Purpose = i.Purpose.Trim();
         x.DistanceKm = i.DistanceKm;
-        x.OdometerStart = start2;
+        x.OdometerStart = start;
         x.OdometerEnd = end;
         x.DriverName = Trim(i.DriverName) ?? v.DriverName;
         x.IsPrivate = i.IsPrivate;

@@ -50,9 +50,9 @@ public static class TravelCalculator
             var bf = idx < breakfasts;
             var lunch = idx < lunches;
             var dinner = idx < dinners;
-            var reduction = allowance > 0m ? CeilCents(allowance - Math.Min(allowance, ReductionExact(bf, lunch, dinner, travelDate, rates))) : 0m;
+            var amount = allowance > 0m ? CeilCents(allowance - Math.Min(allowance, ReductionExact(bf, lunch, dinner, travelDate, rates))) : 0m;
             days.Add(new TravelMealDay(travelDate, hours, band, allowance,
-                bf, lunch, dinner, Math.Max(0m, allowance - reduction), reduction));
+                bf, lunch, dinner, Math.Max(0m, allowance - amount), amount));
         }
         return days;
     }

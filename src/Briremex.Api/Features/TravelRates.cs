@@ -167,22 +167,22 @@ public static class TravelRates
                 {
                     continue;
                 }
-                var added_row = Copy(p, companyRows.Key);
+                var newRow = Copy(p, companyRows.Key);
                 var prev = rows.Where(r => r.ValidFrom < p.ValidFrom).MaxBy(r => r.ValidFrom);
                 if (prev is not null)
                 {
-                    added_row.MealAllowance5To12 = Math.Max(p.MealAllowance5To12, prev.MealAllowance5To12);
-                    added_row.MealAllowance12To18 = Math.Max(p.MealAllowance12To18, prev.MealAllowance12To18);
-                    added_row.MealAllowanceOver18 = Math.Max(p.MealAllowanceOver18, prev.MealAllowanceOver18);
-                    added_row.VehicleRatePerKmCar = Math.Max(p.VehicleRatePerKmCar, prev.VehicleRatePerKmCar);
-                    added_row.VehicleRatePerKmMotorcycle = Math.Max(p.VehicleRatePerKmMotorcycle, prev.VehicleRatePerKmMotorcycle);
-                    if (!SameAs(added_row, p))
+                    newRow.MealAllowance5To12 = Math.Max(p.MealAllowance5To12, prev.MealAllowance5To12);
+                    newRow.MealAllowance12To18 = Math.Max(p.MealAllowance12To18, prev.MealAllowance12To18);
+                    newRow.MealAllowanceOver18 = Math.Max(p.MealAllowanceOver18, prev.MealAllowanceOver18);
+                    newRow.VehicleRatePerKmCar = Math.Max(p.VehicleRatePerKmCar, prev.VehicleRatePerKmCar);
+                    newRow.VehicleRatePerKmMotorcycle = Math.Max(p.VehicleRatePerKmMotorcycle, prev.VehicleRatePerKmMotorcycle);
+                    if (!SameAs(newRow, p))
                     {
-                        added_row.Source = p.Source + KeptHigherNote;
+                        newRow.Source = p.Source + KeptHigherNote;
                     }
                 }
-                db.TravelRatePeriods.Add(added_row);
-                rows.Add(added_row);
+                db.TravelRatePeriods.Add(newRow);
+                rows.Add(newRow);
                 added++;
             }
         }

@@ -80,7 +80,7 @@ public static class UserGroupEndpoints
 
     // Udrží len povolené moduly a hodnoty 0..3
     private static string Normalize(Dictionary<string, int> p) => JsonSerializer.Serialize(
-        Permissions.Modules.ToDictionary(m => m, m => Math.Clamp(p.GetValueOrDefault(m), 0, 3)));
+        Permissions.Modules.ToDictionary(m => m, m => Math.Clamp(p.GetValueOrDefault(m), (int)AccessLevel.None, (int)AccessLevel.Full)));
 
     public static UserGroupDto Dto(UserGroup x, int users) => new(
         x.Id, x.Name, x.Description,

@@ -256,10 +256,10 @@ public static partial class VatClosingEndpoints
         if (added > 0)
             throw ApiException.Conflict($"Od vytvorenia uzávierky pribudli doklady ({added}) – zrušte ju a vytvorte znova, potom zamknite.", StaleCode);
 
-        var now = await VatReturnEndpoints.Compute(x.PeriodFrom, x.PeriodTo, db, cc);
-        if (now.OutputTax != x.OutputVat || now.InputTax != x.InputVat || now.Result != x.Liability)
+        var recomputed = await VatReturnEndpoints.Compute(x.PeriodFrom, x.PeriodTo, db, cc);
+        if (recomputed.OutputTax != x.OutputVat || recomputed.InputTax != x.InputVat || recomputed.Result != x.Liability)
             throw ApiException.Conflict(
-                $"Od vytvorenia uzávierky sa výsledok priznania zmenil (daň na výstupe {now.OutputTax:0.00} € oproti {x.OutputVat:0.00} €, odpočítanie {now.InputTax:0.00} € oproti {x.InputVat:0.00} €) – zrušte ju a vytvorte znova, potom zamknite.", StaleCode);
+                $"Od vytvorenia uzávierky sa výsledok priznania zmenil (daň na výstupe {recomputed.OutputTax:0.00} € oproti {x.OutputVat:0.00} €, odpočítanie {recomputed.InputTax:0.00} € oproti {x.InputVat:0.00} €) – zrušte ju a vytvorte znova, potom zamknite.", StaleCode);
 
         x.IsLocked = true;
         await db.SaveChangesAsync();

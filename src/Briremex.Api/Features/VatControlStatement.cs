@@ -47,16 +47,16 @@ public static partial class VatControlStatement
         KvCreditRow Credit(Document d, VatLineDto v) => new(
             d.PartnerIcDph, d.PartnerName, DocLabel(d),
             d.Type == DocumentType.ReceivedCreditNote ? CreditedDoc(d) : d.CreditedDocumentNumber,
-            TaxDate(d), v.Rate, EUR(d, -v.Net), EUR(d, -v.Vat));
+            d.TaxDate, v.Rate, EUR(d, -v.Net), EUR(d, -v.Vat));
         StockItem? Stock(DocumentItem i) =>
             i.StockItemId is { } id && stock.TryGetValue(id, out var s) ? s : null;
         bool ReverseCharge(Document d, DocumentItem i) => VatSumTypes.EffectiveOf(d, i, Stock(i), status)
             ?.Regime == SumTypeRegime.ReverseChargeA2;
         KvA2Row A2(Document d, DocumentItem i) => new(
-            d.PartnerIcDph, d.PartnerName, d.Number, TaxDate(d), EUR(d, i.Net),
+            d.PartnerIcDph, d.PartnerName, d.Number, d.TaxDate, EUR(d, i.Net),
             i.CustomsCode ?? SelfAssessment.CustomsCodeDigits(Stock(i)?.CustomsCode) ?? "",
             i.Quantity, i.Unit);
-        List<SelfAssessment.Entry> SelfAss(Document d) => SelfAssessment.Of(d, stock, status);
+        List<SelfAssessment.Entry> SelfAssessed(Document d) => SelfAssessment.Of(d, stock, status);
         List<KvSumRow> Sums(Dictionary<decimal, (decimal B, decimal T)> m) => m
             .OrderByDescending(k => k.Key)
             .Select(k => new KvSumRow(k.Key, Money.R2(k.Value.B), Money.R2(k.Value.T), isReduced(k.Key)))
@@ -96,17 +96,17 @@ public static partial class VatControlStatement
                     break;
                 case DocumentType.ReceivedInvoice:
                 case DocumentType.CashExpense:
-                    foreach (var e in SelfAss(d).Where(e => !e.IsCorrection))
+                    foreach (var e in SelfAssessed(d).Where(e => !e.IsCorrection))
                         b1.Add(new VatReturnEndpoints.KvRow(d.PartnerIcDph, d.PartnerName, DocLabel(d),
-                            TaxDate(d), e.RatePercent, e.BaseEur, e.TaxEur));
+                            d.TaxDate, e.RatePercent, e.BaseEur, e.TaxEur));
                     if (TaxDateBased(d)) b2.AddRange(summary.Select(v => Row(d, v)));
                     else if (summary.Count > 0) supplierRows.Add((d.PartnerIcDph, d.PartnerDic, d.PartnerName,
                         EUR(d, summary.Sum(v => v.Net)), EUR(d, summary.Sum(v => v.Vat))));
                     break;
                 case DocumentType.ReceivedCreditNote:
-                    foreach (var e in SelfAss(d).Where(e => e.IsCorrection))
+                    foreach (var e in SelfAssessed(d).Where(e => e.IsCorrection))
                         creditsReceived.Add(new KvCreditRow(d.PartnerIcDph, d.PartnerName, DocLabel(d),
-                            CreditedDoc(d), TaxDate(d), e.RatePercent, e.BaseEur, e.TaxEur));
+                            CreditedDoc(d), d.TaxDate, e.RatePercent, e.BaseEur, e.TaxEur));
                     if (TaxDateBased(d))
                         creditsReceived.AddRange(summary.Select(v => Credit(d, v)));
                     else if (summary.Count > 0)
@@ -166,8 +166,6 @@ public static partial class VatControlStatement
         static decimal IssuedSign(Document d) =>
             d.Type is DocumentType.CreditNote or DocumentType.ReceivedCreditNote ? -1m : 1m;
 
-        static DateOnly TaxDate(Document d) => d.TaxDate;
-
         static decimal EUR(Document d, decimal v) => Money.R2(Money.ToEur(v, d.Currency, d.ExchangeRate));
 
         static string DocLabel(Document d) =>
@@ -176,7 +174,7 @@ public static partial class VatControlStatement
                 ? d.ExternalNumber : d.Number;
 
         static VatReturnEndpoints.KvRow Row(Document d, VatLineDto v) => new(
-            d.PartnerIcDph, d.PartnerName, DocLabel(d), TaxDate(d), v.Rate,
+            d.PartnerIcDph, d.PartnerName, DocLabel(d), d.TaxDate, v.Rate,
             EUR(d, v.Net * IssuedSign(d)), EUR(d, v.Vat * IssuedSign(d)));
 
         static void Add(Dictionary<decimal, (decimal B, decimal T)> dict, decimal rate, decimal b, decimal t)

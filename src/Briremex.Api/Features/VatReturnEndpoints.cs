@@ -370,10 +370,10 @@ public static class VatReturnEndpoints
         Vat.VatReturnRows current, decimal provisional, VatPeriod period, int fiscalYearStartMonth,
         DateOnly from, DateOnly to)
     {
-        var months = fiscalYearStartMonth is >= 1 and <= 12 ? fiscalYearStartMonth : 1;
+        var startMonth = fiscalYearStartMonth is >= 1 and <= 12 ? fiscalYearStartMonth : 1;
         var yearEnd = to.AddDays(1); // prvý deň po konci roka
         // Len celé obdobie, ktoré končí posledným dňom hospodárskeho roka
-        if (yearEnd.Day != 1 || yearEnd.Month != months
+        if (yearEnd.Day != 1 || yearEnd.Month != startMonth
             || !VatPeriods.IsWholePeriod(period, from, to)) return CoefficientSettlement.None;
 
         var yearStart = yearEnd.AddYears(-1);
@@ -390,11 +390,11 @@ public static class VatReturnEndpoints
         string[] deductionRows = ["18", "18a", "19"];
         var yearPart = deductionRows.ToDictionary(r => r, _ => 0m);
         var applied = deductionRows.ToDictionary(r => r, _ => 0m);
-        var months2 = VatPeriods.MonthsOf(period);
-        for (var p = yearStart; p < yearEnd; p = p.AddMonths(months2))
+        var periodMonths = VatPeriods.MonthsOf(period);
+        for (var p = yearStart; p < yearEnd; p = p.AddMonths(periodMonths))
         {
             var rows = p == from ? current
-                : (await BuildRowsAsync(p, p.AddMonths(months2).AddDays(-1), db, status)).Rows;
+                : (await BuildRowsAsync(p, p.AddMonths(periodMonths).AddDays(-1), db, status)).Rows;
             foreach (var r in deductionRows)
             {
                 yearPart[r] += rows.CoefficientPart(r);
@@ -403,12 +403,12 @@ public static class VatReturnEndpoints
         }
         if (yearPart.Values.All(v => v == 0m)) return CoefficientSettlement.None;
 
-        var (yearCompanySupply, yearAllSupply) = await YearSuppliesAsync(db, status, yearStart, to);
-        var final = yearAllSupply <= 0 ? 1m : Math.Clamp(Math.Ceiling(yearCompanySupply / yearAllSupply * 100) / 100, 0m, 1m);
+        var (yearWithRight, yearAllSupply) = await YearSuppliesAsync(db, status, yearStart, to);
+        var final = yearAllSupply <= 0 ? 1m : Math.Clamp(Math.Ceiling(yearWithRight / yearAllSupply * 100) / 100, 0m, 1m);
         var rowsOut = deductionRows.ToDictionary(r => r,
             r => Money.R2(Money.R2(yearPart[r] * final) - applied[r]));
         var yearLabel = yearStart.Month == 1 ? $"{yearStart.Year}" : $"{yearStart:M/yyyy} – {to:M/yyyy}";
-        return new CoefficientSettlement(true, yearLabel, Money.R2(yearCompanySupply), Money.R2(yearAllSupply), final, rowsOut);
+        return new CoefficientSettlement(true, yearLabel, Money.R2(yearWithRight), Money.R2(yearAllSupply), final, rowsOut);
     }
 
     /// <summary>Čitateľ a menovateľ koeficientu roka: dodania s nárokom na odpočet a všetky dodania, bez predaja dlhodobého majetku (účet 641).</summary>
@@ -420,8 +420,8 @@ public static class VatReturnEndpoints
         var stockIds = Vat.VatSumTypes.StockIdsForDefault(docs);
         var stock = stockIds.Count == 0 ? new Dictionary<Guid, StockItem>()
             : await db.StockItems.Where(s => stockIds.Contains(s.Id)).ToDictionaryAsync(s => s.Id);
-        var supplies = 0m;
-        var rightOfDeduction = 0m;
+        var suppliesWithRight = 0m;
+        var exemptSupplies = 0m;
         foreach (var d in docs)
         {
             foreach (var i in d.Items)
@@ -434,22 +434,22 @@ public static class VatReturnEndpoints
                 if (effective == null)
                 {
                     // Bez typu sumy: zdaniteľné dodanie, ak má sadzbu dane
-                    if (i.VatRate > 0) supplies += eur;
+                    if (i.VatRate > 0) suppliesWithRight += eur;
                 }
                 else if (effective.Side == Vat.SumTypeSide.Output && effective.Role == Vat.SumTypeRole.Base && effective.Code != "V")
                 {
                     // Oslobodené dodania (13, 13o) idú len do menovateľa
-                    if (effective.Code is "13" or "13o") rightOfDeduction += eur;
-                    else supplies += eur;
+                    if (effective.Code is "13" or "13o") exemptSupplies += eur;
+                    else suppliesWithRight += eur;
                 }
             }
         }
-        return (supplies, supplies + rightOfDeduction);
+        return (suppliesWithRight, suppliesWithRight + exemptSupplies);
     }
 
     private static async Task<(Vat.VatReturnRows Rows, int Count)> BuildRowsAsync(DateOnly from, DateOnly to, AppDbContext db, Vat.VatStatus status)
     {
-        var c = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
+        var documents = await VatClosingEndpoints.VatDocuments(db.Documents.Include(d => d.Items), from, to, status.SingleEntry)
             .Where(d => !d.VatOnPayment && d.PaysDocumentId == null)
             .ToListAsync();
         // Zálohy, DPH pri platbe a splátky sa hlásia ako samostatné riadky
@@ -457,11 +457,11 @@ public static class VatReturnEndpoints
         var advances = await DocumentService.AdvanceVatAsync(db, from, to);
         var onPayment = await DocumentService.VatOnPaymentAsync(db, from, to, status.SingleEntry);
         var advanceRows = advances.Concat(onPayment).Concat(instalments).ToList();
-        var stockIds = Vat.VatSumTypes.StockIdsForDefault(c);
+        var stockIds = Vat.VatSumTypes.StockIdsForDefault(documents);
         var stock = stockIds.Count == 0 ? new Dictionary<Guid, StockItem>()
             : await db.StockItems.Where(s => stockIds.Contains(s.Id)).ToDictionaryAsync(s => s.Id);
-        var issuedInvoices = c.Where(d => DocumentService.IsIssued(d.Type) && d.Type != DocumentType.IssuedProforma).ToList();
-        var payableDocuments = c.Where(d => DocumentService.IsPayable(d.Type) || d.Type == DocumentType.ReceivedProforma).ToList();
+        var issuedInvoices = documents.Where(d => DocumentService.IsIssued(d.Type) && d.Type != DocumentType.IssuedProforma).ToList();
+        var payableDocuments = documents.Where(d => DocumentService.IsPayable(d.Type) || d.Type == DocumentType.ReceivedProforma).ToList();
         var rows = new Vat.VatReturnRows();
         var applyByRate = status.BooksVat;
 
@@ -483,8 +483,8 @@ public static class VatReturnEndpoints
                     // Daň pri dovoze (15t) sa uplatní až po potvrdení colným orgánom, okrem dobropisu
                     if (type.Code == "15t" && !d.CustomsConfirmed && d.Type != DocumentType.IssuedCreditNote) continue;
                     // Pri samozdanení sa daň vypočíta zo sadzby typu sumy
-                    if (Vat.VatSumTypes.IsSelfAssessedRegime(type.Regime) && type.RatePercent is { } skr && skr > 0)
-                        t = Money.ToEur(SelfAssessment.TaxOf(g, skr), d.Currency, d.ExchangeRate) * sign;
+                    if (Vat.VatSumTypes.IsSelfAssessedRegime(type.Regime) && type.RatePercent is { } ratePercent && ratePercent > 0)
+                        t = Money.ToEur(SelfAssessment.TaxOf(g, ratePercent), d.Currency, d.ExchangeRate) * sign;
                     rows.AddItem(type, b, t, applyByRate);
                 }
                 else
@@ -495,12 +495,12 @@ public static class VatReturnEndpoints
         foreach (var a in advanceRows) rows.AddByRate(a.Issued, false, a.Rate, a.Base, a.Vat);
 
         // Interné zápisy v denníku bez dokladu s typom sumy DPH
-        var journalLines = await db.JournalEntries.Include(e => e.Lines)
-            .Where(e => e.DocumentId == null && e.Date >= from && e.Date <= to && e.Period == 0
+        var journalEntries = await db.JournalEntries.Include(e => e.Lines)
+            .Where(e => e.DocumentId == null && e.Date >= from && e.Date <= to && e.Period == JournalPeriod.Normal
                         && e.Lines.Any(l => l.VatSumType != null))
             .ToListAsync();
         var journalDocs = 0;
-        foreach (var entry in journalLines)
+        foreach (var entry in journalEntries)
         {
             var anyVat = false;
             foreach (var line in entry.Lines)
@@ -512,7 +512,7 @@ public static class VatReturnEndpoints
             if (anyVat) journalDocs++;
         }
 
-        return (rows, c.Count + instalments.Count + journalDocs);
+        return (rows, documents.Count + instalments.Count + journalDocs);
     }
 
     /// <summary>Obdobie DPH z požiadavky podľa periódy firmy.</summary>

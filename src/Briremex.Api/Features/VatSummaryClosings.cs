@@ -42,8 +42,8 @@ public static class VatSummaryClosings
 
         s.MapPost("", async (VatSummaryClosingInput input, ClaimsPrincipal me, AppDbContext db, ICompanyContext cc) =>
         {
-            var summary = await CreateAsync(db, cc.RequireCompany(), input, await VatClosingEndpoints.UserNameAsync(me, db));
-            return Results.Created($"/api/vat-summary-closings/{summary.Id}", Dto(summary));
+            var closing = await CreateAsync(db, cc.RequireCompany(), input, await VatClosingEndpoints.UserNameAsync(me, db));
+            return Results.Created($"/api/vat-summary-closings/{closing.Id}", Dto(closing));
         });
 
         s.MapPost("/{id:guid}/cancel", async (Guid id, AppDbContext db) =>

@@ -59,9 +59,9 @@ public static class VatSummaryStatement
                 Money.R2(g.Sum(x => x.Amount)), g.Select(x => x.DocumentId).Distinct().Count()))
             .OrderBy(r => r.Country).ThenBy(r => r.IcDph).ThenBy(r => r.Code)
             .ToList();
-        var uses = lines.OrderBy(d => d.VatDate).ThenBy(d => d.Number).ToList();
+        var documents = lines.OrderBy(d => d.VatDate).ThenBy(d => d.Number).ToList();
         var total = Money.R2(rows.Sum(r => r.Amount));
-        var result = new SummaryStatement(from, to, kind, rows, uses, total);
+        var result = new SummaryStatement(from, to, kind, rows, documents, total);
 
         // A “dodatočný” (supplementary) statement: compare it with the last cancelled one and its previously reported figures.
         if (kind != "dodatocny") return result;

@@ -29,23 +29,23 @@ public static class VehicleTax
     {
         var list = new List<VehicleTaxRate>();
         // Kind, axles, up to (0 = open end), annual rate EUR.
-        const decimal Ex = 0m; // 0 = open end of the band.
+        const decimal OpenEnd = 0m; // 0 = open end of the band.
         int n = 0;
         void Add(VehicleTaxKind kind, int axles, decimal upTo, decimal rate)
             => list.Add(new VehicleTaxRate { CompanyId = companyId, Kind = kind, Axles = axles, UpTo = upTo, AnnualRate = rate, SortOrder = n++ });
         // 1 – Passenger cars.
-        foreach (var (upTo, rate) in new[] { (150m, 50m), (900m, 62m), (1200m, 80m), (1500m, 115m), (2000m, 148m), (3000m, 180m), (Ex, 218m) })
+        foreach (var (upTo, rate) in new[] { (150m, 50m), (900m, 62m), (1200m, 80m), (1500m, 115m), (2000m, 148m), (3000m, 180m), (OpenEnd, 218m) })
             Add(VehicleTaxKind.Passenger, 0, upTo, rate);
         // 2 – Trucks and road tractors, 2 axles.
         foreach (var (upTo, rate) in new[] { (1m, 74m), (2m, 133m), (4m, 212m), (6m, 312m), (8m, 417m), (10m, 518m), (12m, 620m),
-            (14m, 777m), (16m, 932m), (18m, 1089m), (20m, 1252m), (22m, 1452m), (24m, 1660m), (26m, 1862m), (28m, 2075m), (30m, 2269m), (Ex, 2480m) })
+            (14m, 777m), (16m, 932m), (18m, 1089m), (20m, 1252m), (22m, 1452m), (24m, 1660m), (26m, 1862m), (28m, 2075m), (30m, 2269m), (OpenEnd, 2480m) })
             Add(VehicleTaxKind.Commercial, 2, upTo, rate);
         // 3 – Trucks and road tractors, 3 axles.
         foreach (var (upTo, rate) in new[] { (15m, 566m), (17m, 673m), (19m, 828m), (21m, 982m), (23m, 1144m), (25m, 1295m),
-            (27m, 1452m), (29m, 1660m), (31m, 1862m), (33m, 2075m), (35m, 2269m), (Ex, 2480m) })
+            (27m, 1452m), (29m, 1660m), (31m, 1862m), (33m, 2075m), (35m, 2269m), (OpenEnd, 2480m) })
             Add(VehicleTaxKind.Commercial, 3, upTo, rate);
         // 4 – Trucks and road tractors, 4 and more axles.
-        foreach (var (upTo, rate) in new[] { (23m, 721m), (25m, 877m), (27m, 1033m), (29m, 1189m), (31m, 1295m), (33m, 1452m), (35m, 1660m), (37m, 1862m), (40m, 2075m), (Ex, 2269m) })
+        foreach (var (upTo, rate) in new[] { (23m, 721m), (25m, 877m), (27m, 1033m), (29m, 1189m), (31m, 1295m), (33m, 1452m), (35m, 1660m), (37m, 1862m), (40m, 2075m), (OpenEnd, 2269m) })
             Add(VehicleTaxKind.Commercial, 4, upTo, rate);
         return list;
     }
@@ -330,9 +330,9 @@ public static class VehicleTax
     // each quarter; above → 12 monthly advances due at the end of each month.
     public static VehicleTaxAdvances Advances(decimal expectedTax, int year)
     {
-        if (expectedTax <= 700m)
+        if (expectedTax <= QuarterlyThreshold)
             return new VehicleTaxAdvances("none", 0m, new List<DateOnly>());
-        if (expectedTax <= 8300m)
+        if (expectedTax <= MonthlyThreshold)
             return new VehicleTaxAdvances("quarterly", Floor2(expectedTax / 4m),
                 new List<DateOnly> { new(year, 3, 31), new(year, 6, 30), new(year, 9, 30), new(year, 12, 31) });
         return new VehicleTaxAdvances("monthly", Floor2(expectedTax / 12m),
@@ -370,7 +370,7 @@ public static class VehicleTax
 
             // The value the rate was chosen by.
             var weight = v.MaxWeightTons?.ToString("0.##", inv) ?? "?";
-            string unit = IsZeroRateElectric(v) || (year < NewAgeLadderFromYear && v.FuelType == FuelType.Electric)
+            string rateBasis = IsZeroRateElectric(v) || (year < NewAgeLadderFromYear && v.FuelType == FuelType.Electric)
                 ? "elektromobil" + (v.PowerKw is { } kW ? " " + kW.ToString("0.##", inv) + " kW" : "")
                 : IsPassenger(v) ? (v.EngineCm3 is { } cm3 ? cm3.ToString("#,0", inv).Replace(',', ' ') + " cm³" : "?")
                 : IsTrailer(v) && year >= NewAgeLadderFromYear ? "prípojné vozidlo " + Cat(v)
@@ -379,7 +379,7 @@ public static class VehicleTax
                 : $"{weight} t, {v.Axles?.ToString() ?? "?"} nápravy";
 
             rows.Add(new VehicleTaxRow(v.Id, v.Plate, (v.Brand + " " + v.Model).Trim(), v.Category,
-                v.FuelType, unit, rate, v.FirstRegistration, months, method, v.AlternativeFuel, v.TaxExempt, tax, warning, rateRef, parts, from, to));
+                v.FuelType, rateBasis, rate, v.FirstRegistration, months, method, v.AlternativeFuel, v.TaxExempt, tax, warning, rateRef, parts, from, to));
         }
 
         decimal total = Money.R2(rows.Sum(r => r.Tax));

@@ -48,25 +48,25 @@ public static class YearEnd
         var companyId = cc.RequireCompany();
         await CompanyEndpoints.RequireDoubleEntryAsync(db, companyId);
         var fys = await db.FiscalYears.Where(f => f.CompanyId == companyId).OrderBy(f => f.Year).ToListAsync();
-        var today = DateTime.Today.Year;
+        var currentYear = DateTime.Today.Year;
         var year = yearArg
-            ?? (fys.Any(f => f.Year == today) ? today : fys.Where(f => f.Year <= today).Select(f => (int?)f.Year).Max()
-                ?? (fys.Count > 0 ? fys.Min(f => f.Year) : today));
+            ?? (fys.Any(f => f.Year == currentYear) ? currentYear : fys.Where(f => f.Year <= currentYear).Select(f => (int?)f.Year).Max()
+                ?? (fys.Count > 0 ? fys.Min(f => f.Year) : currentYear));
         var fy = fys.FirstOrDefault(f => f.Year == year);
         var nextFy = fys.FirstOrDefault(f => f.Year == year + 1);
         var closings = await db.JournalEntries.Include(e => e.Lines)
-            .Where(e => e.Origin == "year-end:" + year).OrderBy(e => e.Number).ToListAsync();
+            .Where(e => e.Origin == OriginClose + year).OrderBy(e => e.Number).ToListAsync();
         var carries = await db.JournalEntries.Include(e => e.Lines)
-            .Where(e => e.Origin == "carry-over:" + (year + 1)).OrderBy(e => e.Number).ToListAsync();
+            .Where(e => e.Origin == OriginCarry + (year + 1)).OrderBy(e => e.Number).ToListAsync();
         var accounts = await db.Accounts.Where(a => a.IsActive).ToListAsync();
         var bal = fy == null ? new Dictionary<string, decimal>() : await BalancesAsync(db, year);
 
         decimal Sum(Func<KeyValuePair<string, decimal>, decimal> v) => Money.R2(bal.Where(k => k.Value != 0).Sum(v));
-        var profit = Sum(k => k.Key[0] == '6' ? -k.Value : 0m);       // výsledkové účty 6 plus kredit
-        var loss = Sum(k => k.Key[0] == '5' ? k.Value : 0m);          // výsledkové účty 5 plus debet
+        var revenue = Sum(k => k.Key[0] == '6' ? -k.Value : 0m);       // výsledkové účty 6 plus kredit
+        var expenses = Sum(k => k.Key[0] == '5' ? k.Value : 0m);          // výsledkové účty 5 plus debet
         var assets = Sum(k => IsBalanceSheetAccount(k.Key) && k.Value > 0 ? k.Value : 0m);
         var liab = Sum(k => IsBalanceSheetAccount(k.Key) && k.Value < 0 ? -k.Value : 0m);
-        var result = Money.R2(profit - loss);
+        var result = Money.R2(revenue - expenses);
         var names = accounts.ToDictionary(a => a.Number, a => a.Name);
 
         string AccountFor(string prefix) =>
@@ -90,8 +90,8 @@ public static class YearEnd
             },
             totals = new
             {
-                profit,
-                loss,
+                profit = revenue,
+                loss = expenses,
                 result,
                 assets,
                 liabilities = liab,
@@ -149,47 +149,45 @@ public static class YearEnd
         var warnings = new List<string>();
 
         /* výsledkové účty → kredit/debet na 710 */
-        var entry6Desc = $"Závierka účtovníctva {input.Year} – uzatvorenie nákladov a výnosov ({pl})";
-        var e6 = NewEntry(companyId, input.Year, closeDate, closeNo, entry6Desc, OriginClose + input.Year, JournalPeriod.Closing, fy.IsClosed);
+        var resultDesc = $"Závierka účtovníctva {input.Year} – uzatvorenie nákladov a výnosov ({pl})";
+        var resultEntry = NewEntry(companyId, input.Year, closeDate, closeNo, resultDesc, OriginClose + input.Year, JournalPeriod.Closing, fy.IsClosed);
         decimal profit = 0;
-        foreach (var (acc, amtRaw) in bal.Where(k => IsResultAccount(k.Key)).OrderBy(k => k.Key))
+        foreach (var (acc, amt) in bal.Where(k => IsResultAccount(k.Key)).OrderBy(k => k.Key))
         {
-            decimal amt = amtRaw;
             decimal a = Math.Abs(amt);
             if (amt > 0) // zostatok na debete (náklad) – debetne na 710
             {
-                Add(e6, pl, a, 0, Name(acc));
-                Add(e6, acc, 0, a, Name(acc));
+                Add(resultEntry, pl, a, 0, Name(acc));
+                Add(resultEntry, acc, 0, a, Name(acc));
                 profit -= a;
             }
             else // zostatok na kredite (výnos) – kreditne na 710
             {
-                Add(e6, acc, a, 0, Name(acc));
-                Add(e6, pl, 0, a, Name(acc));
+                Add(resultEntry, acc, a, 0, Name(acc));
+                Add(resultEntry, pl, 0, a, Name(acc));
                 profit += a;
             }
         }
         profit = Money.R2(profit);
 
         /* súvahové účty → zaradia sa na 702 Konečný účet súvahový */
-        closeNo = closeNo + (e6.Lines.Count > 0 ? 1 : 0);
-        var entry7Desc = $"Závierka účtovníctva {input.Year} – uzatvorenie súvahových účtov ({cb})";
-        var eB = NewEntry(companyId, input.Year, closeDate, closeNo, entry7Desc, OriginClose + input.Year, JournalPeriod.Closing, fy.IsClosed);
+        closeNo = closeNo + (resultEntry.Lines.Count > 0 ? 1 : 0);
+        var balanceDesc = $"Závierka účtovníctva {input.Year} – uzatvorenie súvahových účtov ({cb})";
+        var balanceEntry = NewEntry(companyId, input.Year, closeDate, closeNo, balanceDesc, OriginClose + input.Year, JournalPeriod.Closing, fy.IsClosed);
         decimal assets = 0, liabilities = 0;
-        foreach (var (acc, amtRaw) in bal.Where(k => IsBalanceSheetAccount(k.Key)).OrderBy(k => k.Key))
+        foreach (var (acc, amt) in bal.Where(k => IsBalanceSheetAccount(k.Key)).OrderBy(k => k.Key))
         {
-            decimal amt = amtRaw;
             decimal a = Math.Abs(amt);
             if (amt > 0) // aktívny zostatok
             {
-                Add(eB, cb, a, 0, Name(acc));
-                Add(eB, acc, 0, a, Name(acc));
+                Add(balanceEntry, cb, a, 0, Name(acc));
+                Add(balanceEntry, acc, 0, a, Name(acc));
                 assets += a;
             }
             else // pasívny zostatok
             {
-                Add(eB, acc, a, 0, Name(acc));
-                Add(eB, cb, 0, a, Name(acc));
+                Add(balanceEntry, acc, a, 0, Name(acc));
+                Add(balanceEntry, cb, 0, a, Name(acc));
                 liabilities += a;
             }
         }
@@ -200,13 +198,13 @@ public static class YearEnd
             decimal net = Math.Abs(profit);
             if (profit > 0)  // zisk: 710 debetne, 702 kreditne
             {
-                Add(eB, pl, net, 0, "Výsledok hospodárenia – zisk");
-                Add(eB, cb, 0, net, "Výsledok hospodárenia – zisk");
+                Add(balanceEntry, pl, net, 0, "Výsledok hospodárenia – zisk");
+                Add(balanceEntry, cb, 0, net, "Výsledok hospodárenia – zisk");
             }
             else             // strata: 702 debetne, 710 kreditne
             {
-                Add(eB, cb, net, 0, "Výsledok hospodárenia – strata");
-                Add(eB, pl, 0, net, "Výsledok hospodárenia – strata");
+                Add(balanceEntry, cb, net, 0, "Výsledok hospodárenia – strata");
+                Add(balanceEntry, pl, 0, net, "Výsledok hospodárenia – strata");
             }
         }
 
@@ -219,8 +217,8 @@ public static class YearEnd
             warnings.Add($"Konečný účet súvahový {cb} nie je vyrovnaný o {diff:N2} € – aktíva, pasíva a výsledok hospodárenia nesedia. Skontrolujte modul Kontrola a zostatok účtu 701.");
 
         var creating = new List<JournalEntry>();
-        if (e6.Lines.Count > 0) { db.JournalEntries.Add(e6); creating.Add(e6); }
-        if (eB.Lines.Count > 0) { db.JournalEntries.Add(eB); creating.Add(eB); }
+        if (resultEntry.Lines.Count > 0) { db.JournalEntries.Add(resultEntry); creating.Add(resultEntry); }
+        if (balanceEntry.Lines.Count > 0) { db.JournalEntries.Add(balanceEntry); creating.Add(balanceEntry); }
         fy.YearEndClosedAt = DateTime.UtcNow;
         await db.SaveChangesAsync();
 
@@ -343,36 +341,36 @@ public static class YearEnd
                 if (Math.Abs(amt) < 0.0005m) continue;
                 string acc = sk.Account;
                 string name = accounts.TryGetValue(acc, out var a) ? a.Name : acc;
-                decimal a2 = Money.R2(Math.Abs(amt));
-                string szKey = SzcpText(sk);
-                string memo = szKey is { Length: > 0 } ? $"{name} ({szKey})" : name;
+                decimal amount = Money.R2(Math.Abs(amt));
+                string szcpText = SzcpText(sk);
+                string memo = szcpText is { Length: > 0 } ? $"{name} ({szcpText})" : name;
                 if (amt > 0)
                 {
-                    Add(e, acc, a2, 0, memo, sk);
-                    Add(e, opening, 0, a2, memo);
+                    Add(e, acc, amount, 0, memo, sk);
+                    Add(e, opening, 0, amount, memo);
                 }
                 else
                 {
-                    Add(e, opening, a2, 0, memo);
-                    Add(e, acc, 0, a2, memo, sk);
+                    Add(e, opening, amount, 0, memo);
+                    Add(e, acc, 0, amount, memo, sk);
                 }
-                carryAccounts.Add(new { account = acc, name, debit = amt > 0 ? a2 : 0m, credit = amt < 0 ? a2 : 0m, szcp = szKey is { Length: > 0 } ? szKey : null });
+                carryAccounts.Add(new { account = acc, name, debit = amt > 0 ? amount : 0m, credit = amt < 0 ? amount : 0m, szcp = szcpText is { Length: > 0 } ? szcpText : null });
             }
             if (carryResult != 0)
             {
-                decimal a3 = Math.Abs(carryResult);
-                string memo3 = carryResult > 0 ? $"Výsledok hospodárenia {fromYear} – zisk" : $"Výsledok hospodárenia {fromYear} – strata";
+                decimal resultAmount = Math.Abs(carryResult);
+                string resultMemo = carryResult > 0 ? $"Výsledok hospodárenia {fromYear} – zisk" : $"Výsledok hospodárenia {fromYear} – strata";
                 if (carryResult > 0)
                 {
-                    Add(e, opening, a3, 0, memo3);
-                    Add(e, retained, 0, a3, memo3);
+                    Add(e, opening, resultAmount, 0, resultMemo);
+                    Add(e, retained, 0, resultAmount, resultMemo);
                 }
                 else
                 {
-                    Add(e, retained, a3, 0, memo3);
-                    Add(e, opening, 0, a3, memo3);
+                    Add(e, retained, resultAmount, 0, resultMemo);
+                    Add(e, opening, 0, resultAmount, resultMemo);
                 }
-                carryAccounts.Add(new { account = retained, name = accounts.TryGetValue(retained, out var ra) ? ra.Name : retained, debit = carryResult < 0 ? a3 : 0m, credit = carryResult > 0 ? a3 : 0m });
+                carryAccounts.Add(new { account = retained, name = accounts.TryGetValue(retained, out var ra) ? ra.Name : retained, debit = carryResult < 0 ? resultAmount : 0m, credit = carryResult > 0 ? resultAmount : 0m });
             }
 
             if (e.Lines.Count == 0)

@@ -283,9 +283,9 @@ public sealed class CashRegisterClosings : IEndpointModule
             else if (amount > 0) income += amount.Value;
             else if (amount < 0) expense -= amount.Value;
         }
-        var documentRecords = documents.Where(d => d.Status != DocumentStatus.Draft).ToList();
-        var naturalBalance = !rows.Any(r => r.Source == "OpeningCash" && r.AmountEur != 0m)
-            ? documentRecords.Sum(d => d.Type == DocumentType.CashReceipt ? d.TotalGross : -d.TotalGross)
+        var postedDocuments = documents.Where(d => d.Status != DocumentStatus.Draft).ToList();
+        var nativeBalance = !rows.Any(r => r.Source == "OpeningCash" && r.AmountEur != 0m)
+            ? postedDocuments.Sum(d => d.Type == DocumentType.CashReceipt ? d.TotalGross : -d.TotalGross)
             : (decimal?)null;
         var closings = await db.CashRegisterClosings.AsNoTracking().IgnoreQueryFilters()
             .Where(c => c.CompanyId == register.CompanyId && c.CashRegisterId == register.Id
@@ -305,9 +305,9 @@ public sealed class CashRegisterClosings : IEndpointModule
         {
             var amount = RegisterFx.Evidence(anchor)!.Valuation.NativeBalance;
             if (amount is not null)
-                amount += documentRecords.Where(d => d.IssueDate > anchor.To)
+                amount += postedDocuments.Where(d => d.IssueDate > anchor.To)
                     .Sum(d => d.Type == DocumentType.CashReceipt ? d.TotalGross : -d.TotalGross);
-            naturalBalance = amount;
+            nativeBalance = amount;
         }
         var revisionBytes = JsonSerializer.SerializeToUtf8Bytes(new
         {
@@ -315,9 +315,9 @@ public sealed class CashRegisterClosings : IEndpointModule
             Closings = closings.Select(c => c.Id),
             Records = rows.Select(r => new { r.SourceId, r.Revision }),
         });
-        return new Book(opening, income, expense, naturalBalance, documents.Count - documentRecords.Count,
-            unresolved + records.Count, missingRate, documentRecords.Count,
-            documentRecords.OrderByDescending(d => d.IssueDate)
+        return new Book(opening, income, expense, nativeBalance, documents.Count - postedDocuments.Count,
+            unresolved + records.Count, missingRate, postedDocuments.Count,
+            postedDocuments.OrderByDescending(d => d.IssueDate)
                 .ThenByDescending(d => d.Number, StringComparer.Ordinal)
                 .FirstOrDefault()?.Number,
             Convert.ToHexString(SHA256.HashData(revisionBytes)), fxAdjustment);

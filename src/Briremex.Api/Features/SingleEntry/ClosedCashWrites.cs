@@ -56,9 +56,9 @@ internal sealed class ClosedCashWrites
         {
             var through = register.ClosedThrough!.Value;
             var hit = vouchers.Any(v => v.Date <= through && (v.RegisterId == register.Id || (v.RegisterId == null && register.IsDefault && v.Currency == register.Currency)));
-            var tariffParents = changedDefaults.Contains(register.Id) && await db.Documents.AnyAsync(d => d.CashRegisterId == null
+            var defaultChangeHitsClosed = changedDefaults.Contains(register.Id) && await db.Documents.AnyAsync(d => d.CashRegisterId == null
                 && d.Currency == register.Currency && d.IssueDate <= through && (d.Type == DocumentType.CashReceipt || d.Type == DocumentType.CashExpense), ct);
-            if (hit || changedRegisters.Contains(register.Id) || tariffParents) throw ApiException.Conflict($"Pokladnica {register.Code} je uzavretá do {through.ToString("d. M. yyyy")}. Pre zmenu najskôr zrušte príslušnú uzávierku pokladnice.", "period_closed");
+            if (hit || changedRegisters.Contains(register.Id) || defaultChangeHitsClosed) throw ApiException.Conflict($"Pokladnica {register.Code} je uzavretá do {through.ToString("d. M. yyyy")}. Pre zmenu najskôr zrušte príslušnú uzávierku pokladnice.", "period_closed");
         }
     }
 

@@ -32,7 +32,7 @@ public sealed class JournalModule : IEndpointModule
             await using IDbContextTransaction transaction = await db.Database.BeginTransactionAsync(ct);
             _ = await OfflineLeases.LockCompany(db, companyId, ct);
             await SingleEntryJournal.RequireCompanyAsync(db, companyId);
-            FiscalYear book = await FiscalYears.RequireOpenAsync(db, companyId, input.Date);
+            FiscalYear fiscalYear = await FiscalYears.RequireOpenAsync(db, companyId, input.Date);
             CashJournalRecord? current = await db.CashJournalRecords.SingleOrDefaultAsync(r =>
                 r.Source == source && r.SourceId == id, ct);
             List<JournalAllocation> allocations = [.. (input.Allocations ?? [])
@@ -43,16 +43,16 @@ public sealed class JournalModule : IEndpointModule
             string number, description;
             if (SingleEntryJournal.IsVoucher(source))
             {
-                JournalRow source_ = await SingleEntryJournal.VoucherAsync(db, source, id)
+                JournalRow voucher = await SingleEntryJournal.VoucherAsync(db, source, id)
                     ?? throw ApiException.NotFound("Zdrojový pohyb");
-                if (source_.AmountEur is null)
+                if (voucher.AmountEur is null)
                     throw ApiException.BadRequest("Najskôr doplňte kurz na zdrojovom doklade.");
-                if (source_.Date != input.Date || source_.AmountEur != input.AmountEur)
+                if (voucher.Date != input.Date || voucher.AmountEur != input.AmountEur)
                     throw ApiException.Conflict(
                         "Zdrojový pohyb sa zmenil. Obnovte denník a skontrolujte nový stav.");
-                accountId = source_.AccountId;
-                number = source_.Number;
-                description = source_.Description;
+                accountId = voucher.AccountId;
+                number = voucher.Number;
+                description = voucher.Description;
                 if (source == "Cash" && current is null)
                 {
                     if (accountId is null)
@@ -105,9 +105,9 @@ public sealed class JournalModule : IEndpointModule
                                 "Začiatočný stav musí predchádzať pohybom v pokladnici.");
                     }
                 }
-                else if (input.Date != book.To)
+                else if (input.Date != fiscalYear.To)
                     throw ApiException.BadRequest(
-                        $"Uzávierkovú operáciu zadajte ku dňu závierky ({book.To:d. M. yyyy}).");
+                        $"Uzávierkovú operáciu zadajte ku dňu závierky ({fiscalYear.To:d. M. yyyy}).");
             }
             if (current is not null)
             {

@@ -28,11 +28,11 @@ internal static class RegisterFx
 
         ExchangeRate? rate = await db.ExchangeRates.AsNoTracking()
             .SingleOrDefaultAsync(r => r.Date == day && r.Currency == register.Currency && r.Source == "ECB", ct);
-        decimal? value = rate?.Rate ?? input?.Rate;
+        decimal? rateValue = rate?.Rate ?? input?.Rate;
         DateOnly? date = rate?.Date ?? input?.RateDate;
         string? reference = rate is not null ? $"ECB, {rate.Currency}, {day:yyyy-MM-dd}" : Text(input?.RateReference);
-        bool ratePositive = value is { } r0 && r0 > 0 && r0 <= 1_000_000_000m && r0 == decimal.Round(value.Value, 8);
-        if (!ratePositive) issues.Add("Doplňte kladný referenčný kurz (jednotky meny za 1 EUR, najviac 8 desatinných miest).");
+        bool rateValid = rateValue is { } r && r > 0 && r <= 1_000_000_000m && r == decimal.Round(rateValue.Value, 8);
+        if (!rateValid) issues.Add("Doplňte kladný referenčný kurz (jednotky meny za 1 EUR, najviac 8 desatinných miest).");
         if (date is null || date > day || reference is null || reference.Length > 300)
             issues.Add("Uveďte deň zverejnenia a zdroj referenčného kurzu platného ku dňu závierky (do 300 znakov).");
         if (rate is null && date is not null && date <= day)
@@ -40,13 +40,13 @@ internal static class RegisterFx
             ExchangeRate? latest = await db.ExchangeRates.AsNoTracking()
                 .Where(r => r.Currency == register.Currency && r.Source == "ECB" && r.Date >= date && r.Date <= day)
                 .OrderByDescending(r => r.Date).FirstOrDefaultAsync(ct);
-            if (latest is not null && (latest.Date != date || latest.Rate != value))
+            if (latest is not null && (latest.Date != date || latest.Rate != rateValue))
                 issues.Add($"V kurzovom lístku je referenčný kurz ECB {latest.Rate} z {latest.Date:d. M. yyyy}. Skontrolujte zadaný kurz.");
         }
-        decimal? previous = native is { } value0 && value0 >= 0 && JournalCategories.IsMoney(value0) && ratePositive ? R2(value0 / value!.Value) : null;
-        if (previous is > 99_999_999_999_999.99m) throw ApiException.BadRequest("Výsledok prepočtu prekračuje rozsah účtovnej sumy.");
-        return new RegisterFxQuote(register.Currency, book.Closing, native, book.Native is null, value, date, reference,
-            nativeRef, rate is not null, previous, previous is { } p ? p - book.Closing : null);
+        decimal? targetEur = native is { } nativeValue && nativeValue >= 0 && JournalCategories.IsMoney(nativeValue) && rateValid ? R2(nativeValue / rateValue!.Value) : null;
+        if (targetEur is > 99_999_999_999_999.99m) throw ApiException.BadRequest("Výsledok prepočtu prekračuje rozsah účtovnej sumy.");
+        return new RegisterFxQuote(register.Currency, book.Closing, native, book.Native is null, rateValue, date, reference,
+            nativeRef, rate is not null, targetEur, targetEur is { } p ? p - book.Closing : null);
     }
 
     public static async Task<List<string>> Missing(AppDbContext db, Guid company, DateOnly end, CancellationToken ct)

@@ -109,21 +109,21 @@ public static partial class SingleEntryJournal
             .Concat(banks.Select(a => new JournalAccount(a.Id, "Bank", a.Name, a.Currency))).ToList();
         var rows = await CashRows(db, to, null, registers);
         rows.AddRange(await BankRows(db, to, null));
-        var stored = rows.ToDictionary(r => (r.Source, r.Id));
-        var history = await db.CashJournalRecords.AsNoTracking()
+        var sourceRows = rows.ToDictionary(r => (r.Source, r.Id));
+        var records = await db.CashJournalRecords.AsNoTracking()
             .Where(r => r.Date <= to || r.Source.StartsWith("Opening"))
             .ToListAsync();
         var effective = new List<JournalRow>();
         var warnings = new List<string>();
         var openings = new List<JournalRow>();
-        foreach (var record in history)
+        foreach (var record in records)
         {
             var row = Stored(record, accounts.FirstOrDefault(a => a.Id == record.AccountId)?.Name ?? "",
                 JournalHistory.Read(record));
             if (IsOpening(row.Source)) openings.Add(row);
             if (record.Date > to) continue;
             if (!IsVoucher(row.Source)) effective.Add(row);
-            else if (stored.Remove((row.Source, row.Id), out var current)
+            else if (sourceRows.Remove((row.Source, row.Id), out var current)
                 && current.Date == row.Date
                 && current.AccountId == row.AccountId
                 && current.AmountEur == row.AmountEur)
@@ -138,14 +138,14 @@ public static partial class SingleEntryJournal
                 effective.Add(row with { Classified = false });
             }
         }
-        effective.AddRange(stored.Values);
+        effective.AddRange(sourceRows.Values);
         foreach (var closing in await db.CashRegisterClosings.AsNoTracking()
             .Where(c => c.To <= to && c.FxEvidenceJson != null).OrderBy(c => c.Number).ToListAsync())
             effective.AddRange(RegisterFx.Rows(closing,
                 registers.First(r => r.Id == closing.CashRegisterId).Name));
-        foreach (var year in await db.FiscalYears.Where(y => y.CompanyId == companyId
+        foreach (var yearEnd in await db.FiscalYears.Where(y => y.CompanyId == companyId
             && y.To >= from && y.To <= to).Select(y => y.To).ToListAsync())
-            warnings.AddRange(await RegisterFx.Missing(db, companyId, year, default));
+            warnings.AddRange(await RegisterFx.Missing(db, companyId, yearEnd, default));
         var statements = await db.BankStatements.AsNoTracking()
             .Select(s => new { s.BankAccountId, s.StatementDate, s.Id, s.Number, s.OpeningBalance, s.ClosingBalance,
                 Movement = s.Lines.Sum(l => l.Amount), FirstLine = s.Lines.Min(l => (DateOnly?)l.Date) })
@@ -200,11 +200,11 @@ public static partial class SingleEntryJournal
             .ThenBy(r => r.Number, StringComparer.Ordinal).ThenBy(r => r.Source, StringComparer.Ordinal).ThenBy(r => r.Id))
         {
             balance = Apply(balance, row);
-            decimal? line = null;
+            decimal? accountBalance = null;
             if (row.AccountId is { } a && row.AmountEur is { } value)
-                line = accountBalances[a] = accountBalances.GetValueOrDefault(a) + value;
+                accountBalance = accountBalances[a] = accountBalances.GetValueOrDefault(a) + value;
             if (row.Date < from) opened = balance;
-            else reviewed.Add(row with { Balance = balance, AccountBalance = line });
+            else reviewed.Add(row with { Balance = balance, AccountBalance = accountBalance });
         }
         var unclassified = reviewed.Count(r => !r.Classified && r.AmountEur is not null);
         if (unclassified > 0)

@@ -147,10 +147,10 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
     }
     static void CheckIdentification(Company company, List<string> issues)
     {
-        var sui = company.SkNace?.Replace(".", "").Replace(" ", "");
+        var nace = company.SkNace?.Replace(".", "").Replace(" ", "");
         var (street, number) = Filing.FilingXmlVatReturn.SplitStreet(company.Street);
         if (!Digits(company.Dic, 10)) issues.Add("V nastaveniach firmy zadajte desaťmiestne DIČ.");
-        if (!Digits(sui, 5)) issues.Add("V nastaveniach firmy zadajte päťmiestny SK NACE.");
+        if (!Digits(nace, 5)) issues.Add("V nastaveniach firmy zadajte päťmiestny SK NACE.");
         if (!Digits(company.Zip.Replace(" ", ""), 5)) issues.Add("V nastaveniach firmy zadajte päťmiestne PSČ.");
         if (!string.IsNullOrWhiteSpace(company.Ico) && !Digits(company.Ico, 8))
             issues.Add("V nastaveniach firmy zadajte osemmiestne IČO alebo nechajte pole prázdne, ak nebolo pridelené.");
@@ -168,8 +168,8 @@ public sealed class SingleEntryStatementsModule : IEndpointModule
         if (overview.PayablesEur >= 0 && overview.Rows.All(s => s.Side != "payables" || s.Currency == "EUR")) result["17"] = overview.PayablesEur;
         if (journal.Warnings.Count > 0) return result;
         result["13"] = journal.Closing.Transit;
-        var values = await db.ValuableMovements.Where(v => v.CompanyId == companyId && v.Date <= to).Select(v => new { v.Direction, v.Total }).ToListAsync();
-        var cash = journal.Closing.Cash + values.Sum(v => v.Direction == ValuableDirection.In ? v.Total : -v.Total);
+        var valuables = await db.ValuableMovements.Where(v => v.CompanyId == companyId && v.Date <= to).Select(v => new { v.Direction, v.Total }).ToListAsync();
+        var cash = journal.Closing.Cash + valuables.Sum(v => v.Direction == ValuableDirection.In ? v.Total : -v.Total);
         if (cash >= 0) result["10"] = cash;
         var banks = await db.BankAccounts.Where(a => a.CompanyId == companyId).Select(a => new { a.Currency, a.Type }).ToListAsync();
         if (banks.Count <= 1 && banks.All(a => a.Currency == "EUR" && a.Type == BankAccountType.Current) && journal.Closing.Bank >= 0)

@@ -141,7 +141,7 @@ public static class SingleEntryStatementsPdf
     private static void Header(IContainer area, string text, bool right = false)
     {
         IContainer c = area.Background(Colors.Grey.Darken3).Padding(5);
-        TextBlockDescriptor t = (right ? c.AlignRight() : c).Text(text).FontColor(Colors.White).FontSize(9).SemiBold();
+        (right ? c.AlignRight() : c).Text(text).FontColor(Colors.White).FontSize(9).SemiBold();
     }
 
     private static void Cell(IContainer area, string value, bool total, bool right = false)

@@ -51,10 +51,10 @@ public static partial class SuperadminEndpoints
     /// </summary>
     private static async Task<List<CompanyRowDto>> CompanyRowsAsync(AppDbContext db, IQueryable<Company> q)
     {
-        var page_ = await q.ToListAsync();
+        var companies = await q.ToListAsync();
 
-        var ids = page_.Select(c => c.Id).ToList();
-        var orgIds = page_.Where(c => c.OrganizationId != null).Select(c => c.OrganizationId!.Value).Distinct().ToList();
+        var ids = companies.Select(c => c.Id).ToList();
+        var orgIds = companies.Where(c => c.OrganizationId != null).Select(c => c.OrganizationId!.Value).Distinct().ToList();
         var orgs = await db.Organizations.AsNoTracking()
             .Where(o => orgIds.Contains(o.Id)).ToDictionaryAsync(o => o.Id, o => o.Name);
         // company members counted from UserCompanies (a correlated subquery)
@@ -69,7 +69,7 @@ public static partial class SuperadminEndpoints
             .Select(i => new { i.CompanyId, Provider = i.Provider.ToString() })
             .ToListAsync()).GroupBy(x => x.CompanyId).ToDictionary(g => g.Key, g => g.First().Provider);
 
-        var rows = page_.Select(c => new CompanyRowDto(c.Id, c.Name, c.Ico, c.OrganizationId,
+        var rows = companies.Select(c => new CompanyRowDto(c.Id, c.Name, c.Ico, c.OrganizationId,
             c.OrganizationId == null ? null : orgs.GetValueOrDefault(c.OrganizationId.Value),
             c.AccountingSystem.ToString(), c.IsDemo, c.IsVatPayer, c.PayrollEnabled,
             users.GetValueOrDefault(c.Id), docs.GetValueOrDefault(c.Id)?.Count ?? 0, docs.GetValueOrDefault(c.Id)?.Last, integrations.GetValueOrDefault(c.Id))).ToList();

@@ -31,7 +31,7 @@ public static class InboundSupportMail
     internal static string ReplyAddress(SupportTicket ticket) => $"t-{ticket.Ref}.{ticket.EmailReplyToken}@{Domain}";
     public static async Task<IResult> Receive(HttpRequest request, AppDbContext db, SupportOptions options, TimeProvider clock, CancellationToken ct)
     {
-        if (Encoding.UTF8.GetByteCount(options.InboundSecret) < 32) return Results.StatusCode(503);
+        if (Encoding.UTF8.GetByteCount(options.InboundSecret) < 32) return Results.StatusCode(StatusCodes.Status503ServiceUnavailable);
         var ts = H("Timestamp", request);
         var from = H("From", request);
         var to = H("To", request);
@@ -48,9 +48,9 @@ public static class InboundSupportMail
         var payload = Encoding.UTF8.GetBytes($"{ts}\n{from}\n{to}\n{auth}\n{digest}");
         var expected = HMACSHA256.HashData(Encoding.UTF8.GetBytes(options.InboundSecret), payload);
         if (!CryptographicOperations.FixedTimeEquals(expected, Convert.FromHexString(signature))) return Results.Unauthorized();
-        if (!string.Equals(request.ContentType?.Split(';')[0].Trim(), "message/rfc822", StringComparison.OrdinalIgnoreCase)) return Results.StatusCode(415);
-        if (request.ContentLength > MaxBytes) return Results.StatusCode(413);
-        if (!await Slots.WaitAsync(0, ct)) return Results.StatusCode(503);
+        if (!string.Equals(request.ContentType?.Split(';')[0].Trim(), "message/rfc822", StringComparison.OrdinalIgnoreCase)) return Results.StatusCode(StatusCodes.Status415UnsupportedMediaType);
+        if (request.ContentLength > MaxBytes) return Results.StatusCode(StatusCodes.Status413PayloadTooLarge);
+        if (!await Slots.WaitAsync(0, ct)) return Results.StatusCode(StatusCodes.Status503ServiceUnavailable);
         try { return await Store(request, db, now, from, to, auth, digest, ct); } finally { Slots.Release(); }
     }
 
@@ -61,13 +61,13 @@ public static class InboundSupportMail
         var chunk = new byte[64 * 1024]; int n;
         while ((n = await request.Body.ReadAsync(chunk, ct)) > 0)
         {
-            if (raw.Length + n > MaxBytes) return Results.StatusCode(413);
+            if (raw.Length + n > MaxBytes) return Results.StatusCode(StatusCodes.Status413PayloadTooLarge);
             raw.Write(chunk, 0, n);
         }
         if (!string.Equals(Hash(raw.GetBuffer().AsSpan(0, (int)raw.Length)), digest, StringComparison.Ordinal))
             return Results.Unauthorized();
         var key = Hash(Encoding.UTF8.GetBytes($"{auth}\n{from}\n{to.ToLowerInvariant()}\n{digest}"));
-        if (await db.InboundMails.AnyAsync(x => x.DeliveryKey == key, ct)) return Done(200, request, digest);
+        if (await db.InboundMails.AnyAsync(x => x.DeliveryKey == key, ct)) return Done(StatusCodes.Status200OK, request, digest);
         raw.Position = 0;
         var email = Parse(raw);
         var address = email.Author?.Address; var verified = auth == "pass" && address != null;
@@ -95,10 +95,10 @@ public static class InboundSupportMail
         try { await db.SaveChangesAsync(ct); } catch (DbUpdateException)
         {
             db.ChangeTracker.Clear();
-            if (await db.InboundMails.AnyAsync(x => x.DeliveryKey == key, ct)) return Done(200, request, digest);
+            if (await db.InboundMails.AnyAsync(x => x.DeliveryKey == key, ct)) return Done(StatusCodes.Status200OK, request, digest);
             throw;
         }
-        return Done(201, request, digest);
+        return Done(StatusCodes.Status201Created, request, digest);
     }
 
     private static async Task<SupportTicket?> FindThread(AppDbContext db, string to, string address, CancellationToken ct)
@@ -171,8 +171,8 @@ public static class InboundSupportMail
         try
         {
             using var message = MimeMessage.Load(MimeOptions, raw, persistent: true);
-            var originals = message.Headers.Where(h => h.Id == HeaderId.From).ToList();
-            var author = originals.Count == 1 && message.From.Count == 1 && message.From[0] is MailboxAddress author1
+            var fromHeaders = message.Headers.Where(h => h.Id == HeaderId.From).ToList();
+            var author = fromHeaders.Count == 1 && message.From.Count == 1 && message.From[0] is MailboxAddress author1
                 && Envelope(author1.Address, allowEmpty: false) ? author1 : null;
             var subject = Clean(message.Subject, 200);
             var automated = message.Headers["Auto-Submitted"] != null

@@ -1,7 +1,7 @@
 namespace Briremex.Api.Features.Support;
 
 /// <summary>The shared secret of the inbound-email webhook, the notification
-/// inbox and the student-app URL for the back-link.</summary>
+/// inbox and the app URL for the back-link.</summary>
 public sealed class SupportOptions
 {
     public string InboundSecret { get; set; } = "";

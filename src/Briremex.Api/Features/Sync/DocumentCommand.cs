@@ -54,9 +54,9 @@ public sealed record DocumentCommand(Guid Id, Guid LeaseId, Guid DeviceId, long 
     {
         var s = (req.Path.Value ?? "").Trim('/').Split('/');
         if (s.Length < 2 || s[0] != "api" || s[1] != "documents") return false;
-        bool command(string v) => bool.TryParse(v, out _);
+        bool IsBoolean(string v) => bool.TryParse(v, out _);
         if (s.Length == 2 && HttpMethods.IsPost(req.Method))
-            return req.Query.All(kv => kv.Key is "issue" or "post" && kv.Value.Count == 1 && command(kv.Value[0]!));
+            return req.Query.All(kv => kv.Key is "issue" or "post" && kv.Value.Count == 1 && IsBoolean(kv.Value[0]!));
         return req.Query.Count == 0 && s.Length >= 3 && Guid.TryParseExact(s[2], "D", out _)
             && (s.Length == 3 && HttpMethods.IsPut(req.Method)
                 || s.Length == 4 && s[3] is "issue" or "post" && HttpMethods.IsPost(req.Method));

@@ -24,10 +24,10 @@ public sealed partial class OfflineLeases : IEndpointModule
         group.MapPost("/{leaseId:guid}/conflicts/{commandId:guid}/discard", Discard).Produces(204);
     }
 
-    private static async Task<Guid> Administrator(HttpContext http, AppDbContext db, CancellationToken ct)
+    private static async Task<Guid> RequireAdminCompanyAsync(HttpContext http, AppDbContext db, CancellationToken ct)
     {
         if (!http.RequestServices.GetRequiredService<IConfiguration>().GetValue<bool>("Replica:WriteEnabled"))
-            throw new ApiException(503, "Offline účtovanie nie je zapnuté", null, null, "sync_feed_disabled");
+            throw new ApiException(StatusCodes.Status503ServiceUnavailable, "Offline účtovanie nie je zapnuté", null, null, "sync_feed_disabled");
         var cid = http.RequestServices.GetRequiredService<ICompanyContext>().RequireCompany();
         var user = await UserEndpoints.CurrentAsync(http.User, db);
         if (user is not { Role: UserRole.Owner or UserRole.Admin } || ApiKeyPrincipal.IsApiKey(http.User))
@@ -42,7 +42,7 @@ public sealed partial class OfflineLeases : IEndpointModule
 
     private static async Task<IResult> Current(HttpContext http, AppDbContext db, TimeProvider clock, CancellationToken ct)
     {
-        var cid = await Administrator(http, db, ct);
+        var cid = await RequireAdminCompanyAsync(http, db, ct);
         var current = await Active(db, cid, clock.GetUtcNow().UtcDateTime).AsNoTracking()
             .SingleOrDefaultAsync(ct);
         return current is null ? Results.NoContent()
@@ -52,7 +52,7 @@ public sealed partial class OfflineLeases : IEndpointModule
     private static async Task<IResult> ForceRelease(Guid leaseId, HttpContext http, AppDbContext db,
         TimeProvider clock, CancellationToken ct)
     {
-        var cid = await Administrator(http, db, ct);
+        var cid = await RequireAdminCompanyAsync(http, db, ct);
         await using var tx = await db.Database.BeginTransactionAsync(ct);
         await LockCompany(db, cid, ct);
         var now = clock.GetUtcNow().UtcDateTime;
@@ -85,7 +85,7 @@ public sealed partial class OfflineLeases : IEndpointModule
         AppDbContext db, CancellationToken ct)
     {
         if (!http.RequestServices.GetRequiredService<IConfiguration>().GetValue<bool>("Replica:WriteEnabled"))
-            throw new ApiException(503, "Offline účtovanie nie je zapnuté", null, null, "sync_feed_disabled");
+            throw new ApiException(StatusCodes.Status503ServiceUnavailable, "Offline účtovanie nie je zapnuté", null, null, "sync_feed_disabled");
         var companyId = http.RequestServices.GetRequiredService<ICompanyContext>().RequireCompany();
         if (http.Items["briremex.device-session"] is not DeviceSession device
             || !Guid.TryParse(http.User.FindFirstValue(ClaimTypes.NameIdentifier)
@@ -168,7 +168,7 @@ public sealed partial class OfflineLeases : IEndpointModule
         if (http is not null)
             http.Response.Headers.RetryAfter =
                 Math.Max(1, Math.Min(300, (int)(expiry - now).TotalSeconds)).ToString(System.Globalization.CultureInfo.InvariantCulture);
-        return new(423, "Firma je vypožičaná",
+        return new(StatusCodes.Status423Locked, "Firma je vypožičaná",
             "Túto účtovnú operáciu dokončite po vrátení offline výpožičky.", null, "company_checked_out");
     }
 

@@ -96,7 +96,7 @@ public static class OfflineReplay
             var pair = item.Trim().Split('=', 2);
             if (pair.Length != 2 || !values.TryAdd(pair[0], pair[1])) throw InvalidHeader();
         }
-        if (values.GetValueOrDefault("schema") != "documents-v1")
+        if (values.GetValueOrDefault("schema") != DocumentCommand.Schema)
             throw ApiException.Conflict("Verzia offline schémy sa nezhoduje so serverom.", "sync_epoch_changed");
         if (values.Count != 4 || req.Headers["Idempotency-Key"].Count != 1
             || !Guid.TryParseExact(req.Headers["Idempotency-Key"].ToString(), "D", out var operation) || operation == Guid.Empty
@@ -105,7 +105,7 @@ public static class OfflineReplay
             || !DateTimeOffset.TryParse(values.GetValueOrDefault("at"), CultureInfo.InvariantCulture,
                 DateTimeStyles.AssumeUniversal, out var stamped))
             throw InvalidHeader();
-        var baseValues = req.Headers["X-Briremex-Base"];
+        var baseValues = req.Headers[DocumentCommand.BaseHeader];
         if (baseValues.Count > 1 || (baseValues.Count == 1 &&
             (baseValues[0] is not { Length: 64 } b || !b.All(Uri.IsHexDigit))))
             throw InvalidHeader();
@@ -145,7 +145,7 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
         var user = (await OfflineLeases.Access(http, db, http.RequestAborted)).Item2;
         DateTime? previous;
         var company = (await OfflineLeases.Access(http, db, http.RequestAborted)).Item1;
-        await using (var existing = await db.Database.BeginTransactionAsync(http.RequestAborted))
+        await using (var readTx = await db.Database.BeginTransactionAsync(http.RequestAborted))
         {
             // A live session without a replayed command yet has LastSequenceAt NULL: only a missing row is revoked.
             var now = clock.GetUtcNow().UtcDateTime;
@@ -175,7 +175,7 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
         {
             using (DocumentCommand.Begin(command)) result = await next(context);
         }
-        catch (ApiException ex) when (ex.Status is >= 400 and < 500 and not 409)
+        catch (ApiException ex) when (ex.Status is >= 400 and < 500 and not StatusCodes.Status409Conflict)
         {
             // A refusal the handler throws is stored as a returned one is; nothing of the handler is saved.
             db.ChangeTracker.Clear();
@@ -184,9 +184,9 @@ public sealed class OfflineDocumentFilter(Microsoft.Extensions.Options.IOptions<
             if (ex.Code is not null) problem.Extensions["code"] = ex.Code;
             result = TypedResults.Problem(problem);
         }
-        if (result is IStatusCodeHttpResult { StatusCode: 409 }) return result;
+        if (result is IStatusCodeHttpResult { StatusCode: StatusCodes.Status409Conflict }) return result;
         await using var tx = await db.Database.BeginTransactionAsync(http.RequestAborted);
-        var stored = await OfflineLeases.Active(db, company, command.OccurredAt)
+        var lease = await OfflineLeases.Active(db, company, command.OccurredAt)
             .FirstOrDefaultAsync(l => l.LeaseId == command.LeaseId, http.RequestAborted)
             ?? throw OfflineLeases.Locked(http, command.OccurredAt, clock.GetUtcNow().UtcDateTime);
         var done = await db.Set<OfflineReceipt>().FirstOrDefaultAsync(

@@ -48,7 +48,7 @@ public static class VatRateEndpoints
             if (v.ValidTo is { } to && to < v.ValidFrom)
                 errors[p + ".validTo"] = ["Platnosť do nesmie byť pred platnosťou od."];
 
-            foreach (var (nm, acc, debtRequired) in new[] {
+            foreach (var (nm, acc, requiresVatAccount) in new[] {
                 ("outputAccount", v.OutputAccount, true),
                 ("inputAccount", v.InputAccount, true),
                 ("unclaimedAccount", v.UnclaimedAccount, false) })
@@ -57,7 +57,7 @@ public static class VatRateEndpoints
                 if (clean is null) continue;
                 if (!accounts.Contains(clean))
                     errors[p + "." + nm] = [$"Účet {clean} nie je v účtovom rozvrhu."];
-                else if (debtRequired && !clean.StartsWith("343"))
+                else if (requiresVatAccount && !clean.StartsWith("343"))
                     errors[p + "." + nm] = [$"Účet DPH musí byť analytika účtu 343 (zadané {clean})."];
             }
 

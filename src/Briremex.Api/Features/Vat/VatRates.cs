@@ -72,11 +72,11 @@ public static class VatRates
     /// </summary>
     public static decimal PercentAt(IEnumerable<VatRate> all, string code, DateOnly date)
     {
-        var row = all.Where(r => r.Code == code).ToList();
-        var r = row.Where(r => IsValidAt(r, date))
+        var rows = all.Where(r => r.Code == code).ToList();
+        var r = rows.Where(r => IsValidAt(r, date))
                    .OrderByDescending(r => r.ValidFrom)
                    .FirstOrDefault()
-                ?? row.OrderByDescending(r => r.ValidFrom).FirstOrDefault();
+                ?? rows.OrderByDescending(r => r.ValidFrom).FirstOrDefault();
         return r is null ? 0m : r.Rate;
     }
 

@@ -33,8 +33,8 @@ public static class SingleEntryStatements
         {
             if (!InventoryRowNumbers.Contains(row))
                 throw ApiException.BadRequest("Stav možno zadať iba na nesúčtovom riadku výkazu o majetku a záväzkoch.");
-            var negativeOwnerAccount = row == "13";
-            if (!negativeOwnerAccount && amount < 0)
+            var mayBeNegative = row == "13";
+            if (!mayBeNegative && amount < 0)
                 throw ApiException.BadRequest($"Riadok {row} nesmie byť záporný. Debet na kontokorentnom účte patrí medzi úvery na riadku 18.");
             var rounded = Whole(amount);
             if (rounded > 999_999_999_999m || rounded < -999_999_999_999m
@@ -108,12 +108,11 @@ public static class SingleEntryStatements
         var raw = new decimal?[BalanceLabels.Length + 1];
         for (var i = 1; i < raw.Length; i++)
             if (balances.TryGetValue(Number(i), out var value)) raw[i] = Whole(value);
-        var t = raw;
-        t[4] = t[5] + t[6] + t[7];
-        t[9] = t[10] + t[11] + t[12];
-        t[15] = t[1] + t[2] + t[3] + t[4] + t[8] + t[9] + t[13] + t[14];
-        t[20] = t[16] + t[17] + t[18] + t[19];
-        t[21] = t[15] - t[20];
+        raw[4] = raw[5] + raw[6] + raw[7];
+        raw[9] = raw[10] + raw[11] + raw[12];
+        raw[15] = raw[1] + raw[2] + raw[3] + raw[4] + raw[8] + raw[9] + raw[13] + raw[14];
+        raw[20] = raw[16] + raw[17] + raw[18] + raw[19];
+        raw[21] = raw[15] - raw[20];
         return raw;
     }
 
