@@ -144,13 +144,13 @@ public static class FxDifferences
                 je.Lines.Add(new JournalLine
                 {
                     JournalEntryId = je.Id, LineNo = lineNo++,
-                    AccountNumber = debitIsFx ? i.Account : (debitIsFx ? gainAcct : lossAcct),
+                    AccountNumber = debitIsFx ? i.Account : lossAcct,
                     Debit = abs, Credit = 0, PartnerId = partnerId, Text = memo
                 });
                 je.Lines.Add(new JournalLine
                 {
                     JournalEntryId = je.Id, LineNo = lineNo++,
-                    AccountNumber = debitIsFx ? (debitIsFx ? gainAcct : lossAcct) : i.Account,
+                    AccountNumber = debitIsFx ? gainAcct : i.Account,
                     Debit = 0, Credit = abs, PartnerId = partnerId, Text = memo
                 });
             }

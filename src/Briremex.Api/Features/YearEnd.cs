@@ -31,7 +31,7 @@ public static class YearEnd
         foreach (var l in lines)
         {
             if (l.Date < from && IsResultAccount(l.AccountNumber))
-                prior += l.AccountNumber[0] == '6' ? l.Credit - l.Debit : l.Credit - l.Debit;
+                prior += l.Credit - l.Debit;
             else
                 bal[l.AccountNumber] = bal.GetValueOrDefault(l.AccountNumber) + l.Debit - l.Credit;
         }

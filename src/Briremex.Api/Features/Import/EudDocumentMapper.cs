@@ -219,9 +219,9 @@ public static class EudDocumentMapper
         // DPH podľa sadzby
         var leftoverByRate = new Dictionary<decimal, decimal>();
         foreach (var t in plan.TaxLines)
-            leftoverByRate[ksi(t.RatePercent)] = leftoverByRate.GetValueOrDefault(ksi(t.RatePercent)) + t.Amount;
+            leftoverByRate[RateKey(t.RatePercent)] = leftoverByRate.GetValueOrDefault(RateKey(t.RatePercent)) + t.Amount;
 
-        foreach (var group in plan.Items.GroupBy(i => ksi(i.RatePercent)).ToList())
+        foreach (var group in plan.Items.GroupBy(i => RateKey(i.RatePercent)).ToList())
         {
             var items = group.OrderBy(i => i.LineNo).ToList();
 
@@ -253,7 +253,7 @@ public static class EudDocumentMapper
         foreach (var (key, tax) in leftoverByRate.Where(p => p.Value != 0m).ToList())
         {
             var rate = key < 0 ? (decimal?)null : key;
-            var t = plan.TaxLines.First(x => ksi(x.RatePercent) == key);
+            var t = plan.TaxLines.First(x => RateKey(x.RatePercent) == key);
             plan.Items.Add(new EudItemPlan
             {
                 LineNo = doc.LineNo,
@@ -450,5 +450,5 @@ public static class EudDocumentMapper
     }
 
     // kľúč sadzby v slovníku (-1 = bez sadzby)
-    internal static decimal ksi(decimal? rate) => rate ?? -1m;
+    internal static decimal RateKey(decimal? rate) => rate ?? -1m;
 }

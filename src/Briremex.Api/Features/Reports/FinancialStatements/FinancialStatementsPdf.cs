@@ -101,11 +101,11 @@ public static class FinancialStatementsPdf
                             r.RelativeItem().Column(x =>
                             {
                                 x.Item().Text("Účtovná závierka").SemiBold();
-                                x.Item().Text($"{Kgo(true)} riadna   {Kgo(false)} mimoriadna   {Kgo(false)} priebežná");
+                                x.Item().Text($"{Checkbox(true)} riadna   {Checkbox(false)} mimoriadna   {Checkbox(false)} priebežná");
                                 if (pod)
                                 {
                                     x.Item().PaddingTop(2).Text("Účtovná jednotka").SemiBold();
-                                    x.Item().Text($"{Kgo(c.UnitType != "Large")} malá   {Kgo(c.UnitType == "Large")} veľká");
+                                    x.Item().Text($"{Checkbox(c.UnitType != "Large")} malá   {Checkbox(c.UnitType == "Large")} veľká");
                                 }
                             });
                             r.RelativeItem().Column(x =>
@@ -117,7 +117,7 @@ public static class FinancialStatementsPdf
                             });
                         });
                         col.Item().PaddingTop(4).Text(t => { t.Span("Priložené súčasti účtovnej závierky: ").SemiBold();
-                            t.Span($"{Kgo(true)} Súvaha ({fs.FormBalance})   {Kgo(true)} Výkaz ziskov a strát ({fs.FormIncome})   {Kgo(true)} Poznámky ({(pod ? "Úč POD 3-01" : "Úč MÚJ 3-01")})"); });
+                            t.Span($"{Checkbox(true)} Súvaha ({fs.FormBalance})   {Checkbox(true)} Výkaz ziskov a strát ({fs.FormIncome})   {Checkbox(true)} Poznámky ({(pod ? "Úč POD 3-01" : "Úč MÚJ 3-01")})"); });
 
                         bool first = true;
                         foreach (var (label, value) in IdentificationLines(fs, compiled))
@@ -198,7 +198,7 @@ public static class FinancialStatementsPdf
 
     // --- PDF tabuľky ---
 
-    internal static string Kgo(bool on) => on ? "[X]" : "[ ]";
+    internal static string Checkbox(bool on) => on ? "[X]" : "[ ]";
 
     internal static IContainer TableCell(IContainer x) =>
         x.BorderBottom(.25f).BorderColor(Colors.Grey.Lighten2).PaddingVertical(1.8f).PaddingHorizontal(3);
