@@ -89,6 +89,9 @@ public static class Registration
     {
         var scheme = request.Scheme;
         var host = request.Host;
+        // Mailed links go to the configured canonical host, never to the Host header a request brought.
+        if (request.HttpContext.RequestServices.GetService<Infrastructure.Hosting.HostingOptions>()?.CanonicalHost?.Trim() is { Length: > 0 } canonical)
+            (scheme, host) = ("https", new HostString(canonical));
         return $"{scheme}://{host}{request.PathBase}/confirm?token={Uri.EscapeDataString(rawToken)}";
     }
 
