@@ -125,6 +125,8 @@ public static class FxCash
         await CompanyEndpoints.RequireDoubleEntryAsync(db, companyId);
         var fy = await FiscalYears.ByYearAsync(db, companyId, input.Year) ?? throw ApiException.BadRequest($"Účtovný rok {input.Year} nie je založený.", null);
         if (fy.IsClosed) throw ApiException.Conflict("Účtovný rok " + FiscalYears.Label(fy) + " je uzavretý.");
+        // Zrušenie a nové zaúčtovanie v jednej transakcii: chyba nižšie ponechá pôvodnú revalváciu.
+        await using var tx = db.Database.CurrentTransaction == null ? await db.Database.BeginTransactionAsync() : null;
         await CancelAsync(db, cc, input.Year);   // opakované precenenie nahradí pôvodné doklady
         var accounts = await db.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToListAsync();
         var (defLoss, defGain, _) = await DefaultAccountsAsync(db, companyId);
@@ -168,6 +170,7 @@ public static class FxCash
             if (reg is not null) { reg.RevaluedAt = fy.To; reg.RevaluedRate = r.YearEndRate; }
         }
         await db.SaveChangesAsync();
+        if (tx is not null) await tx.CommitAsync();
         return new
         {
             year = input.Year,

@@ -103,6 +103,8 @@ public static class FxDifferences
             ?? throw ApiException.BadRequest($"Účtovný rok {input.Year} nie je založený.");
         if (fy.IsClosed) throw ApiException.Conflict($"Účtovný rok {input.Year} je uzavretý.");
         var asOf = fy.To;
+        // Zrušenie a nové zaúčtovanie v jednej transakcii: chyba nižšie ponechá pôvodnú revalváciu.
+        await using var tx = db.Database.CurrentTransaction == null ? await db.Database.BeginTransactionAsync() : null;
         await CancelAsync(db, cc, input.Year); // idempotentné preúčtovanie
         var accounts = await db.Accounts.Where(a => a.IsActive).Select(a => a.Number).ToListAsync();
         string Pick(string? requested, string fallback, string label)
@@ -164,6 +166,7 @@ public static class FxDifferences
             d.RevaluedAt = asOf;
         }
         await db.SaveChangesAsync();
+        if (tx is not null) await tx.CommitAsync();
         return new
         {
             year = input.Year,

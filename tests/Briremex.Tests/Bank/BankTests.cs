@@ -294,6 +294,10 @@ public sealed class BankTests(ApiFixture api)
         await Ok(await c.PostAsJsonAsync("/api/fx-differences/revalue", new { year = Y }));
         Assert.Equal(new[] { ("563.000", 45.45m, 0m), ("311.000", 0m, 45.45m) }, await LinesAsync(c, $"saldokonto {Y} – USD"));
         Assert.Equal(1.10m, (await DocAsync(c, usd)).GetProperty("revaluedRate").GetDecimal());
+        // a re-run that fails keeps the revaluation it would have replaced
+        await Problem(await c.PostAsJsonAsync("/api/fx-differences/revalue", new { year = Y, lossAccount = "999.000" }), HttpStatusCode.BadRequest);
+        Assert.Equal(new[] { ("563.000", 45.45m, 0m), ("311.000", 0m, 45.45m) }, await LinesAsync(c, $"saldokonto {Y} – USD"));
+        Assert.Equal(1.10m, (await DocAsync(c, usd)).GetProperty("revaluedRate").GetDecimal());
 
         await Ok(await c.DeleteAsync($"/api/fx-differences/revalue?year={Y}"));
         Assert.Empty(await LinesAsync(c, $"saldokonto {Y} – USD"));
@@ -366,6 +370,8 @@ public sealed class BankTests(ApiFixture api)
         var done = await Ok(await c.PostAsJsonAsync("/api/fx-cash/revalue", new { year = Y }));
         Assert.Equal(54.54m, done.GetProperty("loss").GetDecimal());
         Assert.Contains(("211.100", 0m, 9.09m), await LinesAsync(c, "zPD USD"));
+        await Problem(await c.PostAsJsonAsync("/api/fx-cash/revalue", new { year = Y, gainAccount = "000.000" }), HttpStatusCode.BadRequest);
+        Assert.Contains(("211.100", 0m, 9.09m), await LinesAsync(c, "zPD USD"));   // kept by the failed re-run
         var regs = await Ok(await c.GetAsync("/api/cash-registers"));
         Assert.Equal(1.10m, regs.EnumerateArray().Single(r => r.GetProperty("id").GetString() == register).GetProperty("revaluedRate").GetDecimal());
 
