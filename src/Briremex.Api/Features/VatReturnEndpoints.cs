@@ -90,6 +90,11 @@ public static class VatReturnEndpoints
                         B1 = Diff(s.B1, stored.B1 ?? []),
                         C1 = DiffCredit(s.C1, stored.C1 ?? []),
                         C2 = DiffCredit(s.C2, stored.C2 ?? []),
+                        A2 = DiffA2(s.A2, stored.A2 ?? []),
+                        B31 = s.B31 with { Base = Money.R2(s.B31.Base - (stored.B31?.Base ?? 0)), Tax = Money.R2(s.B31.Tax - (stored.B31?.Tax ?? 0)) },
+                        B32 = DiffSuppliers(s.B32, stored.B32 ?? []),
+                        D1 = DiffSums(s.D1, stored.D1 ?? []),
+                        D2 = DiffSums(s.D2, stored.D2 ?? []),
                     };
                     hasPrevious = true;
                     previousNo = last.SequenceNo;
@@ -141,6 +146,27 @@ public static class VatReturnEndpoints
         return diff.Select(r => new KvCreditRow(r.PartnerIcDph, r.PartnerName, r.DocumentNumber,
             originals.GetValueOrDefault(r.DocumentNumber), r.Date, r.Rate, r.Base, r.Tax)).ToList();
     }
+
+    /// <summary>Rozdiel riadkov A.2 po doklade a kóde tovaru: základ a množstvo nového stavu mínus minulého.</summary>
+    public static List<KvA2Row> DiffA2(List<KvA2Row> current, List<KvA2Row> previous) =>
+        current.Concat(previous.Select(r => r with { Base = -r.Base, Quantity = -r.Quantity }))
+            .GroupBy(r => (r.DocumentNumber, r.Code, r.Unit))
+            .Select(g => g.First() with { Base = Money.R2(g.Sum(r => r.Base)), Quantity = g.Sum(r => r.Quantity) })
+            .Where(r => r.Base != 0 || r.Quantity != 0).ToList();
+
+    /// <summary>Rozdiel súhrnných riadkov D.1 a D.2 po sadzbe: nový stav mínus minulý, nulové rozdiely vypadnú.</summary>
+    public static List<KvSumRow> DiffSums(List<KvSumRow> current, List<KvSumRow> previous) =>
+        current.Concat(previous.Select(r => r with { Base = -r.Base, Tax = -r.Tax }))
+            .GroupBy(r => r.Rate)
+            .Select(g => g.First() with { Base = Money.R2(g.Sum(r => r.Base)), Tax = Money.R2(g.Sum(r => r.Tax)) })
+            .Where(r => r.Base != 0 || r.Tax != 0).ToList();
+
+    /// <summary>Rozdiel riadkov B.3.2 po dodávateľovi: nový stav mínus minulý, nulové rozdiely vypadnú.</summary>
+    public static List<KvSupplierRow> DiffSuppliers(List<KvSupplierRow> current, List<KvSupplierRow> previous) =>
+        current.Concat(previous.Select(r => r with { Base = -r.Base, Tax = -r.Tax }))
+            .GroupBy(r => (r.PartnerIcDph, r.PartnerDic))
+            .Select(g => g.First() with { Base = Money.R2(g.Sum(r => r.Base)), Tax = Money.R2(g.Sum(r => r.Tax)) })
+            .Where(r => r.Base != 0 || r.Tax != 0).ToList();
 
     /// <summary>Riadky A1 a B2 riadneho kontrolného výkazu za obdobie – pre uzávierku</summary>
     public static async Task<(List<KvRow> A1, List<KvRow> B2)> ControlRowsAsync(AppDbContext db, DateOnly from, DateOnly to)

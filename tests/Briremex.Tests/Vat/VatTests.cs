@@ -136,6 +136,33 @@ public sealed class VatTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task ASupplementaryControlStatementGivesOnlyTheChangesOfEverySection()
+    {
+        var c = await CompanyAsync();
+        await InvoiceAsync(c, "IssuedInvoice", 1000m, "SK2020666666");
+        // a supplier without an IČ DPH goes into B.3.1
+        var supplier = await Ok(await c.PostAsJsonAsync("/api/partners", new { name = "Dodávateľ bez IČ DPH", country = "SK", ico = "36111222" }));
+        var received = await Ok(await c.PostAsJsonAsync("/api/documents", new
+        {
+            type = "ReceivedInvoice", number = "PF-B31", partnerId = supplier.GetProperty("id").GetString(), issueDate = D(2, 3),
+            dueDate = D(2, 17), taxDate = D(2, 3), currency = "EUR", paymentMethod = "Transfer",
+            items = new[] { new { lineNo = 1, description = "Materiál", quantity = 1, unit = "ks", unitPrice = 100m,
+                vatRateCode = "23", discountPercent = 0, accountNumber = "518.000" } },
+        }));
+        await Ok(await c.PostAsync($"/api/documents/{received.GetProperty("id").GetString()}/post", null));
+        Assert.Equal(23m, (await Ok(await c.GetAsync("/api/reports/vat-control?" + Q1))).GetProperty("totals").GetProperty("b31Tax").GetDecimal());
+        var closing = await Ok(await c.PostAsJsonAsync("/api/vat-closings", new { periodFrom = D(1, 1), periodTo = D(3, 31) }));
+        var id = closing.GetProperty("id").GetString();
+        await Ok(await c.DeleteAsync($"/api/vat-closings/{id}"));
+        await InvoiceAsync(c, "IssuedInvoice", 200m, "SK2020777777");
+
+        var kv = await Ok(await c.GetAsync("/api/reports/vat-control?kind=dodatocny&" + Q1));
+        Assert.Equal(200m, kv.GetProperty("a1").EnumerateArray().Single().GetProperty("base").GetDecimal());
+        Assert.Equal((0m, 0m), (kv.GetProperty("totals").GetProperty("b31Base").GetDecimal(), kv.GetProperty("totals").GetProperty("b31Tax").GetDecimal()));
+        Assert.DoesNotContain("<B31", await Text(await c.GetAsync($"/api/filing/dph-kv/{id}.xml?kind=dodatocny")));
+    }
+
+    [Fact]
     public async Task GoodsToAnotherMemberStateGoIntoTheEcSalesList()
     {
         var c = await CompanyAsync();

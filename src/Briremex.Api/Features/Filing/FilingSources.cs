@@ -21,7 +21,7 @@ public static class FilingSources
            ?? throw ApiException.NotFound("Uzávierka súhrnného výkazu");
 
     /// <summary>
-    /// Kontrolný výkaz DPH. Dodatočný sa prepočíta a oddiely A.1, B.1, B.2, C.1 a C.2 sa
+    /// Kontrolný výkaz DPH. Dodatočný sa prepočíta a všetky oddiely sa
     /// porovnajú s uloženým výkazom uzávierky. Inak sa použije uložený výkaz; ak chýba,
     /// výkaz sa vypočíta.
     /// </summary>
@@ -42,6 +42,11 @@ public static class FilingSources
                 B1 = VatReturnEndpoints.Diff(calc.B1, stored.B1 ?? new()),
                 C1 = VatReturnEndpoints.DiffCredit(calc.C1, stored.C1 ?? new()),
                 C2 = VatReturnEndpoints.DiffCredit(calc.C2, stored.C2 ?? new()),
+                A2 = VatReturnEndpoints.DiffA2(calc.A2, stored.A2 ?? new()),
+                B31 = calc.B31 with { Base = Money.R2(calc.B31.Base - (stored.B31?.Base ?? 0)), Tax = Money.R2(calc.B31.Tax - (stored.B31?.Tax ?? 0)) },
+                B32 = VatReturnEndpoints.DiffSuppliers(calc.B32, stored.B32 ?? new()),
+                D1 = VatReturnEndpoints.DiffSums(calc.D1, stored.D1 ?? new()),
+                D2 = VatReturnEndpoints.DiffSums(calc.D2, stored.D2 ?? new()),
             };
         }
         if (stored == null)
