@@ -569,13 +569,11 @@ namespace Briremex.Migrations.SqlServer.Migrations
 
                     b.HasOne("Briremex.Api.Domain.Document", null)
                         .WithMany()
-                        .HasForeignKey("SourceDocumentId")
-                        .OnDelete(DeleteBehavior.SetNull);
+                        .HasForeignKey("SourceDocumentId");
 
                     b.HasOne("Briremex.Api.Domain.StockItem", null)
                         .WithMany()
-                        .HasForeignKey("StockItemId")
-                        .OnDelete(DeleteBehavior.SetNull);
+                        .HasForeignKey("StockItemId");
                 });
 
             modelBuilder.Entity("Briremex.Api.Domain.Document", b =>

@@ -503,8 +503,7 @@ namespace Briremex.Migrations.SqlServer.Migrations
 
                     b.HasOne("Briremex.Api.Domain.Document", null)
                         .WithMany()
-                        .HasForeignKey("InvoiceId")
-                        .OnDelete(DeleteBehavior.SetNull);
+                        .HasForeignKey("InvoiceId");
 
                     b.HasOne("Briremex.Api.Domain.Partner", null)
                         .WithMany()
